@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace CrawlFurther.Content.Gods.Jinx
+{
+    /// <summary>Tags my chip so the pixel chain leaves it pure (v2.3.c).</summary>
+    public class JinxChipTag : MonoBehaviour { }
+}

@@ -1,0 +1,7 @@
+using CrawlFurther.Monsters;
+using CrawlFurther.Util;
+using UnityEngine;
+
+namespace CrawlFurther.Content.Gods.Kaurn
+{
+}

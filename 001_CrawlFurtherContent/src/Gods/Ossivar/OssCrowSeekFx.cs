@@ -1,0 +1,27 @@
+using CrawlFurther.Art;
+using CrawlFurther.Util;
+using UnityEngine;
+
+namespace CrawlFurther.Content.Gods.Ossivar
+{
+    // Turns a flying particle toward the hero, at most Turn degrees a second, keeping its speed.
+    public class OssCrowSeekFx : MonoBehaviour
+    {
+        public const float Turn = 70f;
+        ParticleMotion m_m;
+        void OnEnable() { m_m = GetComponent<ParticleMotion>(); }
+
+        void Update()
+        {
+            GameObject h = ModUtil.Hero();
+            if (h == null || m_m == null) return;
+            Vector2 heading = m_m.GetDirection();
+            if (heading.sqrMagnitude < 0.01f) return;
+            Vector2 to = (Vector2)h.transform.position + new Vector2(0f, 5f) - (Vector2)transform.position;
+            float ang = Mathf.Atan2(heading.y, heading.x) * Mathf.Rad2Deg;
+            float want = Mathf.Atan2(to.y, to.x) * Mathf.Rad2Deg;
+            float a = Mathf.MoveTowardsAngle(ang, want, Turn * Time.deltaTime) * Mathf.Deg2Rad;
+            m_m.SetDirection(new Vector2(Mathf.Cos(a), Mathf.Sin(a)));
+        }
+    }
+}

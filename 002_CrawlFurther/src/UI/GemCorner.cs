@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace CrawlFurther.UI
+{
+    // Which space a corner's numeral is placed in: the art's rect or the cell's.
+    public enum GemCorner { Art, Cell }
+}
