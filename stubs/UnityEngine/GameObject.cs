@@ -1,0 +1,7 @@
+// Stand-in for the engine's UnityEngine.GameObject: a named object holding components.
+namespace UnityEngine
+{
+    public class GameObject : Object
+    {
+    }
+}
