@@ -1,0 +1,7 @@
+// Stand-in for the engine's UnityEngine.Bounds.
+namespace UnityEngine
+{
+    public struct Bounds
+    {
+    }
+}

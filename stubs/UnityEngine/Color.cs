@@ -1,0 +1,7 @@
+// Stand-in for the engine's UnityEngine.Color.
+namespace UnityEngine
+{
+    public struct Color
+    {
+    }
+}

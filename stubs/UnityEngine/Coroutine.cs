@@ -1,0 +1,7 @@
+// Stand-in for the engine's UnityEngine.Coroutine.
+namespace UnityEngine
+{
+    public class Coroutine
+    {
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for the engine's UnityEngine.CursorLockMode.
+namespace UnityEngine
+{
+    public enum CursorLockMode
+    {
+    }
+}

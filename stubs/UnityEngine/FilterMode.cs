@@ -1,0 +1,7 @@
+// Stand-in for the engine's UnityEngine.FilterMode.
+namespace UnityEngine
+{
+    public enum FilterMode
+    {
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for the engine's UnityEngine.FontStyle.
+namespace UnityEngine
+{
+    public enum FontStyle
+    {
+    }
+}

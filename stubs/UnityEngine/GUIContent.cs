@@ -1,0 +1,7 @@
+// Stand-in for the engine's UnityEngine.GUIContent.
+namespace UnityEngine
+{
+    public class GUIContent
+    {
+    }
+}

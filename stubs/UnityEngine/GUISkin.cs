@@ -1,0 +1,7 @@
+// Stand-in for the engine's UnityEngine.GUISkin.
+namespace UnityEngine
+{
+    public class GUISkin : Object
+    {
+    }
+}

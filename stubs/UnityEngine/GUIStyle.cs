@@ -1,0 +1,7 @@
+// Stand-in for the engine's UnityEngine.GUIStyle.
+namespace UnityEngine
+{
+    public class GUIStyle
+    {
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for the engine's UnityEngine.Mesh.
+namespace UnityEngine
+{
+    public class Mesh : Object
+    {
+    }
+}

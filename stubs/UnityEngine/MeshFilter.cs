@@ -1,0 +1,7 @@
+// Stand-in for the engine's UnityEngine.MeshFilter.
+namespace UnityEngine
+{
+    public class MeshFilter : Component
+    {
+    }
+}

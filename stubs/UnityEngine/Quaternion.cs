@@ -1,0 +1,7 @@
+// Stand-in for the engine's UnityEngine.Quaternion.
+namespace UnityEngine
+{
+    public struct Quaternion
+    {
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for the engine's UnityEngine.Renderer.
+namespace UnityEngine
+{
+    public class Renderer : Component
+    {
+    }
+}

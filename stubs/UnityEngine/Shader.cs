@@ -1,0 +1,7 @@
+// Stand-in for the engine's UnityEngine.Shader.
+namespace UnityEngine
+{
+    public class Shader : Object
+    {
+    }
+}

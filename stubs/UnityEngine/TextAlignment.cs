@@ -1,0 +1,7 @@
+// Stand-in for the engine's UnityEngine.TextAlignment.
+namespace UnityEngine
+{
+    public enum TextAlignment
+    {
+    }
+}

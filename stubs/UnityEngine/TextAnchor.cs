@@ -1,0 +1,7 @@
+// Stand-in for the engine's UnityEngine.TextAnchor.
+namespace UnityEngine
+{
+    public enum TextAnchor
+    {
+    }
+}

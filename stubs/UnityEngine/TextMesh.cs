@@ -1,0 +1,7 @@
+// Stand-in for the engine's UnityEngine.TextMesh.
+namespace UnityEngine
+{
+    public class TextMesh : Component
+    {
+    }
+}

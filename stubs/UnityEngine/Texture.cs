@@ -1,0 +1,7 @@
+// Stand-in for the engine's UnityEngine.Texture.
+namespace UnityEngine
+{
+    public class Texture : Object
+    {
+    }
+}

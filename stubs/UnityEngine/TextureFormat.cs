@@ -1,0 +1,7 @@
+// Stand-in for the engine's UnityEngine.TextureFormat.
+namespace UnityEngine
+{
+    public enum TextureFormat
+    {
+    }
+}

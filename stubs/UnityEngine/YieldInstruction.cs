@@ -1,0 +1,7 @@
+// Stand-in for the engine's UnityEngine.YieldInstruction.
+namespace UnityEngine
+{
+    public class YieldInstruction
+    {
+    }
+}
