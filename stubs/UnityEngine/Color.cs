@@ -1,7 +1,98 @@
-// Stand-in for the engine's UnityEngine.Color.
+// Stand-in for the engine's UnityEngine.Color: an RGBA colour of floats 0..1.
+using System;
+
 namespace UnityEngine
 {
-    public struct Color
+    public struct Color : IEquatable<Color>
     {
+        public float r;
+        public float g;
+        public float b;
+        public float a;
+
+        public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+        public Color(float r, float g, float b) { this.r = r; this.g = g; this.b = b; a = 1f; }
+
+        public float this[int index]
+        {
+            get { return index == 0 ? r : index == 1 ? g : index == 2 ? b : index == 3 ? a : throw new IndexOutOfRangeException("Invalid Color index(" + index + ")!"); }
+            set { if (index == 0) r = value; else if (index == 1) g = value; else if (index == 2) b = value; else if (index == 3) a = value; else throw new IndexOutOfRangeException("Invalid Color index(" + index + ")!"); }
+        }
+
+        public static Color red => new Color(1f, 0f, 0f, 1f);
+        public static Color green => new Color(0f, 1f, 0f, 1f);
+        public static Color blue => new Color(0f, 0f, 1f, 1f);
+        public static Color white => new Color(1f, 1f, 1f, 1f);
+        public static Color black => new Color(0f, 0f, 0f, 1f);
+        public static Color yellow => new Color(1f, 0.921568632f, 0.0156862754f, 1f);
+        public static Color cyan => new Color(0f, 1f, 1f, 1f);
+        public static Color magenta => new Color(1f, 0f, 1f, 1f);
+        public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1f);
+        public static Color grey => new Color(0.5f, 0.5f, 0.5f, 1f);
+        public static Color clear => new Color(0f, 0f, 0f, 0f);
+
+        public float grayscale => 0.299f * r + 0.587f * g + 0.114f * b;
+        public float maxColorComponent => Math.Max(Math.Max(r, g), b);
+
+        public static Color Lerp(Color a, Color b, float t) { return LerpUnclamped(a, b, Mathf.Clamp01(t)); }
+        public static Color LerpUnclamped(Color a, Color b, float t)
+        {
+            return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
+        }
+
+        public static void RGBToHSV(Color rgbColor, out float H, out float S, out float V)
+        {
+            float max = rgbColor.maxColorComponent;
+            float min = Math.Min(Math.Min(rgbColor.r, rgbColor.g), rgbColor.b);
+            float d = max - min;
+            V = max;
+            S = max > 0f ? d / max : 0f;
+            if (d <= 0f) { H = 0f; return; }
+            float h;
+            if (max == rgbColor.r) h = (rgbColor.g - rgbColor.b) / d;
+            else if (max == rgbColor.g) h = 2f + (rgbColor.b - rgbColor.r) / d;
+            else h = 4f + (rgbColor.r - rgbColor.g) / d;
+            h /= 6f;
+            H = h < 0f ? h + 1f : h;
+        }
+
+        public static Color HSVToRGB(float H, float S, float V) { return HSVToRGB(H, S, V, true); }
+
+        public static Color HSVToRGB(float H, float S, float V, bool hdr)
+        {
+            if (S == 0f) return new Color(V, V, V, 1f);
+            float h = (H - (float)Math.Floor(H)) * 6f;
+            int i = (int)Math.Floor(h);
+            float f = h - i, p = V * (1f - S), q = V * (1f - S * f), t = V * (1f - S * (1f - f));
+            Color c;
+            switch (i % 6)
+            {
+                case 0: c = new Color(V, t, p); break;
+                case 1: c = new Color(q, V, p); break;
+                case 2: c = new Color(p, V, t); break;
+                case 3: c = new Color(p, q, V); break;
+                case 4: c = new Color(t, p, V); break;
+                default: c = new Color(V, p, q); break;
+            }
+            if (!hdr) { c.r = Mathf.Clamp01(c.r); c.g = Mathf.Clamp01(c.g); c.b = Mathf.Clamp01(c.b); }
+            return c;
+        }
+
+        public static Color operator +(Color a, Color b) { return new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a); }
+        public static Color operator -(Color a, Color b) { return new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a); }
+        public static Color operator *(Color a, Color b) { return new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a); }
+        public static Color operator *(Color a, float b) { return new Color(a.r * b, a.g * b, a.b * b, a.a * b); }
+        public static Color operator *(float b, Color a) { return a * b; }
+        public static Color operator /(Color a, float b) { return new Color(a.r / b, a.g / b, a.b / b, a.a / b); }
+        public static bool operator ==(Color lhs, Color rhs) { return (Vector4)lhs == (Vector4)rhs; }
+        public static bool operator !=(Color lhs, Color rhs) { return !(lhs == rhs); }
+
+        public static implicit operator Vector4(Color c) { return new Vector4(c.r, c.g, c.b, c.a); }
+        public static implicit operator Color(Vector4 v) { return new Color(v.x, v.y, v.z, v.w); }
+
+        public bool Equals(Color other) { return r == other.r && g == other.g && b == other.b && a == other.a; }
+        public override bool Equals(object other) { return other is Color c && Equals(c); }
+        public override int GetHashCode() { return ((Vector4)this).GetHashCode(); }
+        public override string ToString() { return string.Format("RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a); }
     }
 }

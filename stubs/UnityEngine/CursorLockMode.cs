@@ -3,5 +3,6 @@ namespace UnityEngine
 {
     public enum CursorLockMode
     {
+        None, Locked, Confined
     }
 }

@@ -3,5 +3,6 @@ namespace UnityEngine
 {
     public enum FilterMode
     {
+        Point, Bilinear, Trilinear
     }
 }

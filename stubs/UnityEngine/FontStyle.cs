@@ -3,5 +3,6 @@ namespace UnityEngine
 {
     public enum FontStyle
     {
+        Normal, Bold, Italic, BoldAndItalic
     }
 }

@@ -1,7 +1,74 @@
-// Stand-in for the engine's UnityEngine.Material.
+// Stand-in for the engine's UnityEngine.Material: a shader and the named properties set on it (plain storage;
+// a property exists once something set it).
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public class Material : Object
     {
+        private Dictionary<string, object> m_props = new Dictionary<string, object>();
+
+        public Shader shader { get; set; }
+        public int renderQueue { get; set; } = -1;
+        public string[] shaderKeywords { get; set; } = new string[0];
+
+        public Material(Shader shader) { this.shader = shader; }
+
+        public Material(Material source)
+        {
+            shader = source.shader;
+            name = source.name;
+            renderQueue = source.renderQueue;
+            shaderKeywords = (string[])source.shaderKeywords.Clone();
+            m_props = new Dictionary<string, object>(source.m_props);
+        }
+
+        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
+        public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
+        public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
+        public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
+
+        T Get<T>(string name, T fallback)
+        {
+            object v;
+            return name != null && m_props.TryGetValue(name, out v) && v is T t ? t : fallback;
+        }
+
+        public bool HasProperty(string name) { return name != null && m_props.ContainsKey(name); }
+
+        public void SetColor(string name, Color value) { m_props[name] = value; }
+        public Color GetColor(string name) { return Get(name, new Color(0f, 0f, 0f, 0f)); }
+        public void SetFloat(string name, float value) { m_props[name] = value; }
+        public float GetFloat(string name) { return Get(name, 0f); }
+        public void SetInt(string name, int value) { m_props[name] = (float)value; }
+        public int GetInt(string name) { return (int)Get(name, 0f); }
+        public void SetVector(string name, Vector4 value) { m_props[name] = value; }
+        public Vector4 GetVector(string name) { return Get(name, Vector4.zero); }
+        public void SetTexture(string name, Texture value) { m_props[name] = value; }
+        public Texture GetTexture(string name) { return Get<Texture>(name, null); }
+        public void SetTextureOffset(string name, Vector2 value) { m_props[name + "_ST.offset"] = value; }
+        public Vector2 GetTextureOffset(string name) { return Get(name + "_ST.offset", Vector2.zero); }
+        public void SetTextureScale(string name, Vector2 value) { m_props[name + "_ST.scale"] = value; }
+        public Vector2 GetTextureScale(string name) { return Get(name + "_ST.scale", Vector2.one); }
+
+        public void CopyPropertiesFromMaterial(Material mat) { m_props = new Dictionary<string, object>(mat.m_props); }
+
+        public void EnableKeyword(string keyword)
+        {
+            if (System.Array.IndexOf(shaderKeywords, keyword) < 0)
+            {
+                var list = new List<string>(shaderKeywords) { keyword };
+                shaderKeywords = list.ToArray();
+            }
+        }
+
+        public void DisableKeyword(string keyword)
+        {
+            var list = new List<string>(shaderKeywords);
+            list.Remove(keyword);
+            shaderKeywords = list.ToArray();
+        }
+
+        public bool IsKeywordEnabled(string keyword) { return System.Array.IndexOf(shaderKeywords, keyword) >= 0; }
     }
 }

@@ -1,0 +1,8 @@
+// Stand-in for the engine's UnityEngine.ScaleMode.
+namespace UnityEngine
+{
+    public enum ScaleMode
+    {
+        StretchToFill, ScaleAndCrop, ScaleToFit
+    }
+}
