@@ -19,6 +19,11 @@ namespace CrawlFurther.Art
         private float m_speed = 1f;
 
         private int m_repeat = 1;
+        private bool m_handOff;
+
+        /// <summary>Clips built with HandOff: they end without an AnimRun event, because the
+        /// behaviour their last event starts keeps control of the monster.</summary>
+        public static readonly HashSet<exSpriteAnimClip> HandedOff = new HashSet<exSpriteAnimClip>();
         private readonly List<KeyValuePair<string, int>> m_then = new List<KeyValuePair<string, int>>();
         private readonly List<exSpriteAnimClip.EventInfo> m_events = new List<exSpriteAnimClip.EventInfo>();
         private readonly List<KeyValuePair<int, float>> m_eventAnchors = new List<KeyValuePair<int, float>>();
@@ -37,6 +42,9 @@ namespace CrawlFurther.Art
         // per-frame durations override (the animation's own frames, not repeats)
         public ClipBuilder Durations(params float[] d) { m_durations = d; return this; }
         public ClipBuilder Repeat(int n) { m_repeat = Mathf.Max(1, n); return this; }
+
+        // end the clip without returning to run: a behaviour takes over from its last event
+        public ClipBuilder HandOff() { m_handOff = true; return this; }
 
         // follow the first animation with another, repeated the given number of times
         public ClipBuilder Then(string anim, int repeat = 1)
@@ -172,6 +180,7 @@ namespace CrawlFurther.Art
             clip.eventInfos = new List<exSpriteAnimClip.EventInfo>(m_events);
 
             SpriteSheets.Keep(clip);
+            if (m_handOff) HandedOff.Add(clip);
             return clip;
         }
     }

@@ -117,7 +117,7 @@ namespace CrawlFurther.Diagnostics
                     if (clip == null) { Bad(kv.Key + " attack with no clip"); continue; }
                     if (clip.frameInfos.Count == 0) Bad(kv.Key + " clip " + clip.name + " has no frames");
 
-                    bool returns = false;
+                    bool returns = ClipBuilder.HandedOff.Contains(clip);
                     foreach (var e in clip.eventInfos)
                     {
                         if (e.methodName == "AnimRun") returns = true;

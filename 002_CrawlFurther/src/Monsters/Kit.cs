@@ -108,7 +108,8 @@ namespace CrawlFurther.Monsters
             SetSpecial(p, a, charge);
         }
 
-        public static void Order(Player p, Attacks.eAttackOrderType t,
+        // Without an order type the attacks take the default order (the enum's zero).
+        public static void Order(Player p, Attacks.eAttackOrderType t = default,
                                  float comboReset = -1f)
         {
             R.Set(p, "m_attackOrderType", t);
