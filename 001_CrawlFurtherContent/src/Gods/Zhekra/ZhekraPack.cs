@@ -180,15 +180,14 @@ public static class ZhekraPack
         // Mark's result is kept and later passed to Strike.Feet together with a per-monster
         // number. This kit uses 3, the smallest in this class, against 20 for the Mother.
         int mark = Mark(p);
-        // Damage 7 at range 2, against the Grubling's 14 at range 4, both on their own bite
-        // effects.
-        int bite = Kit.AddEffect(p, ZhekraFx.LarvaBite, attach: true, extend: true, damage: 7, range: 2);
+        // Offset (7, 2), against the Grubling's (14, 4), both on their own bite effects.
+        int bite = Kit.AddEffect(p, ZhekraFx.LarvaBite, attach: true, destroyOnAnimEnd: true, offsetX: 7, offsetY: 2);
 
         atts.Clear();
         // The trailing 40 is the same argument that the Grubling sets to 60 and the Grub to 70.
-        // The choice band is 6 to 18, narrower than any other melee band here.
+        // The range band is 6 to 18, narrower than any other melee band here.
         atts.Add(Kit.Attack(melee, Kit.Melee(sh, "Bite", "ModZhkLarvaBite", Kit.Voice(p), 2, bite, 40).Build(),
-            anim: 1f, rangeMin: 6, rangeMax: 18));
+            cooldown: 1f, rangeInner: 6, rangeOuter: 18));
         R.Set(p, "m_hasSpecialAttack", false);   // one attack, no special
 
         Strike.Feet(p, mark, 3f);
@@ -203,20 +202,20 @@ public static class ZhekraPack
         var atts = Kit.Attacks(p);
         var melee = atts[0];
         int mark = Mark(p);
-        int bite = Kit.AddEffect(p, ZhekraFx.GrubBite, attach: true, extend: true, damage: 14, range: 4);
+        int bite = Kit.AddEffect(p, ZhekraFx.GrubBite, attach: true, destroyOnAnimEnd: true, offsetX: 14, offsetY: 4);
 
         atts.Clear();
-        // Same shape as LarvaKit, with larger numbers: damage 14, a choice band of 10 to 24 and
-        // anim 1.3 instead of 1.
+        // Same shape as LarvaKit, with larger numbers: offset x 14, a range band of 10 to 24 and
+        // cooldown 1.3 instead of 1.
         atts.Add(Kit.Attack(melee, Kit.Melee(sh, "Bite", "ModZhkGrublingBite", Kit.Voice(p), 2, bite, 60).Build(),
-            anim: 1.3f, rangeMin: 10, rangeMax: 24));
+            cooldown: 1.3f, rangeInner: 10, rangeOuter: 24));
         R.Set(p, "m_hasSpecialAttack", false);
 
         Strike.Feet(p, mark, 5f);
         Ossivar.MinionAI.Tune(p, 160f, 12f, 20f, 1.2f, 1.8f, 1.0f);
     }
 
-    /// <summary>Zhekra Grub, a starter: four bite stances whose damage and reach grow stance by stance, and an
+    /// <summary>Zhekra Grub, a starter: four bite stances whose bite offset and reach grow stance by stance, and an
     /// acid spit as its special.</summary>
     private static void GrubKit(Player p, SpriteSheet sh)
     {
@@ -229,16 +228,16 @@ public static class ZhekraPack
         var spits = new List<AttackData>();
         var wind = new exSpriteAnimClip[4];
         string[] suffixes = { "", "1", "2", "3" };
-        // One bite effect and one spit effect per stance. With i from 0 to 3, the bite damage runs
-        // 14, 15.3, 16.6, 17.9, the spit damage runs 12, 13.3, 14.6, 15.9, and rangeMax runs 27 to
+        // One bite effect and one spit effect per stance. With i from 0 to 3, the bite offset x runs
+        // 14, 15.3, 16.6, 17.9, the spit offset x runs 12, 13.3, 14.6, 15.9, and rangeOuter runs 27 to
         // 30. Stance 0 uses the bare animation names, such as "Bite" and "Spit".
         for (int i = 0; i < 4; i++)
         {
-            int bite = Kit.AddEffect(p, ZhekraFx.GrubBite, attach: true, extend: true, damage: 14f + 1.3f * i, range: 4);
-            int spit = Kit.AddEffect(p, ZhekraFx.AcidSpit, attach: false, extend: false, damage: 12f + 1.3f * i, range: 6);
+            int bite = Kit.AddEffect(p, ZhekraFx.GrubBite, attach: true, destroyOnAnimEnd: true, offsetX: 14f + 1.3f * i, offsetY: 4);
+            int spit = Kit.AddEffect(p, ZhekraFx.AcidSpit, attach: false, destroyOnAnimEnd: false, offsetX: 12f + 1.3f * i, offsetY: 6);
             spits.Add(Kit.Attack(melee, Kit.Melee(sh, "Bite" + suffixes[i], "ModZhkGrubBite" + suffixes[i], voice, 2, bite, 70).Build(),
-                anim: 1.3f, rangeMin: 12, rangeMax: 27f + i));
-            wind[i] = Kit.Shot(sh, "Spit" + suffixes[i], "ModZhkGrubSpit" + suffixes[i], fireFrame: 3, voice, stick: 0, spit).Build();
+                cooldown: 1.3f, rangeInner: 12, rangeOuter: 27f + i));
+            wind[i] = Kit.Shot(sh, "Spit" + suffixes[i], "ModZhkGrubSpit" + suffixes[i], release: 3, voice, stagger: 0, spit).Build();
         }
         atts.Clear();
         // All four bite stances become attacks. The spit clips do not become attacks; they go to
@@ -247,7 +246,7 @@ public static class ZhekraPack
 
         // The special starts as the stance-0 spit. The full wind array is handed to
         // GrubGorge.Spits below.
-        Kit.SetSpecial(p, Kit.Attack(burst, wind[0], anim: 0f, rangeMin: 30, rangeMax: 90, rangeMin2: 20), manaCost: 5.5f);
+        Kit.SetSpecial(p, Kit.Attack(burst, wind[0], cooldown: 0f, rangeInner: 30, rangeOuter: 90, rangeRetreat: 20), charge: 5.5f);
         // Every kit calls Kit.Order only after both the attack list and the special are final.
         Kit.Order(p);
 
@@ -269,13 +268,13 @@ public static class ZhekraPack
         var burst = Kit.Special(p);
         var voice = Kit.Voice(p);
         int mark = Mark(p);
-        // The sting is the only ranged attack and has the longest reach of the three effects, 12
+        // The sting is the only ranged attack and sits highest of the three effects, offset y 12
         // against 7 for both dives. diveLast is registered even when the sheet has no DiveLast
         // animation.
-        int sting = Kit.AddEffect(p, ZhekraFx.Stinger, attach: false, extend: false, damage: 6, range: 12);
-        int dive = Kit.AddEffect(p, ZhekraFx.DroneDive, attach: true, extend: true, damage: 6, range: 7);
-        int diveLast = Kit.AddEffect(p, ZhekraFx.DroneDiveLast, attach: true, extend: true, damage: 6, range: 7);
-        var swing = Kit.Shot(sh, "Sting", "ModZhkDroneSting", fireFrame: 3, voice, stick: 0, sting).Build();
+        int sting = Kit.AddEffect(p, ZhekraFx.Stinger, attach: false, destroyOnAnimEnd: false, offsetX: 6, offsetY: 12);
+        int dive = Kit.AddEffect(p, ZhekraFx.DroneDive, attach: true, destroyOnAnimEnd: true, offsetX: 6, offsetY: 7);
+        int diveLast = Kit.AddEffect(p, ZhekraFx.DroneDiveLast, attach: true, destroyOnAnimEnd: true, offsetX: 6, offsetY: 7);
+        var swing = Kit.Shot(sh, "Sting", "ModZhkDroneSting", release: 3, voice, stagger: 0, sting).Build();
 
         // Frame 0 frees facing, frame 1 stops input multiplying and turns input off, frame 2 moves
         // forward at 200 and fires the effect with sound, and frame 5 stops movement. Events at -1
@@ -293,11 +292,11 @@ public static class ZhekraPack
         }
 
         atts.Clear();
-        // A ranged band: chosen between 45 and 100, with rangeMin2 at 35.
-        atts.Add(Kit.Attack(melee, swing, anim: 1.2f, rangeMin: 45, rangeMax: 100, rangeMin2: 35));
+        // A ranged band: chosen between 45 and 100, with rangeRetreat at 35.
+        atts.Add(Kit.Attack(melee, swing, cooldown: 1.2f, rangeInner: 45, rangeOuter: 100, rangeRetreat: 35));
 
         // The ordinary dive is built with fatal false, so it never raises ModZhkLastSting.
-        Kit.SetSpecial(p, Kit.Attack(burst, Dive("Dive", dive, false), anim: 0f, rangeMin: 25, rangeMax: 80, rangeMin2: 0), manaCost: 5.5f);
+        Kit.SetSpecial(p, Kit.Attack(burst, Dive("Dive", dive, false), cooldown: 0f, rangeInner: 25, rangeOuter: 80, rangeRetreat: 0), charge: 5.5f);
         Kit.Order(p);
 
         Strike.Feet(p, mark, 12f);
@@ -317,15 +316,15 @@ public static class ZhekraPack
         var burst = Kit.Special(p);
         var voice = Kit.Voice(p);
         int mark = Mark(p);
-        int snap = Kit.AddEffect(p, ZhekraFx.BeetleSnap, attach: true, extend: true, damage: 11, range: 3);
-        // The resin glob fires as a shot at frame 3 and costs 6 mana as the special.
-        int resin = Kit.AddEffect(p, ZhekraFx.ResinGlob, attach: false, extend: false, damage: 10, range: 1);
+        int snap = Kit.AddEffect(p, ZhekraFx.BeetleSnap, attach: true, destroyOnAnimEnd: true, offsetX: 11, offsetY: 3);
+        // The resin glob fires as a shot at frame 3 and charges 6 as the special.
+        int resin = Kit.AddEffect(p, ZhekraFx.ResinGlob, attach: false, destroyOnAnimEnd: false, offsetX: 10, offsetY: 1);
 
         atts.Clear();
         atts.Add(Kit.Attack(melee, Kit.Melee(sh, "Snap", "ModZhkBeetleSnap", voice, 2, snap, 60).Build(),
-            anim: 1.2f, rangeMin: 12, rangeMax: 26));
-        Kit.SetSpecial(p, Kit.Attack(burst, Kit.Shot(sh, "Resin", "ModZhkBeetleResin", fireFrame: 3, voice, stick: 0, resin).Build(),
-            anim: 0f, rangeMin: 30, rangeMax: 90, rangeMin2: 0), manaCost: 6f);
+            cooldown: 1.2f, rangeInner: 12, rangeOuter: 26));
+        Kit.SetSpecial(p, Kit.Attack(burst, Kit.Shot(sh, "Resin", "ModZhkBeetleResin", release: 3, voice, stagger: 0, resin).Build(),
+            cooldown: 0f, rangeInner: 30, rangeOuter: 90, rangeRetreat: 0), charge: 6f);
         Kit.Order(p);
 
         Strike.Feet(p, mark, 5f);
@@ -340,17 +339,17 @@ public static class ZhekraPack
         var burst = Kit.Special(p);
         var voice = Kit.Voice(p);
         int mark = Mark(p);
-        // Both lobs use damage 12 at range 1. Only the full lob uses the wide glob.
-        int spit = Kit.AddEffect(p, ZhekraFx.AcidGlob, attach: false, extend: false, damage: 12, range: 1);
-        int spitWide = Kit.AddEffect(p, ZhekraFx.AcidGlobWide, attach: false, extend: false, damage: 12, range: 1);
-        // The egg is given a damage of -9. MotherKit passes the same LarvaEgg effect with -24 and
+        // Both lobs use offset (12, 1). Only the full lob uses the wide glob.
+        int spit = Kit.AddEffect(p, ZhekraFx.AcidGlob, attach: false, destroyOnAnimEnd: false, offsetX: 12, offsetY: 1);
+        int spitWide = Kit.AddEffect(p, ZhekraFx.AcidGlobWide, attach: false, destroyOnAnimEnd: false, offsetX: 12, offsetY: 1);
+        // The egg is given an offset x of -9. MotherKit passes the same LarvaEgg effect with -24 and
         // -19.
-        int egg = Kit.AddEffect(p, ZhekraFx.LarvaEgg, attach: false, extend: false, damage: -9, range: 2);
+        int egg = Kit.AddEffect(p, ZhekraFx.LarvaEgg, attach: false, destroyOnAnimEnd: false, offsetX: -9, offsetY: 2);
 
-        var spitShot = Kit.Shot(sh, "Lob", "ModZhkSpitterLob", fireFrame: 3, voice, stick: 0, spit).Build();
+        var spitShot = Kit.Shot(sh, "Lob", "ModZhkSpitterLob", release: 3, voice, stagger: 0, spit).Build();
         // ModZhkSacEmpty fires on frame 3, the same frame as the shot, so the sac is reported
         // empty as the wide glob leaves.
-        var spitLast = Kit.Shot(sh, "LobFull", "ModZhkSpitterLobFull", fireFrame: 3, voice, stick: 0, spitWide)
+        var spitLast = Kit.Shot(sh, "LobFull", "ModZhkSpitterLobFull", release: 3, voice, stagger: 0, spitWide)
             .Ev(3, "ModZhkSacEmpty")
             .Build();
         // Still already stops input and movement on frame 0. The egg is fired on frame 4 and the
@@ -360,11 +359,11 @@ public static class ZhekraPack
             .Ev(-1, "AnimRun").Build();
 
         atts.Clear();
-        atts.Add(Kit.Attack(melee, spitShot, anim: 1.6f, rangeMin: 50, rangeMax: 120, rangeMin2: 40));
-        // Both lobs share the same choice band, 50 to 120 with rangeMin2 40.
-        atts.Add(Kit.Attack(melee, spitLast, anim: 1.6f, rangeMin: 50, rangeMax: 120, rangeMin2: 40));
+        atts.Add(Kit.Attack(melee, spitShot, cooldown: 1.6f, rangeInner: 50, rangeOuter: 120, rangeRetreat: 40));
+        // Both lobs share the same range band, 50 to 120 with rangeRetreat 40.
+        atts.Add(Kit.Attack(melee, spitLast, cooldown: 1.6f, rangeInner: 50, rangeOuter: 120, rangeRetreat: 40));
 
-        Kit.SetSpecial(p, Kit.Attack(burst, cyst, anim: 0f, rangeMin: 0, rangeMax: 140, rangeMin2: 30), manaCost: 6.5f);
+        Kit.SetSpecial(p, Kit.Attack(burst, cyst, cooldown: 0f, rangeInner: 0, rangeOuter: 140, rangeRetreat: 30), charge: 6.5f);
 
         Kit.Order(p);
         Strike.Feet(p, mark, 10f);
@@ -384,7 +383,7 @@ public static class ZhekraPack
         var burst = Kit.Special(p);
         var voice = Kit.Voice(p);
         int mark = Mark(p);
-        int scythe = Kit.AddEffect(p, ZhekraFx.Scythe, attach: true, extend: true, damage: 13, range: 9);
+        int scythe = Kit.AddEffect(p, ZhekraFx.Scythe, attach: true, destroyOnAnimEnd: true, offsetX: 13, offsetY: 9);
 
         // The trailing arguments come in groups of three, one group per hit: (2, scythe, 40) and
         // (4, scythe, 30). The fast sweep raises these to 50 and 40.
@@ -404,10 +403,10 @@ public static class ZhekraPack
             .Ev(-1, "ModZhkGuardOff").Ev(-1, "AnimRun").Build();
 
         atts.Clear();
-        atts.Add(Kit.Attack(melee, swings, anim: 1.3f, rangeMin: 14, rangeMax: 30));
-        atts.Add(Kit.Attack(melee, swingsFast, anim: 1.3f, rangeMin: 14, rangeMax: 30));
+        atts.Add(Kit.Attack(melee, swings, cooldown: 1.3f, rangeInner: 14, rangeOuter: 30));
+        atts.Add(Kit.Attack(melee, swingsFast, cooldown: 1.3f, rangeInner: 14, rangeOuter: 30));
         // The guard is chosen only when the target is within 48, with no lower bound.
-        Kit.SetSpecial(p, Kit.Attack(burst, guard, anim: 0f, rangeMin: 0, rangeMax: 48, rangeMin2: 0), manaCost: 6.5f);
+        Kit.SetSpecial(p, Kit.Attack(burst, guard, cooldown: 0f, rangeInner: 0, rangeOuter: 48, rangeRetreat: 0), charge: 6.5f);
 
         Kit.Order(p);
         Strike.Feet(p, mark, 9f);
@@ -431,29 +430,29 @@ public static class ZhekraPack
         // and the same three are reused by both volleys.
         var fan = new List<int>();
         foreach (float angle in new[] { -14f, 0.01f, 14f })
-            fan.Add(Kit.AddEffect(p, ZhekraFx.HornetStinger, attach: false, extend: false, damage: 14, range: 8, angle: angle));
-        int dart = Kit.AddEffect(p, ZhekraFx.MarkDart, attach: false, extend: false, damage: 14, range: 8);
-        int jab = Kit.AddEffect(p, ZhekraFx.HornetStinger, attach: false, extend: false, damage: 14, range: 8);
-        var swarm = Kit.Shot(sh, "Volley", "ModZhkHornetVolley", fireFrame: 3, voice, stick: 0.04f, fan.ToArray()).Build();
+            fan.Add(Kit.AddEffect(p, ZhekraFx.HornetStinger, attach: false, destroyOnAnimEnd: false, offsetX: 14, offsetY: 8, angle: angle));
+        int dart = Kit.AddEffect(p, ZhekraFx.MarkDart, attach: false, destroyOnAnimEnd: false, offsetX: 14, offsetY: 8);
+        int jab = Kit.AddEffect(p, ZhekraFx.HornetStinger, attach: false, destroyOnAnimEnd: false, offsetX: 14, offsetY: 8);
+        var swarm = Kit.Shot(sh, "Volley", "ModZhkHornetVolley", release: 3, voice, stagger: 0.04f, fan.ToArray()).Build();
         // A null voice means the second volley plays no sound. It runs at 1.15x speed.
-        var swarm2 = Kit.Shot(sh, "Volley", "ModZhkHornetVolley2", fireFrame: 3, null, stick: 0.04f, fan.ToArray()).Speed(1.15f).Build();
-        // The stream passes the single jab effect five times with a stick of 0.06, and runs at
+        var swarm2 = Kit.Shot(sh, "Volley", "ModZhkHornetVolley2", release: 3, null, stagger: 0.04f, fan.ToArray()).Speed(1.15f).Build();
+        // The stream passes the single jab effect five times with a stagger of 0.06, and runs at
         // 0.85x speed.
-        var stream = Kit.Shot(sh, "Volley", "ModZhkHornetStream", fireFrame: 3, voice, stick: 0.06f, jab, jab, jab, jab, jab).Speed(0.85f).Build();
-        var markShot = Kit.Shot(sh, "Mark", "ModZhkHornetMark", fireFrame: 4, voice, stick: 0, dart).Build();
+        var stream = Kit.Shot(sh, "Volley", "ModZhkHornetStream", release: 3, voice, stagger: 0.06f, jab, jab, jab, jab, jab).Speed(0.85f).Build();
+        var markShot = Kit.Shot(sh, "Mark", "ModZhkHornetMark", release: 4, voice, stagger: 0, dart).Build();
 
         atts.Clear();
-        // Both volleys use anim 0.4, while the stream uses 1.9, the same low/high split the other
+        // Both volleys use cooldown 0.4, while the stream uses 1.9, the same low/high split the other
         // multi-attack kits use.
-        atts.Add(Kit.Attack(melee, swarm, anim: 0.4f, rangeMin: 45, rangeMax: 105, rangeMin2: 35));
-        atts.Add(Kit.Attack(melee, swarm2, anim: 0.4f, rangeMin: 45, rangeMax: 105, rangeMin2: 35));
-        atts.Add(Kit.Attack(melee, stream, anim: 1.9f, rangeMin: 45, rangeMax: 110, rangeMin2: 35));
+        atts.Add(Kit.Attack(melee, swarm, cooldown: 0.4f, rangeInner: 45, rangeOuter: 105, rangeRetreat: 35));
+        atts.Add(Kit.Attack(melee, swarm2, cooldown: 0.4f, rangeInner: 45, rangeOuter: 105, rangeRetreat: 35));
+        atts.Add(Kit.Attack(melee, stream, cooldown: 1.9f, rangeInner: 45, rangeOuter: 110, rangeRetreat: 35));
 
-        Kit.SetSpecial(p, Kit.Attack(burst, markShot, anim: 0f, rangeMin: 40, rangeMax: 130, rangeMin2: 30), manaCost: 6f);
+        Kit.SetSpecial(p, Kit.Attack(burst, markShot, cooldown: 0f, rangeInner: 40, rangeOuter: 130, rangeRetreat: 30), charge: 6f);
         // This kit, and the second- and third-form kits that follow the same shape, use
-        // BeingDmgAnotherBeingOneEnemyOnly with a trigger between 0.55 and 0.65. The others use
+        // BeingDmgAnotherBeingOneEnemyOnly with a combo reset between 0.55 and 0.65. The others use
         // the default Kit.Order.
-        Kit.Order(p, Attacks.eAttackOrderType.BeingDmgAnotherBeingOneEnemyOnly, trigger: 0.6f);
+        Kit.Order(p, Attacks.eAttackOrderType.BeingDmgAnotherBeingOneEnemyOnly, comboReset: 0.6f);
 
         Strike.Feet(p, mark, 8f);
     }
@@ -467,10 +466,10 @@ public static class ZhekraPack
         var burst = Kit.Special(p);
         var voice = Kit.Voice(p);
         int mark = Mark(p);
-        int stab = Kit.AddEffect(p, ZhekraFx.Stab, attach: true, extend: true, damage: 16, range: 7);
+        int stab = Kit.AddEffect(p, ZhekraFx.Stab, attach: true, destroyOnAnimEnd: true, offsetX: 16, offsetY: 7);
         // The feed stab uses attach true with extend false, unlike the plain stab, which sets both
         // true.
-        int feed = Kit.AddEffect(p, ZhekraFx.FeedStab, attach: true, extend: false, damage: 12, range: 6);
+        int feed = Kit.AddEffect(p, ZhekraFx.FeedStab, attach: true, destroyOnAnimEnd: false, offsetX: 12, offsetY: 6);
 
         var stab1 = Kit.Melee(sh, "Stab", "ModZhkSiphonStab", voice, 2, stab, 40).Build();
         var stab2 = Kit.Melee(sh, "Stab", "ModZhkSiphonStab2", null, 2, stab, 50).Speed(1.15f).Build();
@@ -485,14 +484,14 @@ public static class ZhekraPack
             .Ev(-1, "AnimRun").Build();
 
         atts.Clear();
-        atts.Add(Kit.Attack(melee, stab1, anim: 0.35f, rangeMin: 12, rangeMax: 28));
-        atts.Add(Kit.Attack(melee, stab2, anim: 0.35f, rangeMin: 12, rangeMax: 30));
+        atts.Add(Kit.Attack(melee, stab1, cooldown: 0.35f, rangeInner: 12, rangeOuter: 28));
+        atts.Add(Kit.Attack(melee, stab2, cooldown: 0.35f, rangeInner: 12, rangeOuter: 30));
         // The draining stab is the slowest, at 0.85x speed, and reaches furthest, up to 44 against
         // 28 and 30 for the plain stabs.
-        atts.Add(Kit.Attack(melee, drain, anim: 1.7f, rangeMin: 14, rangeMax: 44));
+        atts.Add(Kit.Attack(melee, drain, cooldown: 1.7f, rangeInner: 14, rangeOuter: 44));
 
-        Kit.SetSpecial(p, Kit.Attack(burst, feedClip, anim: 0f, rangeMin: 15, rangeMax: 55, rangeMin2: 0), manaCost: 6f);
-        Kit.Order(p, Attacks.eAttackOrderType.BeingDmgAnotherBeingOneEnemyOnly, trigger: 0.55f);
+        Kit.SetSpecial(p, Kit.Attack(burst, feedClip, cooldown: 0f, rangeInner: 15, rangeOuter: 55, rangeRetreat: 0), charge: 6f);
+        Kit.Order(p, Attacks.eAttackOrderType.BeingDmgAnotherBeingOneEnemyOnly, comboReset: 0.55f);
 
         Strike.Feet(p, mark, 7f);
 
@@ -510,30 +509,30 @@ public static class ZhekraPack
         var burst = Kit.Special(p);
         var voice = Kit.Voice(p);
         int mark = Mark(p);
-        int speck = Kit.AddEffect(p, ZhekraFx.GlueSpeck, attach: false, extend: false, damage: 16, range: 13);
+        int speck = Kit.AddEffect(p, ZhekraFx.GlueSpeck, attach: false, destroyOnAnimEnd: false, offsetX: 16, offsetY: 13);
 
         var fan = new List<int>();
         foreach (float angle in new[] { -30f, -15f, 0.01f, 15f, 30f })
-            fan.Add(Kit.AddEffect(p, ZhekraFx.GlueSpeck, attach: false, extend: false, damage: 16, range: 13, angle: angle));
-        // Each volley fires the single speck effect three times, with a stick of 0.06.
-        var glury = Kit.Shot(sh, "Specks", "ModZhkNasuteSpecks", fireFrame: 2, voice, stick: 0.06f, speck, speck, speck).Build();
-        var glury2 = Kit.Shot(sh, "Specks", "ModZhkNasuteSpecks2", fireFrame: 2, null, stick: 0.06f, speck, speck, speck).Speed(1.15f).Build();
+            fan.Add(Kit.AddEffect(p, ZhekraFx.GlueSpeck, attach: false, destroyOnAnimEnd: false, offsetX: 16, offsetY: 13, angle: angle));
+        // Each volley fires the single speck effect three times, with a stagger of 0.06.
+        var glury = Kit.Shot(sh, "Specks", "ModZhkNasuteSpecks", release: 2, voice, stagger: 0.06f, speck, speck, speck).Build();
+        var glury2 = Kit.Shot(sh, "Specks", "ModZhkNasuteSpecks2", release: 2, null, stagger: 0.06f, speck, speck, speck).Speed(1.15f).Build();
         // The bomb is built by FxKit.Finisher from GlueSpeck under its own name, and passes
         // ZhekraFx.GlueField with 0.6 among its arguments. It is then registered like the plain
-        // speck, at damage 16 and range 13.
+        // speck, at offset (16, 13).
         int bomb = Kit.AddEffect(p, FxKit.Finisher(ZhekraFx.GlueSpeck, "ModZhkGlueSpeckBomb",
-            2f, 1.3f, null, 1f, ZhekraFx.GlueField, 0.6f, null, 18f), attach: false, extend: false, damage: 16, range: 13);
-        var bombard = Kit.Shot(sh, "Specks", "ModZhkNasuteGlueBomb", fireFrame: 2, voice, stick: 0, bomb).Speed(0.85f).Build();
+            2f, 1.3f, null, 1f, ZhekraFx.GlueField, 0.6f, null, 18f), attach: false, destroyOnAnimEnd: false, offsetX: 16, offsetY: 13);
+        var bombard = Kit.Shot(sh, "Specks", "ModZhkNasuteGlueBomb", release: 2, voice, stagger: 0, bomb).Speed(0.85f).Build();
         // ModZhkShoreUp and the sound both fire on frame 4 of a Still clip.
         var shore = Still(sh, "ShoreUp", "ModZhkNasuteShoreUp")
             .Ev(4, "ModZhkShoreUp").EvO(4, "AnimSound", voice).Ev(-1, "AnimRun").Build();
 
         atts.Clear();
-        atts.Add(Kit.Attack(melee, glury, anim: 0.4f, rangeMin: 20, rangeMax: 65, rangeMin2: 15));
-        atts.Add(Kit.Attack(melee, glury2, anim: 0.4f, rangeMin: 20, rangeMax: 65, rangeMin2: 15));
-        atts.Add(Kit.Attack(melee, bombard, anim: 1.8f, rangeMin: 20, rangeMax: 60, rangeMin2: 15));
-        Kit.SetSpecial(p, Kit.Attack(burst, shore, anim: 0f, rangeMin: 0, rangeMax: 120, rangeMin2: 20), manaCost: 6.5f);
-        Kit.Order(p, Attacks.eAttackOrderType.BeingDmgAnotherBeingOneEnemyOnly, trigger: 0.6f);
+        atts.Add(Kit.Attack(melee, glury, cooldown: 0.4f, rangeInner: 20, rangeOuter: 65, rangeRetreat: 15));
+        atts.Add(Kit.Attack(melee, glury2, cooldown: 0.4f, rangeInner: 20, rangeOuter: 65, rangeRetreat: 15));
+        atts.Add(Kit.Attack(melee, bombard, cooldown: 1.8f, rangeInner: 20, rangeOuter: 60, rangeRetreat: 15));
+        Kit.SetSpecial(p, Kit.Attack(burst, shore, cooldown: 0f, rangeInner: 0, rangeOuter: 120, rangeRetreat: 20), charge: 6.5f);
+        Kit.Order(p, Attacks.eAttackOrderType.BeingDmgAnotherBeingOneEnemyOnly, comboReset: 0.6f);
 
         Strike.Feet(p, mark, 13f);
 
@@ -550,11 +549,11 @@ public static class ZhekraPack
         var burst = Kit.Special(p);
         var voice = Kit.Voice(p);
         int mark = Mark(p);
-        int kick = Kit.AddEffect(p, ZhekraFx.Butt, attach: true, extend: true, damage: 9, range: 4);
+        int kick = Kit.AddEffect(p, ZhekraFx.Butt, attach: true, destroyOnAnimEnd: true, offsetX: 9, offsetY: 4);
 
         atts.Clear();
         atts.Add(Kit.Attack(melee, Kit.Melee(sh, "Butt", "ModZhkScarabButt", voice, 2, kick, 40).Build(),
-            anim: 1.4f, rangeMin: 8, rangeMax: 20));
+            cooldown: 1.4f, rangeInner: 8, rangeOuter: 20));
 
         // Index 0 is a butt clip used as a special, and indexes 1 to 3 are the hurls built in the
         // loop.
@@ -566,17 +565,17 @@ public static class ZhekraPack
         for (int i = 1; i <= 3; i++)
         {
             string suffix = i == 3 ? "" : i.ToString();
-            int ball = Kit.AddEffect(p, ZhekraFx.RollBall[i], attach: false, extend: false, damage: 14, range: 1);
-            var bowl = Kit.Shot(sh, "Bowl" + suffix, "ModZhkScarabBowl" + suffix, fireFrame: 2, voice, stick: 0, ball)
+            int ball = Kit.AddEffect(p, ZhekraFx.RollBall[i], attach: false, destroyOnAnimEnd: false, offsetX: 14, offsetY: 1);
+            var bowl = Kit.Shot(sh, "Bowl" + suffix, "ModZhkScarabBowl" + suffix, release: 2, voice, stagger: 0, ball)
                 .Ev(3, "ModZhkBallUsed").Build();
             // The attack list ends as the butt plus the three bowls, four attacks in all.
-            atts.Add(Kit.Attack(melee, bowl, anim: 1.6f, rangeMin: 30, rangeMax: 110, rangeMin2: 20));
+            atts.Add(Kit.Attack(melee, bowl, cooldown: 1.6f, rangeInner: 30, rangeOuter: 110, rangeRetreat: 20));
             hurls[i] = Still(sh, "Hurl" + suffix, "ModZhkScarabHurl" + suffix)
                 .EvO(3, "AnimSound", voice).Ev(3, "ModZhkHurl").Ev(3, "ModZhkBallUsed").Ev(-1, "AnimRun").Build();
         }
 
         // The special starts as hurls[3], the clip on the bare Hurl animation.
-        Kit.SetSpecial(p, Kit.Attack(burst, hurls[3], anim: 0f, rangeMin: 30, rangeMax: 150, rangeMin2: 20), manaCost: 6f);
+        Kit.SetSpecial(p, Kit.Attack(burst, hurls[3], cooldown: 0f, rangeInner: 30, rangeOuter: 150, rangeRetreat: 20), charge: 6f);
         Kit.Order(p);
 
         Strike.Feet(p, mark, 5f);
@@ -597,12 +596,12 @@ public static class ZhekraPack
         var burst = Kit.Special(p);
         var voice = Kit.Voice(p);
         int mark = Mark(p);
-        // Spawned at the enemy's position with damage 0 and range 0.
-        int pheromone = Kit.AddEffect(p, ZhekraFx.Pheromone, attach: false, extend: false, damage: 0, range: 0,
+        // Spawned at the enemy's position with offset (0, 0).
+        int pheromone = Kit.AddEffect(p, ZhekraFx.Pheromone, attach: false, destroyOnAnimEnd: false, offsetX: 0, offsetY: 0,
             spawnPoint: DamageEffectData.eSpawnPoint.Enemy);
-        // The two eggs use the same LarvaEgg effect with damage -24 and -19.
-        int larva = Kit.AddEffect(p, ZhekraFx.LarvaEgg, attach: false, extend: false, damage: -24, range: 1);
-        int fodder = Kit.AddEffect(p, ZhekraFx.LarvaEgg, attach: false, extend: false, damage: -19, range: 1);
+        // The two eggs use the same LarvaEgg effect with offset x -24 and -19.
+        int larva = Kit.AddEffect(p, ZhekraFx.LarvaEgg, attach: false, destroyOnAnimEnd: false, offsetX: -24, offsetY: 1);
+        int fodder = Kit.AddEffect(p, ZhekraFx.LarvaEgg, attach: false, destroyOnAnimEnd: false, offsetX: -19, offsetY: 1);
 
         // The three rain clips raise ZhkAcidRain on frame 3. rain2 runs at 1.1x without sound. The
         // downpour runs at 0.85x and raises ZhkAcidRain a second time at -1, so it rains twice.
@@ -626,13 +625,13 @@ public static class ZhekraPack
             .Ev(-1, "AnimRun").Build();
 
         atts.Clear();
-        atts.Add(Kit.Attack(melee, rain, anim: 0.5f, rangeMin: 40, rangeMax: 150, rangeMin2: 30));
-        atts.Add(Kit.Attack(melee, rain2, anim: 0.5f, rangeMin: 40, rangeMax: 150, rangeMin2: 30));
-        atts.Add(Kit.Attack(melee, downpour, anim: 2.4f, rangeMin: 40, rangeMax: 150, rangeMin2: 30));
+        atts.Add(Kit.Attack(melee, rain, cooldown: 0.5f, rangeInner: 40, rangeOuter: 150, rangeRetreat: 30));
+        atts.Add(Kit.Attack(melee, rain2, cooldown: 0.5f, rangeInner: 40, rangeOuter: 150, rangeRetreat: 30));
+        atts.Add(Kit.Attack(melee, downpour, cooldown: 2.4f, rangeInner: 40, rangeOuter: 150, rangeRetreat: 30));
 
-        // The special has the widest band of any kit, up to 200, and costs 7.5 mana.
-        Kit.SetSpecial(p, Kit.Attack(burst, call, anim: 0f, rangeMin: 0, rangeMax: 200, rangeMin2: 20), manaCost: 7.5f);
-        Kit.Order(p, Attacks.eAttackOrderType.BeingDmgAnotherBeingOneEnemyOnly, trigger: 0.65f);
+        // The special has the widest band of any kit, up to 200, and charges 7.5.
+        Kit.SetSpecial(p, Kit.Attack(burst, call, cooldown: 0f, rangeInner: 0, rangeOuter: 200, rangeRetreat: 20), charge: 7.5f);
+        Kit.Order(p, Attacks.eAttackOrderType.BeingDmgAnotherBeingOneEnemyOnly, comboReset: 0.65f);
 
         Strike.Feet(p, mark, 20f);
     }
@@ -652,12 +651,12 @@ public static class ZhekraPack
         string[] suffixes = { "", "Mid", "Low" };
         for (int i = 0; i < 3; i++)
         {
-            // Blows run from high to low: i = 0 uses Bubble[2] with damage 18 and range 15, i = 1
-            // uses Bubble[1] with 15 and 12, and i = 2 uses Bubble[0] with 12 and 9.
-            int bubble = Kit.AddEffect(p, ZhekraFx.Bubble[2 - i], attach: false, extend: false, damage: 18 - 3 * i, range: 15 - 3 * i);
+            // Blows run from high to low: i = 0 uses Bubble[2] at offset (18, 15), i = 1
+            // uses Bubble[1] at (15, 12), and i = 2 uses Bubble[0] at (12, 9).
+            int bubble = Kit.AddEffect(p, ZhekraFx.Bubble[2 - i], attach: false, destroyOnAnimEnd: false, offsetX: 18 - 3 * i, offsetY: 15 - 3 * i);
             atts.Add(Kit.Attack(melee,
-                Kit.Shot(sh, "Blow" + suffixes[i], "ModZhkBloaterBlow" + suffixes[i], fireFrame: 4, voice, stick: 0, bubble).Build(),
-                anim: 2f, rangeMin: 40, rangeMax: 120, rangeMin2: 30));
+                Kit.Shot(sh, "Blow" + suffixes[i], "ModZhkBloaterBlow" + suffixes[i], release: 4, voice, stagger: 0, bubble).Build(),
+                cooldown: 2f, rangeInner: 40, rangeOuter: 120, rangeRetreat: 30));
         }
 
         // Whistle is followed by Zip with 6, and ModZhkDeflate fires on frame 4.
@@ -666,7 +665,7 @@ public static class ZhekraPack
             .EvO(0, "AnimSound", voice).Ev(4, "ModZhkDeflate")
             .Ev(-1, "AnimRun").Build();
 
-        Kit.SetSpecial(p, Kit.Attack(burst, deflate, anim: 0f, rangeMin: 20, rangeMax: 110, rangeMin2: 0), manaCost: 7f);
+        Kit.SetSpecial(p, Kit.Attack(burst, deflate, cooldown: 0f, rangeInner: 20, rangeOuter: 110, rangeRetreat: 0), charge: 7f);
         Kit.Order(p);
 
         Strike.Feet(p, mark, 15f);
@@ -687,11 +686,10 @@ public static class ZhekraPack
         var burst = Kit.Special(p);
         var voice = Kit.Voice(p);
         int mark = Mark(p);
-        int reap = Kit.AddEffect(p, ZhekraFx.Reap, attach: true, extend: true, damage: 13, range: 14);
-        // Two scissor effects with swapped numbers: 14 damage at range 16 and 16 damage at range
-        // 13. Both fire together wherever they are used.
-        int hit = Kit.AddEffect(p, ZhekraFx.ScissorHit, attach: true, extend: true, damage: 14, range: 16);
-        int hit2 = Kit.AddEffect(p, ZhekraFx.ScissorHit, attach: true, extend: true, damage: 16, range: 13);
+        int reap = Kit.AddEffect(p, ZhekraFx.Reap, attach: true, destroyOnAnimEnd: true, offsetX: 13, offsetY: 14);
+        // Two scissor effects with swapped numbers: offset (14, 16) and offset (16, 13). Both fire together wherever they are used.
+        int hit = Kit.AddEffect(p, ZhekraFx.ScissorHit, attach: true, destroyOnAnimEnd: true, offsetX: 14, offsetY: 16);
+        int hit2 = Kit.AddEffect(p, ZhekraFx.ScissorHit, attach: true, destroyOnAnimEnd: true, offsetX: 16, offsetY: 13);
 
         var blades = Kit.Melee(sh, "Blades", "ModZhkMantisBlades", voice, 2, reap, 40, 4, reap, 30)
             .Build();
@@ -710,12 +708,12 @@ public static class ZhekraPack
             .Ev(-1, "AnimRun").Build();
 
         atts.Clear();
-        atts.Add(Kit.Attack(melee, blades, anim: 0.4f, rangeMin: 14, rangeMax: 30));
-        atts.Add(Kit.Attack(melee, blades2, anim: 0.4f, rangeMin: 14, rangeMax: 32));
-        atts.Add(Kit.Attack(melee, reaper, anim: 1.9f, rangeMin: 14, rangeMax: 46));
+        atts.Add(Kit.Attack(melee, blades, cooldown: 0.4f, rangeInner: 14, rangeOuter: 30));
+        atts.Add(Kit.Attack(melee, blades2, cooldown: 0.4f, rangeInner: 14, rangeOuter: 32));
+        atts.Add(Kit.Attack(melee, reaper, cooldown: 1.9f, rangeInner: 14, rangeOuter: 46));
 
-        Kit.SetSpecial(p, Kit.Attack(burst, reflex, anim: 0f, rangeMin: 12, rangeMax: 34, rangeMin2: 0), manaCost: 7f);
-        Kit.Order(p, Attacks.eAttackOrderType.BeingDmgAnotherBeingOneEnemyOnly, trigger: 0.6f);
+        Kit.SetSpecial(p, Kit.Attack(burst, reflex, cooldown: 0f, rangeInner: 12, rangeOuter: 34, rangeRetreat: 0), charge: 7f);
+        Kit.Order(p, Attacks.eAttackOrderType.BeingDmgAnotherBeingOneEnemyOnly, comboReset: 0.6f);
 
         Strike.Feet(p, mark, 14f);
 
@@ -732,18 +730,18 @@ public static class ZhekraPack
         var voice = Kit.Voice(p);
         int mark = Mark(p);
 
-        int clamp = Kit.AddEffect(p, ZhekraFx.Clamp, attach: true, extend: true, damage: 20, range: 6);
-        // Dirt is spawned at the enemy's position with damage 0. The same effect is registered
-        // again below with damage 20 at range 0.01.
-        int dirt = Kit.AddEffect(p, ZhekraFx.Dirt, attach: false, extend: false, damage: 0, range: 0, spawnPoint: DamageEffectData.eSpawnPoint.Enemy);
+        int clamp = Kit.AddEffect(p, ZhekraFx.Clamp, attach: true, destroyOnAnimEnd: true, offsetX: 20, offsetY: 6);
+        // Dirt is spawned at the enemy's position with offset 0. The same effect is registered
+        // again below at offset (20, 0.01).
+        int dirt = Kit.AddEffect(p, ZhekraFx.Dirt, attach: false, destroyOnAnimEnd: false, offsetX: 0, offsetY: 0, spawnPoint: DamageEffectData.eSpawnPoint.Enemy);
         var clamp1 = Kit.Melee(sh, "Clamp", "ModZhkAntlionClamp", voice, 2, clamp, 40).Build();
         var clamp2 = Kit.Melee(sh, "Clamp", "ModZhkAntlionClamp2", null, 2, clamp, 50).Speed(1.1f).Build();
 
         // A clamp finisher carrying the status FxFactory finds under the name StatusLavaSteveGoo.
         // It is used as the ambush's second hit.
         int sink = Kit.AddEffect(p, FxKit.Finisher(ZhekraFx.Clamp, "ModZhkClampSink",
-            1f, 1.1f, FxFactory.GetStatus("StatusLavaSteveGoo"), 1f, null, 1f, null, 18f), attach: true, extend: true, damage: 20, range: 6);
-        int ambushDelve = Kit.AddEffect(p, ZhekraFx.Dirt, attach: false, extend: false, damage: 20, range: 0.01f);
+            1f, 1.1f, FxFactory.GetStatus("StatusLavaSteveGoo"), 1f, null, 1f, null, 18f), attach: true, destroyOnAnimEnd: true, offsetX: 20, offsetY: 6);
+        int ambushDelve = Kit.AddEffect(p, ZhekraFx.Dirt, attach: false, destroyOnAnimEnd: false, offsetX: 20, offsetY: 0.01f);
         // The ambush hits with clamp, then with sink, and fires ambushDelve on frame 4.
         var ambush = Kit.Melee(sh, "Clamp", "ModZhkAntlionAmbush", voice, 2, clamp, 120, 4, sink, 30)
             .Speed(0.9f).Ev(4, "AnimAttack", ambushDelve).Build();
@@ -757,12 +755,12 @@ public static class ZhekraPack
             .Build();
 
         atts.Clear();
-        atts.Add(Kit.Attack(melee, clamp1, anim: 0.4f, rangeMin: 14, rangeMax: 32));
-        atts.Add(Kit.Attack(melee, clamp2, anim: 0.4f, rangeMin: 14, rangeMax: 34));
-        atts.Add(Kit.Attack(melee, ambush, anim: 1.9f, rangeMin: 14, rangeMax: 52));
+        atts.Add(Kit.Attack(melee, clamp1, cooldown: 0.4f, rangeInner: 14, rangeOuter: 32));
+        atts.Add(Kit.Attack(melee, clamp2, cooldown: 0.4f, rangeInner: 14, rangeOuter: 34));
+        atts.Add(Kit.Attack(melee, ambush, cooldown: 1.9f, rangeInner: 14, rangeOuter: 52));
 
-        Kit.SetSpecial(p, Kit.Attack(burst, dig, anim: 0f, rangeMin: 0, rangeMax: 45, rangeMin2: 0), manaCost: 7.5f);
-        Kit.Order(p, Attacks.eAttackOrderType.BeingDmgAnotherBeingOneEnemyOnly, trigger: 0.6f);
+        Kit.SetSpecial(p, Kit.Attack(burst, dig, cooldown: 0f, rangeInner: 0, rangeOuter: 45, rangeRetreat: 0), charge: 7.5f);
+        Kit.Order(p, Attacks.eAttackOrderType.BeingDmgAnotherBeingOneEnemyOnly, comboReset: 0.6f);
 
         Strike.Feet(p, mark, 7f);
 
@@ -782,29 +780,29 @@ public static class ZhekraPack
         var burst = Kit.Special(p);
         var voice = Kit.Voice(p);
         int mark = Mark(p);
-        int slam = Kit.AddEffect(p, ZhekraFx.Slam, attach: true, extend: true, damage: 16, range: 8);
+        int slam = Kit.AddEffect(p, ZhekraFx.Slam, attach: true, destroyOnAnimEnd: true, offsetX: 16, offsetY: 8);
         // Two swarm clouds angled at -16 and 16 degrees form the special. The straight cloud is
         // released by the cracking slam.
-        int body = Kit.AddEffect(p, ZhekraFx.SwarmCloud, attach: false, extend: false, damage: 14, range: 14, angle: -16f);
-        int tail = Kit.AddEffect(p, ZhekraFx.SwarmCloud, attach: false, extend: false, damage: 14, range: 14, angle: 16f);
-        int crack = Kit.AddEffect(p, ZhekraFx.SwarmCloud, attach: false, extend: false, damage: 14, range: 14);
+        int body = Kit.AddEffect(p, ZhekraFx.SwarmCloud, attach: false, destroyOnAnimEnd: false, offsetX: 14, offsetY: 14, angle: -16f);
+        int tail = Kit.AddEffect(p, ZhekraFx.SwarmCloud, attach: false, destroyOnAnimEnd: false, offsetX: 14, offsetY: 14, angle: 16f);
+        int crack = Kit.AddEffect(p, ZhekraFx.SwarmCloud, attach: false, destroyOnAnimEnd: false, offsetX: 14, offsetY: 14);
 
         var slam1 = Kit.Melee(sh, "Slam", "ModZhkHiveSlam", voice, 2, slam, 30).Build();
         var slam2 = Kit.Melee(sh, "Slam", "ModZhkHiveSlam2", null, 2, slam, 40).Speed(1.1f).Build();
-        // The cracking slam runs at 0.85x and releases the cloud on frame 3. With rangeMax 80 it
+        // The cracking slam runs at 0.85x and releases the cloud on frame 3. With rangeOuter 80 it
         // reaches far beyond the plain slams' 32 and 34.
         var slam3 = Kit.Melee(sh, "Slam", "ModZhkHiveCrack", voice, 2, slam, 40)
             .Speed(0.85f).Ev(3, "AnimAttack", crack).Build();
 
-        var swarm = Kit.Shot(sh, "Swarm", "ModZhkHiveSwarm", fireFrame: 3, voice, stick: 0.1f, body, tail).Build();
+        var swarm = Kit.Shot(sh, "Swarm", "ModZhkHiveSwarm", release: 3, voice, stagger: 0.1f, body, tail).Build();
 
         atts.Clear();
-        atts.Add(Kit.Attack(melee, slam1, anim: 0.45f, rangeMin: 14, rangeMax: 32));
-        atts.Add(Kit.Attack(melee, slam2, anim: 0.45f, rangeMin: 14, rangeMax: 34));
-        atts.Add(Kit.Attack(melee, slam3, anim: 2.2f, rangeMin: 14, rangeMax: 80));
+        atts.Add(Kit.Attack(melee, slam1, cooldown: 0.45f, rangeInner: 14, rangeOuter: 32));
+        atts.Add(Kit.Attack(melee, slam2, cooldown: 0.45f, rangeInner: 14, rangeOuter: 34));
+        atts.Add(Kit.Attack(melee, slam3, cooldown: 2.2f, rangeInner: 14, rangeOuter: 80));
 
-        Kit.SetSpecial(p, Kit.Attack(burst, swarm, anim: 0f, rangeMin: 40, rangeMax: 140, rangeMin2: 20), manaCost: 7f);
-        Kit.Order(p, Attacks.eAttackOrderType.BeingDmgAnotherBeingOneEnemyOnly, trigger: 0.6f);
+        Kit.SetSpecial(p, Kit.Attack(burst, swarm, cooldown: 0f, rangeInner: 40, rangeOuter: 140, rangeRetreat: 20), charge: 7f);
+        Kit.Order(p, Attacks.eAttackOrderType.BeingDmgAnotherBeingOneEnemyOnly, comboReset: 0.6f);
 
         Strike.Feet(p, mark, 14f);
 
@@ -823,7 +821,7 @@ public static class ZhekraPack
         var burst = Kit.Special(p);
         var voice = Kit.Voice(p);
         int mark = Mark(p);
-        int lance = Kit.AddEffect(p, ZhekraFx.Lance, attach: true, extend: true, damage: 20, range: 16);
+        int lance = Kit.AddEffect(p, ZhekraFx.Lance, attach: true, destroyOnAnimEnd: true, offsetX: 20, offsetY: 16);
 
         // Both lance attacks put their hit group at 3 rather than the 2 most melee kits use.
         var pierce = Kit.Melee(sh, "Lance", "ModZhkHunterLance", voice, 3, lance, 50).Build();
@@ -831,7 +829,7 @@ public static class ZhekraPack
 
         // A lance finisher carrying the poisoned status, used as the skewer's second hit.
         int veinLance = Kit.AddEffect(p, FxKit.Finisher(ZhekraFx.Lance, "ModZhkLanceVenom",
-            1f, 1.1f, FxFactory.GetStatus("StatusPoisoned"), 1f, null, 1f, null, 18f), attach: true, extend: true, damage: 20, range: 16);
+            1f, 1.1f, FxFactory.GetStatus("StatusPoisoned"), 1f, null, 1f, null, 18f), attach: true, destroyOnAnimEnd: true, offsetX: 20, offsetY: 16);
         var snarl = Kit.Melee(sh, "Lance", "ModZhkHunterSkewer", voice, 2, lance, 140, 4, veinLance, 40)
             .Speed(0.9f)
             .Build();
@@ -842,12 +840,12 @@ public static class ZhekraPack
             .Ev(-1, "AnimRun").Build();
 
         atts.Clear();
-        atts.Add(Kit.Attack(melee, pierce, anim: 0.4f, rangeMin: 14, rangeMax: 34));
-        atts.Add(Kit.Attack(melee, pierce2, anim: 0.4f, rangeMin: 14, rangeMax: 36));
-        atts.Add(Kit.Attack(melee, snarl, anim: 1.9f, rangeMin: 16, rangeMax: 58));
+        atts.Add(Kit.Attack(melee, pierce, cooldown: 0.4f, rangeInner: 14, rangeOuter: 34));
+        atts.Add(Kit.Attack(melee, pierce2, cooldown: 0.4f, rangeInner: 14, rangeOuter: 36));
+        atts.Add(Kit.Attack(melee, snarl, cooldown: 1.9f, rangeInner: 16, rangeOuter: 58));
 
-        Kit.SetSpecial(p, Kit.Attack(burst, rise, anim: 0f, rangeMin: 40, rangeMax: 160, rangeMin2: 0), manaCost: 6.5f);
-        Kit.Order(p, Attacks.eAttackOrderType.BeingDmgAnotherBeingOneEnemyOnly, trigger: 0.6f);
+        Kit.SetSpecial(p, Kit.Attack(burst, rise, cooldown: 0f, rangeInner: 40, rangeOuter: 160, rangeRetreat: 0), charge: 6.5f);
+        Kit.Order(p, Attacks.eAttackOrderType.BeingDmgAnotherBeingOneEnemyOnly, comboReset: 0.6f);
 
         Strike.Feet(p, mark, 16f);
 
@@ -863,13 +861,13 @@ public static class ZhekraPack
         var burst = Kit.Special(p);
         var voice = Kit.Voice(p);
         int mark = Mark(p);
-        int drill = Kit.AddEffect(p, ZhekraFx.Drill, attach: true, extend: true, damage: 16, range: 12);
+        int drill = Kit.AddEffect(p, ZhekraFx.Drill, attach: true, destroyOnAnimEnd: true, offsetX: 16, offsetY: 12);
 
         var drill1 = Kit.Melee(sh, "Drill", "ModZhkGorgerDrill", voice, 2, drill, 35).Build();
         var drill2 = Kit.Melee(sh, "Drill", "ModZhkGorgerDrill2", null, 2, drill, 45).Speed(1.1f).Build();
 
         int bleedDrill = Kit.AddEffect(p, FxKit.Finisher(ZhekraFx.Drill, "ModZhkDrillDeep",
-            1f, 1.2f, FxFactory.GetStatus("StatusBleeding"), 1f, null, 1f, null, 18f), attach: true, extend: true, damage: 16, range: 12);
+            1f, 1.2f, FxFactory.GetStatus("StatusBleeding"), 1f, null, 1f, null, 18f), attach: true, destroyOnAnimEnd: true, offsetX: 16, offsetY: 12);
         // Three hit groups: drill at 2 with 80, drill at 3 with 20, and the bleeding drill at 4
         // with 20.
         var drill3 = Kit.Melee(sh, "Drill", "ModZhkGorgerBore", voice, 2, drill, 80, 3, drill, 20, 4, bleedDrill, 20)
@@ -880,12 +878,12 @@ public static class ZhekraPack
             .Ev(-1, "AnimRun").Build();
 
         atts.Clear();
-        atts.Add(Kit.Attack(melee, drill1, anim: 0.4f, rangeMin: 14, rangeMax: 32));
-        atts.Add(Kit.Attack(melee, drill2, anim: 0.4f, rangeMin: 14, rangeMax: 34));
-        atts.Add(Kit.Attack(melee, drill3, anim: 1.9f, rangeMin: 14, rangeMax: 42));
+        atts.Add(Kit.Attack(melee, drill1, cooldown: 0.4f, rangeInner: 14, rangeOuter: 32));
+        atts.Add(Kit.Attack(melee, drill2, cooldown: 0.4f, rangeInner: 14, rangeOuter: 34));
+        atts.Add(Kit.Attack(melee, drill3, cooldown: 1.9f, rangeInner: 14, rangeOuter: 42));
 
-        Kit.SetSpecial(p, Kit.Attack(burst, pump, anim: 0f, rangeMin: 0, rangeMax: 140, rangeMin2: 20), manaCost: 7f);
-        Kit.Order(p, Attacks.eAttackOrderType.BeingDmgAnotherBeingOneEnemyOnly, trigger: 0.6f);
+        Kit.SetSpecial(p, Kit.Attack(burst, pump, cooldown: 0f, rangeInner: 0, rangeOuter: 140, rangeRetreat: 20), charge: 7f);
+        Kit.Order(p, Attacks.eAttackOrderType.BeingDmgAnotherBeingOneEnemyOnly, comboReset: 0.6f);
 
         Strike.Feet(p, mark, 12f);
 
@@ -902,28 +900,28 @@ public static class ZhekraPack
         var burst = Kit.Special(p);
         var voice = Kit.Voice(p);
         int mark = Mark(p);
-        int ram = Kit.AddEffect(p, ZhekraFx.Ram, attach: true, extend: true, damage: 13, range: 16);
-        int eggDart = Kit.AddEffect(p, ZhekraFx.EggDart, attach: false, extend: false, damage: 10, range: 18);
+        int ram = Kit.AddEffect(p, ZhekraFx.Ram, attach: true, destroyOnAnimEnd: true, offsetX: 13, offsetY: 16);
+        int eggDart = Kit.AddEffect(p, ZhekraFx.EggDart, attach: false, destroyOnAnimEnd: false, offsetX: 10, offsetY: 18);
 
         var ram1 = Kit.Melee(sh, "Ram", "ModZhkBotflyRam", voice, 2, ram, 70).Build();
         var ram2 = Kit.Melee(sh, "Ram", "ModZhkBotflyRam2", null, 2, ram, 80).Speed(1.1f).Build();
         // Unlike the other finishers, this passes ZhekraFx.Implant where they pass a status from
         // FxFactory.GetStatus.
         int layRam = Kit.AddEffect(p, FxKit.Finisher(ZhekraFx.Ram, "ModZhkRamLay",
-            1f, 1f, ZhekraFx.Implant, 1f, null, 1f, null, 18f), attach: true, extend: true, damage: 13, range: 16);
+            1f, 1f, ZhekraFx.Implant, 1f, null, 1f, null, 18f), attach: true, destroyOnAnimEnd: true, offsetX: 13, offsetY: 16);
         // The buzz hits with ram, then with the laying ram at 4 with 60.
         var ram3 = Kit.Melee(sh, "Ram", "ModZhkBotflyBuzz", voice, 2, ram, 160, 4, layRam, 60)
             .Speed(0.9f)
             .Build();
-        var dart = Kit.Shot(sh, "EggDart", "ModZhkBotflyEggDart", fireFrame: 4, voice, stick: 0, eggDart).Build();
+        var dart = Kit.Shot(sh, "EggDart", "ModZhkBotflyEggDart", release: 4, voice, stagger: 0, eggDart).Build();
 
         atts.Clear();
-        atts.Add(Kit.Attack(melee, ram1, anim: 0.4f, rangeMin: 14, rangeMax: 33));
-        atts.Add(Kit.Attack(melee, ram2, anim: 0.4f, rangeMin: 14, rangeMax: 35));
-        atts.Add(Kit.Attack(melee, ram3, anim: 1.8f, rangeMin: 16, rangeMax: 60));
+        atts.Add(Kit.Attack(melee, ram1, cooldown: 0.4f, rangeInner: 14, rangeOuter: 33));
+        atts.Add(Kit.Attack(melee, ram2, cooldown: 0.4f, rangeInner: 14, rangeOuter: 35));
+        atts.Add(Kit.Attack(melee, ram3, cooldown: 1.8f, rangeInner: 16, rangeOuter: 60));
 
-        Kit.SetSpecial(p, Kit.Attack(burst, dart, anim: 0f, rangeMin: 35, rangeMax: 110, rangeMin2: 30), manaCost: 7f);
-        Kit.Order(p, Attacks.eAttackOrderType.BeingDmgAnotherBeingOneEnemyOnly, trigger: 0.6f);
+        Kit.SetSpecial(p, Kit.Attack(burst, dart, cooldown: 0f, rangeInner: 35, rangeOuter: 110, rangeRetreat: 30), charge: 7f);
+        Kit.Order(p, Attacks.eAttackOrderType.BeingDmgAnotherBeingOneEnemyOnly, comboReset: 0.6f);
 
         Strike.Feet(p, mark, 16f);
     }
@@ -937,11 +935,11 @@ public static class ZhekraPack
         var burst = Kit.Special(p);
         var voice = Kit.Voice(p);
         int mark = Mark(p);
-        int gore = Kit.AddEffect(p, ZhekraFx.Gore, attach: true, extend: true, damage: 18, range: 12);
-        int bullKb = Kit.AddEffect(p, ZhekraFx.BullHit, attach: true, extend: true, damage: 18, range: 8);
-        // Spawned at the enemy's position with damage 0, and used by both the toss and the
+        int gore = Kit.AddEffect(p, ZhekraFx.Gore, attach: true, destroyOnAnimEnd: true, offsetX: 18, offsetY: 12);
+        int bullKb = Kit.AddEffect(p, ZhekraFx.BullHit, attach: true, destroyOnAnimEnd: true, offsetX: 18, offsetY: 8);
+        // Spawned at the enemy's position with offset 0, and used by both the toss and the
         // bulldoze.
-        int resin = Kit.AddEffect(p, ZhekraFx.Resin, attach: false, extend: false, damage: 0, range: 0, spawnPoint: DamageEffectData.eSpawnPoint.Enemy);
+        int resin = Kit.AddEffect(p, ZhekraFx.Resin, attach: false, destroyOnAnimEnd: false, offsetX: 0, offsetY: 0, spawnPoint: DamageEffectData.eSpawnPoint.Enemy);
 
         var gore1 = Kit.Melee(sh, "Gore", "ModZhkColossusGore", voice, 2, gore, 30).Build();
         var gore2 = Kit.Melee(sh, "Gore", "ModZhkColossusGore2", null, 2, gore, 40).Speed(1.1f).Build();
@@ -962,12 +960,12 @@ public static class ZhekraPack
             .Ev(-1, "AnimRun").Build();
 
         atts.Clear();
-        atts.Add(Kit.Attack(melee, gore1, anim: 0.45f, rangeMin: 16, rangeMax: 34));
-        atts.Add(Kit.Attack(melee, gore2, anim: 0.45f, rangeMin: 16, rangeMax: 36));
-        atts.Add(Kit.Attack(melee, tussle, anim: 2f, rangeMin: 16, rangeMax: 50));
+        atts.Add(Kit.Attack(melee, gore1, cooldown: 0.45f, rangeInner: 16, rangeOuter: 34));
+        atts.Add(Kit.Attack(melee, gore2, cooldown: 0.45f, rangeInner: 16, rangeOuter: 36));
+        atts.Add(Kit.Attack(melee, tussle, cooldown: 2f, rangeInner: 16, rangeOuter: 50));
 
-        Kit.SetSpecial(p, Kit.Attack(burst, plating, anim: 0f, rangeMin: 20, rangeMax: 100, rangeMin2: 0), manaCost: 7f);
-        Kit.Order(p, Attacks.eAttackOrderType.BeingDmgAnotherBeingOneEnemyOnly, trigger: 0.6f);
+        Kit.SetSpecial(p, Kit.Attack(burst, plating, cooldown: 0f, rangeInner: 20, rangeOuter: 100, rangeRetreat: 0), charge: 7f);
+        Kit.Order(p, Attacks.eAttackOrderType.BeingDmgAnotherBeingOneEnemyOnly, comboReset: 0.6f);
 
         Strike.Feet(p, mark, 10f);
     }
@@ -996,11 +994,11 @@ public static class ZhekraPack
             .Ev(-1, "AnimRun").Build();
 
         atts.Clear();
-        // The same shell clip serves both attacks, told apart only by anim 2.2 and 3.6. The
+        // The same shell clip serves both attacks, told apart only by cooldown 2.2 and 3.6. The
         // definition also sets attackCooldownMult to 0.7.
-        atts.Add(Kit.Attack(melee, shell, anim: 2.2f, rangeMin: 50, rangeMax: 150, rangeMin2: 40));
-        atts.Add(Kit.Attack(melee, shell, anim: 3.6f, rangeMin: 50, rangeMax: 150, rangeMin2: 40));
-        Kit.SetSpecial(p, Kit.Attack(burst, bombard, anim: 0f, rangeMin: 40, rangeMax: 160, rangeMin2: 30), manaCost: 7.5f);
+        atts.Add(Kit.Attack(melee, shell, cooldown: 2.2f, rangeInner: 50, rangeOuter: 150, rangeRetreat: 40));
+        atts.Add(Kit.Attack(melee, shell, cooldown: 3.6f, rangeInner: 50, rangeOuter: 150, rangeRetreat: 40));
+        Kit.SetSpecial(p, Kit.Attack(burst, bombard, cooldown: 0f, rangeInner: 40, rangeOuter: 160, rangeRetreat: 30), charge: 7.5f);
         Kit.Order(p);
 
         Strike.Feet(p, mark, 14f);
@@ -1014,8 +1012,8 @@ public static class ZhekraPack
         var burst = Kit.Special(p);
         var voice = Kit.Voice(p);
         int mark = Mark(p);
-        int beam = Kit.AddEffect(p, ZhekraFx.Pinch, attach: true, extend: true, damage: 30, range: 6);
-        int stagButt = Kit.AddEffect(p, ZhekraFx.StagButt, attach: true, extend: true, damage: 12, range: 6);
+        int beam = Kit.AddEffect(p, ZhekraFx.Pinch, attach: true, destroyOnAnimEnd: true, offsetX: 30, offsetY: 6);
+        int stagButt = Kit.AddEffect(p, ZhekraFx.StagButt, attach: true, destroyOnAnimEnd: true, offsetX: 12, offsetY: 6);
 
         // The variable near holds the pinch, chosen at 24 to 34, and far holds the butt, chosen at
         // 0 to 18. The pinch passes 0 where the butt passes 30.
@@ -1028,10 +1026,10 @@ public static class ZhekraPack
             .Ev(-1, "AnimRun").Build();
 
         atts.Clear();
-        atts.Add(Kit.Attack(melee, near, anim: 1.5f, rangeMin: 24, rangeMax: 34));
-        atts.Add(Kit.Attack(melee, far, anim: 1.3f, rangeMin: 0, rangeMax: 18));
+        atts.Add(Kit.Attack(melee, near, cooldown: 1.5f, rangeInner: 24, rangeOuter: 34));
+        atts.Add(Kit.Attack(melee, far, cooldown: 1.3f, rangeInner: 0, rangeOuter: 18));
 
-        Kit.SetSpecial(p, Kit.Attack(burst, down, anim: 0f, rangeMin: 20, rangeMax: 38, rangeMin2: 0), manaCost: 7f);
+        Kit.SetSpecial(p, Kit.Attack(burst, down, cooldown: 0f, rangeInner: 20, rangeOuter: 38, rangeRetreat: 0), charge: 7f);
         Kit.Order(p);
 
         Strike.Feet(p, mark, 6f);
@@ -1046,13 +1044,13 @@ public static class ZhekraPack
         var burst = Kit.Special(p);
         var voice = Kit.Voice(p);
         int mark = Mark(p);
-        int shove = Kit.AddEffect(p, ZhekraFx.Shove, attach: true, extend: true, damage: 22, range: 8);
+        int shove = Kit.AddEffect(p, ZhekraFx.Shove, attach: true, destroyOnAnimEnd: true, offsetX: 22, offsetY: 8);
         var shove1 = Kit.Melee(sh, "Shove", "ModZhkSunScarabShove", voice, 2, shove, 45).Build();
         var shove2 = Kit.Melee(sh, "Shove", "ModZhkSunScarabShove2", null, 2, shove, 55).Speed(1.1f).Build();
 
         // A shove finisher carrying the dizzy status, used as the roll's second hit.
         int flush = Kit.AddEffect(p, FxKit.Finisher(ZhekraFx.Shove, "ModZhkShoveFlat",
-            1f, 1.1f, FxFactory.GetStatus("StatusDizzy"), 1f, null, 1f, null, 18f), attach: true, extend: true, damage: 22, range: 8);
+            1f, 1.1f, FxFactory.GetStatus("StatusDizzy"), 1f, null, 1f, null, 18f), attach: true, destroyOnAnimEnd: true, offsetX: 22, offsetY: 8);
         var roll = Kit.Melee(sh, "Shove", "ModZhkSunScarabRoll", voice, 2, shove, 130, 4, flush, 60)
             .Speed(0.9f).Build();
         // ModZhkRelease fires on frame 2.
@@ -1062,12 +1060,12 @@ public static class ZhekraPack
             .Ev(-1, "AnimRun").Build();
 
         atts.Clear();
-        atts.Add(Kit.Attack(melee, shove1, anim: 0.45f, rangeMin: 16, rangeMax: 36));
-        atts.Add(Kit.Attack(melee, shove2, anim: 0.45f, rangeMin: 16, rangeMax: 38));
-        atts.Add(Kit.Attack(melee, roll, anim: 2f, rangeMin: 16, rangeMax: 56));
+        atts.Add(Kit.Attack(melee, shove1, cooldown: 0.45f, rangeInner: 16, rangeOuter: 36));
+        atts.Add(Kit.Attack(melee, shove2, cooldown: 0.45f, rangeInner: 16, rangeOuter: 38));
+        atts.Add(Kit.Attack(melee, roll, cooldown: 2f, rangeInner: 16, rangeOuter: 56));
 
-        Kit.SetSpecial(p, Kit.Attack(burst, cast, anim: 0f, rangeMin: 35, rangeMax: 150, rangeMin2: 20), manaCost: 7f);
-        Kit.Order(p, Attacks.eAttackOrderType.BeingDmgAnotherBeingOneEnemyOnly, trigger: 0.6f);
+        Kit.SetSpecial(p, Kit.Attack(burst, cast, cooldown: 0f, rangeInner: 35, rangeOuter: 150, rangeRetreat: 20), charge: 7f);
+        Kit.Order(p, Attacks.eAttackOrderType.BeingDmgAnotherBeingOneEnemyOnly, comboReset: 0.6f);
 
         Strike.Feet(p, mark, 8f);
 
@@ -1127,7 +1125,7 @@ public static class ZhekraPack
         if (HeroAcidGlob != null && HeroAcidPool != null)
         {
             FxFactory.SetEffect(HeroAcidGlob, false, 0.85f, 0f, 0f, HeroAcidPool, null, null, null, false);
-            Strike.ArtAt(HeroAcidGlob, "FxZhkAcidGlob", frames: 14, fps: 14);
+            Strike.ArtAt(HeroAcidGlob, "FxZhkAcidGlob", gx: 14, gy: 14);
             FxFactory.SetContacts(HeroAcidGlob, true, HeroAcidPool, false);
             FxFactory.SetMotion(HeroAcidGlob, 190f, 20f, 8f, null, 50f, 0f, null, -1f, true, -1f);
         }
@@ -1171,7 +1169,7 @@ public static class ZhekraPack
             customize = (go, pu) =>
             {
                 var special = Special(pu);
-                ItemArt.Wear(HeroAcidGlob, "FxItemAcidSpit", "Fly", dud: true);
+                ItemArt.Wear(HeroAcidGlob, "FxItemAcidSpit", "Fly", loop: true);
                 ItemArt.Wear(HeroAcidPool, "FxItemAcidPool", "Life");
                 // Only the first special effect is swapped, and only when there is one and the
                 // glob exists. Otherwise the cloned item keeps its own projectile.
