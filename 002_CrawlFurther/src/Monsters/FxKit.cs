@@ -31,10 +31,11 @@ namespace CrawlFurther.Monsters
             }
         }
 
-        // The thrown thing: art reskin, anim loop, mover, contact.
+        // The thrown thing: art reskin, anim loop, mover, contact. A knock not given keeps the
+        // template's knockback.
         public static GameObject Projectile(
             string name, string vanilla, string art, string anim,
-            float speed, float life, float damage, float knock, Status status = null, float statusChance = 1f,
+            float speed, float life, float damage, float knock = -1f, Status status = null, float statusChance = 1f,
             float accel = 0f, float speedMax = 0f, bool rotate = true, bool destroyOnHit = true)
         {
             SpriteSheet sheet = SpriteSheets.Get(art);
@@ -121,9 +122,9 @@ namespace CrawlFurther.Monsters
 
         // A drawn wind-up and a hitbox that lives only over its damage frames.
         // durations carries the clip's frame timings; colliderScale widens the hitbox
-        // around its centered artwork.
+        // around its centered artwork. A knock not given keeps the template's knockback.
         public static GameObject TimedHit(string name, string vanilla, string art, string anim,
-            int onFrame, int offFrame, float damage, float knock,
+            int onFrame, int offFrame, float damage, float knock = -1f,
             Status status = null, float statusChance = 1f, float rate = 0f, float colliderScale = 1f,
             float[] durations = null, bool canFlip = true)
         {

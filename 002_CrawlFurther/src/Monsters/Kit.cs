@@ -138,11 +138,11 @@ namespace CrawlFurther.Monsters
 
         /// <summary>
         /// A shot: at `release` input is stopped and one `AnimAttack` per effect
-        /// fires, `stagger` apart, with an optional `AnimSound`.
+        /// fires, `stagger` apart (all at once when not given), with an optional `AnimSound`.
         /// </summary>
         public static ClipBuilder Shot(SpriteSheet sh, string anim, string clipName,
                                        int release, UnityEngine.Object sound,
-                                       float stagger, params int[] effects)
+                                       float stagger = 0f, params int[] effects)
         {
             ClipBuilder b = new ClipBuilder(sh, anim, clipName).Once()
                 .EvF(0, "AnimInputMultiplyFreeFace", 0f, 0f)

@@ -75,6 +75,9 @@ namespace CrawlFurther.Content.Gods.BelMora
 		public static GameObject HagRasp;
 		public static GameObject HagTear;
 		public static GameObject HagGlob;
+		public static GameObject HagWrap;
+		public static GameObject HagHold;
+		public static GameObject HagSnap;
 		public static GameObject SlimeSplash;
 		public static GameObject KrakenSlam;
 		public static GameObject Tentacle;
@@ -120,7 +123,7 @@ namespace CrawlFurther.Content.Gods.BelMora
 		static GameObject Loop(string name, string art, string anim, float life = 0f)
 		{
 			var go = FxKit.Visual(name, art, anim);
-			if (go != null) FxFactory.SetEffect(go, false, life, autoAnim: false, ignoreMissiles: false);
+			if (go != null) FxFactory.SetEffect(go, false, life, canFlip: false, freeRotate: false);
 			return go;
 		}
 
@@ -153,14 +156,14 @@ namespace CrawlFurther.Content.Gods.BelMora
 				sprite.offset = Vector2.zero;
 			}
 
-			FxFactory.SetEffect(go, true, 0f, 0f, 0f, autoAnim: false, ignoreMissiles: false);
+			FxFactory.SetEffect(go, true, 0f, 0f, 0f, canFlip: false, freeRotate: false);
 			foreach (var pm in go.GetComponents<ParticleMotion>())
 			{
 				R.Set(pm, "m_trailObject", (GameObject)null);
 				pm.enabled = false;
 			}
 
-			FxFactory.SetDamage(go, damage, rate, knock, status, chance, applyOnce: false);
+			FxFactory.SetDamage(go, damage, rate, knock, status, chance, collisionAtStart: false);
 			ImpactFx.Theme(go, art);
 			FxKit.NoTint(go);
 			Strike.Ground(go, art, gx, gy, w, h);
@@ -197,8 +200,8 @@ namespace CrawlFurther.Content.Gods.BelMora
 			if (Brine != null && f != null)
 			{
 				FxFactory.Reskin(Brine, new ClipBuilder(f, "Life", "ModBrineLife").Once().Ev(1, "AnimDamageOn").Ev(-3, "AnimDamageOff").Build(), f);
-				FxFactory.SetEffect(Brine, true, scale: 1f);
-				FxFactory.SetStatusZone(Brine, goo, ascii: true);
+				FxFactory.SetEffect(Brine, true, snap: 1f);
+				FxFactory.SetStatusZone(Brine, goo, hitsHero: true);
 				FxKit.NoTint(Brine);
 				OnSpawn<BrineFx>(Brine, b => { });
 				Strike.Ground(Brine, "FxBrine", 13, 4, 23, 8);
@@ -209,7 +212,7 @@ namespace CrawlFurther.Content.Gods.BelMora
 			BrineGlob = FxKit.Projectile("ModBrineGlob", "webBall", "FxBelBrineGlob", "Fly", 150f, 0.8f, 0.5f, 0.3f, null, 1f, 20f, 8f, true, true);
 			if (BrineGlob != null)
 			{
-				FxFactory.SetEffect(BrineGlob, false, 0.8f, burst: Brine, ignoreMissiles: true);
+				FxFactory.SetEffect(BrineGlob, false, 0.8f, spawnOnDestroy: Brine, freeRotate: true);
 				FxFactory.SetContacts(BrineGlob, true, Brine);
 			}
 			TidePool = FxFactory.Clone("LavaEffectLongerReworkZone", "ModBelTidePool");
@@ -218,8 +221,8 @@ namespace CrawlFurther.Content.Gods.BelMora
 			{
 				FxFactory.Reskin(TidePool, new ClipBuilder(tide, "Spread", "ModBelTidePoolClip").Once()
 					.Then("Idle", 9).Then("Fade", 1).Ev(2, "AnimDamageOn").Ev(-4, "AnimDamageOff").Build(), tide);
-				FxFactory.SetEffect(TidePool, true, scale: 1f, autoAnim: false, ignoreMissiles: false);
-				FxFactory.SetStatusZone(TidePool, goo, ascii: true);
+				FxFactory.SetEffect(TidePool, true, snap: 1f, canFlip: false, freeRotate: false);
+				FxFactory.SetStatusZone(TidePool, goo, hitsHero: true);
 				FxKit.NoTint(TidePool);
 				Strike.Ground(TidePool, "FxBelTide", 33, 12, 52, 14);
 				OnSpawn<BelTidePool>(TidePool, t => t.Arm());
@@ -230,8 +233,8 @@ namespace CrawlFurther.Content.Gods.BelMora
 			Wave = FxKit.Projectile("ModRiptideWave", "DFX_skelMageNewProjectile", "FxWave", "Fly", 120f, 1.6f, 1f, 2f, goo, 0.5f);
 			if (Wave != null)
 			{
-				FxFactory.SetDamage(Wave, 1f, 0.5f, 2f, goo, 0.5f, applyOnce: true);
-				FxFactory.SetMotion(Wave, 120, 0, 0, wallTarget: Brine, wallDistance: 26);
+				FxFactory.SetDamage(Wave, 1f, 0.5f, 2f, goo, 0.5f, collisionAtStart: true);
+				FxFactory.SetMotion(Wave, 120, 0, 0, trail: Brine, trailDist: 26);
 				foreach (var col in Wave.GetComponents<BoxCollider>())
 					col.size = new Vector3(col.size.x * 1.6f, col.size.y * 2.2f, col.size.z);
 			}
@@ -239,12 +242,12 @@ namespace CrawlFurther.Content.Gods.BelMora
 				0, 3, 1.4f, 1.5f, stun, 0.6f, 0f, 0.7f);
 			Strike.Ground(BellToll, "FxBellRing", 29, 19, 50, 20);
 			Peal = FxKit.TimedHit("ModHermitPeal", "TrollGroundPoundBigShockwave", "FxPeal", "Play",
-				lastAnimHandles: 0, reps: 3, damage: 0.4f, rate: 1.6f);
+				onFrame: 0, offFrame: 3, damage: 0.4f, rate: 1.6f);
 			Strike.Ground(Peal, "FxPeal", 17, 14, 30, 12);
 			Lane = Loop("ModBelLane", "FxBelLane", "Flow");
 			if (Lane != null)
 			{
-				FxFactory.SetEffect(Lane, false, autoAnim: false, ignoreMissiles: true);
+				FxFactory.SetEffect(Lane, false, canFlip: false, freeRotate: true);
 				Strike.ArtAt(Lane, "FxBelLane", 10, 5);
 			}
 		}
@@ -253,7 +256,7 @@ namespace CrawlFurther.Content.Gods.BelMora
 		{
 			UrchinRoll = FxKit.BodyHit("ModUrchinRoll", 0.7f, 0.4f, 0.8f, 0.6f, bleed, 0.25f);
 			Strike.HitBox(UrchinRoll, 16, 14);
-			Spine = FxKit.Projectile("ModUrchinSpine", "DFX_skelMageNewProjectile", "FxSpine", "Fly", 190f, 0.55f, 0.6f, 0.3f, ignoreMissiles: true);
+			Spine = FxKit.Projectile("ModUrchinSpine", "DFX_skelMageNewProjectile", "FxSpine", "Fly", 190f, 0.55f, 0.6f, 0.3f, rotate: true);
 			LureBite = Melee("ModLureBite", 0.8f, 0.6f, 12, 10);
 			CrabPinch = FxKit.Swipe("ModCrabPinch", "OrcSwipe", 1f, 0.7f);
 			Swipe(CrabPinch, "FxBelPinch", "Pinch", 9, 9);
@@ -261,7 +264,7 @@ namespace CrawlFurther.Content.Gods.BelMora
 			BarnaclePlate = FxKit.Visual("ModBarnaclePlateOrbit", "FxBelBarnacle", "Orbit");
 			if (BarnaclePlate != null)
 			{
-				FxFactory.SetEffect(BarnaclePlate, false, autoAnim: true, ignoreMissiles: false);
+				FxFactory.SetEffect(BarnaclePlate, false, canFlip: true, freeRotate: false);
 				Strike.ArtAt(BarnaclePlate, "FxBelBarnacle", 15, 15);
 			}
 			BarnacleBreak = At(FxKit.Visual("ModBarnaclePlateBreak", "FxBelBarnacle", "Break", false), "FxBelBarnacle", 15, 15);
@@ -276,14 +279,14 @@ namespace CrawlFurther.Content.Gods.BelMora
 			Strike.Ground(AnchorQuake, "FxBelAnchorQuake", 23, 9, 42, 16);
 			AnchorShoulder = FxKit.BodyHit("ModAnchorShoulder", 0.9f, 0.6f, 1f, 0.3f);
 			Strike.HitBox(AnchorShoulder, 14, 14, 0, 8);
-			AnchorBite = FxKit.Inert("ModAnchorBite", "FxBelAnchorBite", "Bite", false, 3f, idle: "Hold", idleReps: 8);
+			AnchorBite = FxKit.Inert("ModAnchorBite", "FxBelAnchorBite", "Bite", false, 3f, thenAnim: "Hold", thenRepeat: 8);
 			Strike.ArtAt(AnchorBite, "FxBelAnchorBite", 11, 12);
 			ChainLink = Loop("ModBelChainLink", "FxBelChain", "Link");
 			StiltStab = Melee("ModSpinewalkerStab", 1f, 0.6f, 12, 10);
 			EggBurst = FxKit.TimedHit("ModBelEggBurst", "TrollGroundPoundBigShockwave", "FxBelSpineEgg", "Burst",
 				1, 3, 0.8f, 0.8f, bleed, 0.3f);
 			Strike.Ground(EggBurst, "FxBelSpineEgg", 18, 14, 32, 12);
-			SpineEgg = FxKit.Inert("ModBelSpineEgg", "FxBelSpineEgg", "Lay", false, 8f, idle: "Idle", idleReps: 14);
+			SpineEgg = FxKit.Inert("ModBelSpineEgg", "FxBelSpineEgg", "Lay", false, 8f, thenAnim: "Idle", thenRepeat: 14);
 			Strike.ArtAt(SpineEgg, "FxBelSpineEgg", 18, 14);
 			OnSpawn<SpineEggFx>(SpineEgg, e => e.Arm());
 			WaterBolt = FxKit.Projectile("ModWaterBolt", "DFX_fishFireball", "FxWaterBolt", "Fly", 170f, 1.2f, 0.9f, 0.5f, goo, 0.35f, 60f, 70f, true, true);
@@ -308,9 +311,9 @@ namespace CrawlFurther.Content.Gods.BelMora
 			CastBellFly = At(FxKit.Visual("ModBelCastBellFly", "FxBelCastBell", "Fly", false), "FxBelCastBell", 26, 49);
 			BellShadow = At(FxKit.Visual("ModBelBellShadow", "FxBelBellShadow", "Grow", false), "FxBelBellShadow", 18, 6);
 			CastBellLand = FxKit.TimedHit("ModBelCastBellLand", "TrollGroundPoundBigShockwave", "FxBelCastBell", "Land",
-				lastAnimHandles: 0, reps: 2, damage: 1.4f, rate: 1.4f);
+				onFrame: 0, offFrame: 2, damage: 1.4f, rate: 1.4f);
 			Strike.Ground(CastBellLand, "FxBelCastBell", 26, 49, 30, 14);
-			BellStand = FxKit.Inert("ModBelBellStand", "FxBelCastBell", "Stand", false, 10f, idle: "Stand", idleReps: 60);
+			BellStand = FxKit.Inert("ModBelBellStand", "FxBelCastBell", "Stand", false, 10f, thenAnim: "Stand", thenRepeat: 60);
 			Strike.ArtAt(BellStand, "FxBelCastBell", 26, 49);
 			BellPunch = Melee("ModBelBellPunch", 1f, 0.6f, 12, 12);
 			LiftToll = FxKit.TimedHit("ModBelLiftToll", "TrollGroundPoundBigShockwave", "FxBellRing", "Play",
@@ -319,7 +322,7 @@ namespace CrawlFurther.Content.Gods.BelMora
 			CaptainGaff = Melee("ModCaptainGaff", 1.3f, 0.3f, 16, 16, bleed, 0.3f, 0.12f);
 			GrappleKick = FxKit.BodyHit("ModCaptainKick", 1.2f, 0f, 1.6f, 0.12f);
 			Strike.HitBox(GrappleKick, 16, 14);
-			GrappleHook = FxKit.Inert("ModBelGrappleHook", "FxBelGrapple", "Bite", false, 1.2f, idle: "Hold", idleReps: 6);
+			GrappleHook = FxKit.Inert("ModBelGrappleHook", "FxBelGrapple", "Bite", false, 1.2f, thenAnim: "Hold", thenRepeat: 6);
 			Strike.ArtAt(GrappleHook, "FxBelGrapple", 8, 8);
 			RopeLink = Loop("ModBelRopeLink", "FxBelRope", "Link");
 			KelpHand = At(FxKit.Visual("ModBelKelpHand", "FxBelKelpHand", "Grab", false), "FxBelKelpHand", 12, 25);
@@ -327,20 +330,20 @@ namespace CrawlFurther.Content.Gods.BelMora
 			ThornPatch = FxKit.TimedHit("ModThornPatch", "TrollGroundPoundBigShockwave", "FxBelThornPatch", "Life",
 				1, 6, 0.4f, 0.1f, bleed, 0.25f, 0.5f);
 			Strike.Ground(ThornPatch, "FxBelThornPatch", 11, 5, 20, 8);
-			ThornShot = FxKit.Projectile("ModThornShot", "webBall", "FxBelThorn", "Fly", 170f, 0.55f, 0.6f, 0.3f, bleed, 0.3f, ignoreMissiles: true);
+			ThornShot = FxKit.Projectile("ModThornShot", "webBall", "FxBelThorn", "Fly", 170f, 0.55f, 0.6f, 0.3f, bleed, 0.3f, rotate: true);
 			if (ThornShot != null)
 			{
-				FxFactory.SetEffect(ThornShot, false, 0.55f, burst: ThornPatch, ignoreMissiles: true);
+				FxFactory.SetEffect(ThornShot, false, 0.55f, spawnOnDestroy: ThornPatch, freeRotate: true);
 				FxFactory.SetContacts(ThornShot, true, ThornPatch);
 			}
-			CrownArm = FxKit.Inert("ModBelCrownArm", "FxBelArm", "Crawl", false, 10f, idle: "Crawl", idleReps: 40);
+			CrownArm = FxKit.Inert("ModBelCrownArm", "FxBelArm", "Crawl", false, 10f, thenAnim: "Crawl", thenRepeat: 40);
 			Strike.ArtAt(CrownArm, "FxBelArm", 15, 11);
 			OnSpawn<CrownArmFx>(CrownArm, a => a.Arm());
 			ArmDie = At(FxKit.Visual("ModBelArmDie", "FxBelArm", "Die", false), "FxBelArm", 15, 11);
 			ArmGrow = At(FxKit.Visual("ModBelArmGrow", "FxBelArm", "Grow", false), "FxBelArm", 15, 11);
-			BroodSpine = FxKit.Projectile("ModBroodSpine", "DFX_skelMageNewProjectile", "FxBelBroodSpine", "Fly", 185f, 0.6f, 1f, 0.3f, ignoreMissiles: true);
-			EggSpine = FxKit.Projectile("ModBroodEggSpine", "DFX_skelMageNewProjectile", "FxBelBroodSpine", "Fly", 160f, 0.45f, 0.9f, 0.3f, ignoreMissiles: true);
-			BroodEgg = FxKit.Inert("ModBelBroodEgg", "FxBelBroodEgg", "Fall", false, 12f, idle: "Sit", idleReps: 30);
+			BroodSpine = FxKit.Projectile("ModBroodSpine", "DFX_skelMageNewProjectile", "FxBelBroodSpine", "Fly", 185f, 0.6f, 1f, 0.3f, rotate: true);
+			EggSpine = FxKit.Projectile("ModBroodEggSpine", "DFX_skelMageNewProjectile", "FxBelBroodSpine", "Fly", 160f, 0.45f, 0.9f, 0.3f, rotate: true);
+			BroodEgg = FxKit.Inert("ModBelBroodEgg", "FxBelBroodEgg", "Fall", false, 12f, thenAnim: "Sit", thenRepeat: 30);
 			Strike.ArtAt(BroodEgg, "FxBelBroodEgg", 8, 37);
 			OnSpawn<BroodEggFx>(BroodEgg, e => e.Arm());
 			EggMark = At(FxKit.Visual("ModBelEggMark", "FxBelEggMark", "Mark", false), "FxBelEggMark", 8, 4);
@@ -354,13 +357,13 @@ namespace CrawlFurther.Content.Gods.BelMora
 			TrailSeg = Loop("ModBelTrailSeg", "FxBelTentacleTrail", "Glow");
 			if (TrailSeg != null)
 			{
-				FxFactory.SetEffect(TrailSeg, false, autoAnim: false, ignoreMissiles: true);
+				FxFactory.SetEffect(TrailSeg, false, canFlip: false, freeRotate: true);
 				Strike.ArtAt(TrailSeg, "FxBelTentacleTrail", 7, 4);
 			}
 			TrailSting = FxKit.BodyHit("ModJellyTrailSting", 0.5f, 0f, 0.2f, 0.1f, goo);
 			Strike.HitBox(TrailSting, 10, 10);
 			JetRing = FxKit.TimedHit("ModJellyJetRing", "TrollGroundPoundBigShockwave", "FxBelJetRing", "Play",
-				lastAnimHandles: 0, reps: 3, damage: 0.7f, rate: 0.4f, status: goo);
+				onFrame: 0, offFrame: 3, damage: 0.7f, rate: 0.4f, status: goo);
 			Strike.Ground(JetRing, "FxBelJetRing", 20, 9, 34, 12);
 			GulperScoop = Melee("ModGulperScoop", 1.3f, 0.8f, 22, 12);
 			GulperChew = FxKit.BodyHit("ModGulperChew", 0.4f, 0f, 0f, 0.08f);
@@ -369,14 +372,19 @@ namespace CrawlFurther.Content.Gods.BelMora
 			HagTear = FxKit.BodyHit("ModHagTear", 0.7f, 0f, 0.3f, 0.1f, bleed);
 			Strike.HitBox(HagTear, 12, 12);
 			SlimeSplash = At(FxKit.Visual("ModBelSlimeSplash", "FxBelSting", "Play", false), "FxBelSting", 11, 13);
-			HagGlob = FxKit.Projectile("ModHagGlob", "webBall", "FxBelSlimeGlob", "Fly", 150f, 0.7f, 0.8f, 0.2f, ignoreMissiles: true);
+			HagGlob = FxKit.Projectile("ModHagGlob", "webBall", "FxBelSlimeGlob", "Fly", 150f, 0.7f, 0.8f, 0.2f, rotate: true);
 			if (HagGlob != null) FxFactory.SetContacts(HagGlob, true);
+			// The knot's overlays on the hero (HagKnot): the wrap plays once, the hold stays until
+			// the knot ends, the snap plays once.
+			HagWrap = At(FxKit.Visual("ModBelHagWrap", "FxBelHagKnot", "Wrap", false), "FxBelHagKnot", 12, 4);
+			HagHold = At(Loop("ModBelHagHold", "FxBelHagKnot", "Hold"), "FxBelHagKnot", 12, 4);
+			HagSnap = At(FxKit.Visual("ModBelHagSnap", "FxBelHagKnot", "Snap", false), "FxBelHagKnot", 12, 4);
 			KrakenSlam = Melee("ModKrakenSlam", 1.3f, 1f, 20, 12, goo, 0.5f);
 			Tentacle = FxKit.TimedHit("ModKrakenTentacle", "TrollGroundPoundBigShockwave", "FxTentacle", "Rise",
-				lastAnimHandles: 1, reps: 4, damage: 1f, rate: 0.6f, status: root);
+				onFrame: 1, offFrame: 4, damage: 1f, rate: 0.6f, status: root);
 			if (Tentacle != null)
 			{
-				FxFactory.SetEffect(Tentacle, false, 2.4f, autoAnim: false, ignoreMissiles: false);
+				FxFactory.SetEffect(Tentacle, false, 2.4f, canFlip: false, freeRotate: false);
 				Strike.Ground(Tentacle, "FxTentacle", 19, 30, 18, 10);
 				OnSpawn<KrakenArmFx>(Tentacle, a => a.Arm());
 			}

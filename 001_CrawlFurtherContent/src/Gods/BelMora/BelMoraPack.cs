@@ -218,7 +218,7 @@ namespace CrawlFurther.Content.Gods.BelMora
             var dropClip = Kit.Melee(sh, "Anchor", "ModDiverAnchorDrop", voice, 3f, headStrike, 100f).Speed(0.85f)
                 .Ev(4, "AnimAttack", drum).Ev(4, "AnimAttack", rodDrop, 0.1f).Build();
             // The special casts the hook through Kit.Shot with rodShot as its only shot.
-            var castClip = Kit.Shot(sh, "Hook", "ModDiverHook", 2, voice, shots: rodShot).Build();
+            var castClip = Kit.Shot(sh, "Hook", "ModDiverHook", 2, voice, effects: rodShot).Build();
             a.Clear();
             // Two quick swings share 0.4 in the third argument, and the drop takes 1.9. Most of
             // the middle and final kits below repeat this short, short, long shape.
@@ -285,9 +285,9 @@ namespace CrawlFurther.Content.Gods.BelMora
             // brine conjured at her own spawn point
             int pulse = Kit.AddEffect(p, BelMoraFx.Brine, false, false, 0f, 0f, 0f, float.NaN, DamageEffectData.eSpawnPoint.Owner);
             int wake = Kit.AddEffect(p, BelMoraFx.Wave, false, false, 11f, 4f, 0f);
-            var boltClip = Kit.Shot(sh, "Bolt", "ModSirenBolt", 3, voice, shots: boltShot).Build();
-            var bolt2Clip = Kit.Shot(sh, "Bolt", "ModSirenBolt2", 3, null, shots: boltShot).Speed(1.15f).Build();
-            var waveClip = Kit.Shot(sh, "Bolt", "ModSirenWave", 3, voice, shots: wake).Speed(0.85f).Build();
+            var boltClip = Kit.Shot(sh, "Bolt", "ModSirenBolt", 3, voice, effects: boltShot).Build();
+            var bolt2Clip = Kit.Shot(sh, "Bolt", "ModSirenBolt2", 3, null, effects: boltShot).Speed(1.15f).Build();
+            var waveClip = Kit.Shot(sh, "Bolt", "ModSirenWave", 3, voice, effects: wake).Speed(0.85f).Build();
             // The song effect fires twice, on frames 1 and 4, with the brine pulse between them on
             // frame 3. BelSong is raised on frame 1 alongside the first note.
             var songClip = Still(sh, "Song", "ModSirenSong").Ev(1, "BelSong")
@@ -545,14 +545,14 @@ namespace CrawlFurther.Content.Gods.BelMora
                 clouds4.Add(Kit.AddEffect(p, BelMoraFx.BroodSpine, false, false, 13f, 12f, rad));
             // the bomb bursts into a ring of spines
             int brood = Kit.AddEffect(p, FxKit.Finisher(BelMoraFx.BroodSpine, "ModBroodSpineBomb",
-                                      1.6f, 1.2f, emitter: FxKit.Emitter("ModBroodSpineRing", BelMoraFx.BroodSpine, 8),
-                                      circleScale: 0.7f),
+                                      1.6f, 1.2f, leaves: FxKit.Emitter("ModBroodSpineRing", BelMoraFx.BroodSpine, 8),
+                                      speedMult: 0.7f),
                                       false, false, 13f, 12f, 0f);
             // Both sprays pass all three clouds in list order with the 0.02 argument. The second
             // plays at 1.15 speed with no voice.
             var sprayClip = Kit.Shot(sh, "Spray", "ModBroodSpray", 3, voice, 0.02f, clouds.ToArray()).Build();
             var spray2Clip = Kit.Shot(sh, "Spray", "ModBroodSpray2", 3, null, 0.02f, clouds.ToArray()).Speed(1.15f).Build();
-            var bombClip = Kit.Shot(sh, "Spray", "ModBroodBomb", 3, voice, shots: brood).Speed(0.85f).Build();
+            var bombClip = Kit.Shot(sh, "Spray", "ModBroodBomb", 3, voice, effects: brood).Speed(0.85f).Build();
             // The clutch raises BelClutch on frame 4 and otherwise only stands still and plays the
             // voice.
             var clutch = Still(sh, "Clutch", "ModBroodClutch").Ev(4, "BelClutch")

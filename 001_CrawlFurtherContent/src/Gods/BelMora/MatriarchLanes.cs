@@ -39,7 +39,7 @@ public class MatriarchLanes : BelBehaviour
     IEnumerator Run(List<Vector2> from)
     {
         while (m_lines.Count < from.Count) m_lines.Add(new BelLine());
-        for (int i = 0; i < from.Count; i++) m_lines[i].Lay(BelMoraFx.Lane, from[i], Feet, 12f, pulse: true);
+        for (int i = 0; i < from.Count; i++) m_lines[i].Lay(BelMoraFx.Lane, from[i], Feet, 12f, rotate: true);
         float t = 0;
         while (t < Length && Alive)
         {

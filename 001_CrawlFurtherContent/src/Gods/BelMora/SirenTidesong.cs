@@ -51,7 +51,7 @@ public class SirenTidesong : BelBehaviour
                 if (!ModUtil.Clear(p.Pos, p.Pos + step * 4)) { m_streaks[i].Clear(); continue; }     // a wall keeps its water
                 p.Move(step);
                 // The streak along the pull, the way the water is moving.
-                m_streaks[i].Lay(BelMoraFx.Lane, p.Pos - d.normalized * 8, p.Pos + d.normalized * 8, 8f, pulse: true);
+                m_streaks[i].Lay(BelMoraFx.Lane, p.Pos - d.normalized * 8, p.Pos + d.normalized * 8, 8f, rotate: true);
             }
             yield return null;
         }
