@@ -24,6 +24,15 @@ public class SowerFurrow : SylveneBehaviour {
 
     public void ModSylStrafe() { if (Alive) { StartCoroutine(Strafe()); } }
 
+    // The harvest: every seed this Sower planted bursts where it stands.
+    public void ModSylHarvest() {
+        if (!Alive) { return; }
+        foreach (var s in Registered<SeedFx>.Snapshot()) {
+            var src = s != null ? FxFactory.SourceOf(s.gameObject) : null;
+            if (src != null && src.m_sourceOwner == gameObject) { s.Burst(); }
+        }
+    }
+
     private IEnumerator Strafe() {
         // Across the line to the hero, turned the other way when that side is blocked.
         int furrow = Orchard.NewFurrow();

@@ -397,7 +397,7 @@ namespace CrawlFurther.Content.Gods.Sylvene
                 // Both clips loop; Bush starts on Drag, and BushTaut comes from the same sheet.
                 BushDrag = new ClipBuilder(bush, "Drag", "ModSylBushDrag").Loop().Build();
                 BushTaut = new ClipBuilder(bush, "Taut", "ModSylBushTaut").Loop().Build();
-                Bush = FxFactory.Visual("ModSylBush", bush, BushDrag);
+                Bush = FxFactory.Visual("ModSylBush", bush, BushDrag, true);
                 FxFactory.SetEffect(Bush, false, 0f, 0f, 0f, null, null, false, null, false);
                 Strike.ArtAt(Bush, "FxSylBush", 13, 22);
             }
