@@ -335,11 +335,11 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             // The index from Strike.Mark is handed to Strike.Feet at the end of the kit, together
             // with this monster's number (6 here).
             int mark = Strike.Mark(p);
-            // Both hit effects use the prefab's first effect as their parent, and they sit at
+            // Both hit effects are copied from the prefab's first effect, and they sit at
             // different forward offsets: 10 for the bite and 4 for the dash.
-            int wick = Kit.AddEffect(p, VhorrulFx.WickBite, true, front: true, x: 10f, y: 6f, parent: bite);
-            int dash = Kit.AddEffect(p, VhorrulFx.WickDashHit, true, front: true, x: 4f, y: 6f, parent: bite);
-            int trail = Kit.AddEffect(p, VhorrulFx.WickDashTrail, true, front: true);
+            int wick = Kit.AddEffect(p, VhorrulFx.WickBite, true, destroyOnAnimEnd: true, offsetX: 10f, offsetY: 6f, like: bite);
+            int dash = Kit.AddEffect(p, VhorrulFx.WickDashHit, true, destroyOnAnimEnd: true, offsetX: 4f, offsetY: 6f, like: bite);
+            int trail = Kit.AddEffect(p, VhorrulFx.WickDashTrail, true, destroyOnAnimEnd: true);
 
             // Input is off from frame 0. The bite moves forward at frame 1 and fires the wick slot
             // with the voice at frame 3. Movement stops at frame 4.
@@ -380,10 +380,10 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
 
-            // Neither slot is parented or front-layered. The upwell sits almost on the monster, at
+            // Neither slot is attached or ended with the clip. The upwell sits almost on the monster, at
             // x 0.01 and y 4, for the Rise clip to fire.
-            int spit = Kit.AddEffect(p, VhorrulFx.WaxGlob, x: 12f, y: 1f);
-            int up = Kit.AddEffect(p, VhorrulFx.Upwell, x: 0.01f, y: 4f);
+            int spit = Kit.AddEffect(p, VhorrulFx.WaxGlob, offsetX: 12f, offsetY: 1f);
+            int up = Kit.AddEffect(p, VhorrulFx.Upwell, offsetX: 0.01f, offsetY: 4f);
 
             // The spit fires at frame 3, and in the same frame AddImpulseForwards receives -40.
             var clip = Kit.Shot(sh, "Spit", "ModGrubSpit", 3, voice, 0f, spit)
@@ -425,10 +425,10 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             int mark = Strike.Mark(p);
             // AshPuff is registered twice, here and as rise, at different offsets. They are
             // separate slots with separate indices.
-            int ash = Kit.AddEffect(p, VhorrulFx.AshPuff, x: 7f, y: 9f);
-            int ember = Kit.AddEffect(p, VhorrulFx.EmberPuff, x: 7f, y: 9f);
-            int dive = Kit.AddEffect(p, VhorrulFx.MothDive, true, front: true, x: 3f, y: 7f);
-            int rise = Kit.AddEffect(p, VhorrulFx.AshPuff, x: 4f, y: 6f);
+            int ash = Kit.AddEffect(p, VhorrulFx.AshPuff, offsetX: 7f, offsetY: 9f);
+            int ember = Kit.AddEffect(p, VhorrulFx.EmberPuff, offsetX: 7f, offsetY: 9f);
+            int dive = Kit.AddEffect(p, VhorrulFx.MothDive, true, destroyOnAnimEnd: true, offsetX: 3f, offsetY: 7f);
+            int rise = Kit.AddEffect(p, VhorrulFx.AshPuff, offsetX: 4f, offsetY: 6f);
 
             // Builds a puff clip for a given slot, so the two attacks below differ only in the
             // effect they fire and in the clip name.
@@ -462,15 +462,15 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
-            int cut = Kit.AddEffect(p, VhorrulFx.KnightCut, true, front: true, x: 10f, y: 11f);
-            int cut3 = Kit.AddEffect(p, VhorrulFx.KnightCut3, true, front: true, x: 11f, y: 9f);
+            int cut = Kit.AddEffect(p, VhorrulFx.KnightCut, true, destroyOnAnimEnd: true, offsetX: 10f, offsetY: 11f);
+            int cut3 = Kit.AddEffect(p, VhorrulFx.KnightCut3, true, destroyOnAnimEnd: true, offsetX: 11f, offsetY: 9f);
             // Slot indices are kept in KnightKindle's static fields for it to read. Being static,
             // they hold the values from the most recent WaxenKnightKit call for every knight.
-            KnightKindle.SpillSlot = Kit.AddEffect(p, VhorrulFx.WaxPuddle, x: 18f, y: 0.01f);
-            KnightKindle.BurnSpillSlot = Kit.AddEffect(p, VhorrulFx.KindledSpill, x: 18f, y: 0.01f);
+            KnightKindle.SpillSlot = Kit.AddEffect(p, VhorrulFx.WaxPuddle, offsetX: 18f, offsetY: 0.01f);
+            KnightKindle.BurnSpillSlot = Kit.AddEffect(p, VhorrulFx.KindledSpill, offsetX: 18f, offsetY: 0.01f);
             // Both rings use SelfOrientedCenter instead of a forward offset.
-            KnightKindle.RingSlot = Kit.AddEffect(p, VhorrulFx.SealRing, orientation: DamageEffectData.eSpawnPoint.SelfOrientedCenter);
-            KnightKindle.LitRingSlot = Kit.AddEffect(p, VhorrulFx.LitRing, orientation: DamageEffectData.eSpawnPoint.SelfOrientedCenter);
+            KnightKindle.RingSlot = Kit.AddEffect(p, VhorrulFx.SealRing, spawnPoint: DamageEffectData.eSpawnPoint.SelfOrientedCenter);
+            KnightKindle.LitRingSlot = Kit.AddEffect(p, VhorrulFx.LitRing, spawnPoint: DamageEffectData.eSpawnPoint.SelfOrientedCenter);
 
             // 5f * 14f is 70 for the first two combo hits and 5f * 19f is 95 for the third. The
             // second hit passes null for the voice, so only the first and third cry out.
@@ -502,20 +502,20 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
-            int glob = Kit.AddEffect(p, VhorrulFx.MoltenGlob, x: 15.7f, y: 1.1f);
+            int glob = Kit.AddEffect(p, VhorrulFx.MoltenGlob, offsetX: 15.7f, offsetY: 1.1f);
 
             // Five WaxLine slots step 10 units forward from 15.7: x is 15.7, 25.7, 35.7, 45.7 and
             // 55.7 for i = 1 to 5, all at y 0.01.
             var lines = new List<int>();
             for (int i = 1; i <= 5; i++)
-                lines.Add(Kit.AddEffect(p, VhorrulFx.WaxLine, x: 15.7f + (i - 1) * 10f,
-                    y: 0.01f));
+                lines.Add(Kit.AddEffect(p, VhorrulFx.WaxLine, offsetX: 15.7f + (i - 1) * 10f,
+                    offsetY: 0.01f));
 
             var clip = Kit.Shot(sh, "Toss", "ModChandlerToss", 3, voice, 0f, glob).Build();
             // The side globs are angled -20 and 20. They are registered after the single toss clip
             // is built, and only the spill clip uses them.
-            int side = Kit.AddEffect(p, VhorrulFx.MoltenGlob, x: 15.7f, y: 1.1f, angle: -20f);
-            int side2 = Kit.AddEffect(p, VhorrulFx.MoltenGlob, x: 15.7f, y: 1.1f, angle: 20f);
+            int side = Kit.AddEffect(p, VhorrulFx.MoltenGlob, offsetX: 15.7f, offsetY: 1.1f, angle: -20f);
+            int side2 = Kit.AddEffect(p, VhorrulFx.MoltenGlob, offsetX: 15.7f, offsetY: 1.1f, angle: 20f);
             // The second toss reuses glob with no voice, at 1.15 speed.
             var syringe = Kit.Shot(sh, "Toss", "ModChandlerToss2", 3, null, 0f, glob).Speed(1.15f).Build();
             // Spawns side, glob and side2 in that order with the 0.05 value, at 0.85 speed.
@@ -551,12 +551,12 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             var special = Kit.Special(p) ?? attack;
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
-            int bite = Kit.AddEffect(p, VhorrulFx.WormBite, true, front: true, x: 13f, y: 4f);
+            int bite = Kit.AddEffect(p, VhorrulFx.WormBite, true, destroyOnAnimEnd: true, offsetX: 13f, offsetY: 4f);
             int road = Kit.AddEffect(p, VhorrulFx.WaxRoad, true);
 
             var clip = Kit.Melee(sh, "Bite", "ModVhWormBite", voice, 3f, bite, 80f).Build();
             var bite2 = Kit.Melee(sh, "Bite", "ModVhWormBite2", null, 3f, bite, 90f).Speed(1.1f).Build();
-            int seam = Kit.AddEffect(p, VhorrulFx.BurningPool, x: 16f, y: 0.01f);
+            int seam = Kit.AddEffect(p, VhorrulFx.BurningPool, offsetX: 16f, offsetY: 0.01f);
             // The trailing arguments come in threes, a frame, a slot and a number, as in the other
             // Melee calls. Here bite fires at frame 2 with 150 and at frame 4 with 40, and the
             // burning seam joins at frame 4 staggered by 0.05.
@@ -589,24 +589,24 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             var eggs = new List<int>();
             // Three SowDrop slots at -14, 0.01 and 14 degrees from the same point.
             foreach (float a in new[] { -14f, 0.01f, 14f })
-                eggs.Add(Kit.AddEffect(p, VhorrulFx.SowDrop, x: 13f, y: 7f, angle: a));
+                eggs.Add(Kit.AddEffect(p, VhorrulFx.SowDrop, offsetX: 13f, offsetY: 7f, angle: a));
             var coats = new List<int>();
             // The coat slots sit at negative x (-10 and -13), on the side opposite the spray slots
             // at x 13.
             foreach (var o in new[] { new Vector2(-10f, 0.01f), new Vector2(-13f, 6f), new Vector2(-13f, -6f) })
-                coats.Add(Kit.AddEffect(p, VhorrulFx.WaxEgg, x: o.x, y: o.y));
+                coats.Add(Kit.AddEffect(p, VhorrulFx.WaxEgg, offsetX: o.x, offsetY: o.y));
 
             // Fires all three egg slots at frame 3 with the 0.02 value.
             var spray = Kit.Shot(sh, "Spray", "ModVhSowSpray", 3, voice, 0.02f, eggs.ToArray()).Build();
             var drop = new List<int>();
             foreach (float a in new[] { -32f, -16f, 0.01f, 16f, 32f })
-                drop.Add(Kit.AddEffect(p, VhorrulFx.SowDrop, x: 13f, y: 7f, angle: a));
+                drop.Add(Kit.AddEffect(p, VhorrulFx.SowDrop, offsetX: 13f, offsetY: 7f, angle: a));
             var spray2 = Kit.Shot(sh, "Spray", "ModVhSowSpray2", 3, null, 0.02f, eggs.ToArray()).Speed(1.15f).Build();
             // The finisher variant of SowDrop is built by FxKit.Finisher under the name
             // ModVhSowGob, with WaxPuddle among its arguments, and placed where the spray slots
             // sit.
             int gob = Kit.AddEffect(p, FxKit.Finisher(VhorrulFx.SowDrop, "ModVhSowGob",
-                1.7f, 1.2f, null, 1f, VhorrulFx.WaxPuddle, 0.75f, null), x: 13f, y: 7f);
+                1.7f, 1.2f, null, 1f, VhorrulFx.WaxPuddle, 0.75f, null), offsetX: 13f, offsetY: 7f);
             var gush = Kit.Shot(sh, "Spray", "ModVhSowGush", 3, voice, 0f, gob).Speed(0.85f).Build();
             var greased = new ClipBuilder(sh, "Lay", "ModVhSowLay").Once()
                 .Ev(0, "AnimInputOff").Ev(0, "AnimMoveStop");
@@ -636,12 +636,12 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
-            int rake = Kit.AddEffect(p, VhorrulFx.MatronRake, true, front: true, x: 10.8f, y: 9.7f);
-            int ash = Kit.AddEffect(p, VhorrulFx.AshPuff, x: 13f, y: 7.6f);
+            int rake = Kit.AddEffect(p, VhorrulFx.MatronRake, true, destroyOnAnimEnd: true, offsetX: 10.8f, offsetY: 9.7f);
+            int ash = Kit.AddEffect(p, VhorrulFx.AshPuff, offsetX: 13f, offsetY: 7.6f);
             var embers = new List<int>();
             // Three ember slots at -40, 0.01 and 40 degrees, placed high at y 20.5.
             foreach (float a in new[] { -40f, 0.01f, 40f })
-                embers.Add(Kit.AddEffect(p, VhorrulFx.EmberMoth, x: 6.5f, y: 20.5f, angle: a));
+                embers.Add(Kit.AddEffect(p, VhorrulFx.EmberMoth, offsetX: 6.5f, offsetY: 20.5f, angle: a));
 
             // 5f * 16f is 80. The ash puff spawns at frame 3 alongside the rake.
             var clip = Kit.Melee(sh, "Rake", "ModMatronRake", voice, 2f, rake, 5f * 16f)
@@ -672,7 +672,7 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             var fan = new List<int>();
             // Five flame slots fanned at -30, -15, 0.01, 15 and 30 degrees.
             foreach (float a in new[] { -30f, -15f, 0.01f, 15f, 30f })
-                fan.Add(Kit.AddEffect(p, VhorrulFx.CandelabraFlame, x: 7f, y: 17f, angle: a));
+                fan.Add(Kit.AddEffect(p, VhorrulFx.CandelabraFlame, offsetX: 7f, offsetY: 17f, angle: a));
             // Passed positionally as false, false, x 7, y 17, -5 and 5, unlike the named-argument
             // calls around it.
             int fanMid = Kit.AddEffect(p, VhorrulFx.CandelabraFlame, false, false, 7f, 17f, -5f, 5f);
@@ -706,14 +706,14 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
-            int fist = Kit.AddEffect(p, VhorrulFx.ColossusFist, true, front: true, x: 13.2f, y: 13.2f);
+            int fist = Kit.AddEffect(p, VhorrulFx.ColossusFist, true, destroyOnAnimEnd: true, offsetX: 13.2f, offsetY: 13.2f);
 
             // Array sized to VhorrulFx.ToppleHit and stored in ColossusAccrete's static field. The
             // same array is filled below.
             var topple = ColossusAccrete.ToppleSlots = new int[VhorrulFx.ToppleHit.Length];
             for (int i = 0; i < topple.Length; i++)
                 topple[i] = Kit.AddEffect(p, VhorrulFx.ToppleHit[i],
-                    x: (4f + (28f + 10f * i) * 0.5f) * 1.1f, y: 6.6f);
+                    offsetX: (4f + (28f + 10f * i) * 0.5f) * 1.1f, offsetY: 6.6f);
 
             // Entry 0 is null, so only indices 1 to 3 hold idle clips. Runs has the same layout.
             ColossusAccrete.Idles = new exSpriteAnimClip[]
@@ -736,7 +736,7 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             var fists2 = Kit.Melee(sh, "Fists", "ModColossusFists2", null, 2f, fist, 55f, 4f, fist, 3f * 15f).Speed(1.1f).Build();
             // A finisher copy of ColossusFist, built with the StatusDizzy status.
             int peg = Kit.AddEffect(p, FxKit.Finisher(VhorrulFx.ColossusFist, "ModVhColossusFistFloor",
-                1f, 1.1f, FxFactory.GetStatus("StatusDizzy"), 1f, null), true, front: true, x: 13.2f, y: 13.2f);
+                1f, 1.1f, FxFactory.GetStatus("StatusDizzy"), 1f, null), true, destroyOnAnimEnd: true, offsetX: 13.2f, offsetY: 13.2f);
             // Fist fires at frames 2, 4 and 9, and the peg finisher at frame 11. The clip repeats
             // twice at 1.25 speed.
             var fists3 = Kit.Melee(sh, "Fists", "ModColossusPound", voice, 2f, fist, 50f, 4f, fist, 40f,
@@ -767,7 +767,7 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             int mark = Strike.Mark(p);
             // The slam sits 23.9 forward on the ground, and Kit.AimReach receives 5 and 5 for this
             // slot.
-            int slam = Kit.AddEffect(p, VhorrulFx.CenserSmash, x: 23.9f, y: 0.01f);
+            int slam = Kit.AddEffect(p, VhorrulFx.CenserSmash, offsetX: 23.9f, offsetY: 0.01f);
             Kit.AimReach(p, slam, 5f, 5f);
 
             var clip = new ClipBuilder(sh, "Smash", "ModVhWardenSmash").Once()
@@ -776,7 +776,7 @@ namespace CrawlFurther.Content.Gods.Vhorrul
                 .Ev(4, "AnimAttack", slam).EvO(4, "AnimSound", voice).Ev(-1, "AnimRun").Build();
 
             // A second slam slot at x 48, used only by the heavy clip.
-            int slam2 = Kit.AddEffect(p, VhorrulFx.CenserSmash, x: 48f, y: 0.01f);
+            int slam2 = Kit.AddEffect(p, VhorrulFx.CenserSmash, offsetX: 48f, offsetY: 0.01f);
             var fast = new ClipBuilder(sh, "Smash", "ModVhWardenSmash2").Once().Speed(1.1f)
                 .EvF(0, "AnimInputMultiplyFreeFace", 0f).Ev(2, "AnimInputMultiplyStop").Ev(2, "AnimInputOff")
                 .Ev(4, "AnimAttack", slam).Ev(-1, "AnimRun").Build();
@@ -809,9 +809,9 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             int mark = Strike.Mark(p);
 
             // Three slots: LadleFan at x 29, BoilWave at x 17.4 and LadleSwing at x 20.3.
-            int peak = Kit.AddEffect(p, VhorrulFx.LadleFan, true, front: true, x: 29f, y: 14.5f);
-            int foam = Kit.AddEffect(p, VhorrulFx.BoilWave, x: 17.4f, y: 11.6f);
-            int rider = Kit.AddEffect(p, VhorrulFx.LadleSwing, true, front: true, x: 20.3f, y: 14.5f);
+            int peak = Kit.AddEffect(p, VhorrulFx.LadleFan, true, destroyOnAnimEnd: true, offsetX: 29f, offsetY: 14.5f);
+            int foam = Kit.AddEffect(p, VhorrulFx.BoilWave, offsetX: 17.4f, offsetY: 11.6f);
+            int rider = Kit.AddEffect(p, VhorrulFx.LadleSwing, true, destroyOnAnimEnd: true, offsetX: 20.3f, offsetY: 14.5f);
 
             // Passes 0 as its number, where the second ladle passes 20.
             var ladle = Kit.Melee(sh, "Ladle", "ModVhRendererLadle", voice, 3f, peak, 0f).Build();
@@ -846,16 +846,16 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             var special = Kit.Special(p) ?? attack;
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
-            int hex = Kit.AddEffect(p, VhorrulFx.HexFlame, x: 13.9f, y: 11.6f);
+            int hex = Kit.AddEffect(p, VhorrulFx.HexFlame, offsetX: 13.9f, offsetY: 11.6f);
 
             var clip = Kit.Shot(sh, "Hex", "ModVhHagHex", 3, voice, 0f, hex).Build();
-            Kit.AddEffect(p, VhorrulFx.HexFlame, x: 13.9f, y: 11.6f, angle: -16f);
-            Kit.AddEffect(p, VhorrulFx.HexFlame, x: 13.9f, y: 11.6f, angle: 16f);
+            Kit.AddEffect(p, VhorrulFx.HexFlame, offsetX: 13.9f, offsetY: 11.6f, angle: -16f);
+            Kit.AddEffect(p, VhorrulFx.HexFlame, offsetX: 13.9f, offsetY: 11.6f, angle: 16f);
             var hex2 = Kit.Shot(sh, "Hex", "ModVhHagHex2", 3, null, 0f, hex).Speed(1.15f).Build();
             // A finisher copy of HexFlame named ModVhHexFlameGreat. Its arguments include
             // BurningPool and 24.
             int great = Kit.AddEffect(p, FxKit.Finisher(VhorrulFx.HexFlame, "ModVhHexFlameGreat",
-                1.5f, 1.2f, null, 1f, null, 0.8f, VhorrulFx.BurningPool, 24f), x: 13.9f, y: 11.6f);
+                1.5f, 1.2f, null, 1f, null, 0.8f, VhorrulFx.BurningPool, 24f), offsetX: 13.9f, offsetY: 11.6f);
             var grand = Kit.Shot(sh, "Hex", "ModVhHagGreatHex", 3, voice, 0f, great).Speed(0.85f).Build();
             // Input and movement stop at frame 0. VhPoppet fires at frame 4 with the voice.
             var poppet = new ClipBuilder(sh, "Poppet", "ModVhHagPoppet").Once()
@@ -878,7 +878,7 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             var special = Kit.Special(p) ?? attack;
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
-            int strike = Kit.AddEffect(p, VhorrulFx.WyrmStrike, true, front: true, x: 25.1f, y: 6.8f);
+            int strike = Kit.AddEffect(p, VhorrulFx.WyrmStrike, true, destroyOnAnimEnd: true, offsetX: 25.1f, offsetY: 6.8f);
 
             // Built by hand rather than with Kit.Melee: free facing at frame 0, input cut at frame
             // 2 and the strike at frame 3.
@@ -890,7 +890,7 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             // A finisher copy of WyrmStrike carrying the StatusOnFire status, at the same offset
             // as the plain strike.
             int wick = Kit.AddEffect(p, FxKit.Finisher(VhorrulFx.WyrmStrike, "ModVhWyrmStrikeWick",
-                1f, 1.1f, FxFactory.GetStatus("StatusOnFire"), 1f, null), true, front: true, x: 25.1f, y: 6.8f);
+                1f, 1.1f, FxFactory.GetStatus("StatusOnFire"), 1f, null), true, destroyOnAnimEnd: true, offsetX: 25.1f, offsetY: 6.8f);
             // 11f * 10f is 110 for the strike at frame 2, then the burning finisher at frame 4
             // with 40.
             var strike3 = Kit.Melee(sh, "Strike", "ModVhWyrmWick", voice, 2f, strike, 11f * 10f, 4f, wick, 40f).Speed(0.9f).Build();
@@ -920,13 +920,13 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             var special = Kit.Special(p) ?? attack;
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
-            int snap = Kit.AddEffect(p, VhorrulFx.ScorpSnap, true, front: true, x: 21.6f, y: 6.8f);
+            int snap = Kit.AddEffect(p, VhorrulFx.ScorpSnap, true, destroyOnAnimEnd: true, offsetX: 21.6f, offsetY: 6.8f);
 
             var clip = Kit.Melee(sh, "Snap", "ModVhScorpSnap", voice, 3f, snap, 70f).Build();
             var snap2 = Kit.Melee(sh, "Snap", "ModVhScorpSnap2", null, 3f, snap, 80f).Speed(1.1f).Build();
             // A finisher copy of ScorpSnap carrying the StatusPoisoned status.
             int venom = Kit.AddEffect(p, FxKit.Finisher(VhorrulFx.ScorpSnap, "ModVhScorpSnapVenom",
-                1f, 1.1f, FxFactory.GetStatus("StatusPoisoned"), 1f, null), true, front: true, x: 21.6f, y: 6.8f);
+                1f, 1.1f, FxFactory.GetStatus("StatusPoisoned"), 1f, null), true, destroyOnAnimEnd: true, offsetX: 21.6f, offsetY: 6.8f);
             // The snap at frame 2 with 120, then the poison finisher at frame 4 with 30.
             var snap3 = Kit.Melee(sh, "Snap", "ModVhScorpPincer", voice, 2f, snap, 120f,
                 4f, venom, 30f).Speed(0.9f).Build();
@@ -951,18 +951,18 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             var special = Kit.Special(p) ?? attack;
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
-            int slam = Kit.AddEffect(p, VhorrulFx.MotherSlam, true, front: true, x: 16f, y: 4f);
-            int spread = Kit.AddEffect(p, VhorrulFx.WaxPuddle, x: 18f, y: 0.01f);
+            int slam = Kit.AddEffect(p, VhorrulFx.MotherSlam, true, destroyOnAnimEnd: true, offsetX: 16f, offsetY: 4f);
+            int spread = Kit.AddEffect(p, VhorrulFx.WaxPuddle, offsetX: 18f, offsetY: 0.01f);
             var coats = new List<int>();
             // Three Grubling slots at (14, 8), (-14, 8) and (0.01, -14), spawned SelfOriented
             // rather than at a forward offset.
             foreach (var o in new[] { new Vector2(14f, 8f), new Vector2(-14f, 8f), new Vector2(0.01f, -14f) })
-                coats.Add(Kit.AddEffect(p, VhorrulFx.Grubling, x: o.x, y: o.y,
-                    orientation: DamageEffectData.eSpawnPoint.SelfOriented));
+                coats.Add(Kit.AddEffect(p, VhorrulFx.Grubling, offsetX: o.x, offsetY: o.y,
+                    spawnPoint: DamageEffectData.eSpawnPoint.SelfOriented));
 
             // Every slam variant also spawns the spread puddle at frame 3.
             var slam1 = Kit.Melee(sh, "Slam", "ModVhBroodSlam", voice, 3f, slam, 0f).Ev(3, "AnimAttack", spread).Build();
-            int spreadBig = Kit.AddEffect(p, VhorrulFx.WaxPuddle, x: 38f, y: 0.01f);
+            int spreadBig = Kit.AddEffect(p, VhorrulFx.WaxPuddle, offsetX: 38f, offsetY: 0.01f);
             var slam2 = Kit.Melee(sh, "Slam", "ModVhBroodSlam2", null, 3f, slam, 30f).Speed(1.1f).Ev(3, "AnimAttack", spread).Build();
             // The third slam adds the wider puddle at x 38, staggered 0.12 after the near one.
             var spill = Kit.Melee(sh, "Slam", "ModVhBroodSpill", voice, 3f, slam, 40f).Speed(0.85f)
@@ -991,11 +991,11 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
 
-            int bite = Kit.AddEffect(p, VhorrulFx.TickBite, true, front: true, x: 19.6f, y: 12.6f);
+            int bite = Kit.AddEffect(p, VhorrulFx.TickBite, true, destroyOnAnimEnd: true, offsetX: 19.6f, offsetY: 12.6f);
             var burst = new List<int>();
             // Five drop slots at -30, -15, 0.01, 15 and 30 degrees, at ground height y 1.4.
             foreach (float a in new[] { -30f, -15f, 0.01f, 15f, 30f })
-                burst.Add(Kit.AddEffect(p, VhorrulFx.TickDrop, x: 19.6f, y: 1.4f, angle: a));
+                burst.Add(Kit.AddEffect(p, VhorrulFx.TickDrop, offsetX: 19.6f, offsetY: 1.4f, angle: a));
 
             var clip = Kit.Melee(sh, "Bite", "ModVhTickBite", voice, 3f, bite, 75f).Build();
             var bite2 = Kit.Melee(sh, "Bite", "ModVhTickBite2", null, 3f, bite, 85f).Speed(1.1f).Build();
@@ -1023,13 +1023,13 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
 
-            int lance = Kit.AddEffect(p, VhorrulFx.SeraphLance, true, front: true, x: 20.2f, y: 16.7f);
+            int lance = Kit.AddEffect(p, VhorrulFx.SeraphLance, true, destroyOnAnimEnd: true, offsetX: 20.2f, offsetY: 16.7f);
             var clip = Kit.Melee(sh, "Lance", "ModSeraphLance", voice, 3f, lance, 120f).Build();
             var stoke = Kit.Melee(sh, "Lance", "ModSeraphLance2", null, 3f, lance, 130f).Speed(1.1f).Build();
             // A finisher copy of SeraphLance carrying the StatusOnFire status.
             int wick = Kit.AddEffect(p, FxKit.Finisher(VhorrulFx.SeraphLance, "ModSeraphLancePyre",
-                1f, 1.1f, FxFactory.GetStatus("StatusOnFire"), 1f, null), true, front: true, x: 20.2f, y: 16.7f);
-            int pits = Kit.AddEffect(p, VhorrulFx.BurningPool, x: 34f, y: 0.01f);
+                1f, 1.1f, FxFactory.GetStatus("StatusOnFire"), 1f, null), true, destroyOnAnimEnd: true, offsetX: 20.2f, offsetY: 16.7f);
+            int pits = Kit.AddEffect(p, VhorrulFx.BurningPool, offsetX: 34f, offsetY: 0.01f);
             // The lance at frame 2 with 180, the burning finisher at frame 4 with 60, and the pool
             // at x 34 staggered 0.05 in the same frame.
             var charge = Kit.Melee(sh, "Lance", "ModSeraphCharge", voice, 2f, lance, 180f, 4f, wick, 60f).Speed(0.9f)
@@ -1056,14 +1056,14 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
 
-            int orb = Kit.AddEffect(p, VhorrulFx.LanternOrb, x: 23.2f, y: 26.1f);
+            int orb = Kit.AddEffect(p, VhorrulFx.LanternOrb, offsetX: 23.2f, offsetY: 26.1f);
             var clip = Kit.Shot(sh, "Swing", "ModWraithSwing", 3, voice, 0f, orb).Build();
-            Kit.AddEffect(p, VhorrulFx.LanternOrb, x: 23.2f, y: 26.1f, angle: -18f);
-            Kit.AddEffect(p, VhorrulFx.LanternOrb, x: 23.2f, y: 26.1f, angle: 18f);
+            Kit.AddEffect(p, VhorrulFx.LanternOrb, offsetX: 23.2f, offsetY: 26.1f, angle: -18f);
+            Kit.AddEffect(p, VhorrulFx.LanternOrb, offsetX: 23.2f, offsetY: 26.1f, angle: 18f);
             var swing2 = Kit.Shot(sh, "Swing", "ModWraithSwing2", 3, null, 0f, orb).Speed(1.15f).Build();
             // A finisher copy of LanternOrb built with ModStatus.Root.
             int soul = Kit.AddEffect(p, FxKit.Finisher(VhorrulFx.LanternOrb, "ModLanternOrbSoul",
-                1.6f, 1.1f, ModStatus.Root, 1f, null, 0.7f, null), x: 23.2f, y: 26.1f);
+                1.6f, 1.1f, ModStatus.Root, 1f, null, 0.7f, null), offsetX: 23.2f, offsetY: 26.1f);
             var swing3 = Kit.Shot(sh, "Swing", "ModWraithSoulSnare", 3, voice, 0f, soul).Speed(0.85f).Build();
             // Free facing until frame 2. VhTakeLight fires at frame 3.
             var take = new ClipBuilder(sh, "Take", "ModWraithTake").Once()
@@ -1091,12 +1091,12 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             int mark = Strike.Mark(p);
 
             // The wheel fire sits centred at x 0.01 and y 15 in front.
-            int fire = Kit.AddEffect(p, VhorrulFx.WheelFire, true, front: true, x: 0.01f, y: 15f);
+            int fire = Kit.AddEffect(p, VhorrulFx.WheelFire, true, destroyOnAnimEnd: true, offsetX: 0.01f, offsetY: 15f);
             var lights = new List<int>();
             // Four globs at 35, 145, -35 and -145 degrees, two forward-diagonal and two
             // backward-diagonal.
             foreach (float a in new[] { 35f, 145f, -35f, -145f })
-                lights.Add(Kit.AddEffect(p, VhorrulFx.ChandelierGlob, x: 0.01f, y: 1f, angle: a));
+                lights.Add(Kit.AddEffect(p, VhorrulFx.WaxGlob, offsetX: 0.01f, offsetY: 1f, angle: a));
 
             // Left unbuilt so the loop can add the glob events. Build is called when the list is
             // refilled.
@@ -1137,10 +1137,10 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             // Three votive flames at -12, 0.01 and 12 degrees. The five-flame set below widens
             // this to ±24.
             foreach (float a in new[] { -12f, 0.01f, 12f })
-                tri.Add(Kit.AddEffect(p, VhorrulFx.VotiveFlame, x: 6.7f, y: 17.9f, angle: a));
+                tri.Add(Kit.AddEffect(p, VhorrulFx.VotiveFlame, offsetX: 6.7f, offsetY: 17.9f, angle: a));
             var penta = new List<int>();
             foreach (float a in new[] { -24f, -12f, 0.01f, 12f, 24f })
-                penta.Add(Kit.AddEffect(p, VhorrulFx.VotiveFlame, x: 6.7f, y: 17.9f, angle: a));
+                penta.Add(Kit.AddEffect(p, VhorrulFx.VotiveFlame, offsetX: 6.7f, offsetY: 17.9f, angle: a));
 
             // Both fans fire at frame 2 and both are voiced. The three-flame fan uses 0.04 and the
             // five-flame fan 0.03.

@@ -1,5 +1,5 @@
 using UnityEngine;
-using CrawlFurther.Core;
+using CrawlFurther.Util;
 using CrawlFurther.Content;
 
 namespace CrawlFurther.Content.Gods.Vhorrul;
