@@ -328,7 +328,7 @@ namespace CrawlFurther.Content.Gods.Kaurn
         static GameObject Post(string name, string sheet, string rise, string then,
             int repeat, float life, int gx, int gy)
         {
-            var g = FxKit.Inert(name, sheet, rise, false, life: life, then: then, repeat: repeat);
+            var g = FxKit.Inert(name, sheet, rise, false, life: life, thenAnim: then, thenRepeat: repeat);
             CrawlFurther.Monsters.Strike.Ground(g, sheet, gx, gy, 6f, 4f);
             return g;
         }
@@ -355,7 +355,7 @@ namespace CrawlFurther.Content.Gods.Kaurn
 
             // the rod's glow is keyed to its own bottom cell: the flare sits above it
             RodGlow = Look("ModKrnRodGlow", "FxKrnRodGlow", "Play", 7, 23);
-            RodDark = FxKit.Inert("ModKrnRodDark", "FxKrnRodDark", "Play", loop: true);
+            RodDark = FxKit.Inert("ModKrnRodDark", "FxKrnRodDark", "Play", destroyOnAnimEnd: true);
             Strike.ArtAt(RodDark, "FxKrnRodDark", 7, 23);   // its bottom edge sits on the pillar's deck
 
             Stud = Post("ModKrnStud", "FxKrnStud", "Land", "Idle", 8, 6f, 6, 8);
@@ -373,13 +373,13 @@ namespace CrawlFurther.Content.Gods.Kaurn
 
             // the watchful's rod: a prop on the beam, hanging by its own pin
             HangingWisp = FxKit.Inert("ModKrnHangingWisp", "FxKrnHangingWisp", "Hang", false,
-                life: 3f, then: "Hang", repeat: 12);
+                life: 3f, thenAnim: "Hang", thenRepeat: 12);
             Strike.ArtAt(HangingWisp, "FxKrnHangingWisp", 7, 21);
             Node(HangingWisp, KrnNode.Kind.Wisp, 14f);
 
             // the captain's wisp: the same piece the officers lit — a drift of rods, not a current
             Charge = FxKit.Inert("ModKrnCharge", "FxKrnCharge", "Idle", false, 8.5f,
-                then: "Idle", repeat: 30);
+                thenAnim: "Idle", thenRepeat: 30);
             Strike.ArtAt(Charge, "FxKrnCharge", 7, 11);   // the cells run down to where the rings of the ends bite; it hangs below the pivot
             Node(Charge, KrnNode.Kind.Charge, 4f);
             OnSpawn(Charge, i => Comp<KrnChargeFx>(i).Reset());
@@ -467,7 +467,7 @@ namespace CrawlFurther.Content.Gods.Kaurn
             // first, and it holds that pose at the kindling spot until the landing — the orbs
             // moved, so the telegraph must say the rod didn't
             ThrownRod = FxKit.Inert("ModKrnThrownRod", "FxKrnThrownRod", "Fly", false, 2f,
-                then: "Fly", repeat: 10);
+                thenAnim: "Fly", thenRepeat: 10);
             Strike.ArtAt(ThrownRod, "FxKrnThrownRod", 9, 9);   // centered: it goes down steep and lands end-on
             OnSpawn(ThrownRod, i => Comp<KrnLobFx>(i).Reset());
 
@@ -496,7 +496,7 @@ namespace CrawlFurther.Content.Gods.Kaurn
             CanBurst = Hit("ModKrnCanBurst", "FxKrnCanBurst", 1, 4, 1f, 0.9f, 24, 19, 36f, 14f,
                 daze, 0.3f);
             Canister = FxKit.Inert("ModKrnCanister", "FxKrnCanister", "Fly", false, life: 1.2f,
-                then: "Fly", repeat: 6);
+                thenAnim: "Fly", thenRepeat: 6);
             Strike.ArtAt(Canister, "FxKrnCanister", 6, 10);
             OnSpawn(Canister, i => { var c = Comp<KrnLobFx>(i); c.Reset(); c.land = CanBurst; });
             // two cells out of the same rod: the heavy weapons shot, sparks off Kaurn, puffed
@@ -504,7 +504,7 @@ namespace CrawlFurther.Content.Gods.Kaurn
             ChargeBlast = Hit("ModKrnChargeBlast", "FxKrnChargeBlast", 1, 4, 1.3f, 1f, 22, 20,
                 40f, 16f, daze, 0.4f);
             ChargeLob = FxKit.Inert("ModKrnChargeLob", "FxKrnCanister", "Fly", false, life: 1.2f,
-                then: "Fly", repeat: 6);
+                thenAnim: "Fly", thenRepeat: 6);
             Strike.ArtAt(ChargeLob, "FxKrnCanister", 6, 10);
             OnSpawn(ChargeLob, i => { var c = Comp<KrnLobFx>(i); c.Reset(); c.land = Charge;
                 c.time = 0.45f; });

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using HarmonyLib;
 using CrawlFurther.Monsters;
-using CrawlFurther.Systems;
 using CrawlFurther.Util;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using HarmonyLib;
-using CrawlFurther.Systems;
 using CrawlFurther.Util;
 using UnityEngine;
 
