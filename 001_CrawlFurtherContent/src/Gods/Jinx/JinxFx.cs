@@ -138,7 +138,7 @@ namespace CrawlFurther.Content.Gods.Jinx
             var go = FxKit.Visual(name, art, anim, loop: true);
             if (go != null)
             {
-                FxFactory.SetEffect(go, loop: false, life: life, up: 0f, ground: 0f, faceCaster: false, offsetRandom: false);
+                FxFactory.SetEffect(go, destroyOnAnimEnd: false, destroyAfter: life, offsetX: 0f, offsetY: 0f, canFlip: false, freeRotate: false);
             }
 
             return go;
@@ -153,10 +153,10 @@ namespace CrawlFurther.Content.Gods.Jinx
         private static void BuildShared(Status dizzy)
         {
             Confetti = FxKit.Visual("ModConfetti", "FxConfetti", "Play");
-            ConfettiPop = FxKit.TimedHit("ModConfettiPop", "skydropExplode", "FxConfetti", "Play", 1, 3, 0.6f, 0.8f, dizzy, 0.3f, up: 0f, ground: 0.6f, fits: new[] { 0.35f, 0.08f, 0.1f, 0.1f, 0.12f, 0.12f });
+            ConfettiPop = FxKit.TimedHit("ModConfettiPop", "skydropExplode", "FxConfetti", "Play", 1, 3, 0.6f, 0.8f, dizzy, 0.3f, rate: 0f, colliderScale: 0.6f, durations: new[] { 0.35f, 0.08f, 0.1f, 0.1f, 0.12f, 0.12f });
             Ground(ConfettiPop, "FxConfetti", 17, 19, 26, 14);
 
-            KnifeRain = FxKit.TimedHit("ModKnifeRain", "skydropExplode", "FxKnifeRain", "Play", 3, 5, 1.0f, 0.5f, null, 1.0f, up: 0f, ground: 0.4f, fits: new[] { 0.30f, 0.20f, 0.12f, 0.06f, 0.15f, 0.30f });
+            KnifeRain = FxKit.TimedHit("ModKnifeRain", "skydropExplode", "FxKnifeRain", "Play", 3, 5, 1.0f, 0.5f, null, 1.0f, rate: 0f, colliderScale: 0.4f, durations: new[] { 0.30f, 0.20f, 0.12f, 0.06f, 0.15f, 0.30f });
             Ground(KnifeRain, "FxKnifeRain", 11, 27, 14, 8);
 
             WildCard = FxKit.Visual("ModWildCardFlip", "FxWildCard", "Play");
@@ -181,7 +181,7 @@ namespace CrawlFurther.Content.Gods.Jinx
             DiamondPlate = FxKit.Visual("ModJinxDiamondPlate", "FxJinxDiamondPlate", "Orbit", loop: true);
             if (DiamondPlate != null)
             {
-                FxFactory.SetEffect(DiamondPlate, loop: false, life: 0f, up: 0f, ground: 10, offset: null, killOn: null, faceCaster: true, speedScale: null, offsetRandom: false);
+                FxFactory.SetEffect(DiamondPlate, destroyOnAnimEnd: false, destroyAfter: 0f, offsetX: 0f, offsetY: 10, spawnOnDestroy: null, alsoSpawn: null, canFlip: true, snap: null, freeRotate: false);
                 Strike.ArtAt(DiamondPlate, "FxJinxDiamondPlate", 14, 8);
             }
 
@@ -218,12 +218,12 @@ namespace CrawlFurther.Content.Gods.Jinx
 
         private static void BuildStarters(Status dizzy)
         {
-            JackPunch = AimedMelee.Rotating(FxKit.BodyHit("ModJackBoxPunch", 1.0f, knockback: 0f, damageScale: 1.2f, feel: 0.2f));
+            JackPunch = AimedMelee.Rotating(FxKit.BodyHit("ModJackBoxPunch", 1.0f, rate: 0f, knock: 1.2f, life: 0.2f));
             Strike.HitBox(JackPunch, 16, 10);
-            LooseJackButt = AimedMelee.Rotating(FxKit.BodyHit("ModLooseJackButt", 1.0f, knockback: 0f, damageScale: 1.0f, feel: 0.2f));
+            LooseJackButt = AimedMelee.Rotating(FxKit.BodyHit("ModLooseJackButt", 1.0f, rate: 0f, knock: 1.0f, life: 0.2f));
             Strike.HitBox(LooseJackButt, 13, 10);
 
-            Card = FxKit.Projectile("ModCard", "DFX_skelMageNewProjectile", "FxCard", "Fly", speed: 200f, life: 0.9f, radius: 0.4f, damageScale: 0.3f, hitAfter: 0f, retarget: 0f, trail: true, hue: true);
+            Card = FxKit.Projectile("ModCard", "DFX_skelMageNewProjectile", "FxCard", "Fly", speed: 200f, life: 0.9f, damage: 0.4f, knock: 0.3f, accel: 0f, speedMax: 0f, rotate: true, destroyOnHit: true);
             if (Card != null)
             {
                 FxFactory.OnSpawn[Card] = (i) =>
@@ -235,9 +235,9 @@ namespace CrawlFurther.Content.Gods.Jinx
                 };
             }
 
-            Ace = FxKit.Projectile("ModJinxAce", "DFX_skelMageNewProjectile", "FxJinxAce", "Fly", speed: 300f, life: 0.7f, radius: 1f, damageScale: 0.6f, status: dizzy, hitAfter: 0f, retarget: 0f, trail: true, hue: false);
+            Ace = FxKit.Projectile("ModJinxAce", "DFX_skelMageNewProjectile", "FxJinxAce", "Fly", speed: 300f, life: 0.7f, damage: 1f, knock: 0.6f, status: dizzy, accel: 0f, speedMax: 0f, rotate: true, destroyOnHit: false);
 
-            Die = FxKit.Projectile("ModDie", "webBall", "FxDie", "Fly", speed: 160f, life: 0.8f, radius: 0.5f, damageScale: 0.6f, hitAfter: 30f, retarget: 10f, trail: false, hue: true);
+            Die = FxKit.Projectile("ModDie", "webBall", "FxDie", "Fly", speed: 160f, life: 0.8f, damage: 0.5f, knock: 0.6f, accel: 30f, speedMax: 10f, rotate: false, destroyOnHit: true);
             Strike.ArtAt(Die, "FxDie", 10, 22);
             if (Die != null)
             {
@@ -254,7 +254,7 @@ namespace CrawlFurther.Content.Gods.Jinx
                 };
             }
 
-            DieShard = FxKit.Projectile("ModDieShard", "DFX_skelMageNewProjectile", "FxJinxDieShard", "Fly", speed: 170f, life: 0.6f, radius: 0.5f, damageScale: 0.4f, hitAfter: 0f, retarget: 0f, trail: true, hue: true);
+            DieShard = FxKit.Projectile("ModDieShard", "DFX_skelMageNewProjectile", "FxJinxDieShard", "Fly", speed: 170f, life: 0.6f, damage: 0.5f, knock: 0.4f, accel: 0f, speedMax: 0f, rotate: true, destroyOnHit: true);
             Strike.HitBox(DieShard, 8f, 7f);
 
             DieFace = FxKit.Visual("ModDieFace", "FxDieFace", "Play");
@@ -262,7 +262,7 @@ namespace CrawlFurther.Content.Gods.Jinx
 
         private static void BuildSeconds(Status dizzy, Status onFire, Status poison, Status root)
         {
-            Whip = AimedMelee.Rotating(FxKit.BodyHit("ModRingmasterWhip", 1.0f, knockback: 0f, damageScale: 0.8f, feel: 0.2f));
+            Whip = AimedMelee.Rotating(FxKit.BodyHit("ModRingmasterWhip", 1.0f, rate: 0f, knock: 0.8f, life: 0.2f));
             Strike.HitBox(Whip, 28, 10);
 
             Hoop = MakeHoop("ModFlamingHoop", "Fly", 220f, onFire);
@@ -271,7 +271,7 @@ namespace CrawlFurther.Content.Gods.Jinx
 
             Lash = GodsBArc.Swipe("ModMarionetteLash", "OrcSwipe", "FxJinxLash", "Play", 9, 14, 0.9f, 0.6f, null, 1f, -1f, 0);
 
-            Strings = FxKit.Projectile("ModPuppetString", "DFX_skelMageNewProjectile", StringArt, "Fly", speed: 210f, life: 0.75f, radius: 0.3f, damageScale: 0f, status: dizzy, hitAfter: 0f, retarget: 0f, trail: true, hue: false);
+            Strings = FxKit.Projectile("ModPuppetString", "DFX_skelMageNewProjectile", StringArt, "Fly", speed: 210f, life: 0.75f, damage: 0.3f, knock: 0f, status: dizzy, accel: 0f, speedMax: 0f, rotate: true, destroyOnHit: false);
             if (Strings != null)
             {
                 FxFactory.OnSpawn[Strings] = (i) => { (i.GetComponent<HookFx>() ?? i.AddComponent<HookFx>()).strength = 110f; };
@@ -279,7 +279,7 @@ namespace CrawlFurther.Content.Gods.Jinx
 
             CrystalBolt = FxKit.Projectile("ModCrystalBolt", "DFX_skelMageNewProjectile", "FxOrb", "Fly", 160f, 1.1f, 0.9f, 0.4f, dizzy, 0.25f, 0f, 0f, true, true);
 
-            FateMark = FxKit.Inert("ModFateMark", "FxFateMark", "Play", loop: true);
+            FateMark = FxKit.Inert("ModFateMark", "FxFateMark", "Play", destroyOnAnimEnd: true);
             if (FateMark != null)
             {
                 Strike.ArtAt(FateMark, "FxFateMark", 12, 24);
@@ -293,16 +293,16 @@ namespace CrawlFurther.Content.Gods.Jinx
                 Tarot[i] = FxKit.Visual("ModTarot" + cards[i], "FxTarot", cards[i]);
             }
 
-            SnakeBite = AimedMelee.Rotating(FxKit.BodyHit("ModSnakeBite", 1.0f, knockback: 0f, damageScale: 0.6f, feel: 0.15f, status: poison, odds: 0.35f));
+            SnakeBite = AimedMelee.Rotating(FxKit.BodyHit("ModSnakeBite", 1.0f, rate: 0f, knock: 0.6f, life: 0.15f, status: poison, statusChance: 0.35f));
             Strike.HitBox(SnakeBite, 14, 10);
 
-            SnakeDie = FxKit.Projectile("ModSnakeDie", "webBall", "FxDie", "Fly", speed: 175f, life: 0.85f, radius: 0.5f, damageScale: 0.5f, hitAfter: 30f, retarget: 10f, trail: false, hue: true);
+            SnakeDie = FxKit.Projectile("ModSnakeDie", "webBall", "FxDie", "Fly", speed: 175f, life: 0.85f, damage: 0.5f, knock: 0.5f, accel: 30f, speedMax: 10f, rotate: false, destroyOnHit: true);
             Strike.ArtAt(SnakeDie, "FxDie", 10, 13);
 
-            PikeThrust = AimedMelee.Rotating(FxKit.BodyHit("ModJinxPikeThrust", 1.1f, knockback: 0f, damageScale: 0.9f, feel: 0.15f));
+            PikeThrust = AimedMelee.Rotating(FxKit.BodyHit("ModJinxPikeThrust", 1.1f, rate: 0f, knock: 0.9f, life: 0.15f));
             Strike.HitBox(PikeThrust, 22, 10);
 
-            TrapSnap = FxKit.TimedHit("ModJinxTrapSnap", "skydropExplode", "FxJinxTrapCard", "Snap", 1, 3, 0.9f, 0.3f, root, 1.0f, up: 0f, ground: 1.0f, fits: new[] { 0.05f, 0.06f, 0.08f, 0.08f, 0.08f, 0.1f });
+            TrapSnap = FxKit.TimedHit("ModJinxTrapSnap", "skydropExplode", "FxJinxTrapCard", "Snap", 1, 3, 0.9f, 0.3f, root, 1.0f, rate: 0f, colliderScale: 1.0f, durations: new[] { 0.05f, 0.06f, 0.08f, 0.08f, 0.08f, 0.1f });
             Ground(TrapSnap, "FxJinxTrapCard", 13, 23, 14, 10);
 
             TrapCard = FxKit.Inert("ModJinxTrapCard", "FxJinxTrapCard", "Land", true, 0f, null, "Lie", 9);
@@ -312,12 +312,12 @@ namespace CrawlFurther.Content.Gods.Jinx
                 FxFactory.OnSpawn[TrapCard] = (i) => { (i.GetComponent<JinxTrapFx>() ?? i.AddComponent<JinxTrapFx>()).Arm(); };
             }
 
-            DieSlam = AimedMelee.Rotating(FxKit.BodyHit("ModJinxDieSlam", 1.0f, knockback: 0f, damageScale: 1.0f, feel: 0.15f));
+            DieSlam = AimedMelee.Rotating(FxKit.BodyHit("ModJinxDieSlam", 1.0f, rate: 0f, knock: 1.0f, life: 0.15f));
             Strike.HitBox(DieSlam, 14, 12);
-            DieRoll = FxKit.BodyHit("ModJinxDieRoll", 0.8f, knockback: 0f, damageScale: 0.9f, feel: 0.42f);
+            DieRoll = FxKit.BodyHit("ModJinxDieRoll", 0.8f, rate: 0f, knock: 0.9f, life: 0.42f);
             Strike.HitBox(DieRoll, 16, 14);
 
-            Imprint = FxKit.TimedHit("ModJinxImprint", "skydropExplode", "FxJinxImprint", "Play", 1, 3, 0.15f, 1.0f, null, 1.0f, up: 0f, ground: 1.0f, fits: new[] { 0.04f, 0.06f, 0.08f, 0.1f, 0.14f, 0.16f });
+            Imprint = FxKit.TimedHit("ModJinxImprint", "skydropExplode", "FxJinxImprint", "Play", 1, 3, 0.15f, 1.0f, null, 1.0f, rate: 0f, colliderScale: 1.0f, durations: new[] { 0.04f, 0.06f, 0.08f, 0.1f, 0.14f, 0.16f });
             Ground(Imprint, "FxJinxImprint", 27, 15, 26, 10);
         }
 
@@ -329,8 +329,8 @@ namespace CrawlFurther.Content.Gods.Jinx
                 return null;
             }
 
-            FxFactory.SetDamage(hoop, radius: 0.8f, knockback: 0.35f, scale: 0.6f, status: onFire, hitAfter: 0.3f, retarget: -1f, fatal: true, disarm: null, findFar: true);
-            FxFactory.SetMotion(hoop, speed: speed, stress: -speed * 1.73f, stressTime: 0f, burst: null, arcHigh: 50f, arcTime: 0f, bounce: null, life: -1f, wall: true);
+            FxFactory.SetDamage(hoop, damage: 0.8f, rate: 0.35f, knockback: 0.6f, status: onFire, statusChance: 0.3f, stun: -1f, collisionAtStart: true, nullifyable: null, enabled: true);
+            FxFactory.SetMotion(hoop, speed: speed, accel: -speed * 1.73f, speedMax: 0f, trail: null, trailDist: 50f, trailTime: 0f, collide: null, bounce: -1f, enabled: true);
             return hoop;
         }
 
@@ -338,7 +338,7 @@ namespace CrawlFurther.Content.Gods.Jinx
         {
             var bleed = FxFactory.GetStatus("StatusBleeding");
 
-            RouletteBite = AimedMelee.Rotating(FxKit.BodyHit("ModJinxRouletteBite", 1.3f, knockback: 0f, damageScale: 1.0f, feel: 0.15f));
+            RouletteBite = AimedMelee.Rotating(FxKit.BodyHit("ModJinxRouletteBite", 1.3f, rate: 0f, knock: 1.0f, life: 0.15f));
             Strike.HitBox(RouletteBite, 16, 10);
 
             BetMark = Loop("ModJinxBetMark", "FxJinxBetWheel", "Mark", life: 2.5f);
@@ -359,15 +359,15 @@ namespace CrawlFurther.Content.Gods.Jinx
                     Strike.ArtAt(BetCall[i], "FxJinxBetWheel", 37, 17);
                 }
 
-                WedgeBurst[i] = FxKit.TimedHit("ModJinxWedge" + names[i], "skydropExplode", "FxJinxWedgeBurst", names[i], 1, 3, 1.5f, 0.8f, null, 1.0f, up: 0f, ground: 1.0f, fits: new[] { 0.04f, 0.06f, 0.08f, 0.1f, 0.1f, 0.12f });
+                WedgeBurst[i] = FxKit.TimedHit("ModJinxWedge" + names[i], "skydropExplode", "FxJinxWedgeBurst", names[i], 1, 3, 1.5f, 0.8f, null, 1.0f, rate: 0f, colliderScale: 1.0f, durations: new[] { 0.04f, 0.06f, 0.08f, 0.1f, 0.1f, 0.12f });
                 Ground(WedgeBurst[i], "FxJinxWedgeBurst", 10, 22, 16, 9);
             }
 
-            Ram = AimedMelee.Rotating(FxKit.BodyHit("ModJinxRam", 1.2f, knockback: 0f, damageScale: 1.2f, feel: 0.2f));
+            Ram = AimedMelee.Rotating(FxKit.BodyHit("ModJinxRam", 1.2f, rate: 0f, knock: 1.2f, life: 0.2f));
             Strike.HitBox(Ram, 16, 16);
 
-            D20Shard = FxKit.Projectile("ModJinxD20Shard", "DFX_skelMageNewProjectile", "FxJinxD20Shard", "Fly", speed: 180f, life: 0.7f, radius: 0.7f, damageScale: 0.4f, hitAfter: 0f, retarget: 0f, trail: false, hue: true);
-            CritBurst = FxKit.TimedHit("ModJinxCritBurst", "skydropExplode", "FxJinxCrit", "Crit", 1, 3, 1.5f, 1.4f, null, 1.0f, up: 0f, ground: 1.0f, fits: new[] { 0.04f, 0.05f, 0.06f, 0.08f, 0.1f, 0.12f, 0.14f });
+            D20Shard = FxKit.Projectile("ModJinxD20Shard", "DFX_skelMageNewProjectile", "FxJinxD20Shard", "Fly", speed: 180f, life: 0.7f, damage: 0.7f, knock: 0.4f, accel: 0f, speedMax: 0f, rotate: false, destroyOnHit: true);
+            CritBurst = FxKit.TimedHit("ModJinxCritBurst", "skydropExplode", "FxJinxCrit", "Crit", 1, 3, 1.5f, 1.4f, null, 1.0f, rate: 0f, colliderScale: 1.0f, durations: new[] { 0.04f, 0.05f, 0.06f, 0.08f, 0.1f, 0.12f, 0.14f });
             Ground(CritBurst, "FxJinxCrit", 19, 35, 40, 18);
             Fumble = FxKit.Visual("ModJinxFumble", "FxJinxCrit", "Fumble");
             AdvantageStrike = FxKit.Visual("ModJinxStrike", "FxJinxStrike", "Play");
@@ -376,31 +376,31 @@ namespace CrawlFurther.Content.Gods.Jinx
                 Strike.ArtAt(AdvantageStrike, "FxJinxStrike", 8, 5);
             }
 
-            GorgonLash = AimedMelee.Rotating(FxKit.BodyHit("ModJinxGorgonLash", 1.2f, knockback: 0f, damageScale: 0.8f, feel: 0.15f));
+            GorgonLash = AimedMelee.Rotating(FxKit.BodyHit("ModJinxGorgonLash", 1.2f, rate: 0f, knock: 0.8f, life: 0.15f));
             Strike.HitBox(GorgonLash, 18, 16);
 
-            Gaze = AimedMelee.Rotating(FxKit.TimedHit("ModJinxGaze", "DamageBeholderBeam", "FxJinxGaze", "Play", 2, 4, 0.9f, 0.2f, root, 1.0f, up: 0f, ground: 1.0f, fits: new[] { 0.05f, 0.05f, 0.12f, 0.12f, 0.08f, 0.08f }, deferred: true));
+            Gaze = AimedMelee.Rotating(FxKit.TimedHit("ModJinxGaze", "DamageBeholderBeam", "FxJinxGaze", "Play", 2, 4, 0.9f, 0.2f, root, 1.0f, rate: 0f, colliderScale: 1.0f, durations: new[] { 0.05f, 0.05f, 0.12f, 0.12f, 0.08f, 0.08f }, canFlip: true));
             if (Gaze != null)
             {
                 Strike.ArtAt(Gaze, "FxJinxGaze", 65, 5);
-                Strike.Collider(Gaze, 62, 14, up: 31);
+                Strike.Collider(Gaze, 62, 14, cx: 31);
             }
 
-            ClubSlam = FxKit.TimedHit("ModJinxClubSlam", "skydropExplode", "FxJinxClubSlam", "Play", 0, 2, 1.4f, 1.2f, dizzy, 0.3f, up: 0f, ground: 1.0f, fits: new[] { 0.05f, 0.07f, 0.08f, 0.1f, 0.12f });
+            ClubSlam = FxKit.TimedHit("ModJinxClubSlam", "skydropExplode", "FxJinxClubSlam", "Play", 0, 2, 1.4f, 1.2f, dizzy, 0.3f, rate: 0f, colliderScale: 1.0f, durations: new[] { 0.05f, 0.07f, 0.08f, 0.1f, 0.12f });
             Ground(ClubSlam, "FxJinxClubSlam", 15, 19, 26, 10);
 
-            Riposte = FxKit.Projectile("ModJinxRiposte", "DFX_skelMageNewProjectile", "FxJinxRiposte", "Fly", speed: 210f, life: 0.8f, radius: 0.8f, damageScale: 0.5f, hitAfter: 0f, retarget: 0f, trail: true, hue: true);
+            Riposte = FxKit.Projectile("ModJinxRiposte", "DFX_skelMageNewProjectile", "FxJinxRiposte", "Fly", speed: 210f, life: 0.8f, damage: 0.8f, knock: 0.5f, accel: 0f, speedMax: 0f, rotate: true, destroyOnHit: true);
 
-            Topple = AimedMelee.Rotating(FxKit.BodyHit("ModJinxTopple", 1.2f, knockback: 0f, damageScale: 1.0f, feel: 0.15f));
+            Topple = AimedMelee.Rotating(FxKit.BodyHit("ModJinxTopple", 1.2f, rate: 0f, knock: 1.0f, life: 0.15f));
             Strike.HitBox(Topple, 16, 16);
 
-            WhirlSlash = FxKit.BodyHit("ModJinxWhirlSlash", 1.0f, knockback: 0.2f, damageScale: 0.8f, feel: 0.3f);
+            WhirlSlash = FxKit.BodyHit("ModJinxWhirlSlash", 1.0f, rate: 0.2f, knock: 0.8f, life: 0.3f);
             Strike.HitBox(WhirlSlash, 30, 20);
 
-            OrbitCard = FxKit.Projectile("ModJinxOrbitCard", "DFX_skelMageNewProjectile", "FxJinxOrbitCard", "Fly", speed: 0f, life: 6f, radius: 0.8f, damageScale: 0.4f, hitAfter: 0f, retarget: 0f, trail: false, hue: true);
+            OrbitCard = FxKit.Projectile("ModJinxOrbitCard", "DFX_skelMageNewProjectile", "FxJinxOrbitCard", "Fly", speed: 0f, life: 6f, damage: 0.8f, knock: 0.4f, accel: 0f, speedMax: 0f, rotate: false, destroyOnHit: true);
             if (OrbitCard != null)
             {
-                FxFactory.SetMotion(OrbitCard, speed: 0f, stress: 0f, stressTime: 0f, burst: null, arcHigh: 50f, arcTime: 0f, bounce: null, life: -1f, wall: false);
+                FxFactory.SetMotion(OrbitCard, speed: 0f, accel: 0f, speedMax: 0f, trail: null, trailDist: 50f, trailTime: 0f, collide: null, bounce: -1f, enabled: false);
                 Strike.Collider(OrbitCard, 7f, 8f);
             }
 
@@ -410,13 +410,13 @@ namespace CrawlFurther.Content.Gods.Jinx
                 Strike.ArtAt(TierFall, "FxJinxTierFall", 16, 34);
             }
 
-            Chip = FxKit.Projectile("ModJinxChip", "DFX_skelMageNewProjectile", "FxJinxChip", "Fly", speed: 200f, life: 0.8f, radius: 1.0f, damageScale: 0.4f, hitAfter: 0f, retarget: 0f, trail: false, hue: true);
+            Chip = FxKit.Projectile("ModJinxChip", "DFX_skelMageNewProjectile", "FxJinxChip", "Fly", speed: 200f, life: 0.8f, damage: 1.0f, knock: 0.4f, accel: 0f, speedMax: 0f, rotate: false, destroyOnHit: true);
             if (Chip != null)
             {
                 FxFactory.OnSpawn[Chip] = (i) => { if (i.GetComponent<JinxChipTag>() == null) { i.AddComponent<JinxChipTag>(); } };
             }
 
-            ChipSpray = FxKit.Projectile("ModJinxChipSpray", "DFX_skelMageNewProjectile", "FxJinxChip", "Fly", speed: 190f, life: 0.8f, radius: 1.0f, damageScale: 0.4f, hitAfter: 0f, retarget: 0f, trail: false, hue: true);
+            ChipSpray = FxKit.Projectile("ModJinxChipSpray", "DFX_skelMageNewProjectile", "FxJinxChip", "Fly", speed: 190f, life: 0.8f, damage: 1.0f, knock: 0.4f, accel: 0f, speedMax: 0f, rotate: false, destroyOnHit: true);
 
             Pot = FxKit.Inert("ModJinxPot", "FxJinxPot", "Land", true, 0f, null, "Tick", 8);
             if (Pot != null)
@@ -438,10 +438,10 @@ namespace CrawlFurther.Content.Gods.Jinx
             }
 
             Sabre = GodsBArc.Swipe("ModJinxSabre", "OrcSwipe", "FxJinxSabre", "Play", 9, 14, 1.2f, 0.8f, null, 1f, -1f, 0);
-            Crunch = FxKit.TimedHit("ModJinxCrunch", "skydropExplode", "FxJinxCrunch", "Play", 0, 1, 0.6f, 0.2f, null, 1.0f, up: 0f, ground: 1.0f, fits: new[] { 0.05f, 0.06f, 0.07f, 0.08f, 0.1f });
+            Crunch = FxKit.TimedHit("ModJinxCrunch", "skydropExplode", "FxJinxCrunch", "Play", 0, 1, 0.6f, 0.2f, null, 1.0f, rate: 0f, colliderScale: 1.0f, durations: new[] { 0.05f, 0.06f, 0.07f, 0.08f, 0.1f });
             Ground(Crunch, "FxJinxCrunch", 17, 21, 14, 10);
 
-            PuppetJab = AimedMelee.Rotating(FxKit.BodyHit("ModPuppetJab", 1.1f, knockback: 0f, damageScale: 0.8f, feel: 0.15f));
+            PuppetJab = AimedMelee.Rotating(FxKit.BodyHit("ModPuppetJab", 1.1f, rate: 0f, knock: 0.8f, life: 0.15f));
             Strike.HitBox(PuppetJab, 16, 14);
 
             StringBead = Loop("ModJinxStringBead", "FxJinxStrung", "Bead");
@@ -450,12 +450,12 @@ namespace CrawlFurther.Content.Gods.Jinx
                 Strike.ArtAt(StringBead, "FxJinxStrung", 5, 8);
             }
 
-            EyeOrb = FxKit.Projectile("ModJinxEyeOrb", "DFX_skelMageNewProjectile", "FxJinxEyeOrb", "Fly", speed: 150f, life: 1.2f, radius: 1.1f, damageScale: 0.4f, hitAfter: 0f, retarget: 0f, trail: true, hue: true);
+            EyeOrb = FxKit.Projectile("ModJinxEyeOrb", "DFX_skelMageNewProjectile", "FxJinxEyeOrb", "Fly", speed: 150f, life: 1.2f, damage: 1.1f, knock: 0.4f, accel: 0f, speedMax: 0f, rotate: true, destroyOnHit: true);
 
-            OmenOrb = FxKit.Projectile("ModJinxOmenOrb", "DFX_skelMageNewProjectile", "FxJinxEyeOrb", "Ghost", speed: 150f, life: 0.9f, radius: 0f, damageScale: 0f, hitAfter: 0f, retarget: 0f, trail: true, hue: false);
+            OmenOrb = FxKit.Projectile("ModJinxOmenOrb", "DFX_skelMageNewProjectile", "FxJinxEyeOrb", "Ghost", speed: 150f, life: 0.9f, damage: 0f, knock: 0f, accel: 0f, speedMax: 0f, rotate: true, destroyOnHit: false);
             if (OmenOrb != null)
             {
-                FxFactory.SetDamage(OmenOrb, radius: 0f);
+                FxFactory.SetDamage(OmenOrb, damage: 0f);
             }
 
             OracleGhost = FxKit.Visual("ModJinxOracleGhost", "FxJinxOracleGhost", "Act");
@@ -465,10 +465,10 @@ namespace CrawlFurther.Content.Gods.Jinx
                 Strike.ArtAt(OracleGhost, "FxJinxOracleGhost", oracle.manifest.cellW / 2, oracle.manifest.cellH - 2);
             }
 
-            BanditSlam = AimedMelee.Rotating(FxKit.BodyHit("ModBanditSlam", 1.4f, knockback: 0f, damageScale: 1.4f, feel: 0.15f));
+            BanditSlam = AimedMelee.Rotating(FxKit.BodyHit("ModBanditSlam", 1.4f, rate: 0f, knock: 1.4f, life: 0.15f));
             Strike.HitBox(BanditSlam, 16, 12);
 
-            Coin = FxKit.Projectile("ModJackpotCoin", "DFX_skelMageNewProjectile", "FxCoin", "Fly", speed: 190f, life: 0.9f, radius: 0.6f, damageScale: 0.3f, hitAfter: 0f, retarget: 0f, trail: false, hue: true);
+            Coin = FxKit.Projectile("ModJackpotCoin", "DFX_skelMageNewProjectile", "FxCoin", "Fly", speed: 190f, life: 0.9f, damage: 0.6f, knock: 0.3f, accel: 0f, speedMax: 0f, rotate: false, destroyOnHit: true);
 
             Reels = new GameObject[4];
             var reelNames = new[] { "Cherry", "Bell", "Skull", "Seven" };
@@ -477,26 +477,26 @@ namespace CrawlFurther.Content.Gods.Jinx
                 Reels[i] = FxKit.Visual("ModReel" + reelNames[i], "FxReel", reelNames[i]);
             }
 
-            JuggleBall = FxKit.Projectile("ModJuggleBall", "webBall", "FxJuggleBall", "Fly", speed: 170f, life: 0.9f, radius: 0.9f, damageScale: 0.8f, hitAfter: 25f, retarget: 10f, trail: false, hue: true);
+            JuggleBall = FxKit.Projectile("ModJuggleBall", "webBall", "FxJuggleBall", "Fly", speed: 170f, life: 0.9f, damage: 0.9f, knock: 0.8f, accel: 25f, speedMax: 10f, rotate: false, destroyOnHit: true);
             if (JuggleBall != null)
             {
-                FxFactory.SetEffect(JuggleBall, loop: false, life: 0.9f, up: 0f, ground: 0f, offset: ConfettiPop, killOn: null, offsetRandom: false);
+                FxFactory.SetEffect(JuggleBall, destroyOnAnimEnd: false, destroyAfter: 0.9f, offsetX: 0f, offsetY: 0f, spawnOnDestroy: ConfettiPop, alsoSpawn: null, freeRotate: false);
                 FxFactory.SetContacts(JuggleBall, true, Confetti, false);
                 Strike.ArtAt(JuggleBall, "FxJuggleBall", 10, 30);
             }
 
-            MarotteBash = AimedMelee.Rotating(FxKit.BodyHit("ModJinxMarotteBash", 1.5f, knockback: 0f, damageScale: 1.6f, feel: 0.15f));
+            MarotteBash = AimedMelee.Rotating(FxKit.BodyHit("ModJinxMarotteBash", 1.5f, rate: 0f, knock: 1.6f, life: 0.15f));
             Strike.HitBox(MarotteBash, 14, 14);
 
-            TaDa = FxKit.TimedHit("ModJinxTaDa", "skydropExplode", "FxJinxTaDa", "Play", 1, 3, 0.8f, 1.0f, null, 1.0f, up: 0f, ground: 1.0f, fits: new[] { 0.04f, 0.05f, 0.06f, 0.08f, 0.1f, 0.12f });
+            TaDa = FxKit.TimedHit("ModJinxTaDa", "skydropExplode", "FxJinxTaDa", "Play", 1, 3, 0.8f, 1.0f, null, 1.0f, rate: 0f, colliderScale: 1.0f, durations: new[] { 0.04f, 0.05f, 0.06f, 0.08f, 0.1f, 0.12f });
             Ground(TaDa, "FxJinxTaDa", 26, 18, 44, 20);
 
             ChimeraMaul = GodsBArc.Swipe("ModChimeraMaul", "OrcSwipe", "FxJinxMaul", "Play", 9, 14, 1.4f, 1f, bleed, 0.25f, -1f, 0);
 
-            FireRing = FxKit.TimedHit("ModFireRing", "skydropExplode", "FxFireRing", "Play", 1, 7, 0.7f, 0.4f, onFire, 0.4f, up: 0.45f, ground: 1f, fits: new[] { 0.06f, 0.08f, 0.2f, 0.2f, 0.2f, 0.2f, 0.2f, 0.2f });
+            FireRing = FxKit.TimedHit("ModFireRing", "skydropExplode", "FxFireRing", "Play", 1, 7, 0.7f, 0.4f, onFire, 0.4f, rate: 0.45f, colliderScale: 1f, durations: new[] { 0.06f, 0.08f, 0.2f, 0.2f, 0.2f, 0.2f, 0.2f, 0.2f });
             Ground(FireRing, "FxFireRing", 18, 15, 30, 12);
 
-            Pawprint = FxKit.TimedHit("ModJinxPawprint", "skydropExplode", "FxJinxPawprint", "Play", 1, 7, 0.5f, 0.05f, null, 1.0f, up: 1.0f, ground: 1f, fits: new[] { 0.05f, 0.08f, 0.3f, 0.3f, 0.3f, 0.3f, 0.4f, 0.2f });
+            Pawprint = FxKit.TimedHit("ModJinxPawprint", "skydropExplode", "FxJinxPawprint", "Play", 1, 7, 0.5f, 0.05f, null, 1.0f, rate: 1.0f, colliderScale: 1f, durations: new[] { 0.05f, 0.08f, 0.3f, 0.3f, 0.3f, 0.3f, 0.4f, 0.2f });
             Ground(Pawprint, "FxJinxPawprint", 7, 9, 10, 6);
         }
 
