@@ -81,7 +81,7 @@ namespace CrawlFurther.Art
             return Add(frame, offset, method, exSpriteAnimClip.EventInfo.ParamType.Int, i: p);
         }
 
-        public ClipBuilder EvF(int frame, string method, float p, float offset = 0f)
+        public ClipBuilder EvF(int frame, string method, float p = 0f, float offset = 0f)
         {
             return Add(frame, offset, method, exSpriteAnimClip.EventInfo.ParamType.Float, f: p);
         }

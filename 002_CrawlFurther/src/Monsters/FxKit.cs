@@ -351,9 +351,9 @@ namespace CrawlFurther.Monsters
         }
 
         // A hazard that rides the wind: a spell-effect template with its trail gone, gentle
-        // curved motion, a damage loop, and audio off.
+        // curved motion, a damage loop, and audio off. Without a status it only damages.
         public static GameObject Cloud(string name, string art, string anim, float speed,
-            float damage, float rate, Status status, float statusChance, params float[] durations)
+            float damage, float rate, Status status = null, float statusChance = 1f, params float[] durations)
         {
             SpriteSheet sheet = SpriteSheets.Get(art);
             GameObject go = FxFactory.Clone("DFX_skelMageNewProjectile", name);

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using CrawlFurther.Core;
+using CrawlFurther.Util;
 
 namespace CrawlFurther.Content.Gods.Umbrael;
 

@@ -65,6 +65,11 @@ namespace CrawlFurther.Content.Gods.Umbrael
         /// </summary>
         public static exSpriteAnimClip[] SandFill;
         /// <summary>
+        /// The held glass's twelve drain steps, "Drain0" to "Drain11", and the same steps lit once
+        /// a hit is held, "DrainHeld0" to "DrainHeld11" (WraithHeldTime).
+        /// </summary>
+        public static exSpriteAnimClip[] SandDrain, SandDrainHeld;
+        /// <summary>
         /// Built in BuildTier3 from the crowned shade sheet; only ShadeIdle loops.
         /// </summary>
         public static exSpriteAnimClip ShadeRise, ShadeIdle, ShadeSwing, ShadeFade;
@@ -670,6 +675,13 @@ namespace CrawlFurther.Content.Gods.Umbrael
             for (int i = 0; i < 5; i++)
                 SandFill[i] = Clip("FxUmbSandGlass", "Fill" + i,
                     "ModUmbSandFill" + i, true);
+            SandDrain = new exSpriteAnimClip[12];
+            SandDrainHeld = new exSpriteAnimClip[12];
+            for (int i = 0; i < 12; i++)
+            {
+                SandDrain[i] = Clip("FxUmbSandGlass", "Drain" + i, "ModUmbSandDrain" + i, true);
+                SandDrainHeld[i] = Clip("FxUmbSandGlass", "DrainHeld" + i, "ModUmbSandDrainHeld" + i, true);
+            }
 
             // Shares the sheet and grid cell 14,83 with the sand column, so the shadow sits under
             // the falling column.
