@@ -1,4 +1,3 @@
-using CrawlFurther.Core;
 using CrawlFurther.Monsters;
 using CrawlFurther.Util;
 using UnityEngine;

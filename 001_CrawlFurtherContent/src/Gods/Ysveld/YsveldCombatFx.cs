@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using HarmonyLib;
 using UnityEngine;
-using CrawlFurther.Core;
 using CrawlFurther.Monsters;
 using CrawlFurther.Util;
 
@@ -186,7 +185,7 @@ namespace CrawlFurther.Content.Gods.Ysveld
                         DropSigil();
                         if (YsveldFx.Sigil != null)
                             m_sigil = ModAttach.Spawn(YsveldFx.Sigil, gameObject, new Vector2(0f, 46f),
-                                                       0.03f, follow: true);
+                                                       0.03f, dieWithTarget: true);
                     }
                 }
             }
@@ -238,7 +237,7 @@ namespace CrawlFurther.Content.Gods.Ysveld
         {
             if (!Alive) { Drop(); return; }
             if (m_ring == null && YsveldFx.ColdRing != null)
-                m_ring = ModAttach.Spawn(YsveldFx.ColdRing, gameObject, Vector2.zero, -2f, follow: true);
+                m_ring = ModAttach.Spawn(YsveldFx.ColdRing, gameObject, Vector2.zero, -2f, dieWithTarget: true);
 
             m_tick -= Time.deltaTime;
             if (m_tick > 0f) return;
@@ -248,7 +247,7 @@ namespace CrawlFurther.Content.Gods.Ysveld
             Vector2 gap = (Vector2)hero.transform.position - (Vector2)Me;        // an ellipse half as
             if (gap.x * gap.x + gap.y * gap.y / (0.5f * 0.5f) > Reach * Reach) return;  // tall as wide
             m_tick = Every;
-            YsvUtil.Rime(hero, Own, 1, sourced: true);
+            YsvUtil.Rime(hero, Own, 1, ignoreGap: true);
         }
     }
 
@@ -280,7 +279,7 @@ namespace CrawlFurther.Content.Gods.Ysveld
             if (!c.m_on) { c.m_on = true; s_active++; }
             if (c.m_brand == null && YsveldFx.Brand != null)
                 c.m_brand = ModAttach.Spawn(YsveldFx.Brand, hero, new Vector2(0f, 22f),
-                                             0.03f, follow: true);
+                                             0.03f, dieWithTarget: true);
             c.enabled = true;
         }
 
