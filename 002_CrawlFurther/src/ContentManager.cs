@@ -64,7 +64,16 @@ namespace CrawlFurther
 
     // Game callbacks translated into plugin-facing events.
     [HarmonyPatch(typeof(SystemGame), "OnStartGame")]
-    static class Patch_EventRunStart { static void Postfix() { GameEvents.RaiseRunStart(); } }
+    static class Patch_EventRunStart
+    {
+        static void Postfix()
+        {
+            CrawlFurther.Game.ChaosSpells.Reset();
+            CrawlFurther.Game.ChaosMode.OnGameStart();
+            CrawlFurther.Game.ContinueGame.Reset();
+            GameEvents.RaiseRunStart();
+        }
+    }
 
     [HarmonyPatch(typeof(SystemPlayers), "OnLevelStart")]
     static class Patch_EventFloorStart { static void Postfix() { GameEvents.RaiseFloorStart(); } }

@@ -120,6 +120,7 @@ namespace CrawlFurther
         void GameTick()
         {
             ContentManager.Tick();
+            CrawlFurther.Game.ChaosSpells.Tick();
             Diagnostics.DevKeys.Tick();
         }
     }

@@ -18,6 +18,8 @@ namespace CrawlFurther
         public static event Action<DamageInfo> HeroDamaged;
         /// <summary>Fires when a floor loads.</summary>
         public static event Action FloorStart;
+        /// <summary>Fires when the game goes on after the boss fight. Argument: the continue count.</summary>
+        public static event Action<int> GameContinued;
 
         // Dispatch a named event safely; one subscriber's exception won't unwind the game loop.
         static void Raise(Action h, string name)
@@ -41,5 +43,6 @@ namespace CrawlFurther
         internal static void RaiseMonsterSpawned(Player p) { Raise(MonsterSpawned, p, "MonsterSpawned"); }
         internal static bool HasHeroDamaged { get { return HeroDamaged != null; } }
         internal static void RaiseHeroDamaged(DamageInfo d) { Raise(HeroDamaged, d, "HeroDamaged"); }
+        internal static void RaiseGameContinued(int continues) { Raise(GameContinued, continues, "GameContinued"); }
     }
 }

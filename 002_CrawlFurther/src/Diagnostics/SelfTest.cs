@@ -74,6 +74,8 @@ namespace CrawlFurther.Diagnostics
             AddSection(1300, "vault grid", delegate { UI.VaultGrid.SelfCheck(Bad); });
             AddSection(1310, "vault challenges", delegate { UI.LibraryEntries.ChallengeSelfCheck(Bad, Note); });
             AddSection(1400, "ghost button controls", delegate { CrawlFurther.Ghosts.GhostControls.SelfCheck(Bad); });
+            AddSection(1500, "chaos spells", delegate { CrawlFurther.Game.ChaosSpells.SelfCheck(Bad, Note); });
+            AddSection(1510, "continue after win", delegate { CrawlFurther.Game.ContinueGame.SelfCheck(Bad, Note); });
             AddSection(2000, "online (Crawl Online compatibility)", delegate { CrawlFurther.Compat.CompatOnline.SelfCheck(Bad, Note); });
             AddSection(2050, "CrawlAPI compatibility", delegate { CrawlFurther.Compat.CompatCrawlApi.SelfCheck(Bad, Note); });
             AddSection(2060, "boss mods (CrawlCustomBosses and others)", delegate { CrawlFurther.Compat.CompatBosses.SelfCheck(Bad, Note); });

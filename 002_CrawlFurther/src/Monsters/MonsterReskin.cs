@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using BepInEx.Bootstrap;
 using CrawlFurther.Art;
+using CrawlFurther.Combat;
 using CrawlFurther.Monsters;
 using CrawlFurther.Util;
 using HarmonyLib;
@@ -155,7 +156,14 @@ namespace CrawlFurther.Monsters
         {
             var tier = TierRules.Of(def.evolveCost);
             Tier[def.PrefabName] = tier;
-            var damage = TierRules.Damage(tier) * def.damageMult;
+            var damage = TierRules.Damage(tier) * def.damageMult * (TierRules.StrengthOf != null ? TierRules.StrengthOf(def.id) : 1f);
+            if (tier == 1) damage *= TierRules.StarterDamage;
+            var health = p.GetComponent<Health>();
+            if (health != null)
+            {
+                var max = R.Get<float>(health, "m_healthMax") * TierRules.Health(tier);
+                R.Set(health, "m_healthMax", tier == 1 ? Math.Max(max, TierRules.StarterMinHealth) : max);
+            }
             if (tier >= 2 || Math.Abs(damage - 1f) > 0.001f) DamageMult[def.PrefabName] = damage;
             var charge = R.Get<float>(p, "m_specialAttackChargeTime");
             if (charge > 0f) R.Set(p, "m_specialAttackChargeTime", charge * TierRules.SpecialCharge(tier));

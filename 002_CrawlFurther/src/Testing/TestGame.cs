@@ -324,7 +324,7 @@ namespace CrawlFurther.Testing
             HeroBody();
             if (item == null) throw new TestModeException("No such item");
             // A null result means the hero refused the item, which is reported as an error.
-            GameObject taken = Powerup.Collect(item, SystemPlayers.GetHeroPlayerData(), true, false);
+            Powerup taken = Powerup.Collect(item, SystemPlayers.GetHeroPlayerData(), true, false);
             if (taken == null) throw new TestModeException("The hero cannot take that one (already held, or not for this hero)");
         }
 

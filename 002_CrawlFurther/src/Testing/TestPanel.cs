@@ -377,7 +377,7 @@ namespace CrawlFurther.Testing
 
             List<TestItem> all = l.Items;
             // Longer lists get a filter box.
-            bool filtering = all.Count > 12;
+            bool filtering = all.Count >= TestList.SearchFrom;
             if (filtering) l.Filter = GUILayout.TextField(l.Filter ?? "", 40, m_field);
 
             List<TestList.Row> rows = l.Rows(filtering ? (l.Filter ?? "").Trim() : "");
