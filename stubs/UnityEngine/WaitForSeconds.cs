@@ -1,7 +1,10 @@
-// Stand-in for the engine's UnityEngine.WaitForSeconds.
+// Stand-in for the engine's UnityEngine.WaitForSeconds: a coroutine yielding it resumes after that much game time.
 namespace UnityEngine
 {
-    public class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds : YieldInstruction
     {
+        internal float m_Seconds;
+
+        public WaitForSeconds(float seconds) { m_Seconds = seconds; }
     }
 }
