@@ -84,11 +84,13 @@ namespace UnityEngine
 
         /// <summary>Host hook for the game stand-in: makes a root object a prefab asset (outside the scene:
         /// scene.IsValid() false, never woken or updated, found only by Resources.FindObjectsOfTypeAll). Its
-        /// copies made by Instantiate are ordinary scene objects, active when the prefab's activeSelf is.</summary>
+        /// copies made by Instantiate are ordinary active scene objects. Call it before adding components,
+        /// so that none of them wakes.</summary>
         public static GameObject MakePrefab(GameObject go)
         {
             go.transform.SetParentQuiet(null);
             go.m_isPrefab = true;
+            go.m_active = true;
             return go;
         }
 

@@ -11,7 +11,7 @@ namespace UnityEngine
     {
         internal List<Component> ComponentList = new List<Component>();
         internal Transform m_transform;
-        bool m_active = true;
+        internal bool m_active = true;
         internal bool m_isPrefab;
 
         public GameObject() : this("New Game Object") { }

@@ -178,6 +178,7 @@ namespace UnityEngine
             if (srcGo == null)
             {
                 Object copy = original.CopyShallow();
+                RemapFields(copy, new Dictionary<Object, Object>());
                 copy.name = original.name + "(Clone)";
                 return copy;
             }
