@@ -1,0 +1,40 @@
+using System.IO;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace CrawlFurther.Tests
+{
+    // Boots the host in-process once for every test (the mod keeps static state): a fresh game folder
+    // holding the plug-ins the build put in the host's BepInEx/plugins/, then a few seconds of frames.
+    public sealed class HostFixture
+    {
+        public string BootText { get; private set; }
+
+        public HostFixture()
+        {
+            // tests/CrawlFurther.Tests/bin/<Configuration>/<tfm>/ -> stubs/Host/bin/<Configuration>/<tfm>/
+            DirectoryInfo bin = new DirectoryInfo(System.AppContext.BaseDirectory);
+            string plugins = Path.Combine(bin.FullName, "../../../../../stubs/Host/bin", bin.Parent.Name, bin.Name, "BepInEx/plugins");
+            string root = Path.Combine(bin.FullName, "game");
+            if (Directory.Exists(root)) Directory.Delete(root, true);
+            foreach (string f in Directory.GetFiles(plugins, "*", SearchOption.AllDirectories))
+            {
+                string to = Path.Combine(root, "BepInEx/plugins", Path.GetRelativePath(plugins, f));
+                Directory.CreateDirectory(Path.GetDirectoryName(to));
+                File.Copy(f, to);
+            }
+            BootText = Host.Program.Boot(root);
+            Run("frames 60");
+        }
+
+        // Runs one host command (help, frames N, key K, click TEXT, look, open MENU, play); returns what it printed.
+        public string Run(string command) { return Host.Program.Run(command); }
+
+        // Everything the host and the plug-ins printed since the start.
+        public string Log { get { return Host.Program.Output; } }
+    }
+
+    [CollectionDefinition("Host")]
+    public sealed class HostCollection : ICollectionFixture<HostFixture> { }
+}
