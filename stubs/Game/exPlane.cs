@@ -1,0 +1,9 @@
+// Stand-in for the game's exPlane (ex2D sprite library).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class exPlane : MonoBehaviour
+{
+}
