@@ -6,7 +6,7 @@ namespace UnityEngine
 {
     public class Animation : Behaviour
     {
-        private Dictionary<string, AnimationClip> m_clips = new Dictionary<string, AnimationClip>();
+        private List<KeyValuePair<string, AnimationClip>> m_clips = new List<KeyValuePair<string, AnimationClip>>();
         private string m_playing;
 
         public AnimationClip clip { get; set; }
@@ -14,9 +14,13 @@ namespace UnityEngine
         public WrapMode wrapMode { get; set; }
         public bool isPlaying => m_playing != null;
 
-        public void AddClip(AnimationClip clip, string newName) { if (clip != null) m_clips[newName] = clip; }
-        public void RemoveClip(string clipName) { m_clips.Remove(clipName); }
-        public AnimationClip GetClip(string name) { AnimationClip c; return name != null && m_clips.TryGetValue(name, out c) ? c : null; }
+        public void AddClip(AnimationClip clip, string newName)
+        {
+            RemoveClip(newName);
+            if (clip != null) m_clips.Add(new KeyValuePair<string, AnimationClip>(newName, clip));
+        }
+        public void RemoveClip(string clipName) { m_clips.RemoveAll(kv => kv.Key == clipName); }
+        public AnimationClip GetClip(string name) { return m_clips.Find(kv => kv.Key == name).Value; }
         public int GetClipCount() { return m_clips.Count; }
         public bool IsPlaying(string name) { return m_playing == name; }
 

@@ -46,6 +46,9 @@ namespace UnityEngine
             Each(all, "LateUpdate");
             all = s_behaviours.ToArray();
             GUIRecord.BeginFrame();
+            GUIRecord.BeginPass(EventType.Layout);
+            Each(all, "OnGUI");
+            GUIRecord.BeginPass(EventType.Repaint);
             Each(all, "OnGUI");
             GUIRecord.EndFrame();
             Input.EndFrame();

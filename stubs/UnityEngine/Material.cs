@@ -1,12 +1,12 @@
 // Stand-in for the engine's UnityEngine.Material: a shader and the named properties set on it (plain storage;
-// a property exists once something set it).
+// a property exists once something set it; kept in a list so that a copied material gets its own).
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public class Material : Object
     {
-        private Dictionary<string, object> m_props = new Dictionary<string, object>();
+        private List<KeyValuePair<string, object>> m_props = new List<KeyValuePair<string, object>>();
 
         public Shader shader { get; set; }
         public int renderQueue { get; set; } = -1;
@@ -20,7 +20,7 @@ namespace UnityEngine
             name = source.name;
             renderQueue = source.renderQueue;
             shaderKeywords = (string[])source.shaderKeywords.Clone();
-            m_props = new Dictionary<string, object>(source.m_props);
+            m_props = new List<KeyValuePair<string, object>>(source.m_props);
         }
 
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
@@ -30,28 +30,35 @@ namespace UnityEngine
 
         T Get<T>(string name, T fallback)
         {
-            object v;
-            return name != null && m_props.TryGetValue(name, out v) && v is T t ? t : fallback;
+            int i = m_props.FindIndex(kv => kv.Key == name);
+            return i >= 0 && m_props[i].Value is T t ? t : fallback;
         }
 
-        public bool HasProperty(string name) { return name != null && m_props.ContainsKey(name); }
+        void Set(string name, object value)
+        {
+            int i = m_props.FindIndex(kv => kv.Key == name);
+            if (i >= 0) m_props[i] = new KeyValuePair<string, object>(name, value);
+            else m_props.Add(new KeyValuePair<string, object>(name, value));
+        }
 
-        public void SetColor(string name, Color value) { m_props[name] = value; }
+        public bool HasProperty(string name) { return m_props.Exists(kv => kv.Key == name); }
+
+        public void SetColor(string name, Color value) { Set(name, value); }
         public Color GetColor(string name) { return Get(name, new Color(0f, 0f, 0f, 0f)); }
-        public void SetFloat(string name, float value) { m_props[name] = value; }
+        public void SetFloat(string name, float value) { Set(name, value); }
         public float GetFloat(string name) { return Get(name, 0f); }
-        public void SetInt(string name, int value) { m_props[name] = (float)value; }
+        public void SetInt(string name, int value) { Set(name, (float)value); }
         public int GetInt(string name) { return (int)Get(name, 0f); }
-        public void SetVector(string name, Vector4 value) { m_props[name] = value; }
+        public void SetVector(string name, Vector4 value) { Set(name, value); }
         public Vector4 GetVector(string name) { return Get(name, Vector4.zero); }
-        public void SetTexture(string name, Texture value) { m_props[name] = value; }
+        public void SetTexture(string name, Texture value) { Set(name, value); }
         public Texture GetTexture(string name) { return Get<Texture>(name, null); }
-        public void SetTextureOffset(string name, Vector2 value) { m_props[name + "_ST.offset"] = value; }
+        public void SetTextureOffset(string name, Vector2 value) { Set(name + "_ST.offset", value); }
         public Vector2 GetTextureOffset(string name) { return Get(name + "_ST.offset", Vector2.zero); }
-        public void SetTextureScale(string name, Vector2 value) { m_props[name + "_ST.scale"] = value; }
+        public void SetTextureScale(string name, Vector2 value) { Set(name + "_ST.scale", value); }
         public Vector2 GetTextureScale(string name) { return Get(name + "_ST.scale", Vector2.one); }
 
-        public void CopyPropertiesFromMaterial(Material mat) { m_props = new Dictionary<string, object>(mat.m_props); }
+        public void CopyPropertiesFromMaterial(Material mat) { m_props = new List<KeyValuePair<string, object>>(mat.m_props); }
 
         public void EnableKeyword(string keyword)
         {
