@@ -5,6 +5,7 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
+        public PhysicMaterial sharedMaterial { get; set; }
 
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
 

@@ -10,5 +10,6 @@ namespace UnityEngine
         public float mass { get; set; } = 1f;
         public float drag { get; set; }
 
+        public Vector3 position { get { return transform.position; } set { transform.position = value; } }
     }
 }
