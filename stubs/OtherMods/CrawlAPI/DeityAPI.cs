@@ -1,0 +1,10 @@
+// Stand-in for another mod: the deity API mod's list of the gods other mods gave it.
+using System.Collections.Generic;
+
+namespace CrawlAPI
+{
+    public static class DeityAPI
+    {
+        public static List<Deity> customDeities = new List<Deity>();
+    }
+}
