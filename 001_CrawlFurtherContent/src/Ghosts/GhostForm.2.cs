@@ -3,6 +3,7 @@ namespace CrawlFurther.Content.Ghosts
     public enum GhostForm : int
     {
         Wisp       = 0,
+        None       = Wisp,   // the plain ghost, no form of its own
         Gleaner    = 1,
         Binder     = 2,
         Poltergeist= 3,

@@ -5,7 +5,8 @@ using CrawlFurther.Items;
 namespace CrawlFurther.Heroes
 {
     // What a custom hero origin brings along: custom art only, a weapon, spells, or both.
-    public enum OriginKind { Plain, Weapon, Spell, WeaponAndSpell }
+    public enum OriginKind { Plain, Weapon, Spell, WeaponAndSpell,
+                             None = Plain, WeaponOnly = Weapon, SpellOnly = Spell, Both = WeaponAndSpell }
 
     // The custom hero source, consulted per player slot.
     public interface ICustomHeroes

@@ -170,6 +170,7 @@ namespace CrawlFurther.Monsters
             if (def.specialChargeTime > 0f) R.Set(p, "m_specialAttackChargeTime", def.specialChargeTime);
             if (Math.Abs(def.attackCooldownMult - 1f) > 0.001f)
                 foreach (var attack in R.Get<List<AttackData>>(p, "m_attacks")) attack.m_cooldown *= def.attackCooldownMult;
+            HitFloor.Apply(p, tier);
         }
 
         public static void LinkEvolutions(IEnumerable<MonsterDef> defs)

@@ -6,8 +6,6 @@ using UnityEngine;
 
 namespace CrawlFurther.Monsters
 {
-    public enum OverlayAt { Onto, Above }
-
     public class StatusOverlayDef
     {
         internal string statusName;
@@ -19,6 +17,7 @@ namespace CrawlFurther.Monsters
         internal float height;
         internal bool indicator;
         internal bool once;
+        internal float facing;   // 1: turns with its character (ModStatus.Indicator)
     }
 
     /// <summary>
@@ -228,6 +227,11 @@ namespace CrawlFurther.Monsters
                 bool tracksHead = d.at == OverlayAt.Onto || d.liftOverHead;
                 float y = m_y[i] + (tracksHead ? lift : 0f);
                 m_inst[i].transform.position = Pos(y, tracksHead ? 0.02f : 0f);
+                if (d.facing != 0f)
+                {
+                    Vector3 s = m_inst[i].transform.localScale;
+                    m_inst[i].transform.localScale = new Vector3(Mathf.Abs(s.x) * d.facing * Mathf.Sign(m_tr.localScale.x), s.y, s.z);
+                }
                 if (tracksHead)
                     lift += d.height * m_inst[i].transform.localScale.y + 1f;
             }

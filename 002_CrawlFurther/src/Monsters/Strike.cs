@@ -91,37 +91,65 @@ namespace CrawlFurther.Monsters
             }
         }
 
+        /// <summary>
+        /// Z depth given to every box hitbox made here.
+        /// </summary>
+        public const float BoxDepth = 230f;
+
+        /// <summary>Turns every capsule hitbox of the object into a deep box of the same extent.</summary>
+        public static void Boxify(GameObject go)
+        {
+            if (go == null) return;
+            CapsuleCollider[] caps = go.GetComponents<CapsuleCollider>();
+            for (int i = 0; i < caps.Length; i++)
+            {
+                CapsuleCollider c = caps[i];
+                float w, h;
+                // Direction 0 is along x and 1 along y; any other axis gives a square of the
+                // diameter. For example, direction 1 with radius 5 and height 30 gives a 10 by 30
+                // box.
+                if (c.direction == 0) { w = Mathf.Max(c.height, c.radius * 2f); h = c.radius * 2f; }
+                else if (c.direction == 1) { w = c.radius * 2f; h = Mathf.Max(c.height, c.radius * 2f); }
+                else { w = h = c.radius * 2f; }
+                BoxCollider b = go.AddComponent<BoxCollider>();
+                b.isTrigger = c.isTrigger;
+                b.enabled = c.enabled;
+                b.sharedMaterial = c.sharedMaterial;
+                b.center = new Vector3(c.center.x, c.center.y, 5f);
+                b.size = new Vector3(w, h, Strike.BoxDepth);
+
+                DamageEffect de = go.GetComponent<DamageEffect>();
+                // Contact data is pointed at the new box before the capsule is destroyed, so no
+                // entry is left holding the removed collider.
+                if (de != null && de.m_contactData != null)
+                    foreach (ContactData cd in de.m_contactData)
+                        if (cd != null && cd.m_collider == c) cd.m_collider = b;
+
+                // Destroyed immediately, so later GetComponents calls in the same frame see only
+                // boxes.
+                UnityEngine.Object.DestroyImmediate(c);
+            }
+        }
+
         /// <summary>Hitbox only. The sprite is positioned independently by ArtAt.</summary>
         public static void Collider(GameObject go, float w, float h, float cx = 0f, float cy = 0f)
         {
-            if (go == null)
-                return;
-            foreach (var b in go.GetComponents<BoxCollider>())
+            if (go == null) return;
+            Boxify(go);
+            // Resizes every box, including converted ones, while keeping each box's depth at least
+            // BoxDepth and its z centre.
+            BoxCollider[] boxes = go.GetComponents<BoxCollider>();
+            for (int i = 0; i < boxes.Length; i++)
             {
-                b.size = new Vector3(w, h, b.size.z);
-                b.center = new Vector3(cx, cy, b.center.z);
+                boxes[i].size = new Vector3(w, h, Mathf.Max(boxes[i].size.z, BoxDepth));
+                boxes[i].center = new Vector3(cx, cy, boxes[i].center.z);
             }
-            foreach (var c in go.GetComponents<CapsuleCollider>())
+            SphereCollider[] sph = go.GetComponents<SphereCollider>();
+            for (int i = 0; i < sph.Length; i++)
             {
-                // direction 0 = along X.
-                if (w >= h)
-                {
-                    c.direction = 0;
-                    c.height = w;
-                    c.radius = h * 0.5f;
-                }
-                else
-                {
-                    c.direction = 1;
-                    c.height = h;
-                    c.radius = w * 0.5f;
-                }
-                c.center = new Vector3(cx, cy, c.center.z);
-            }
-            foreach (var s in go.GetComponents<SphereCollider>())
-            {
-                s.radius = Mathf.Max(w, h) * 0.5f;
-                s.center = new Vector3(cx, cy, s.center.z);
+                // Spheres take half the larger side; w 20 and h 40 give a radius of 20.
+                sph[i].radius = Mathf.Max(w, h) * 0.5f;
+                sph[i].center = new Vector3(cx, cy, sph[i].center.z);
             }
         }
 

@@ -614,7 +614,7 @@ namespace CrawlFurther.Objects
                 GameObject second = SpawnIn(d.id, room);
                 ModObject a = go.GetComponent<ModObject>(), b = second != null ? second.GetComponent<ModObject>() : null;
                 if (a != null && b != null) { a.partner = b; b.partner = a; }
-                else if (second == null) { go.Despawn(); return null; }   // pair - no lone one
+                else if (second == null) { SystemPool.Despawn(go); return null; }   // pair - no lone one
             }
             return go;
         }
