@@ -1,10 +1,10 @@
-// Stand-in for the game's AnimStateAction.
+// Stand-in for the game's AnimStateAction: a message an animation state sends to an object.
 using System;
-using System.Collections;
-using System.Collections.Generic;
 using UnityEngine;
 
 [Serializable]
 public class AnimStateAction
 {
+    public GameObject m_target;
+    public string m_message;
 }

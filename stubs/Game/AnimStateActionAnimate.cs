@@ -1,10 +1,10 @@
-// Stand-in for the game's AnimStateActionAnimate.
+// Stand-in for the game's AnimStateActionAnimate: a clip an animation state plays on another object.
 using System;
-using System.Collections;
-using System.Collections.Generic;
 using UnityEngine;
 
 [Serializable]
 public class AnimStateActionAnimate
 {
+    public exSpriteAnimation m_target;
+    public exSpriteAnimClip m_animation;
 }

@@ -1,10 +1,9 @@
-// Stand-in for the game's AttackDataAnimAngle.
+// Stand-in for the game's AttackDataAnimAngle: the clip an attack plays within an angle range.
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using UnityEngine;
 
 [Serializable]
 public class AttackDataAnimAngle
 {
+    public MinMaxRange m_angleRange = new MinMaxRange();
+    public exSpriteAnimClip m_animation;
 }

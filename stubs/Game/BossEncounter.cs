@@ -1,4 +1,5 @@
-// Stand-in for the game's BossEncounter.
+// Stand-in for the game's BossEncounter: the end-of-game boss fight: the hero goes through the
+// portal, fights the boss, and the game ends (SaveAndQuit) when one side falls.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -6,4 +7,106 @@ using UnityEngine;
 
 public class BossEncounter : MonoBehaviour
 {
+    private bool m_heroKilled;
+    private bool m_encounterActive;
+    private GameObject m_portal;
+    private Vector2 m_teleportPosition;
+    private Room m_teleportRoom;
+    private Vector2 m_playerExitPortalOffset = new Vector2(0f, -24f);
+    private exSpriteAnimClip m_playerEnterPortalAnim;
+    private exSpriteAnimClip m_playerExitPortalAnim;
+    private List<GameObject> m_destroyOnEncounterEnd = new List<GameObject>();
+    private exSpriteAnimClip[] m_playerDeathAnims = new exSpriteAnimClip[0];
+    private Boss m_prefabBoss;
+    private Room m_bossRoom;
+    private GameObject m_boss;
+    private bool m_won;
+
+    public bool GetActive()
+    {
+        return m_encounterActive;
+    }
+
+    public GameObject GetBoss()
+    {
+        return m_boss;
+    }
+
+    // The fight begins in this room with this boss (the portal the hero came through, if any).
+    public void Start(Room room, GameObject portal, Boss boss)
+    {
+        m_bossRoom = room;
+        m_portal = portal;
+        m_prefabBoss = boss ?? m_prefabBoss;
+        m_teleportRoom = SystemLevel.GetCurrentRoom();
+        GameObject hero = SystemLevel.GetHeroObject();
+        m_teleportPosition = hero != null ? (Vector2)hero.transform.position : Vector2.zero;
+        m_heroKilled = false;
+        m_encounterActive = true;
+        if (Singleton<SystemPlayers>.HasInstance()) SystemPlayers.Get.OnBossAttempt();
+        if (m_prefabBoss != null && room != null)
+        {
+            m_boss = SystemPool.Spawn(m_prefabBoss.gameObject, room.transform.position);
+            if (m_boss != null) m_destroyOnEncounterEnd.Add(m_boss);
+        }
+    }
+
+    public void OnBossKilled()
+    {
+        if (!m_encounterActive || m_heroKilled) return;
+        SaveAndQuit(true);
+    }
+
+    public void OnHeroKilled(Player hero, DamageInfo damage)
+    {
+        if (!m_encounterActive || m_heroKilled) return;
+        m_heroKilled = true;
+        StartCoroutine(CoroutineHeroKilledSequence(hero, damage));
+    }
+
+    private IEnumerator CoroutineHeroKilledSequence(Player hero, DamageInfo damage)
+    {
+        exSpriteAnimation anim = hero != null ? hero.GetComponent<exSpriteAnimation>() : null;
+        exSpriteAnimClip death = m_playerDeathAnims.Length > 0 ? m_playerDeathAnims[0] : null;
+        if (anim != null && death != null)
+        {
+            if (anim.GetAnimation(death.name) == null) anim.AddAnimation(death);
+            anim.Play(death.name);
+            yield return new WaitForSeconds(death.length);
+        }
+        yield return StartCoroutine(CoroutineHeroKilledFinalSequence(hero, damage));
+    }
+
+    private IEnumerator CoroutineHeroKilledFinalSequence(Player hero, DamageInfo damage)
+    {
+        yield return new WaitForSeconds(1f);
+        yield return SaveAndQuit(false);
+    }
+
+    // The game ends: the encounter is over and every player's game completes.
+    private Coroutine SaveAndQuit(bool won)
+    {
+        m_won = won;
+        return StartCoroutine(CoroutineSaveAndQuit(won));
+    }
+
+    private IEnumerator CoroutineSaveAndQuit(bool won)
+    {
+        EndEncounter();
+        if (Singleton<SystemGame>.HasInstance()) SystemGame.Get.OnGameComplete(won);
+        yield break;
+    }
+
+    public void EndEncounter()
+    {
+        m_encounterActive = false;
+        foreach (GameObject go in m_destroyOnEncounterEnd) if (go != null) SystemPool.Despawn(go);
+        m_destroyOnEncounterEnd.Clear();
+        m_boss = null;
+    }
+
+    public bool GetWon()
+    {
+        return m_won;
+    }
 }

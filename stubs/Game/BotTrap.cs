@@ -1,9 +1,8 @@
-// Stand-in for the game's BotTrap.
+// Stand-in for the game's BotTrap: marks a trap bots know how to fire.
 using System;
-using System.Collections;
-using System.Collections.Generic;
 using UnityEngine;
 
 public class BotTrap : MonoBehaviour
 {
+    public float m_range = 80f;
 }

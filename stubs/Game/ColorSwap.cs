@@ -1,10 +1,10 @@
-// Stand-in for the game's ColorSwap.
+// Stand-in for the game's ColorSwap: one palette colour replaced by another.
 using System;
-using System.Collections;
-using System.Collections.Generic;
 using UnityEngine;
 
 [Serializable]
 public class ColorSwap
 {
+    public Color m_from;
+    public Color m_to;
 }

@@ -1,10 +1,10 @@
-// Stand-in for the game's DoorData.
+// Stand-in for the game's DoorData: a door of a room and the room it leads to.
 using System;
-using System.Collections;
-using System.Collections.Generic;
 using UnityEngine;
 
 [Serializable]
 public class DoorData
 {
+    public Room m_room;
+    public GameObject m_door;
 }

@@ -1,9 +1,13 @@
-// Stand-in for the game's Environment.
+// Stand-in for the game's Environment: a floor's look (tileset) and its music.
 using System;
-using System.Collections;
-using System.Collections.Generic;
 using UnityEngine;
 
 public class Environment : MonoBehaviour
 {
+    public AudioCue m_music;
+
+    public AudioCue GetMusic()
+    {
+        return m_music;
+    }
 }

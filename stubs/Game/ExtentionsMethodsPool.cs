@@ -1,9 +1,22 @@
-// Stand-in for the game's ExtentionsMethodsPool.
+// Stand-in for the game's ExtentionsMethodsPool (spelled so): pool spawn/despawn as GameObject
+// extension methods.
 using System;
-using System.Collections;
-using System.Collections.Generic;
 using UnityEngine;
 
 public static class ExtentionsMethodsPool
 {
+    public static GameObject Spawn(this GameObject prefab, Vector3 position, Quaternion rotation)
+    {
+        return SystemPool.Spawn(prefab, position, rotation);
+    }
+
+    public static GameObject Spawn(this GameObject prefab, Vector3 position)
+    {
+        return SystemPool.Spawn(prefab, position);
+    }
+
+    public static void Despawn(this GameObject instance)
+    {
+        SystemPool.Despawn(instance);
+    }
 }

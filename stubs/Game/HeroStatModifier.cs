@@ -1,10 +1,9 @@
-// Stand-in for the game's HeroStatModifier.
+// Stand-in for the game's HeroStatModifier: points added to one hero stat.
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using UnityEngine;
 
 [Serializable]
 public class HeroStatModifier
 {
+    public eHeroStatTypes m_type;
+    public int m_amount;
 }

@@ -1,9 +1,9 @@
-// Stand-in for the game's IPurchasable.
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using UnityEngine;
-
+// Stand-in for the game's IPurchasable: something a shop pedestal can sell.
 public interface IPurchasable
 {
+    ePurchasableType GetPurchasableType();
+    exSpriteAnimClip GetPurchasableAnim();
+    string GetDisplayName();
+    string GetDescription();
+    float GetCost();
 }

@@ -1,10 +1,13 @@
-// Stand-in for the game's PlayerSetup.
+// Stand-in for the game's PlayerSetup: a player slot's colours, hero material and ghost/fodder prefabs.
 using System;
-using System.Collections;
-using System.Collections.Generic;
 using UnityEngine;
 
 [Serializable]
 public class PlayerSetup
 {
+    public Color m_colourGUI = Color.white;
+    public Material m_heroMaterial;
+    public GameObject m_ghost;
+    public GameObject m_fodder;
+    public GameObject m_fodderLarge;
 }

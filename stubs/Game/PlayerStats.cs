@@ -1,10 +1,37 @@
-// Stand-in for the game's PlayerStats.
+// Stand-in for the game's PlayerStats: counted stats of a player (per game or lifetime).
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using UnityEngine;
 
 [Serializable]
 public class PlayerStats
 {
+    public enum eStat
+    {
+        Gold = 0,
+        Kills = 1,
+        LocalEctoplasm = 2,
+        GlobalEctoplasm = 3,
+        EctoplasmDeveloped = 4,
+        EctoplasmGift = 5,
+        FodderEctoplasmPickedUp = 6,
+        FodderEctoplasmSpentOnBossFloors = 7,
+    }
+
+    private Dictionary<eStat, float> m_stats = new Dictionary<eStat, float>();
+
+    public float GetStat(eStat stat)
+    {
+        float v;
+        return m_stats.TryGetValue(stat, out v) ? v : 0f;
+    }
+
+    public void IncrementStat(eStat stat, float amount)
+    {
+        m_stats[stat] = GetStat(stat) + amount;
+    }
+
+    public void Clear()
+    {
+        m_stats.Clear();
+    }
 }

@@ -1,9 +1,121 @@
-// Stand-in for the game's Room.
+// Stand-in for the game's Room: one room of a floor: its area, doors, props and what it spawns.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
 public class Room : MonoBehaviour
 {
+    public bool m_isPowerupRoom;
+    public bool m_isPortalRoom;
+    public bool m_bossRoom;
+    public bool m_corridor;
+    public bool m_hasEnemies;
+    public bool m_hasTraps;
+    public bool m_hasStairs;
+    public Vector2 m_size = new Vector2(320f, 180f);
+    public List<DoorData> m_doors = new List<DoorData>();
+    private List<GameObject> m_propRectObjects = new List<GameObject>();
+    private List<Rect> m_propRects = new List<Rect>();
+    private List<GameObject> m_unspawnedEnemies = new List<GameObject>();
+    private bool m_seen;
+    private bool m_doorsLocked;
+
+    public Rect GetRect()
+    {
+        Vector2 c = transform.position;
+        return new Rect(c.x - m_size.x * 0.5f, c.y - m_size.y * 0.5f, m_size.x, m_size.y);
+    }
+
+    public bool IsPointInRoom(Vector2 point)
+    {
+        return GetRect().Contains(point);
+    }
+
+    // The whole room is on screen (not partly scrolled in).
+    public bool IsFullyInRoom()
+    {
+        return m_seen;
+    }
+
+    public Vector2 CalcRandomPointInRoom(float margin)
+    {
+        Rect r = GetRect();
+        return new Vector2(UnityEngine.Random.Range(r.xMin + margin, r.xMax - margin),
+            UnityEngine.Random.Range(r.yMin + margin, r.yMax - margin));
+    }
+
+    public bool GetSeenRoom()
+    {
+        return m_seen;
+    }
+
+    public void OnEntered()
+    {
+        m_seen = true;
+    }
+
+    public bool HasStairs()
+    {
+        return m_hasStairs;
+    }
+
+    public void CloseDoors(bool instant)
+    {
+        m_doorsLocked = true;
+    }
+
+    public void OpenDoors()
+    {
+        m_doorsLocked = false;
+    }
+
+    public bool GetDoorsLocked()
+    {
+        return m_doorsLocked;
+    }
+
+    public void AddUnspawnedEnemy(GameObject prefab)
+    {
+        if (prefab != null) m_unspawnedEnemies.Add(prefab);
+    }
+
+    public int GetNumUnspawnedEnemies()
+    {
+        return m_unspawnedEnemies.Count;
+    }
+
+    public GameObject SpawnInRoom(GameObject prefab)
+    {
+        if (prefab == null) return null;
+        GameObject go = SystemPool.Spawn(prefab, CalcRandomPointInRoom(20f));
+        if (go != null) go.transform.parent = transform;
+        return go;
+    }
+
+    public void AddPropRect(Rect rect)
+    {
+        m_propRects.Add(rect);
+    }
+
+    // Spawns props from the group into the room, each where no other prop stands; returns how many.
+    public int SpawnProps(SpawnGroup group)
+    {
+        if (group == null) return 0;
+        int n = 0;
+        for (int tries = 0; tries < 8 && n < 2; tries++)
+        {
+            GameObject prefab = group.GetObject();
+            if (prefab == null) continue;
+            Vector2 at = CalcRandomPointInRoom(24f);
+            Rect r = new Rect(at.x - 8f, at.y - 8f, 16f, 16f);
+            if (m_propRects.Exists(o => o.Overlaps(r))) continue;
+            GameObject go = SystemPool.Spawn(prefab, at);
+            if (go == null) continue;
+            go.transform.parent = transform;
+            m_propRects.Add(r);
+            m_propRectObjects.Add(go);
+            n++;
+        }
+        return n;
+    }
 }

@@ -1,9 +1,8 @@
-// Stand-in for the game's SystemBalance.
+// Stand-in for the game's SystemBalance: the game's tuning numbers.
 using System;
-using System.Collections;
-using System.Collections.Generic;
 using UnityEngine;
 
 public class SystemBalance : Singleton<SystemBalance>
 {
+    public static float EctoplasmFodderCost = 10f;
 }

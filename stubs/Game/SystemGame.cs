@@ -1,9 +1,86 @@
-// Stand-in for the game's SystemGame.
+// Stand-in for the game's SystemGame: one game (run): its floors, environment and boss order.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
 public class SystemGame : Singleton<SystemGame>
 {
+    private int m_level;
+    private bool m_tutorialMatch;
+    private bool m_gameActive;
+    private List<Boss> m_bosses = new List<Boss>();
+    private ShuffledIndex m_bossOrder = new ShuffledIndex(0);
+    private Boss m_nextBoss;
+    private Environment m_environment;
+    private List<Environment> m_environments = new List<Environment>();
+
+    public void AddBoss(Boss boss)
+    {
+        if (boss == null) return;
+        m_bosses.Add(boss);
+        m_bossOrder = new ShuffledIndex(m_bosses.Count);
+    }
+
+    public void AddEnvironment(Environment environment)
+    {
+        if (environment != null) m_environments.Add(environment);
+    }
+
+    public List<Boss> GetBosses()
+    {
+        return m_bosses;
+    }
+
+    public static int GetLevel()
+    {
+        return HasInstance() ? Get.m_level : 0;
+    }
+
+    public static Environment GetEnvironment()
+    {
+        return HasInstance() ? Get.m_environment : null;
+    }
+
+    public static bool GetIsTutorialMatch()
+    {
+        return HasInstance() && Get.m_tutorialMatch;
+    }
+
+    public static bool GetGameActive()
+    {
+        return HasInstance() && Get.m_gameActive;
+    }
+
+    public Boss GetNextBoss()
+    {
+        return m_nextBoss;
+    }
+
+    // A new game: every player's data reset, the boss chosen, the first floor.
+    public void OnStartGame()
+    {
+        m_level = 0;
+        m_gameActive = true;
+        m_nextBoss = CalcNextBoss();
+        NextLevel();
+    }
+
+    public void NextLevel()
+    {
+        m_level++;
+        m_environment = m_environments.Count > 0 ? m_environments[(m_level - 1) % m_environments.Count] : null;
+        if (Singleton<SystemLevel>.HasInstance()) SystemLevel.Get.StartLevel(m_level);
+    }
+
+    public void OnGameComplete(bool won)
+    {
+        m_gameActive = false;
+        foreach (PlayerData pd in SystemPlayers.GetPlayers()) if (pd.IsActive) pd.OnGameComplete(won);
+    }
+
+    private Boss CalcNextBoss()
+    {
+        int i = m_bossOrder.GetNext();
+        return i >= 0 && i < m_bosses.Count ? m_bosses[i] : null;
+    }
 }

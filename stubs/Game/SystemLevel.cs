@@ -1,4 +1,5 @@
-// Stand-in for the game's SystemLevel.
+// Stand-in for the game's SystemLevel: one floor: its rooms, the current room, the hero, and the
+// spawning of monsters, ghosts, fodder and room content.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -6,4 +7,316 @@ using UnityEngine;
 
 public class SystemLevel : Singleton<SystemLevel>
 {
+    public GameObject m_prefabHero;
+    public int m_roomsPerLevel = 4;
+    private Room m_currentRoom;
+    private BossEncounter m_bossEncounter;
+    private PlayerData m_heroPlayerData;
+    private Environment m_environment;
+    private MapGenerator m_mapGenerator;
+    private SpawnGroup m_prefabStatues;
+    private SpawnGroup m_prefabEnemies;
+    private SpawnGroup m_prefabProps;
+    private SpawnGroup m_weaponsGroup;
+    private GhostPickupManager m_ghostPickupManager;
+    private CameraMain m_camera;
+    private Camera m_cameraGUI;
+    private List<GameObject> m_monsters = new List<GameObject>();
+    private int m_level;
+    private bool m_heroBattleActive;
+
+    protected override void Awake()
+    {
+        base.Awake();
+        if (m_mapGenerator == null) m_mapGenerator = new GameObject("MapGenerator").AddComponent<MapGenerator>();
+        m_mapGenerator.transform.parent = transform;
+        if (m_ghostPickupManager == null) m_ghostPickupManager = new GameObject("GhostPickupManager").AddComponent<GhostPickupManager>();
+        m_ghostPickupManager.transform.parent = transform;
+        if (m_bossEncounter == null) m_bossEncounter = new GameObject("BossEncounter").AddComponent<BossEncounter>();
+        m_bossEncounter.transform.parent = transform;
+    }
+
+    public void Setup(CameraMain camera, Camera cameraGUI, SpawnGroup enemies, SpawnGroup props, SpawnGroup statues, SpawnGroup weapons)
+    {
+        m_camera = camera;
+        m_cameraGUI = cameraGUI;
+        m_prefabEnemies = enemies;
+        m_prefabProps = props;
+        m_prefabStatues = statues;
+        m_weaponsGroup = weapons;
+    }
+
+    // ---- the floor ----
+
+    public void StartLevel(int level)
+    {
+        m_level = level;
+        m_environment = SystemGame.GetEnvironment();
+        foreach (GameObject m in m_monsters) if (m != null) SystemPool.Despawn(m);
+        m_monsters.Clear();
+        m_mapGenerator.Generate(m_roomsPerLevel);
+        Room start = m_mapGenerator.GetRootRoom();
+        m_heroPlayerData = SystemPlayers.GetHeroPlayerData();
+        SpawnHero(start);
+        if (Singleton<SystemPlayers>.HasInstance()) SystemPlayers.Get.OnLevelStart();
+        OnEnteredRoom(start);
+    }
+
+    public int GetLevelNumber()
+    {
+        return m_level;
+    }
+
+    public MapGenerator GetMapGenerator()
+    {
+        return m_mapGenerator;
+    }
+
+    private void SpawnHero(Room room)
+    {
+        PlayerData hero = m_heroPlayerData;
+        if (hero == null || m_prefabHero == null) return;
+        GameObject body = hero.GameObject;
+        if (body == null)
+        {
+            body = SystemPool.Spawn(m_prefabHero, room != null ? room.transform.position : Vector3.zero);
+            Player p = body.GetComponent<Player>();
+            if (p != null) p.InitAsPlayer(hero);
+            hero.Assign(body);
+            hero.GameData.InstantiatePowerups(body, true, true, false);
+        }
+        else if (room != null) body.transform.position = room.transform.position;
+    }
+
+    public void OnEnteredRoom(Room room)
+    {
+        if (room == null) return;
+        bool first = !room.GetSeenRoom();
+        m_currentRoom = room;
+        room.OnEntered();
+        if (m_camera != null) m_camera.MoveTo(room);
+        if (first) SpawnRoomContent(room);
+    }
+
+    public void OnTeleportToRoom(Room room)
+    {
+        if (room == null) return;
+        foreach (PlayerData pd in SystemPlayers.GetActivePlayers())
+            if (pd.GameObject != null) pd.GameObject.transform.position = room.transform.position;
+        OnEnteredRoom(room);
+    }
+
+    // What a room holds the first time it is entered: monsters, props, a monster statue.
+    public void SpawnRoomContent(Room room)
+    {
+        if (room == null) return;
+        if (room.m_hasEnemies && m_prefabEnemies != null)
+            for (int i = 0; i < 2; i++)
+            {
+                GameObject prefab = m_prefabEnemies.GetObject();
+                GameObject m = room.SpawnInRoom(prefab);
+                if (m == null) continue;
+                Player p = m.GetComponent<Player>();
+                if (p != null) p.InitAsAI(null);
+                OnMonsterSpawned(m);
+            }
+        if (!room.m_isPowerupRoom && m_prefabProps != null) room.SpawnProps(m_prefabProps);
+        if (room.m_hasEnemies && m_prefabStatues != null && UnityEngine.Random.value < 0.25f) room.SpawnProps(m_prefabStatues);
+    }
+
+    public void OnMonsterSpawned(GameObject monster)
+    {
+        if (monster != null && !m_monsters.Contains(monster)) m_monsters.Add(monster);
+    }
+
+    public void OnMonsterDespawned(GameObject monster)
+    {
+        m_monsters.Remove(monster);
+    }
+
+    public List<GameObject> GetMonsters()
+    {
+        m_monsters.RemoveAll(m => m == null);
+        return m_monsters;
+    }
+
+    // ---- players' bodies ----
+
+    // A monster player spawns as this monster here.
+    public bool SpawnMonster(PlayerData plrData, GameObject monsterPrefab, Vector2 position, bool playSpawnEffect)
+    {
+        if (plrData == null || monsterPrefab == null) return false;
+        GameObject old = plrData.GameObject;
+        GameObject body = SystemPool.Spawn(monsterPrefab, position);
+        if (body == null) return false;
+        if (old != null) SystemPool.Despawn(old);
+        Player p = body.GetComponent<Player>();
+        if (p != null) p.InitAsPlayer(plrData);
+        plrData.Assign(body);
+        if (playSpawnEffect) body.SendMessage("MsgPlaySpawnEffect", SendMessageOptions.DontRequireReceiver);
+        OnMonsterSpawned(body);
+        return true;
+    }
+
+    public void SpawnGhost(PlayerData plrData, Vector2 position, float delay)
+    {
+        if (plrData == null) return;
+        if (delay > 0f) StartCoroutine(SpawnGhostLater(plrData, position, delay));
+        else SpawnGhostNow(plrData, position);
+    }
+
+    private IEnumerator SpawnGhostLater(PlayerData plrData, Vector2 position, float delay)
+    {
+        yield return new WaitForSeconds(delay);
+        SpawnGhostNow(plrData, position);
+    }
+
+    private void SpawnGhostNow(PlayerData plrData, Vector2 position)
+    {
+        GameObject prefab = plrData.Setup != null ? plrData.Setup.m_ghost : null;
+        if (prefab == null) return;
+        GameObject old = plrData.GameObject;
+        GameObject ghost = SystemPool.Spawn(prefab, position);
+        if (ghost == null) return;
+        if (old != null && old != ghost) SystemPool.Despawn(old);
+        Player p = ghost.GetComponent<Player>();
+        if (p != null) p.InitAsGhost(plrData);
+        plrData.Assign(ghost);
+    }
+
+    // A ghost spawns a fodder body (it then climbs in).
+    public bool SpawnFodder(Player fromPlayer, Vector2 position)
+    {
+        PlayerData pd = fromPlayer != null ? fromPlayer.GetPlayerData() : null;
+        GameObject prefab = pd != null ? pd.GetFodderPrefab() : null;
+        if (prefab == null || !CheckForSpawnSpace(position)) return false;
+        GameObject fodder = SystemPool.Spawn(prefab, position);
+        if (fodder == null) return false;
+        Player p = fodder.GetComponent<Player>();
+        if (p != null) p.InitAsAI(fromPlayer.gameObject);
+        pd.OnFodderSpawned();
+        OnMonsterSpawned(fodder);
+        return true;
+    }
+
+    private bool CheckForSpawnSpace(Vector2 position)
+    {
+        return m_currentRoom == null || m_currentRoom.IsPointInRoom(position);
+    }
+
+    // A body fell. A player's kill is credited, a dead monster player becomes a ghost, and the
+    // hero's death goes to the boss encounter when one is on.
+    public void OnPlayerKilled(Player killed, DamageInfo damage)
+    {
+        if (killed == null) return;
+        PlayerData credit = damage != null && damage.m_source != null ? damage.m_source.m_sourcePlayer : null;
+        PlayerData pd = killed.GetPlayerData();
+        if (credit != null && pd != credit) credit.OnKilledPlayer(pd, killed.GetIsHero());
+        if (pd == null)
+        {
+            OnMonsterDespawned(killed.gameObject);
+            return;
+        }
+        if (killed.GetIsHero())
+        {
+            if (m_bossEncounter != null && m_bossEncounter.GetActive()) m_bossEncounter.OnHeroKilled(killed, damage);
+            return;
+        }
+        SpawnGhost(pd, killed.transform.position, 1f);
+    }
+
+    // ---- debug ----
+
+    private void DebugOpenDoors()
+    {
+        if (m_currentRoom != null) m_currentRoom.OpenDoors();
+    }
+
+    private void DebugReloadLevel()
+    {
+        StartLevel(m_level);
+    }
+
+    private void DebugEndLevel()
+    {
+        if (Singleton<SystemGame>.HasInstance()) SystemGame.Get.NextLevel();
+    }
+
+    private void DebugTeleportToStore()
+    {
+        Room store = m_mapGenerator.GetRooms().Find(r => r != null && r.m_isPowerupRoom);
+        OnTeleportToRoom(store);
+    }
+
+    private void DebugTeleportToPortal()
+    {
+        Room portal = m_mapGenerator.GetRooms().Find(r => r != null && r.m_isPortalRoom);
+        OnTeleportToRoom(portal);
+    }
+
+    // ---- queries ----
+
+    public static Room GetCurrentRoom()
+    {
+        return HasInstance() ? Get.m_currentRoom : null;
+    }
+
+    public static bool GetInCurrentRoom(Vector2 position)
+    {
+        Room r = GetCurrentRoom();
+        return r != null && r.IsPointInRoom(position);
+    }
+
+    public Vector2 CalcRandomPointInCurrentRoom(float margin)
+    {
+        return m_currentRoom != null ? m_currentRoom.CalcRandomPointInRoom(margin) : Vector2.zero;
+    }
+
+    public static PlayerData GetHeroPlayerData()
+    {
+        if (!HasInstance()) return null;
+        return Get.m_heroPlayerData ?? SystemPlayers.GetHeroPlayerData();
+    }
+
+    public static GameObject GetHeroObject()
+    {
+        PlayerData hero = GetHeroPlayerData();
+        return hero != null ? hero.GameObject : null;
+    }
+
+    public static BossEncounter GetBossEncounter()
+    {
+        return HasInstance() ? Get.m_bossEncounter : null;
+    }
+
+    public static bool GetBossEncounterActive()
+    {
+        BossEncounter e = GetBossEncounter();
+        return e != null && e.GetActive();
+    }
+
+    public static bool GetHeroBattleActive()
+    {
+        return HasInstance() && Get.m_heroBattleActive;
+    }
+
+    public static GhostPickupManager GetGhostPickupManager()
+    {
+        return HasInstance() ? Get.m_ghostPickupManager : null;
+    }
+
+    public static CameraMain GetCamera()
+    {
+        return HasInstance() ? Get.m_camera : null;
+    }
+
+    public static Camera GetCameraGUI()
+    {
+        return HasInstance() ? Get.m_cameraGUI : null;
+    }
+
+    public static SpawnGroup GetWeaponsGroup()
+    {
+        return HasInstance() ? Get.m_weaponsGroup : null;
+    }
 }

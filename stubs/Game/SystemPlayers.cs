@@ -1,9 +1,136 @@
-// Stand-in for the game's SystemPlayers.
+// Stand-in for the game's SystemPlayers: the player slots, who is the hero, and their input.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
 public class SystemPlayers : Singleton<SystemPlayers>
 {
+    private const int MaxPlayers = 4;
+    private List<PlayerData> m_players = new List<PlayerData>();
+    private int m_totalBossAttempts;
+
+    protected override void Awake()
+    {
+        base.Awake();
+        if (m_players.Count == 0)
+            for (int i = 0; i < MaxPlayers; i++) m_players.Add(new PlayerData(i));
+    }
+
+    public static int GetMaxPlayers()
+    {
+        return MaxPlayers;
+    }
+
+    public static PlayerData GetPlayer(int id)
+    {
+        if (!HasInstance() || id < 0 || id >= Get.m_players.Count) return null;
+        return Get.m_players[id];
+    }
+
+    public static List<PlayerData> GetPlayers()
+    {
+        return HasInstance() ? Get.m_players : new List<PlayerData>();
+    }
+
+    public static List<PlayerData> GetActivePlayers()
+    {
+        return GetPlayers().FindAll(p => p.IsActive);
+    }
+
+    public static int GetNumActivePlayers()
+    {
+        return GetActivePlayers().Count;
+    }
+
+    public static int GetNumHumanPlayers()
+    {
+        return GetPlayers().FindAll(p => p.IsHuman).Count;
+    }
+
+    public static PlayerData GetHeroPlayerData()
+    {
+        return GetPlayers().Find(p => p.IsActive && p.IsHero);
+    }
+
+    public static PlayerData GetPlayerWithController(eController controller)
+    {
+        return GetPlayers().Find(p => p.IsActive && p.ControllerId == controller);
+    }
+
+    public static int GetTotalBossAttempts()
+    {
+        return HasInstance() ? Get.m_totalBossAttempts : 0;
+    }
+
+    public void OnBossAttempt()
+    {
+        m_totalBossAttempts++;
+    }
+
+    // A player joins a slot with a controller.
+    public PlayerData AssignPlayer(int slot, eController controller)
+    {
+        PlayerData pd = GetPlayer(slot);
+        if (pd != null) pd.Join(controller, false);
+        return pd;
+    }
+
+    public PlayerData AssignBot(int slot)
+    {
+        PlayerData pd = GetPlayer(slot);
+        if (pd != null) pd.Join(eController.None, true);
+        return pd;
+    }
+
+    public void UnassignPlayer(int slot)
+    {
+        PlayerData pd = GetPlayer(slot);
+        if (pd != null) pd.Leave();
+    }
+
+    public void UnassignAll()
+    {
+        foreach (PlayerData pd in m_players) pd.Leave();
+    }
+
+    public void UnassignBossOnlyBots()
+    {
+        foreach (PlayerData pd in m_players) if (pd.IsActive && pd.IsBossOnlyBot) pd.Leave();
+    }
+
+    public void SetHero(PlayerData hero)
+    {
+        foreach (PlayerData pd in m_players) pd.SetHero(pd == hero);
+    }
+
+    public void OnLevelStart()
+    {
+        foreach (PlayerData pd in m_players) if (pd.IsActive) pd.OnLevelStart();
+    }
+
+    public void OnEncounterEnded()
+    {
+        foreach (PlayerData pd in m_players)
+            if (pd.IsActive && !pd.IsHero && pd.GameObject != null) pd.Unassign();
+    }
+
+    public void DebugSimulateLevelIncrease()
+    {
+        PlayerData hero = GetHeroPlayerData();
+        if (hero != null) hero.GameData.LevelUp();
+    }
+
+    // A human player's move input: the keyboard player uses the arrow keys or WASD.
+    public Vector2 GetInputMove(PlayerData pd)
+    {
+        if (pd == null || pd.ControllerId != eController.Keyboard) return Vector2.zero;
+        float x = (Input.GetKey(KeyCode.RightArrow) || Input.GetKey(KeyCode.D) ? 1f : 0f) - (Input.GetKey(KeyCode.LeftArrow) || Input.GetKey(KeyCode.A) ? 1f : 0f);
+        float y = (Input.GetKey(KeyCode.UpArrow) || Input.GetKey(KeyCode.W) ? 1f : 0f) - (Input.GetKey(KeyCode.DownArrow) || Input.GetKey(KeyCode.S) ? 1f : 0f);
+        return new Vector2(x, y);
+    }
+
+    public bool GetInputDown(PlayerData pd, KeyCode key)
+    {
+        return pd != null && (pd.ControllerId == eController.Keyboard || pd.ControllerId == eController.Mouse) && Input.GetKeyDown(key);
+    }
 }

@@ -1,9 +1,51 @@
-// Stand-in for the game's SystemPool.
+// Stand-in for the game's SystemPool: spawns copies of prefabs and takes them away again.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
 public class SystemPool : Singleton<SystemPool>
 {
+    public static GameObject Spawn(GameObject prefab, Vector3 position)
+    {
+        return Spawn(prefab, position, Quaternion.identity);
+    }
+
+    public static GameObject Spawn(GameObject prefab, Vector3 position, Quaternion rotation)
+    {
+        GameObject go = SpawnBegin(prefab, position, rotation);
+        SpawnFinalize(go);
+        return go;
+    }
+
+    // A spawned copy not yet active, to set up before SpawnFinalize wakes it.
+    public static GameObject SpawnBegin(GameObject prefab, Vector3 position, Quaternion rotation)
+    {
+        if (prefab == null) return null;
+        GameObject go = SpawnInternal(prefab);
+        go.transform.position = position;
+        go.transform.rotation = rotation;
+        return go;
+    }
+
+    public static void SpawnFinalize(GameObject instance)
+    {
+        if (instance != null) instance.SetActive(true);
+    }
+
+    private static GameObject SpawnInternal(GameObject prefab)
+    {
+        bool was = prefab.activeSelf;
+        if (was) prefab.SetActive(false);
+        GameObject go = UnityEngine.Object.Instantiate(prefab);
+        if (was) prefab.SetActive(true);
+        go.name = prefab.name;
+        return go;
+    }
+
+    public static void Despawn(GameObject instance)
+    {
+        if (instance == null) return;
+        instance.SetActive(false);
+        UnityEngine.Object.Destroy(instance);
+    }
 }

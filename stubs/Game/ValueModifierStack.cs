@@ -1,10 +1,32 @@
-// Stand-in for the game's ValueModifierStack.
+// Stand-in for the game's ValueModifierStack: modifiers applied in priority order to a value.
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using UnityEngine;
 
 [Serializable]
 public class ValueModifierStack
 {
+    private List<ValueModifier> m_modifiers = new List<ValueModifier>();
+
+    public void Add(ValueModifier modifier)
+    {
+        if (modifier == null) return;
+        m_modifiers.Add(modifier);
+        m_modifiers.Sort((a, b) => a.m_priority.CompareTo(b.m_priority));
+    }
+
+    public void Remove(ValueModifier modifier)
+    {
+        m_modifiers.Remove(modifier);
+    }
+
+    public void Clear()
+    {
+        m_modifiers.Clear();
+    }
+
+    public float Modify(float value)
+    {
+        foreach (ValueModifier m in m_modifiers) value = m.Apply(value);
+        return value;
+    }
 }

@@ -1,10 +1,9 @@
-// Stand-in for the game's WeaponMagic.
+// Stand-in for the game's WeaponMagic: a magic a weapon may roll (a powerup and its weight).
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using UnityEngine;
 
 [Serializable]
 public class WeaponMagic
 {
+    public Powerup m_powerup;
+    public float m_weight = 1f;
 }

@@ -1,9 +1,6 @@
-// Stand-in for the game's eAllowedDamageSource.
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using UnityEngine;
-
+// Stand-in for the game's eAllowedDamageSource: what may damage a Health.
 public enum eAllowedDamageSource
 {
+    Any = 0,
+    DamagableProp = 1,
 }

@@ -1,9 +1,7 @@
-// Stand-in for the game's eHeroStatTypes.
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using UnityEngine;
-
+// Stand-in for the game's eHeroStatTypes: the hero's levelled stats.
 public enum eHeroStatTypes
 {
+    Vitality = 0,
+    Strength = 1,
+    Dexterity = 2,
 }

@@ -1,9 +1,12 @@
-// Stand-in for the game's ePlatform.
+// Stand-in for the game's ePlatform: platform flags.
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using UnityEngine;
 
+[Flags]
 public enum ePlatform
 {
+    kPlatform_None = 0,
+    kPlatform_PC = 1,
+    kPlatform_Android = 2,
+    kPlatform_Console = 4,
+    kPlatform_All = kPlatform_PC | kPlatform_Android | kPlatform_Console,
 }

@@ -1,9 +1,8 @@
-// Stand-in for the game's ePurchasableType.
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using UnityEngine;
-
+// Stand-in for the game's ePurchasableType: what kind of thing a shop item is.
 public enum ePurchasableType
 {
+    Weapon1HMelee = 0,
+    Spell = 1,
+    Potion = 2,
+    Artifact = 3,
 }
