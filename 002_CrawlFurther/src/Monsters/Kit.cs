@@ -108,7 +108,8 @@ namespace CrawlFurther.Monsters
             SetSpecial(p, a, charge);
         }
 
-        public static void Order(Player p, Attacks.eAttackOrderType t,
+        // Without an order type the attacks take the default order (the enum's zero).
+        public static void Order(Player p, Attacks.eAttackOrderType t = default,
                                  float comboReset = -1f)
         {
             R.Set(p, "m_attackOrderType", t);
@@ -137,11 +138,11 @@ namespace CrawlFurther.Monsters
 
         /// <summary>
         /// A shot: at `release` input is stopped and one `AnimAttack` per effect
-        /// fires, `stagger` apart, with an optional `AnimSound`.
+        /// fires, `stagger` apart (all at once when not given), with an optional `AnimSound`.
         /// </summary>
         public static ClipBuilder Shot(SpriteSheet sh, string anim, string clipName,
                                        int release, UnityEngine.Object sound,
-                                       float stagger, params int[] effects)
+                                       float stagger = 0f, params int[] effects)
         {
             ClipBuilder b = new ClipBuilder(sh, anim, clipName).Once()
                 .EvF(0, "AnimInputMultiplyFreeFace", 0f, 0f)
