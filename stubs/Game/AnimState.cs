@@ -13,6 +13,7 @@ public class AnimState
     public bool m_transitionOnFinish;
     public MinMaxRange m_transitionOnTime = new MinMaxRange(0f);
     public string m_nextState = string.Empty;
+    public int m_nextStateId = -1;
     public List<GameObject> m_turnOn = new List<GameObject>();
     public List<GameObject> m_turnOff = new List<GameObject>();
     public List<AnimStateActionAnimate> m_animate = new List<AnimStateActionAnimate>();

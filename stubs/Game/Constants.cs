@@ -19,6 +19,21 @@ public class Constants : Singleton<Constants>
     public AudioCue m_musicBossLeadIn;
     public AudioCue m_musicWin;
     public AudioCue m_musicLose;
+    // A hero stat's starting points and the game stat that counts it.
+    [Serializable]
+    public class HeroStatData
+    {
+        public int m_starting = 1;
+        public PlayerStats.eStat m_playerStat;
+    }
+
     public float m_fodderFlashTime = 1f;
+    public Boss[] m_bosses = new Boss[0];
+    public HeroStatData[] m_heroStats =
+    {
+        new HeroStatData { m_playerStat = PlayerStats.eStat.HeroVitality },
+        new HeroStatData { m_playerStat = PlayerStats.eStat.HeroStrength },
+        new HeroStatData { m_playerStat = PlayerStats.eStat.HeroDexterity },
+    };
     public List<PlayerSetup> m_playerSetups = new List<PlayerSetup>();
 }

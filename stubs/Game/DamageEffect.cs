@@ -13,8 +13,8 @@ public class DamageEffect : MonoBehaviour
     private float m_stunTime;
     private bool m_collisionOnAtStart = true;
     private bool m_nullifyable = true;
-    private List<ContactData> m_contactData = new List<ContactData>();
-    private GameObject m_spawnOnHit;
+    public List<ContactData> m_contactData = new List<ContactData>();
+    public GameObject m_spawnOnHit;
     private DamageSource m_source;
     private bool m_damageOn;
     private List<Collider> m_ignored = new List<Collider>();

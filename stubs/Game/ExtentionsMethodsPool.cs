@@ -10,6 +10,11 @@ public static class ExtentionsMethodsPool
         return SystemPool.Spawn(prefab, position, rotation);
     }
 
+    public static GameObject Spawn(this GameObject prefab, Vector3 position, Quaternion rotation, Transform parent)
+    {
+        return SystemPool.Spawn(prefab, position, rotation, parent);
+    }
+
     public static GameObject Spawn(this GameObject prefab, Vector3 position)
     {
         return SystemPool.Spawn(prefab, position);

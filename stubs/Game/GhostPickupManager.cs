@@ -16,6 +16,11 @@ public class GhostPickupManager : MonoBehaviour
         }
     }
 
+    public Pickup[] GetGhostPickups()
+    {
+        return m_pickupContainer != null ? m_pickupContainer.GetComponentsInChildren<Pickup>() : new Pickup[0];
+    }
+
     public GameObject SpawnPickup(GameObject prefab, Vector2 position)
     {
         GameObject go = SystemPool.Spawn(prefab, position);

@@ -62,7 +62,7 @@ public class Health : MonoBehaviour
     }
 
     // Takes the hit off this body's health; true when it landed.
-    public bool Damage(DamageInfo damage, bool hitFriendly)
+    public bool Damage(DamageInfo damage, bool hitFriendly = false)
     {
         if (damage == null || !CanDamage(damage.m_source, hitFriendly)) return false;
         damage.m_victim = gameObject;

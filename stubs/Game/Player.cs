@@ -342,6 +342,28 @@ public class Player : MonoBehaviour, IAttacksOwner
         return m_evolveCost;
     }
 
+    // Whether this body evolves (directly or down its line) back into the given one.
+    public bool GetIsEvolveCircular(GameObject into)
+    {
+        List<Player> seen = new List<Player>();
+        List<Player> open = new List<Player> { this };
+        while (open.Count > 0)
+        {
+            Player p = open[0];
+            open.RemoveAt(0);
+            if (p == null || seen.Contains(p)) continue;
+            if (p.gameObject == into) return true;
+            seen.Add(p);
+            if (p.m_evolveTo != null) open.AddRange(p.m_evolveTo);
+        }
+        return false;
+    }
+
+    public bool GetBleeding()
+    {
+        return m_statusManager != null && m_statusManager.GetHasStatusWithClass("Bleeding");
+    }
+
     public exSpriteAnimClip GetIdleAnim()
     {
         return m_animationIdle;
@@ -417,6 +439,11 @@ public class Player : MonoBehaviour, IAttacksOwner
         m_movement.Push(direction.normalized * 200f * knockbackMultiplier, 0.2f);
         SetState(ePlayerState.Knockback);
         QueueState(ePlayerState.Idle);
+    }
+
+    public void KnockbackPush(Vector2 direction, float knockbackMultiplier)
+    {
+        Knockback(direction, knockbackMultiplier);
     }
 
     // Health calls this when a hit lands.

@@ -10,7 +10,6 @@ public class PlayerGameData
     private PlayerData m_playerData;
     private int m_ownerPlayerId;
     private int m_level = 1;
-    private Dictionary<eHeroStatTypes, int> m_heroStats = new Dictionary<eHeroStatTypes, int>();
     private Dictionary<string, List<PlayerModifier>> m_baseModifiers = new Dictionary<string, List<PlayerModifier>>();
     private Dictionary<string, List<PlayerModifier>> m_specialModifiers = new Dictionary<string, List<PlayerModifier>>();
     private List<Powerup> m_powerupPrefabs = new List<Powerup>();
@@ -36,7 +35,6 @@ public class PlayerGameData
     public void Reset()
     {
         m_level = 1;
-        m_heroStats.Clear();
         m_baseModifiers.Clear();
         m_specialModifiers.Clear();
         ClearPowerups();
@@ -58,18 +56,25 @@ public class PlayerGameData
             m_playerData != null && m_playerData.IsAlive, false);
     }
 
+    public float Gold { get { return m_playerData != null ? m_playerData.Gold : 0f; } }
+
     public int GetHeroStat(eHeroStatTypes type)
     {
-        int v;
-        return m_heroStats.TryGetValue(type, out v) ? v : 0;
+        return Mathf.FloorToInt(m_statsGame.GetStat(HeroStat(type)));
     }
 
     public void IncrementHeroStat(eHeroStatTypes type, int amount)
     {
-        m_heroStats[type] = GetHeroStat(type) + amount;
+        m_statsGame.IncrementStat(HeroStat(type), amount);
     }
 
-    private void IncrementLifeStat(PlayerStats.eStat stat, float amount)
+    private static PlayerStats.eStat HeroStat(eHeroStatTypes type)
+    {
+        return type == eHeroStatTypes.Strength ? PlayerStats.eStat.HeroStrength
+            : type == eHeroStatTypes.Dexterity ? PlayerStats.eStat.HeroDexterity : PlayerStats.eStat.HeroVitality;
+    }
+
+    public void IncrementLifeStat(PlayerStats.eStat stat, float amount)
     {
         m_statsGame.IncrementStat(stat, amount);
         m_statsLife.IncrementStat(stat, amount);

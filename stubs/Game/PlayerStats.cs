@@ -15,6 +15,9 @@ public class PlayerStats
         EctoplasmGift = 5,
         FodderEctoplasmPickedUp = 6,
         FodderEctoplasmSpentOnBossFloors = 7,
+        HeroVitality = 8,
+        HeroStrength = 9,
+        HeroDexterity = 10,
     }
 
     private Dictionary<eStat, float> m_stats = new Dictionary<eStat, float>();

@@ -56,6 +56,12 @@ public class PlayerStatusManager
         activeStatus.m_effects.Clear();
     }
 
+    public void RemoveStatus(Status status)
+    {
+        for (int i = m_statuses.Count - 1; i >= 0; i--)
+            if (i < m_statuses.Count && m_statuses[i].m_data == status) RemoveStatus(m_statuses[i]);
+    }
+
     public void RemoveAll()
     {
         for (int i = m_statuses.Count - 1; i >= 0; i--) RemoveStatus(m_statuses[i]);

@@ -7,21 +7,26 @@ public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
 
     public static T Instance
     {
-        get { return Get(); }
+        get { return s_instance; }
     }
 
-    public static T Get()
+    public static T Get
     {
-        return s_instance;
+        get { return s_instance; }
     }
 
     public static bool HasInstance()
     {
-        return Get() != null;
+        return s_instance != null;
     }
 
     protected virtual void Awake()
     {
         s_instance = this as T;
+    }
+
+    protected virtual void OnDestroy()
+    {
+        if (s_instance == this) s_instance = null;
     }
 }

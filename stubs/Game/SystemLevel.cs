@@ -227,28 +227,28 @@ public class SystemLevel : Singleton<SystemLevel>
 
     // ---- debug ----
 
-    private void DebugOpenDoors()
+    public void DebugOpenDoors()
     {
         if (m_currentRoom != null) m_currentRoom.OpenDoors();
     }
 
-    private void DebugReloadLevel()
+    public void DebugReloadLevel()
     {
         StartLevel(m_level);
     }
 
-    private void DebugEndLevel()
+    public void DebugEndLevel()
     {
         if (Singleton<SystemGame>.HasInstance()) SystemGame.Get.NextLevel();
     }
 
-    private void DebugTeleportToStore()
+    public void DebugTeleportToStore()
     {
         Room store = m_mapGenerator.GetRooms().Find(r => r != null && r.m_isPowerupRoom);
         OnTeleportToRoom(store);
     }
 
-    private void DebugTeleportToPortal()
+    public void DebugTeleportToPortal()
     {
         Room portal = m_mapGenerator.GetRooms().Find(r => r != null && r.m_isPortalRoom);
         OnTeleportToRoom(portal);

@@ -27,14 +27,19 @@ public class SystemPlayers : Singleton<SystemPlayers>
         return Get.m_players[id];
     }
 
-    public static List<PlayerData> GetPlayers()
+    public static PlayerData[] GetPlayers()
+    {
+        return HasInstance() ? Get.m_players.ToArray() : new PlayerData[0];
+    }
+
+    private static List<PlayerData> All()
     {
         return HasInstance() ? Get.m_players : new List<PlayerData>();
     }
 
     public static List<PlayerData> GetActivePlayers()
     {
-        return GetPlayers().FindAll(p => p.IsActive);
+        return All().FindAll(p => p.IsActive);
     }
 
     public static int GetNumActivePlayers()
@@ -44,17 +49,17 @@ public class SystemPlayers : Singleton<SystemPlayers>
 
     public static int GetNumHumanPlayers()
     {
-        return GetPlayers().FindAll(p => p.IsHuman).Count;
+        return All().FindAll(p => p.IsHuman).Count;
     }
 
     public static PlayerData GetHeroPlayerData()
     {
-        return GetPlayers().Find(p => p.IsActive && p.IsHero);
+        return All().Find(p => p.IsActive && p.IsHero);
     }
 
     public static PlayerData GetPlayerWithController(eController controller)
     {
-        return GetPlayers().Find(p => p.IsActive && p.ControllerId == controller);
+        return All().Find(p => p.IsActive && p.ControllerId == controller);
     }
 
     public static int GetTotalBossAttempts()
@@ -118,6 +123,13 @@ public class SystemPlayers : Singleton<SystemPlayers>
     {
         PlayerData hero = GetHeroPlayerData();
         if (hero != null) hero.GameData.LevelUp();
+    }
+
+    public void DebugSkipToLevel10()
+    {
+        PlayerData hero = GetHeroPlayerData();
+        if (hero != null)
+            while (hero.GameData.Level < 10) hero.GameData.LevelUp();
     }
 
     // A human player's move input: the keyboard player uses the arrow keys or WASD.

@@ -17,6 +17,14 @@ public class SystemPool : Singleton<SystemPool>
         return go;
     }
 
+    public static GameObject Spawn(GameObject prefab, Vector3 position, Quaternion rotation, Transform parent)
+    {
+        GameObject go = SpawnBegin(prefab, position, rotation);
+        if (go != null && parent != null) go.transform.parent = parent;
+        SpawnFinalize(go);
+        return go;
+    }
+
     // A spawned copy not yet active, to set up before SpawnFinalize wakes it.
     public static GameObject SpawnBegin(GameObject prefab, Vector3 position, Quaternion rotation)
     {

@@ -18,6 +18,7 @@ public class ValueModifier
         eMODIFY_BY_PERCENTAGE = Multiply,
     }
 
+    public string m_source;
     public eModifierType m_type = eModifierType.Multiply;
     public float m_value = 1f;
     public float m_priority;

@@ -14,6 +14,18 @@ public class ValueModifierStack
         m_modifiers.Sort((a, b) => a.m_priority.CompareTo(b.m_priority));
     }
 
+    public ValueModifier Add(string source, ValueModifier.eModifierType type, float value, float priority)
+    {
+        ValueModifier m = new ValueModifier { m_source = source, m_type = type, m_value = value, m_priority = priority };
+        Add(m);
+        return m;
+    }
+
+    public void Remove(string source)
+    {
+        m_modifiers.RemoveAll(m => m.m_source == source);
+    }
+
     public void Remove(ValueModifier modifier)
     {
         m_modifiers.Remove(modifier);

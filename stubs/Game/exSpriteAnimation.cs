@@ -88,6 +88,11 @@ public class exSpriteAnimation : MonoBehaviour
         return s;
     }
 
+    public exSpriteAnimState Play(exSpriteAnimClip clip)
+    {
+        return Play(clip, 0f);
+    }
+
     public exSpriteAnimState Play(exSpriteAnimClip clip, float time)
     {
         if (clip == null) return null;
