@@ -1,0 +1,66 @@
+// Stand-in for the game's GUIGame: the in-game HUD. Sources hide it (Hide) and show it again (Show);
+// it shows while no source hides it. It holds the hero stats panel and the shop card.
+using System.Collections.Generic;
+using UnityEngine;
+
+public class GUIGame : MonoBehaviour
+{
+    private GUIHeroStats m_heroStats;
+    private GUIStore m_store;
+    private GUIText m_storeDescription;
+    private readonly HashSet<string> m_hiddenBy = new HashSet<string>();
+
+    public void Show(string source)
+    {
+        m_hiddenBy.Remove(source);
+        Apply(false);
+    }
+
+    public void Hide(string source, bool hideHeroStats)
+    {
+        m_hiddenBy.Add(source);
+        Apply(hideHeroStats);
+    }
+
+    public bool IsHidden()
+    {
+        return m_hiddenBy.Count > 0;
+    }
+
+    private void Apply(bool heroStatsToo)
+    {
+        bool shown = m_hiddenBy.Count == 0;
+        foreach (Transform child in transform)
+        {
+            bool stats = m_heroStats != null && child == m_heroStats.transform;
+            bool store = m_store != null && child == m_store.transform;
+            if (store) continue;
+            if (!stats) child.gameObject.SetActive(shown);
+            else if (!shown && heroStatsToo) child.gameObject.SetActive(false);
+        }
+    }
+
+    public void HideHeroStats()
+    {
+        if (m_heroStats != null) m_heroStats.gameObject.SetActive(false);
+    }
+
+    public void ShowHeroStats(PlayerGameData player)
+    {
+        if (m_heroStats == null) return;
+        m_heroStats.gameObject.SetActive(true);
+        m_heroStats.SetPlayer(player);
+    }
+
+    // The shop card for an item, with its description.
+    public void ShowStore(IPurchasable purchasable, string description)
+    {
+        if (m_store != null) m_store.Show(purchasable);
+        if (m_storeDescription != null) m_storeDescription.SetText(description);
+    }
+
+    public void HideStore()
+    {
+        if (m_store != null) m_store.Hide();
+    }
+}

@@ -1,0 +1,42 @@
+// Stand-in for the pad library's enum InControl.InputControlType: the controls of a pad.
+namespace InControl
+{
+    public enum InputControlType
+    {
+        None = 0,
+        LeftStickUp = 1,
+        LeftStickDown = 2,
+        LeftStickLeft = 3,
+        LeftStickRight = 4,
+        LeftStickButton = 5,
+        RightStickUp = 6,
+        RightStickDown = 7,
+        RightStickLeft = 8,
+        RightStickRight = 9,
+        RightStickButton = 10,
+        DPadUp = 11,
+        DPadDown = 12,
+        DPadLeft = 13,
+        DPadRight = 14,
+        LeftTrigger = 15,
+        RightTrigger = 16,
+        LeftBumper = 17,
+        RightBumper = 18,
+        Action1 = 19,
+        Action2 = 20,
+        Action3 = 21,
+        Action4 = 22,
+        Back = 100,
+        Start = 101,
+        Select = 102,
+        System = 103,
+        Options = 104,
+        Pause = 105,
+        Menu = 106,
+        Share = 107,
+        Home = 108,
+        View = 109,
+        Power = 110,
+        Count = 400,
+    }
+}

@@ -1,0 +1,36 @@
+// Stand-in for the game's MenuBoss: the boss intro scene: the boss's portrait and name, then the fight.
+using UnityEngine;
+
+public class MenuBoss : MonoBehaviour
+{
+    private exSpriteAnimation m_bossAnim;
+    private GUIText m_textName;
+    private float m_duration = 3f;
+    private float m_time;
+
+    private void Start()
+    {
+        m_time = 0f;
+    }
+
+    public void SetBoss(string name, exSpriteAnimClip clip)
+    {
+        if (m_textName != null) m_textName.SetText(name);
+        if (m_bossAnim != null && clip != null)
+        {
+            if (m_bossAnim.GetAnimation(clip.name) == null) m_bossAnim.AddAnimation(clip);
+            m_bossAnim.Play(clip.name);
+        }
+    }
+
+    public bool GetFinished()
+    {
+        return m_time >= m_duration;
+    }
+
+    private void Update()
+    {
+        m_time += Time.unscaledDeltaTime;
+        if (m_time >= m_duration) gameObject.SetActive(false);
+    }
+}

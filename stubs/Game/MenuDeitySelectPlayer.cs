@@ -1,0 +1,194 @@
+// Stand-in for the game's MenuDeitySelectPlayer: one player's god-select panel. Its list m_menu holds
+// Random, each god, then Trials; m_menuTrials lists the trial gods. The panel shows the selected god's
+// portrait, name, texts and starting monsters; choosing one sets the player's god.
+using System.Collections.Generic;
+using UnityEngine;
+
+public class MenuDeitySelectPlayer : MonoBehaviour
+{
+    private enum eSelectedItemType
+    {
+        None = 0,
+        Random = 1,
+        Deity = 2,
+        Locked = 3,
+        Trials = 4,
+    }
+
+    private int m_playerId;
+    private MenuTextMenu m_menu;
+    private MenuTextMenu m_menuTrials;
+    private GameObject m_arrowL;
+    private GameObject m_arrowR;
+    private Deity m_deity;
+    private exSpriteAnimation m_portrait;
+    private TextMesh m_name;
+    private GUIText m_text;
+    private GUIText m_textFlavour;
+    private exSprite[] m_monsters = new exSprite[0];
+    private MenuItemImage m_prefabMenuItem;
+    private MenuItemImage m_prefabMenuItemLocked;
+    private exSpriteAnimClip m_deityPortraitDefault;
+    private exSpriteAnimClip m_deityPortraitLocked;
+    private eSelectedItemType m_selectedItemType;
+    private int m_lastSelected = -2;
+    private int m_lastSelectedTrials = -2;
+    private bool m_selected;
+
+    private void Start()
+    {
+        if (m_menu == null) return;
+        m_menu.SetPlayerId(m_playerId);
+        m_menu.SetOwner(gameObject);
+        if (m_menu.m_itemsData.Count == 0)
+        {
+            m_menu.m_itemsData.Add(new MenuTextMenuItemData { m_message = "MsgSelect", m_prefabMenuItem = m_prefabMenuItem });
+            foreach (Deity d in SystemDeity.GetDeities())
+                if (!d.GetIsTrial())
+                    m_menu.m_itemsData.Add(new MenuTextMenuItemData { m_message = "MsgSelect",
+                        m_prefabMenuItem = SystemDeity.GetUnlocked(d) ? m_prefabMenuItem : m_prefabMenuItemLocked });
+            m_menu.m_itemsData.Add(new MenuTextMenuItemData { m_message = "MsgTrials", m_prefabMenuItem = m_prefabMenuItem });
+        }
+        if (m_menuTrials != null)
+        {
+            m_menuTrials.SetPlayerId(m_playerId);
+            m_menuTrials.SetOwner(gameObject);
+            if (m_menuTrials.m_itemsData.Count == 0)
+                foreach (Deity d in SystemDeity.GetDeities())
+                    if (d.GetIsTrial())
+                        m_menuTrials.m_itemsData.Add(new MenuTextMenuItemData { m_message = "MsgSelectTrials", m_prefabMenuItem = m_prefabMenuItem });
+        }
+    }
+
+    private void Update()
+    {
+        if (m_menuTrials != null && m_menuTrials.gameObject.activeSelf)
+        {
+            int t = m_menuTrials.GetSelectedId();
+            if (t != m_lastSelectedTrials)
+            {
+                m_lastSelectedTrials = t;
+                Deity d = TrialDeity(t);
+                if (d != null) SetDeity(d, true);
+            }
+            if (SystemInput.InputDown(eInput.Back, m_playerId))
+            {
+                m_menuTrials.gameObject.SetActive(false);
+                m_menu.gameObject.SetActive(true);
+                m_lastSelected = -2;
+            }
+            return;
+        }
+        if (m_menu == null) return;
+        int sel = m_menu.GetSelectedId();
+        if (sel == m_lastSelected) return;
+        m_lastSelected = sel;
+        int count = m_menu.GetItemCount();
+        if (sel == 0) SetRandomDeity();
+        else if (sel == count - 1) SetTrialsDeity();
+        else if (sel > 0)
+        {
+            Deity d = SystemDeity.GetDeity(sel - 1);
+            if (d != null && SystemDeity.GetUnlocked(d)) SetDeity(d, true);
+            else SetLockedDeity();
+        }
+        if (m_arrowL != null) m_arrowL.SetActive(m_menu.HasPrevColumn());
+        if (m_arrowR != null) m_arrowR.SetActive(m_menu.HasNextColumn());
+    }
+
+    private Deity TrialDeity(int index)
+    {
+        int i = 0;
+        foreach (Deity d in SystemDeity.GetDeities())
+            if (d.GetIsTrial() && i++ == index) return d;
+        return null;
+    }
+
+    private void SetRandomDeity()
+    {
+        m_deity = null;
+        m_selectedItemType = eSelectedItemType.Random;
+        ShowPanel("RANDOM", string.Empty, string.Empty, m_deityPortraitDefault, null);
+    }
+
+    private void SetTrialsDeity()
+    {
+        m_deity = null;
+        m_selectedItemType = eSelectedItemType.Trials;
+        ShowPanel("TRIALS", string.Empty, string.Empty, m_deityPortraitDefault, null);
+    }
+
+    private void SetLockedDeity()
+    {
+        m_deity = null;
+        m_selectedItemType = eSelectedItemType.Locked;
+        ShowPanel("LOCKED", string.Empty, string.Empty, m_deityPortraitLocked, null);
+    }
+
+    private void SetDeity(Deity deity, bool showMonsters)
+    {
+        m_deity = deity;
+        m_selectedItemType = eSelectedItemType.Deity;
+        ShowPanel(deity.GetName(), deity.GetText(), deity.GetTextFlavour(), deity.GetPortraitAnim(),
+            showMonsters ? deity.GetStartingMonsters() : null);
+    }
+
+    private void ShowPanel(string name, string text, string flavour, exSpriteAnimClip portrait, GameObject[] monsters)
+    {
+        if (m_name != null) m_name.text = name ?? string.Empty;
+        if (m_text != null) m_text.SetText(text ?? string.Empty);
+        if (m_textFlavour != null) m_textFlavour.SetText(flavour ?? string.Empty);
+        if (m_portrait != null && portrait != null)
+        {
+            if (m_portrait.GetAnimation(portrait.name) == null) m_portrait.AddAnimation(portrait);
+            m_portrait.Play(portrait.name);
+        }
+        for (int i = 0; i < m_monsters.Length; i++)
+            if (m_monsters[i] != null)
+                m_monsters[i].gameObject.SetActive(monsters != null && i < monsters.Length && monsters[i] != null);
+    }
+
+    private void MsgSelect()
+    {
+        OnSelect(false);
+    }
+
+    private void MsgSelectTrials()
+    {
+        OnSelect(true);
+    }
+
+    private void MsgTrials()
+    {
+        if (m_menuTrials == null) return;
+        m_menu.gameObject.SetActive(false);
+        m_menuTrials.gameObject.SetActive(true);
+        m_lastSelectedTrials = -2;
+    }
+
+    // The player takes the panel's god (a random unlocked one for Random).
+    private void OnSelect(bool trials)
+    {
+        if (m_selectedItemType == eSelectedItemType.Locked) return;
+        Deity deity = m_deity;
+        if (deity == null && m_selectedItemType == eSelectedItemType.Random)
+        {
+            int id = SystemDeity.GetRandomUnlockedDeityId();
+            deity = id >= 0 ? SystemDeity.GetDeity(id) : null;
+        }
+        if (deity == null) return;
+        PlayerData player = SystemPlayers.GetPlayer(m_playerId);
+        if (player != null) player.SetDeity(deity);
+        m_selected = true;
+    }
+
+    public bool GetSelected()
+    {
+        return m_selected;
+    }
+
+    public int GetPlayerId()
+    {
+        return m_playerId;
+    }
+}

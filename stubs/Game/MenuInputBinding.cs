@@ -1,0 +1,44 @@
+// Stand-in for the game's MenuInputBinding: the page that rebinds one input: it asks for a press, and a
+// held press fills its bar.
+using UnityEngine;
+
+public class MenuInputBinding : MonoBehaviour
+{
+    private TextMesh m_textHold;
+    private GUIBar m_barHold;
+    private bool m_narrow;
+    private eController m_controller = eController.None;
+    private eInput m_input;
+
+    public void Begin(eController controller, eInput input)
+    {
+        m_controller = controller;
+        m_input = input;
+        gameObject.SetActive(true);
+        if (m_textHold != null) m_textHold.text = "Press a key for " + input;
+        if (m_barHold != null) m_barHold.SetValue(0f);
+    }
+
+    // The first key pressed completes the binding for the page's owner.
+    private void Update()
+    {
+        if (m_controller == eController.None || !Input.anyKeyDown) return;
+        foreach (KeyCode key in System.Enum.GetValues(typeof(KeyCode)))
+            if (key != KeyCode.None && Input.GetKeyDown(key))
+            {
+                m_controller = eController.None;
+                SendMessageUpwards("OnControlsRedefineComplete", (int)key, SendMessageOptions.DontRequireReceiver);
+                return;
+            }
+    }
+
+    public eController GetController()
+    {
+        return m_controller;
+    }
+
+    public eInput GetInput()
+    {
+        return m_input;
+    }
+}

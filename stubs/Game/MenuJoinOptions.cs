@@ -1,0 +1,91 @@
+// Stand-in for the game's MenuJoinOptions: a player's controls page on the join screen: the list of
+// controls (with Back), and rebinding through its input-binding page.
+using System.Collections.Generic;
+using UnityEngine;
+
+public class MenuJoinOptions : MonoBehaviour
+{
+    private int m_playerId;
+    private MenuTextMenu m_menuControls;
+    private MenuStateMachine m_states;
+    private MenuInputBinding m_menuInputBinding;
+
+    private static readonly string[] Rebindable = { "Up", "Down", "Left", "Right", "Jump", "Attack", "Special" };
+
+    private void OnEnable()
+    {
+        if (m_menuControls == null) return;
+        m_menuControls.SetOwner(gameObject);
+        m_menuControls.SetPlayerId(m_playerId);
+        if (m_menuControls.m_itemsData.Count == 0)
+        {
+            foreach (string name in Rebindable)
+                m_menuControls.m_itemsData.Add(new MenuTextMenuItemData { m_text = name, m_message = "MsgControls" + name });
+            m_menuControls.m_itemsData.Add(new MenuTextMenuItemData { m_text = "Reset", m_message = "MsgControlsReset" });
+            m_menuControls.m_itemsData.Add(new MenuTextMenuItemData { m_text = "Back", m_message = "MsgControlsBack" });
+        }
+    }
+
+    private void OnEnterState()
+    {
+        if (m_states != null && m_states.GetStateName() == "Controls") UpdateItemTextControls();
+    }
+
+    private eController Controller()
+    {
+        PlayerData pd = SystemPlayers.GetPlayer(m_playerId);
+        return pd != null ? pd.ControllerId : eController.None;
+    }
+
+    // Each control's row shows what it is bound to.
+    private void UpdateItemTextControls()
+    {
+        eController c = Controller();
+        int[] binding = c != eController.None ? SystemInput.GetBinding(c) : null;
+        for (int k = 0; k < m_menuControls.m_itemsData.Count; k++)
+        {
+            string msg = m_menuControls.m_itemsData[k].m_message;
+            string name = msg != null && msg.StartsWith("MsgControls") ? msg.Substring("MsgControls".Length) : null;
+            if (System.Array.IndexOf(Rebindable, name) < 0) continue;
+            eInput input = (eInput)System.Enum.Parse(typeof(eInput), name);
+            int bound = binding != null && (int)input < binding.Length ? binding[(int)input] : 0;
+            m_menuControls.SetItemString(k, name + ":" + (bound == 0 ? "default" : ((KeyCode)bound).ToString()));
+        }
+    }
+
+    private void Redefine(eInput input)
+    {
+        if (m_menuInputBinding != null) m_menuInputBinding.Begin(Controller(), input);
+        if (m_states != null) m_states.SetState("InputBinding");
+    }
+
+    private void MsgControlsUp() { Redefine(eInput.Up); }
+    private void MsgControlsDown() { Redefine(eInput.Down); }
+    private void MsgControlsLeft() { Redefine(eInput.Left); }
+    private void MsgControlsRight() { Redefine(eInput.Right); }
+    private void MsgControlsBack() { if (m_states != null) m_states.SetState("Options"); }
+    private void MsgControlsJump() { Redefine(eInput.Jump); }
+    private void MsgControlsAttack() { Redefine(eInput.Attack); }
+    private void MsgControlsSpecial() { Redefine(eInput.Special); }
+
+    private void MsgControlsReset()
+    {
+        eController c = Controller();
+        if (c != eController.None) SystemInput.SetBinding(c, null);
+        UpdateItemTextControls();
+    }
+
+    // The binding page got its press: the control takes it.
+    private void OnControlsRedefineComplete(int code)
+    {
+        eController c = Controller();
+        if (c != eController.None && m_menuInputBinding != null)
+        {
+            int[] binding = SystemInput.GetBinding(c) ?? new int[(int)eInput.Count];
+            binding[(int)m_menuInputBinding.GetInput()] = code;
+            SystemInput.SetBinding(c, binding);
+        }
+        if (m_states != null) m_states.SetState("Controls");
+        UpdateItemTextControls();
+    }
+}
