@@ -69,6 +69,7 @@ public class Player : MonoBehaviour, IAttacksOwner
     private PlayerData m_playerData;
     private PlayerData m_spawner;
     private exSprite m_sprite;
+    private GUIHealthBar m_healthbar;
     private exSpriteAnimation m_animation;
     private Health m_health;
     private PlayerMovement m_movement;

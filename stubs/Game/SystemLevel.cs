@@ -21,6 +21,7 @@ public class SystemLevel : Singleton<SystemLevel>
     private GhostPickupManager m_ghostPickupManager;
     private CameraMain m_camera;
     private Camera m_cameraGUI;
+    private GUIGame m_gui;
     private List<GameObject> m_monsters = new List<GameObject>();
     private int m_level;
     private bool m_heroBattleActive;
@@ -36,8 +37,9 @@ public class SystemLevel : Singleton<SystemLevel>
         m_bossEncounter.transform.parent = transform;
     }
 
-    public void Setup(CameraMain camera, Camera cameraGUI, SpawnGroup enemies, SpawnGroup props, SpawnGroup statues, SpawnGroup weapons)
+    public void Setup(CameraMain camera, Camera cameraGUI, GUIGame gui, SpawnGroup enemies, SpawnGroup props, SpawnGroup statues, SpawnGroup weapons)
     {
+        m_gui = gui;
         m_camera = camera;
         m_cameraGUI = cameraGUI;
         m_prefabEnemies = enemies;
@@ -308,6 +310,11 @@ public class SystemLevel : Singleton<SystemLevel>
     public static CameraMain GetCamera()
     {
         return HasInstance() ? Get.m_camera : null;
+    }
+
+    public static GUIGame GetGUI()
+    {
+        return HasInstance() ? Get.m_gui : null;
     }
 
     public static Camera GetCameraGUI()
