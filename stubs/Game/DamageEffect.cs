@@ -10,6 +10,8 @@ public class DamageEffect : MonoBehaviour
     private float m_knockbackMultiplier = 1f;
     private Status m_status;
     private float m_statusChance;
+    private Status m_statusFinal;
+    private float m_statusChanceFinal;
     private float m_stunTime;
     private bool m_collisionOnAtStart = true;
     private bool m_nullifyable = true;
@@ -23,6 +25,8 @@ public class DamageEffect : MonoBehaviour
     private void OnEnable()
     {
         m_damageOn = m_collisionOnAtStart;
+        m_statusFinal = m_status;
+        m_statusChanceFinal = m_statusChance;
         m_lastHit.Clear();
         m_ignored.Clear();
     }
@@ -67,7 +71,7 @@ public class DamageEffect : MonoBehaviour
         if (h == null) return false;
         Vector2 dir = (Vector2)target.transform.position - (Vector2)transform.position;
         DamageInfo info = new DamageInfo(m_damage, m_knockbackMultiplier, m_stunTime, dir.sqrMagnitude > 0f ? dir.normalized : Vector2.zero, m_source);
-        if (m_status != null && UnityEngine.Random.value < m_statusChance) info.m_status = m_status;
+        if (m_statusFinal != null && UnityEngine.Random.value < m_statusChanceFinal) info.m_status = m_statusFinal;
         ContactData cd = m_contactData.Count > 0 ? m_contactData[0] : null;
         if (!h.Damage(info, cd != null && cd.m_hitFriendly)) return false;
         m_lastHit[target] = Time.time;

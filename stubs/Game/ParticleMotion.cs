@@ -14,6 +14,7 @@ public class ParticleMotion : MonoBehaviour
     private bool m_collide;
     private float m_bounce;
     private float m_speedSnapToZero;
+    private bool m_destroyWhenOffScreen = true;
     private Vector2 m_direction = Vector2.right;
     private float m_currentSpeed;
     private float m_currentSpeedMax;
@@ -42,6 +43,11 @@ public class ParticleMotion : MonoBehaviour
         if (m_speedSnapToZero > 0f && m_currentSpeed < m_speedSnapToZero) m_currentSpeed = 0f;
         float step = m_currentSpeed * Time.deltaTime;
         transform.position += (Vector3)(m_direction * step);
+        if (m_destroyWhenOffScreen && !SystemLevel.GetInCurrentRoom(transform.position) && SystemLevel.GetCurrentRoom() != null)
+        {
+            SystemPool.Despawn(gameObject);
+            return;
+        }
         if (m_trailObject == null) return;
         m_trailDistance += step;
         m_trailTime += Time.deltaTime;

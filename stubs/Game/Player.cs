@@ -79,7 +79,7 @@ public class Player : MonoBehaviour, IAttacksOwner
     private List<Prop> m_props = new List<Prop>();
     private TimedList<string> m_dontAttackList = new TimedList<string>();
     private Material m_originalMaterial;
-    private float m_stunTimer;
+    private float m_stunTime;
     private bool m_collide = true;
     private bool m_initialised;
 
@@ -168,10 +168,10 @@ public class Player : MonoBehaviour, IAttacksOwner
             SetState(next);
         }
         if (m_hasSpecialAttack && m_specialCharge < m_specialAttackChargeTime) m_specialCharge += Time.deltaTime;
-        if (m_stunTimer > 0f)
+        if (m_stunTime > 0f)
         {
-            m_stunTimer -= Time.deltaTime;
-            if (m_stunTimer <= 0f && m_state == ePlayerState.Stunned) SetState(ePlayerState.Idle);
+            m_stunTime -= Time.deltaTime;
+            if (m_stunTime <= 0f && m_state == ePlayerState.Stunned) SetState(ePlayerState.Idle);
         }
         if (m_playerAttacks != null) m_playerAttacks.Update();
         m_statusManager.Update();
@@ -428,8 +428,8 @@ public class Player : MonoBehaviour, IAttacksOwner
 
     public void Stun(float time, bool force)
     {
-        if (!force && m_state == ePlayerState.Stunned && m_stunTimer > time) return;
-        m_stunTimer = time;
+        if (!force && m_state == ePlayerState.Stunned && m_stunTime > time) return;
+        m_stunTime = time;
         if (m_playerAttacks != null) m_playerAttacks.StopAttack();
         SetState(time > 0f ? ePlayerState.Stunned : ePlayerState.Idle);
     }

@@ -9,12 +9,15 @@ public class PlayerMovement : MonoBehaviour
     private float m_speedMaxFinal = 90f;
     private float m_speedMultiplier = 1f;
     private Vector2 m_velocity;
+    private Vector2 m_moveVelocity;
     private Vector2 m_faceDirection = Vector2.right;
     private bool m_ai;
     private PlayerAI m_playerAI;
     private PlayerData m_playerData;
     private float m_animTagVelocity;
     private Vector2 m_pushVelocity;
+    private float m_friction = 8f;
+    private float m_deceleration = 600f;
     private float m_pushTimer;
     private Vector2? m_inputOverride;
     private TimedList<string> m_inputOff = new TimedList<string>();
@@ -59,7 +62,10 @@ public class PlayerMovement : MonoBehaviour
         if (sm != null) m_speedMaxFinal = sm.Modify(PlayerModifier.eType.MoveSpeed, m_speedMaxFinal);
         Vector2 input = sm != null && sm.GetPreventMove() ? Vector2.zero : Vector2.ClampMagnitude(GetInput(), 1f);
         if (input.sqrMagnitude > 0.0001f) m_faceDirection = input.normalized;
-        m_velocity = input * m_speedMaxFinal;
+        Vector2 want = input * m_speedMaxFinal;
+        float slow = Mathf.Max(m_deceleration, m_friction * m_moveVelocity.magnitude) * Time.deltaTime;
+        m_moveVelocity = input.sqrMagnitude > 0.0001f ? want : Vector2.MoveTowards(m_moveVelocity, Vector2.zero, slow);
+        m_velocity = m_moveVelocity;
         if (m_pushTimer > 0f)
         {
             m_pushTimer -= Time.deltaTime;
@@ -94,6 +100,7 @@ public class PlayerMovement : MonoBehaviour
     public void Stop()
     {
         m_velocity = Vector2.zero;
+        m_moveVelocity = Vector2.zero;
         AnimCancelKnockback();
     }
 

@@ -5,28 +5,26 @@ using System.Collections.Generic;
 [Serializable]
 public class ShuffledIndex
 {
-    private List<int> m_ids = new List<int>();
-    private int m_count;
+    private int[] m_ids;
     private int m_next;
 
     public ShuffledIndex(int count)
     {
-        m_count = count;
+        m_ids = new int[Math.Max(0, count)];
+        for (int i = 0; i < m_ids.Length; i++) m_ids[i] = i;
         Shuffle();
     }
 
     public int GetNext()
     {
-        if (m_count <= 0) return -1;
-        if (m_next >= m_ids.Count) Shuffle();
+        if (m_ids.Length == 0) return -1;
+        if (m_next >= m_ids.Length) Shuffle();
         return m_ids[m_next++];
     }
 
     private void Shuffle()
     {
-        m_ids.Clear();
-        for (int i = 0; i < m_count; i++) m_ids.Add(i);
-        for (int i = m_ids.Count - 1; i > 0; i--)
+        for (int i = m_ids.Length - 1; i > 0; i--)
         {
             int j = UnityEngine.Random.Range(0, i + 1);
             int t = m_ids[i]; m_ids[i] = m_ids[j]; m_ids[j] = t;
