@@ -29,4 +29,14 @@ public class GUIBar : MonoBehaviour
     {
         return m_frontColor;
     }
+
+    public static GUIBar Build(Transform parent, string name, Vector3 at)
+    {
+        GameObject root = SystemMenu.NewObject(parent, name);
+        root.transform.localPosition = at;
+        GUIBar bar = root.AddComponent<GUIBar>();
+        SystemMenu.NewSprite(root.transform, "Back", "AtlasMenuMain", 0, Vector3.zero);
+        bar.m_front = SystemMenu.NewSprite(root.transform, "Front", "AtlasMenuMain", 0, Vector3.zero);
+        return bar;
+    }
 }

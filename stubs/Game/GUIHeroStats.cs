@@ -20,4 +20,13 @@ public class GUIHeroStats : MonoBehaviour
         Powerup spell = m_player.GetPowerupSwappable();
         if (m_spell != null) m_spell.text = spell != null ? spell.GetDisplayName() : string.Empty;
     }
+
+    public static GUIHeroStats Build(Transform parent)
+    {
+        GameObject root = SystemMenu.NewObject(parent, "HeroStats");
+        GUIHeroStats stats = root.AddComponent<GUIHeroStats>();
+        stats.m_level = SystemMenu.NewTextMesh(root.transform, "Level", null, "CrawlMedium", Vector3.zero);
+        stats.m_spell = SystemMenu.NewTextMesh(root.transform, "Spell", null, "CrawlSmall", new Vector3(0f, -8f, 0f));
+        return stats;
+    }
 }

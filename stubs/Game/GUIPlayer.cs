@@ -28,4 +28,18 @@ public class GUIPlayer : MonoBehaviour
         if (m_gold != null) m_gold.text = pd.Gold.ToString();
         if (m_goldIcon != null) m_goldIcon.SetActive(pd.IsHero);
     }
+
+    public static GUIPlayer Build(Transform parent, int playerId)
+    {
+        GameObject root = SystemMenu.NewObject(parent, "GUIPlayer" + (playerId + 1));
+        root.transform.localPosition = new Vector3(-75f + 50f * playerId, 60f, 0f);
+        GUIPlayer gui = root.AddComponent<GUIPlayer>();
+        gui.m_playerId = playerId;
+        gui.m_name = SystemMenu.NewTextMesh(root.transform, "Name", null, "CrawlSmall", Vector3.zero);
+        gui.m_portrait = SystemMenu.NewSprite(root.transform, "Portrait", "AtlasMenuMain", 0, new Vector3(-10f, 0f, 0f));
+        gui.m_goldIcon = SystemMenu.NewSprite(root.transform, "GoldIcon", "AtlasMenuMain", 0, new Vector3(10f, 0f, 0f)).gameObject;
+        gui.m_gold = SystemMenu.NewTextMesh(root.transform, "Gold", null, "CrawlSmall", new Vector3(14f, 0f, 0f));
+        gui.m_barSpecial = GUIBar.Build(root.transform, "BarSpecial", new Vector3(0f, -6f, 0f));
+        return gui;
+    }
 }

@@ -35,4 +35,14 @@ public class GUIStore : MonoBehaviour
     {
         return m_purchasable;
     }
+
+    public static GUIStore Build(Transform parent)
+    {
+        GameObject root = SystemMenu.NewObject(parent, "Store");
+        GUIStore store = root.AddComponent<GUIStore>();
+        store.m_portrait = SystemMenu.NewSprite(root.transform, "Portrait", "AtlasMenuMain", 0, Vector3.zero).gameObject.AddComponent<exSpriteAnimation>();
+        store.m_textName = SystemMenu.NewText(root.transform, "TextName", null, "CrawlMedium", new Vector3(0f, 14f, 0f));
+        store.m_textCost = SystemMenu.NewTextMesh(root.transform, "TextCost", null, "CrawlSmall", new Vector3(0f, -10f, 0f));
+        return store;
+    }
 }

@@ -33,4 +33,15 @@ public class MenuBoss : MonoBehaviour
         m_time += Time.unscaledDeltaTime;
         if (m_time >= m_duration) gameObject.SetActive(false);
     }
+
+    // The boss intro: the boss's animated picture and name, and the hydra's parts.
+    public static MenuBoss Build(Transform parent)
+    {
+        GameObject root = SystemMenu.NewObject(parent, "MenuBoss", false);
+        MenuBoss boss = root.AddComponent<MenuBoss>();
+        boss.m_bossAnim = SystemMenu.NewSprite(root.transform, "Boss", "AtlasMenuMain", 0, Vector3.zero).gameObject.AddComponent<exSpriteAnimation>();
+        boss.m_textName = SystemMenu.NewText(root.transform, "TextName", null, "CrawlMedium", new Vector3(0f, -40f, 0f));
+        MenuBossHydraParts.Build(root.transform);
+        return boss;
+    }
 }

@@ -20,4 +20,14 @@ public class MenuBossHydraParts : MonoBehaviour
         int shown = Mathf.Min(m_parts.Length, (int)(m_time / m_interval));
         for (int i = 0; i < shown; i++) if (m_parts[i] != null && !m_parts[i].activeSelf) m_parts[i].SetActive(true);
     }
+
+    public static MenuBossHydraParts Build(Transform parent)
+    {
+        GameObject root = SystemMenu.NewObject(parent, "HydraParts");
+        MenuBossHydraParts hydra = root.AddComponent<MenuBossHydraParts>();
+        hydra.m_parts = new GameObject[3];
+        for (int i = 0; i < 3; i++)
+            hydra.m_parts[i] = SystemMenu.NewSprite(root.transform, "Head" + (i + 1), "AtlasMenuMain", 0, new Vector3(-20f + 20f * i, 10f, 0f)).gameObject;
+        return hydra;
+    }
 }

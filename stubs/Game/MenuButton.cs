@@ -31,4 +31,12 @@ public class MenuButton : MonoBehaviour
         if (m_owner != null) m_owner.SendMessage(m_message, SendMessageOptions.DontRequireReceiver);
         else SendMessageUpwards(m_message, SendMessageOptions.DontRequireReceiver);
     }
+
+    public static MenuButton Build(string name, string message, string label)
+    {
+        MenuButton button = SystemMenu.NewObject(null, name).AddComponent<MenuButton>();
+        button.m_message = message;
+        if (label != null) SystemMenu.NewText(button.transform, "Text", label, "CrawlMedium", Vector3.zero);
+        return button;
+    }
 }

@@ -95,4 +95,20 @@ public class MenuButtonMenu : MonoBehaviour
     {
         return m_playerId >= 0 ? SystemInput.InputDown(input, m_playerId) : SystemInput.InputDown(input);
     }
+
+    // A button menu of rows of three; a null cell is left empty.
+    public static MenuButtonMenu Build(Transform parent, string name, MenuButton[] cells)
+    {
+        MenuButtonMenu menu = SystemMenu.NewObject(parent, name).AddComponent<MenuButtonMenu>();
+        for (int i = 0; i < cells.Length; i++)
+        {
+            if (cells[i] != null)
+            {
+                cells[i].transform.SetParent(menu.transform, false);
+                cells[i].transform.localPosition = new Vector3(20f * (i % 3 - 1), -18f * (i / 3), 0f);
+            }
+            menu.m_items.Add(cells[i]);
+        }
+        return menu;
+    }
 }

@@ -191,4 +191,35 @@ public class MenuDeitySelectPlayer : MonoBehaviour
     {
         return m_playerId;
     }
+
+    // A player's god-select panel: the god strip (Menu) and the trials list, the portrait, the god's
+    // name, texts and starting monsters, the TextWorships line and the column arrows.
+    public static MenuDeitySelectPlayer Build(Transform parent, int playerId)
+    {
+        GameObject root = SystemMenu.NewObject(parent, "DeitySelect");
+        MenuDeitySelectPlayer panel = root.AddComponent<MenuDeitySelectPlayer>();
+        panel.m_playerId = playerId;
+        Transform prefabs = SystemMenu.NewObject(root.transform, "Prefabs", false).transform;
+        panel.m_prefabMenuItem = MenuItemImage.BuildPrefab(prefabs, "ItemDeity");
+        panel.m_prefabMenuItemLocked = MenuItemImage.BuildPrefab(prefabs, "ItemDeityLocked");
+        panel.m_menu = SystemMenu.NewList(root.transform, "Menu", root, new Vector3(0f, -30f, 0f));
+        panel.m_menu.SetLayout(32, 0, 0f, 6f);
+        panel.m_menu.SetPlayerId(playerId);
+        panel.m_menuTrials = SystemMenu.NewList(root.transform, "MenuTrials", root, new Vector3(0f, -30f, 0f));
+        panel.m_menuTrials.SetLayout(32, 0, 0f, 6f);
+        panel.m_menuTrials.SetPlayerId(playerId);
+        panel.m_menuTrials.gameObject.SetActive(false);
+        panel.m_portrait = SystemMenu.NewSprite(root.transform, "Portrait", "AtlasMenuMain", 0, new Vector3(0f, 20f, 0f)).gameObject.AddComponent<exSpriteAnimation>();
+        panel.m_name = SystemMenu.NewTextMesh(root.transform, "Name", null, "CrawlMedium", new Vector3(0f, 0f, 0f));
+        SystemMenu.NewTextMesh(root.transform, "TextWorships", "WORSHIPS", "CrawlSmall", new Vector3(0f, 6f, 0f));
+        panel.m_text = SystemMenu.NewText(root.transform, "Text", null, "CrawlTextBodyThin", new Vector3(0f, -8f, 0f));
+        panel.m_textFlavour = SystemMenu.NewText(root.transform, "TextFlavour", null, "CrawlTextBodyThin", new Vector3(0f, -16f, 0f));
+        panel.m_text.m_wrapWidth = panel.m_textFlavour.m_wrapWidth = 24f;
+        panel.m_arrowL = SystemMenu.NewSprite(root.transform, "ArrowL", "AtlasMenuMain", 0, new Vector3(-20f, -30f, 0f)).gameObject;
+        panel.m_arrowR = SystemMenu.NewSprite(root.transform, "ArrowR", "AtlasMenuMain", 0, new Vector3(20f, -30f, 0f)).gameObject;
+        panel.m_monsters = new exSprite[3];
+        for (int i = 0; i < 3; i++)
+            panel.m_monsters[i] = SystemMenu.NewSprite(root.transform, "Monster" + (i + 1), "AtlasMenuMain", 0, new Vector3(-10f + 10f * i, -45f, 0f));
+        return panel;
+    }
 }

@@ -14,6 +14,13 @@ public class MenuEvolvePlayer : MonoBehaviour
     private MenuEvolvePlayerEvolve m_evolve;
     private int m_evolveMonster = -1;
     private bool m_ready;
+    private int m_playerIndex;
+
+    // Shown at the end of a level: the panel takes its player.
+    private void OnEnable()
+    {
+        Initialise(SystemPlayers.GetPlayer(m_playerIndex));
+    }
 
     public void Initialise(PlayerData playerData)
     {
@@ -81,5 +88,38 @@ public class MenuEvolvePlayer : MonoBehaviour
     public int GetEvolveMonster()
     {
         return m_evolveMonster;
+    }
+
+    // The evolve screen: one panel a player, each its name plate, description, button menu (three
+    // monster rows, then Ready) and evolve page.
+    public static GameObject BuildEvolve(Transform parent)
+    {
+        GameObject evolve = SystemMenu.NewObject(parent, "MenuEvolve", false);
+        for (int p = 0; p < 4; p++)
+        {
+            GameObject root = SystemMenu.NewObject(evolve.transform, "MenuEvolvePlayer" + (p + 1));
+            root.transform.localPosition = new Vector3(-75f + 50f * p, 0f, 0f);
+            MenuEvolvePlayer panel = root.AddComponent<MenuEvolvePlayer>();
+            panel.m_playerIndex = p;
+            TextMesh name = SystemMenu.NewTextMesh(root.transform, "Name", null, "CrawlMedium", new Vector3(0f, 45f, 0f));
+            panel.m_name = name.gameObject.AddComponent<OverlayText>();
+            panel.m_textDescription = SystemMenu.NewText(root.transform, "TextDescription", null, "CrawlTextBodyThin", new Vector3(0f, -60f, 0f));
+            MenuButton[] cells = new MenuButton[11];
+            for (int m = 0; m < 3; m++)
+            {
+                cells[1 + m * 3] = MenuButton.Build("ButtonMonster" + (m + 1), "MsgEvolve", null);
+                cells[1 + m * 3].gameObject.AddComponent<MenuButtonEvolveMonster>();
+                SystemMenu.NewSprite(cells[1 + m * 3].transform, "Monster", "AtlasMenuMain", 0, Vector3.zero);
+            }
+            cells[10] = MenuButton.Build("ButtonReady", "MsgReady", "READY");
+            panel.m_menu = MenuButtonMenu.Build(root.transform, "Buttons", cells);
+            panel.m_evolve = MenuEvolvePlayerEvolve.Build(root.transform);
+            panel.m_states = root.AddComponent<MenuStateMachine>();
+            MenuState evolveState = SystemMenu.NewState("Evolve", panel.m_evolve.gameObject);
+            evolveState.m_backState = "Menu";
+            evolveState.m_backTransitionOnInput = true;
+            SystemMenu.AddStates(panel.m_states, SystemMenu.NewState("Menu", panel.m_menu.gameObject), evolveState);
+        }
+        return evolve;
     }
 }

@@ -79,4 +79,29 @@ public class MenuEvolvePlayerEvolve : MonoBehaviour
         if (SystemInput.InputDown(eInput.Left, m_playerData.Id)) m_selectedItem = 0;
         else if (SystemInput.InputDown(eInput.Right, m_playerData.Id)) m_selectedItem = 1;
     }
+
+    // The evolve page: the current monster, a hand each side with its cost, the wrath box and texts.
+    public static MenuEvolvePlayerEvolve Build(Transform parent)
+    {
+        GameObject root = SystemMenu.NewObject(parent, "Evolve");
+        MenuEvolvePlayerEvolve page = root.AddComponent<MenuEvolvePlayerEvolve>();
+        page.m_monsterCurr = SystemMenu.NewSprite(root.transform, "MonsterCurr", "AtlasMenuMain", 0, Vector3.zero);
+        page.m_monsterCurrAnim = page.m_monsterCurr.gameObject.AddComponent<exSpriteAnimation>();
+        foreach (int side in new[] { 0, 1 })
+        {
+            Hand h = side == 0 ? page.m_handLeft : page.m_handRight;
+            string n = side == 0 ? "HandLeft" : "HandRight";
+            GameObject hand = SystemMenu.NewObject(root.transform, n);
+            hand.transform.localPosition = new Vector3(side == 0 ? -15f : 15f, -20f, 0f);
+            h.m_monster = SystemMenu.NewSprite(hand.transform, "Monster", "AtlasMenuMain", 0, Vector3.zero);
+            h.m_monsterAnim = h.m_monster.gameObject.AddComponent<exSpriteAnimation>();
+            h.m_textCost = SystemMenu.NewTextMesh(hand.transform, "TextCost", null, "CrawlSmall", new Vector3(0f, -10f, 0f));
+        }
+        page.m_containerWrath = SystemMenu.NewObject(root.transform, "Wrath");
+        page.m_textWrath = SystemMenu.NewTextMesh(page.m_containerWrath.transform, "Text", null, "CrawlSmall", Vector3.zero);
+        page.m_textBack = SystemMenu.NewTextMesh(root.transform, "TextBack", "BACK", "CrawlSmall", new Vector3(0f, -40f, 0f)).gameObject;
+        page.m_text = SystemMenu.NewText(root.transform, "Text", null, "CrawlMedium", new Vector3(0f, 30f, 0f));
+        page.m_textFlavour = SystemMenu.NewText(root.transform, "TextFlavour", null, "CrawlTextBodyThin", new Vector3(0f, 22f, 0f));
+        return page;
+    }
 }

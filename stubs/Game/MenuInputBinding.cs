@@ -41,4 +41,16 @@ public class MenuInputBinding : MonoBehaviour
     {
         return m_input;
     }
+
+    // The binding page: its TextTitle, the TextHold prompt and the hold bar.
+    public static MenuInputBinding Build(Transform parent, bool narrow)
+    {
+        GameObject root = SystemMenu.NewObject(parent, "InputBinding", false);
+        MenuInputBinding b = root.AddComponent<MenuInputBinding>();
+        b.m_narrow = narrow;
+        SystemMenu.NewTextMesh(root.transform, "TextTitle", "CONTROLS", "CrawlMedium", new Vector3(0f, 20f, 0f));
+        b.m_textHold = SystemMenu.NewTextMesh(root.transform, "TextHold", null, "CrawlSmall", Vector3.zero);
+        b.m_barHold = GUIBar.Build(root.transform, "BarHold", new Vector3(0f, -10f, 0f));
+        return b;
+    }
 }

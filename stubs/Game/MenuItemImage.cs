@@ -33,4 +33,12 @@ public class MenuItemImage : MenuTextMenuItem
         if (m_enabled && m_soundOnAction != null) m_soundOnAction.Play();
         base.OnAction();
     }
+
+    // An image item prefab: its picture animates.
+    public static MenuItemImage BuildPrefab(Transform parent, string name)
+    {
+        MenuItemImage item = SystemMenu.NewObject(parent, name).AddComponent<MenuItemImage>();
+        item.m_image = SystemMenu.NewSprite(item.transform, "Image", "AtlasMenuMain", 0, Vector3.zero).gameObject.AddComponent<exSpriteAnimation>();
+        return item;
+    }
 }

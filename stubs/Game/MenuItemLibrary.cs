@@ -10,4 +10,11 @@ public class MenuItemLibrary : MenuTextMenuItem
     {
         if (m_new != null) m_new.SetActive(isNew);
     }
+
+    public static MenuItemLibrary BuildPrefab(Transform parent)
+    {
+        MenuItemLibrary row = SystemMenu.NewObject(parent, "ItemLibrary").AddComponent<MenuItemLibrary>();
+        row.m_new = SystemMenu.NewSprite(row.transform, "New", "AtlasMenuMain", 0, new Vector3(-8f, 0f, 0f)).gameObject;
+        return row;
+    }
 }

@@ -55,4 +55,16 @@ public class MenuItemLibraryMonster : MenuTextMenuItem
     {
         if (m_found) base.OnAction();
     }
+
+    // The cell prefab: background, picture (which flashes), and the new and challenge-passed marks.
+    public static MenuItemLibraryMonster BuildPrefab(Transform parent)
+    {
+        MenuItemLibraryMonster cell = SystemMenu.NewObject(parent, "ItemLibraryMonster").AddComponent<MenuItemLibraryMonster>();
+        cell.m_background = SystemMenu.NewSprite(cell.transform, "Background", "AtlasMenuMain", 0, Vector3.zero);
+        cell.m_image = SystemMenu.NewSprite(cell.transform, "Image", "AtlasMenuMain", 0, new Vector3(0f, 0f, -0.1f));
+        cell.m_flashEffect = cell.m_image.gameObject.AddComponent<MenuFlashEffect>();
+        cell.m_new = SystemMenu.NewSprite(cell.transform, "New", "AtlasMenuMain", 0, new Vector3(4f, 4f, -0.2f)).gameObject;
+        cell.m_challengePassed = SystemMenu.NewSprite(cell.transform, "ChallengePassed", "AtlasMenuMain", 0, new Vector3(-4f, 4f, -0.2f)).gameObject;
+        return cell;
+    }
 }

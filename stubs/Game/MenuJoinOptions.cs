@@ -21,14 +21,16 @@ public class MenuJoinOptions : MonoBehaviour
         {
             foreach (string name in Rebindable)
                 m_menuControls.m_itemsData.Add(new MenuTextMenuItemData { m_text = name, m_message = "MsgControls" + name });
+            m_menuControls.m_itemsData.Add(new MenuTextMenuItemData { m_text = "Diagram", m_message = "MsgControlsDiagram" });
             m_menuControls.m_itemsData.Add(new MenuTextMenuItemData { m_text = "Reset", m_message = "MsgControlsReset" });
             m_menuControls.m_itemsData.Add(new MenuTextMenuItemData { m_text = "Back", m_message = "MsgControlsBack" });
         }
+        m_menuControls.RegisterInitCallback(UpdateItemTextControls);
     }
 
     private void OnEnterState()
     {
-        if (m_states != null && m_states.GetStateName() == "Controls") UpdateItemTextControls();
+        if (m_states != null && m_states.GetStateName() == "Options") UpdateItemTextControls();
     }
 
     private eController Controller()
@@ -63,7 +65,7 @@ public class MenuJoinOptions : MonoBehaviour
     private void MsgControlsDown() { Redefine(eInput.Down); }
     private void MsgControlsLeft() { Redefine(eInput.Left); }
     private void MsgControlsRight() { Redefine(eInput.Right); }
-    private void MsgControlsBack() { if (m_states != null) m_states.SetState("Options"); }
+    private void MsgControlsBack() { if (m_states != null) m_states.SetState("Menu"); }
     private void MsgControlsJump() { Redefine(eInput.Jump); }
     private void MsgControlsAttack() { Redefine(eInput.Attack); }
     private void MsgControlsSpecial() { Redefine(eInput.Special); }
@@ -85,7 +87,37 @@ public class MenuJoinOptions : MonoBehaviour
             binding[(int)m_menuInputBinding.GetInput()] = code;
             SystemInput.SetBinding(c, binding);
         }
-        if (m_states != null) m_states.SetState("Controls");
-        UpdateItemTextControls();
+        if (m_states != null) m_states.SetState("Options");
+    }
+
+    // The controls page (its Menu list) and its input binding page, on the player's panel.
+    public static MenuJoinOptions Build(GameObject panel, int playerId)
+    {
+        MenuJoinOptions options = panel.AddComponent<MenuJoinOptions>();
+        options.m_playerId = playerId;
+        options.m_menuControls = SystemMenu.NewList(panel.transform, "Controls", panel, Vector3.zero);
+        options.m_menuControls.SetPlayerId(playerId);
+        options.m_menuInputBinding = MenuInputBinding.Build(panel.transform, true);
+        return options;
+    }
+
+    public MenuTextMenu GetMenu()
+    {
+        return m_menuControls;
+    }
+
+    public MenuInputBinding GetBindingPage()
+    {
+        return m_menuInputBinding;
+    }
+
+    public void SetStates(MenuStateMachine states)
+    {
+        m_states = states;
+    }
+
+    private void MsgControlsDiagram()
+    {
+        if (m_states != null) m_states.SetState("InputDiagram");
     }
 }

@@ -28,4 +28,82 @@ public class MenuJoinPlayer : MonoBehaviour
     {
         return m_data;
     }
+
+    // The join screen: four player panels, each with its god select, its controls page, its input
+    // binding page and its input diagram, run by one state machine.
+    public static GameObject BuildJoin(Transform parent)
+    {
+        GameObject join = SystemMenu.NewObject(parent, "MenuJoin", false);
+        for (int i = 0; i < 4; i++)
+        {
+            GameObject root = SystemMenu.NewObject(join.transform, "MenuJoinPlayer" + (i + 1));
+            root.transform.localPosition = new Vector3(-75f + 50f * i, 0f, 0f);
+            MenuJoinPlayer panel = root.AddComponent<MenuJoinPlayer>();
+            panel.m_playerId = i;
+            GameObject press = SystemMenu.NewText(root.transform, "TextJoin", "PRESS TO JOIN", "CrawlMedium", Vector3.zero).gameObject;
+            panel.m_deitySelect = MenuDeitySelectPlayer.Build(root.transform, i);
+            panel.m_options = MenuJoinOptions.Build(root, i);
+            GameObject diagram = SystemMenu.NewSprite(root.transform, "InputDiagram", "AtlasMenuMain", 0, Vector3.zero).gameObject;
+            panel.m_inputDiagram = diagram.AddComponent<exSpriteAnimation>();
+            GameObject ready = SystemMenu.NewText(root.transform, "TextReady", "READY", "CrawlMedium", Vector3.zero).gameObject;
+            panel.m_states = root.AddComponent<MenuStateMachine>();
+            panel.m_states.SetPlayerId(i);
+            MenuState diagramState = SystemMenu.NewState("InputDiagram", diagram);
+            diagramState.m_backState = "Options";
+            diagramState.m_backTransitionOnInput = true;
+            SystemMenu.AddStates(panel.m_states, SystemMenu.NewState("Join", press),
+                SystemMenu.NewState("Menu", panel.m_deitySelect.gameObject),
+                SystemMenu.NewState("Options", panel.m_options.GetMenu().gameObject),
+                SystemMenu.NewState("InputBinding", panel.m_options.GetBindingPage().gameObject),
+                diagramState, SystemMenu.NewState("Ready", ready));
+            panel.m_options.SetStates(panel.m_states);
+        }
+        return join;
+    }
+
+    // In Join the first free panel takes the controller that pressed Accept; in Menu, Special opens the
+    // controls page and Back leaves; a chosen god makes the panel Ready.
+    private void Update()
+    {
+        if (m_states == null) return;
+        string state = m_states.GetStateName();
+        PlayerData pd = SystemPlayers.GetPlayer(m_playerId);
+        if (state == "Join")
+        {
+            if (pd == null || FirstFreePanel() != this) return;
+            for (int c = 0; c < 8; c++)
+                if (SystemInput.InputDown(eInput.Accept, (eController)c) && !ControllerTaken((eController)c))
+                {
+                    pd.Join((eController)c, false);
+                    m_data = pd;
+                    m_states.SetState("Menu");
+                    return;
+                }
+        }
+        else if (state == "Menu" && pd != null)
+        {
+            if (m_deitySelect != null && m_deitySelect.GetSelected()) m_states.SetState("Ready");
+            else if (SystemInput.InputDown(eInput.Special, m_playerId)) m_states.SetState("Options");
+            else if (SystemInput.InputDown(eInput.Back, m_playerId))
+            {
+                pd.Leave();
+                m_states.SetState("Join");
+            }
+        }
+    }
+
+    private static MenuJoinPlayer FirstFreePanel()
+    {
+        MenuJoinPlayer first = null;
+        foreach (MenuJoinPlayer p in FindObjectsOfType<MenuJoinPlayer>())
+            if (p.m_states != null && p.m_states.GetStateName() == "Join" && (first == null || p.m_playerId < first.m_playerId)) first = p;
+        return first;
+    }
+
+    private static bool ControllerTaken(eController c)
+    {
+        foreach (PlayerData p in SystemPlayers.GetPlayers())
+            if (p != null && p.IsHuman && p.ControllerId == c) return true;
+        return false;
+    }
 }

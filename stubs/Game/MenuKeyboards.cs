@@ -83,4 +83,16 @@ public class MenuKeyboards : MonoBehaviour
     {
         if (Singleton<SystemMenu>.HasInstance()) SystemMenu.Instance.OpenMenu("MenuOptions");
     }
+
+    public static MenuKeyboards Build(Transform parent)
+    {
+        GameObject root = SystemMenu.NewObject(parent, "MenuKeyboards", false);
+        MenuKeyboards kb = root.AddComponent<MenuKeyboards>();
+        kb.m_menuOptions = SystemMenu.NewList(root.transform, "Menu", root, Vector3.zero);
+        kb.m_menuInputBind = MenuInputBinding.Build(root.transform, false);
+        kb.m_state = root.AddComponent<MenuStateMachine>();
+        SystemMenu.AddStates(kb.m_state, SystemMenu.NewState("Options", kb.m_menuOptions.gameObject),
+            SystemMenu.NewState("Bind", kb.m_menuInputBind.gameObject));
+        return kb;
+    }
 }

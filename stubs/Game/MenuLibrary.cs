@@ -189,4 +189,47 @@ public class MenuLibrary : MonoBehaviour
     {
         if (Singleton<SystemMenu>.HasInstance()) SystemMenu.Instance.OpenMenu("MenuMain");
     }
+
+    // The vault: the category strip, the entry list, the monster grid (cells from an inactive prefab),
+    // the achievements list, the portrait, the stamp and the texts.
+    public static MenuLibrary Build(Transform parent)
+    {
+        GameObject root = SystemMenu.NewObject(parent, "MenuLibrary", false);
+        MenuLibrary lib = root.AddComponent<MenuLibrary>();
+        Transform prefabs = SystemMenu.NewObject(root.transform, "Prefabs", false).transform;
+        MenuItemLibrary row = MenuItemLibrary.BuildPrefab(prefabs);
+        lib.m_prefabMonsterCell = MenuItemLibraryMonster.BuildPrefab(prefabs);
+
+        lib.m_menuCategories = SystemMenu.NewList(root.transform, "Categories", root, new Vector3(-40f, 30f, 0f));
+        lib.m_menuCategories.m_prefabMenuItem = row;
+        lib.m_menuItems = SystemMenu.NewList(root.transform, "Items", root, new Vector3(-40f, 30f, 0f));
+        lib.m_menuItems.m_prefabMenuItem = row;
+        lib.m_menuItems.SetLayout(1, 9, 6f, 0f);
+        lib.m_menuItemsMonster = SystemMenu.NewList(root.transform, "ItemsMonster", root, new Vector3(-40f, 30f, 0f));
+        lib.m_menuItemsMonster.m_prefabMenuItem = lib.m_prefabMonsterCell;
+        lib.m_menuItemsMonster.SetLayout(6, 3, 12f, 12f);
+        lib.m_menuItemsAchievements = SystemMenu.NewList(root.transform, "ItemsAchievements", root, new Vector3(-40f, 30f, 0f));
+        lib.m_menuItemsAchievements.m_prefabMenuItem = row;
+
+        GameObject portrait = SystemMenu.NewSprite(root.transform, "Portrait", "AtlasMenuMain", 0, new Vector3(40f, 20f, 0f)).gameObject;
+        lib.m_portrait = portrait.AddComponent<exSpriteAnimation>();
+        GameObject stamp = SystemMenu.NewSprite(root.transform, "Stamp", "AtlasMenuMain", 0, new Vector3(40f, -20f, 0f)).gameObject;
+        lib.m_spriteStamp = stamp.AddComponent<exSpriteAnimation>();
+        lib.m_textButtonA = SystemMenu.NewTextMesh(root.transform, "TextButtonA", "A: CHALLENGE", "CrawlSmall", new Vector3(40f, -50f, 0f));
+        lib.m_textTitleAchievement = SystemMenu.NewText(root.transform, "TextTitleAchievement", null, "CrawlMedium", new Vector3(40f, 40f, 0f));
+        lib.m_textDescription = SystemMenu.NewText(root.transform, "TextDescription", null, "CrawlTextBodyThin", new Vector3(40f, 0f, 0f));
+        lib.m_textDescriptionMonster = SystemMenu.NewText(root.transform, "TextDescriptionMonster", null, "CrawlTextBodyThin", new Vector3(40f, 0f, 0f));
+        lib.m_textDescriptionMonsterPassed = SystemMenu.NewText(root.transform, "TextDescriptionMonsterPassed", "CHALLENGE PASSED", "CrawlSmall", new Vector3(40f, -10f, 0f));
+        lib.m_textCategorySummary = SystemMenu.NewText(root.transform, "TextCategorySummary", null, "CrawlTextBodyThin", new Vector3(40f, 0f, 0f));
+        lib.m_textDescription.m_wrapWidth = lib.m_textDescriptionMonster.m_wrapWidth = lib.m_textCategorySummary.m_wrapWidth = 30f;
+
+        lib.m_states = root.AddComponent<MenuStateMachine>();
+        SystemMenu.AddStates(lib.m_states,
+            SystemMenu.NewState("Category", lib.m_menuCategories.gameObject, lib.m_textCategorySummary.gameObject, stamp),
+            SystemMenu.NewState("Monster", lib.m_menuItems.gameObject, lib.m_menuItemsMonster.gameObject, portrait,
+                lib.m_textDescription.gameObject, lib.m_textDescriptionMonster.gameObject,
+                lib.m_textDescriptionMonsterPassed.gameObject, lib.m_textButtonA.gameObject),
+            SystemMenu.NewState("Achievements", lib.m_menuItemsAchievements.gameObject, lib.m_textTitleAchievement.gameObject));
+        return lib;
+    }
 }

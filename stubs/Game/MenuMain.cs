@@ -50,4 +50,18 @@ public class MenuMain : MonoBehaviour
     {
         if (Singleton<SystemMenu>.HasInstance()) SystemMenu.Instance.OpenMenu(menu);
     }
+
+    // The game's title menu: the Title sprite, the BuildNumber line and the Menu list.
+    public static MenuMain Build(Transform parent)
+    {
+        GameObject root = SystemMenu.NewObject(parent, "MenuMain", false);
+        MenuMain main = root.AddComponent<MenuMain>();
+        GameObject title = SystemMenu.NewSprite(root.transform, "Title", "AtlasMenuMain", 0, new Vector3(0f, 40f, 0f)).gameObject;
+        GameObject build = SystemMenu.NewTextMesh(root.transform, "BuildNumber", null, "CrawlSmall", new Vector3(60f, -60f, 0f)).gameObject;
+        build.AddComponent<MenuBuildNumber>();
+        main.m_menuMain = SystemMenu.NewList(root.transform, "Menu", root, new Vector3(0f, -10f, 0f));
+        main.m_states = root.AddComponent<MenuStateMachine>();
+        SystemMenu.AddStates(main.m_states, SystemMenu.NewState("MenuLoop", title, build, main.m_menuMain.gameObject));
+        return main;
+    }
 }

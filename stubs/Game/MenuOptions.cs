@@ -70,4 +70,13 @@ public class MenuOptions : MonoBehaviour
     {
         if (Singleton<SystemMenu>.HasInstance()) SystemMenu.Instance.OpenMenu("MenuMain");
     }
+
+    public static MenuOptions Build(Transform parent)
+    {
+        GameObject root = SystemMenu.NewObject(parent, "MenuOptions", false);
+        MenuOptions options = root.AddComponent<MenuOptions>();
+        SystemMenu.NewText(root.transform, "Title", "OPTIONS", "CrawlMedium", new Vector3(0f, 40f, 0f));
+        options.m_menuOptions = SystemMenu.NewList(root.transform, "Menu", root, Vector3.zero);
+        return options;
+    }
 }

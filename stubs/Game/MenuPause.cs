@@ -60,4 +60,40 @@ public class MenuPause : MonoBehaviour
             if (m_menuPause != null) m_menuPause.gameObject.SetActive(true);
         }
     }
+
+    // The pause menu: its list, and the tip pages (MenuTipVitae, MenuTipControls: a Tab, a Line, a
+    // small header and a body each) in the Tips container of the tips state machine, ending in Back.
+    public static MenuPause Build(Transform parent)
+    {
+        GameObject root = SystemMenu.NewObject(parent, "MenuPause", false);
+        MenuPause pause = root.AddComponent<MenuPause>();
+        pause.m_menuPause = SystemMenu.NewList(root.transform, "Menu", root, Vector3.zero);
+        GameObject machine = SystemMenu.NewObject(root.transform, "TipsMachine");
+        Transform tips = SystemMenu.NewObject(machine.transform, "Tips").transform;
+        GameObject vitae = TipPage(tips, "MenuTipVitae", "VITAE", "Your hero grows stronger with each level.");
+        GameObject controls = TipPage(tips, "MenuTipControls", "CONTROLS", "Move, attack and use your special to fight.");
+        pause.m_tips = machine.AddComponent<MenuStateMachine>();
+        MenuState first = SystemMenu.NewState("TipVitae", vitae);
+        first.m_nextState = "TipControls";
+        MenuState second = SystemMenu.NewState("TipControls", controls);
+        foreach (MenuState s in new[] { first, second })
+        {
+            s.m_backState = "Back";
+            s.m_transitionOnInput = s.m_backTransitionOnInput = true;
+        }
+        SystemMenu.AddStates(pause.m_tips, first, second, SystemMenu.NewState("Back"));
+        machine.SetActive(false);
+        return pause;
+    }
+
+    private static GameObject TipPage(Transform tips, string name, string header, string body)
+    {
+        GameObject page = SystemMenu.NewObject(tips, name);
+        SystemMenu.NewSprite(page.transform, "Tab", "AtlasMenuMain", 0, new Vector3(-40f, 30f, 0f));
+        SystemMenu.NewSprite(page.transform, "Line", "AtlasMenuMain", 0, new Vector3(0f, 24f, 0f));
+        SystemMenu.NewTextMesh(page.transform, "Header", header, "CrawlSmall", new Vector3(-36f, 30f, 0f));
+        SystemMenu.NewTextMesh(page.transform, "Body", body, "CrawlTextBodyThin", new Vector3(-40f, 18f, 0f));
+        page.SetActive(false);
+        return page;
+    }
 }

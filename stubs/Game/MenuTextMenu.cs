@@ -241,4 +241,13 @@ public class MenuTextMenu : MonoBehaviour
     {
         return m_playerId >= 0 ? SystemInput.InputDown(input, m_playerId) : SystemInput.InputDown(input);
     }
+
+    // Items per row, the rows shown at once (0: all), and the spacing of rows and columns.
+    public void SetLayout(int columns, int maxItems, float itemSpacing, float columnSpacing)
+    {
+        m_columns = columns;
+        m_maxItems = maxItems;
+        m_itemSpacing = itemSpacing;
+        m_columnSpacing = columnSpacing;
+    }
 }

@@ -170,6 +170,12 @@ public class SystemInput : Singleton<SystemInput>
         return Instance.m_controllerInput[(int)controller].m_controllerBinding.m_binding;
     }
 
+    public bool GetControllerHasBinding(eController controller)
+    {
+        int c = (int)controller;
+        return c >= 0 && c < m_controllerInput.Length && m_controllerInput[c].m_controllerBinding.m_binding != null;
+    }
+
     public static void SetBinding(eController controller, int[] binding)
     {
         Instance.m_controllerInput[(int)controller].m_controllerBinding.m_binding = binding;

@@ -17,6 +17,97 @@ public class SystemMenu : Singleton<SystemMenu>
     private Action m_promptBack;
     private GameObject m_prompt;
 
+    // The game's menus, each an inactive child until shown.
+    protected override void Awake()
+    {
+        base.Awake();
+        MenuMain.Build(transform);
+        MenuOptions.Build(transform);
+        MenuKeyboards.Build(transform);
+        MenuCredits.Build(transform);
+        MenuLibrary.Build(transform);
+        MenuJoinPlayer.BuildJoin(transform);
+        MenuEvolvePlayer.BuildEvolve(transform);
+        MenuPause.Build(transform);
+        MenuBoss.Build(transform);
+    }
+
+    // ---- pieces the menus are built from ----
+
+    // An object under parent; a menu's root starts inactive so its scripts wake when it is shown.
+    public static GameObject NewObject(Transform parent, string name, bool active = true)
+    {
+        GameObject go = new GameObject(name);
+        if (!active) go.SetActive(false);
+        if (parent != null) go.transform.SetParent(parent, false);
+        return go;
+    }
+
+    public static T FindAsset<T>(string name) where T : UnityEngine.Object
+    {
+        foreach (T a in Resources.FindObjectsOfTypeAll<T>()) if (a != null && a.name == name) return a;
+        return null;
+    }
+
+    // The game's font of that name (made once when no font has it).
+    public static Font GetFont(string name)
+    {
+        Font f = FindAsset<Font>(name);
+        return f != null ? f : new Font(name);
+    }
+
+    public static TextMesh NewTextMesh(Transform parent, string name, string text, string font, Vector3 at)
+    {
+        TextMesh mesh = NewObject(parent, name).AddComponent<TextMesh>();
+        mesh.transform.localPosition = at;
+        mesh.font = GetFont(font);
+        mesh.text = text ?? string.Empty;
+        return mesh;
+    }
+
+    public static GUIText NewText(Transform parent, string name, string text, string font, Vector3 at)
+    {
+        GUIText g = NewTextMesh(parent, name, null, font, at).gameObject.AddComponent<GUIText>();
+        g.SetText(text);
+        return g;
+    }
+
+    // A sprite of the named atlas (AtlasMenuMain for the menus).
+    public static exSprite NewSprite(Transform parent, string name, string atlas, int index, Vector3 at)
+    {
+        exSprite sprite = NewObject(parent, name).AddComponent<exSprite>();
+        sprite.transform.localPosition = at;
+        sprite.SetSprite(FindAsset<exAtlas>(atlas), index);
+        return sprite;
+    }
+
+    public static MenuTextMenu NewList(Transform parent, string name, GameObject owner, Vector3 at)
+    {
+        MenuTextMenu list = NewObject(parent, name).AddComponent<MenuTextMenu>();
+        list.transform.localPosition = at;
+        list.SetOwner(owner);
+        return list;
+    }
+
+    // A state that turns on its objects and turns off the others of the machine.
+    public static MenuState NewState(string name, params GameObject[] turnOn)
+    {
+        MenuState s = new MenuState { m_name = name };
+        s.m_turnOn.AddRange(turnOn);
+        return s;
+    }
+
+    public static void AddStates(MenuStateMachine machine, params MenuState[] states)
+    {
+        machine.m_states.AddRange(states);
+        foreach (MenuState s in states)
+            foreach (MenuState other in states)
+                if (other != s)
+                    foreach (GameObject go in other.m_turnOn)
+                        if (!s.m_turnOn.Contains(go) && !s.m_turnOff.Contains(go)) s.m_turnOff.Add(go);
+        machine.ResolveStateIds();
+    }
+
     public static bool GetChallengeMode()
     {
         return Instance.m_challengeMode;
