@@ -242,6 +242,16 @@ public class MenuTextMenu : MonoBehaviour
         return m_playerId >= 0 ? SystemInput.InputDown(input, m_playerId) : SystemInput.InputDown(input);
     }
 
+    // Shows or hides the item at index of the full list; the selection stays on the same item where it can.
+    public void SetItemVisible(int index, bool visible)
+    {
+        if (index < 0 || index >= m_itemsData.Count) return;
+        m_itemsData[index].m_visible = visible;
+        MenuTextMenuItem selected = GetSelectedItem();
+        UpdateItemPositions();
+        if (selected != null) SetSelectedItem(Mathf.Max(0, m_items.IndexOf(selected)));
+    }
+
     // Items per row, the rows shown at once (0: all), and the spacing of rows and columns.
     public void SetLayout(int columns, int maxItems, float itemSpacing, float columnSpacing)
     {

@@ -249,6 +249,14 @@ namespace CrawlFurther.Ghosts {
             return cid >= 0 && cid < 9 && s_moved[cid];
         }
 
+        /// <summary>True when a controller's resolved button is the one the redrawn controls picture
+        /// shows: a keyboard's first default key, a pad's first default button.</summary>
+        public static bool IsPictured(int cid) {
+            Resolve();
+            if (IsKeyboard(cid)) return s_eff[cid] == (int)KeyLists[cid - 4][0];
+            return IsPad(cid) && s_eff[cid] == (int)PadList[0] + 1;
+        }
+
         public static void ClearMoved(int cid) { if (cid >= 0 && cid < 9) s_moved[cid] = false; }
 
         /// <summary>Makes the next read resolve again.</summary>

@@ -116,9 +116,10 @@ namespace CrawlFurther.UI
         /// <summary>
         /// <paramref name="replace"/> makes the new message the one shown, however
         /// long the old one has left, and drops the queue behind it.
+        /// <paramref name="showPassive"/> keeps the passive row even when the passive is empty.
         /// </summary>
         public void Show(int playerId, string title, string attack, string special, string passive, Color colour,
-                         bool replace)
+                         bool replace = false, bool showPassive = false)
         {
             if (playerId < 0 || playerId >= Players || !MonsterTips.ShowFor(playerId)) return;
             Slot s = m_slots[playerId];
@@ -136,11 +137,11 @@ namespace CrawlFurther.UI
             // Count the lines as drawn; compact tips leave the passive line out.
             int lines = string.IsNullOrEmpty(special) ? 1 : 2;
             string body = lines == 2 ? attack + "\n" + special : attack;
-            if (!compact && !string.IsNullOrEmpty(passive))
+            if (!compact && (showPassive || !string.IsNullOrEmpty(passive)))
             {
                 body += "\n" + passive;
                 lines++;
-                foreach (char ch in passive) if (ch == '\n') lines++;
+                foreach (char ch in passive ?? "") if (ch == '\n') lines++;
             }
             msg.body = body;
             msg.lines = lines;

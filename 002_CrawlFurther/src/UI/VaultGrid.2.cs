@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CrawlFurther.Achieve;
-using CrawlFurther.Final;
-using CrawlFurther.Secret;
 using HarmonyLib;
 using UnityEngine;
 using Object = UnityEngine.Object;

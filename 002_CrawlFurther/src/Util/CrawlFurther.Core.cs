@@ -139,7 +139,7 @@ namespace CrawlFurther.Util
         /// content registries index by. Everything from "(Clone)" on is
         /// cut off.
         /// </summary>
-        public static string PrefabName(GameObject go)
+        public static string PrefabName(this GameObject go)
         {
             string n = go.name;
             int i = n.IndexOf("(Clone)");
@@ -219,6 +219,23 @@ namespace CrawlFurther.Util
             Room room = sys != null
                 ? R.Get<Room>(sys, "m_currentRoom") : null;
             return room != null && room.GetDoorsLocked();
+        }
+    }
+
+    /// <summary>
+    /// Call forms of the reads above: o.Get&lt;T&gt;("m_field") is R.Get, and
+    /// s.Truncate(n) cuts a string to at most n characters.
+    /// </summary>
+    public static class Ext
+    {
+        public static T Get<T>(this object o, string @field)
+        {
+            return R.Get<T>(o, @field);
+        }
+
+        public static string Truncate(this string s, int n)
+        {
+            return s.Length <= n ? s : s.Substring(0, n);
         }
     }
 
