@@ -14,11 +14,16 @@ public class WeaponData
         m_combo = weapon != null && weapon.m_combos != null && weapon.m_combos.Count > 0 ? weapon.m_combos[0] : null;
     }
 
-    public void Init(Weapon weapon, string combo)
+    // random: roll a random combo when the named one is not found.
+    public void Init(Weapon weapon, string combo, bool random)
     {
         Init(weapon);
         if (weapon != null && weapon.m_combos != null)
-            foreach (Combo c in weapon.m_combos) if (c != null && c.m_name == combo) m_combo = c;
+        {
+            bool found = false;
+            foreach (Combo c in weapon.m_combos) if (c != null && c.m_name == combo) { m_combo = c; found = true; }
+            if (!found && random && weapon.m_combos.Count > 0) m_combo = weapon.m_combos[UnityEngine.Random.Range(0, weapon.m_combos.Count)];
+        }
     }
 
     public float GetBaseCost()
