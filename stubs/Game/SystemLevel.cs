@@ -90,6 +90,17 @@ public class SystemLevel : Singleton<SystemLevel>
         else if (room != null) body.transform.position = room.transform.position;
     }
 
+    // Every monster player takes its next monster in the current room.
+    public void SpawnMonsterPlayers()
+    {
+        foreach (PlayerData pd in SystemPlayers.GetActivePlayers())
+        {
+            if (pd.IsHero) continue;
+            PlayerMonsterData next = pd.GameData.GetNextMonsterData();
+            if (next != null && next.GetPrefab() != null) SpawnMonster(pd, next.GetPrefab(), CalcRandomPointInCurrentRoom(24f), true);
+        }
+    }
+
     public void OnEnteredRoom(Room room)
     {
         if (room == null) return;
