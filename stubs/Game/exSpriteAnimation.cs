@@ -24,6 +24,7 @@ public class exSpriteAnimation : MonoBehaviour
 
     private void Awake()
     {
+        nameToState = null;
         Init();
     }
 
@@ -54,7 +55,11 @@ public class exSpriteAnimation : MonoBehaviour
     {
         Init();
         exSpriteAnimState s;
-        return name != null && nameToState.TryGetValue(name, out s) ? s : null;
+        if (name == null) return null;
+        if (nameToState.TryGetValue(name, out s)) return s;
+        exSpriteAnimClip clip = animations.Find(c => c != null && c.name == name);
+        if (clip == null && defaultAnimation != null && defaultAnimation.name == name) clip = defaultAnimation;
+        return clip != null ? AddAnimation(clip) : null;
     }
 
     public exSpriteAnimState GetCurrentAnimation()
