@@ -54,7 +54,7 @@ public class MenuEvolvePlayer : MonoBehaviour
         MenuButton b = m_menu.GetButton(m_menu.GetSelectedId());
         MenuButtonEvolveMonster monster = b != null ? b.GetComponent<MenuButtonEvolveMonster>() : null;
         PlayerMonsterData data = monster != null ? monster.GetMonsterData() : null;
-        m_textDescription.SetText(data != null && data.GetPrefab() != null ? data.GetPrefab().name : (b != null ? b.name : string.Empty));
+        m_textDescription.SetText(data != null && data.GetPrefab() != null ? data.GetPrefab().name : string.Empty);
     }
 
     private void OnUpdateState(string state)

@@ -117,6 +117,7 @@ public class MenuLibrary : MonoBehaviour
             return;
         }
         m_states.SetState("Monster");
+        if (m_textDescriptionMonsterPassed != null) m_textDescriptionMonsterPassed.gameObject.SetActive(false);
         List<SystemLibrary.LibraryEntry> entries = GetCategoryEntries(category);
         m_menuItems.Clear();
         m_menuItemsMonster.Clear();

@@ -61,10 +61,20 @@ public class SystemInput : Singleton<SystemInput>
         for (int i = 0; i < m_controllerInput.Length; i++) m_controllerInput[i] = new ControllerInput { m_controllerId = i };
     }
 
+    private int m_updatedFrame = -1;
+
     private void Update()
     {
-        UpdateInternal();
+        EnsureUpdated();
         UpdateMouseInput();
+    }
+
+    // The controllers are read once a frame, by whoever asks first.
+    private void EnsureUpdated()
+    {
+        if (m_updatedFrame == Time.frameCount) return;
+        m_updatedFrame = Time.frameCount;
+        UpdateInternal();
     }
 
     private void UpdateInternal()
@@ -116,6 +126,7 @@ public class SystemInput : Singleton<SystemInput>
     public static bool InputDown(eInput input)
     {
         if (!Singleton<SystemInput>.HasInstance()) return false;
+        Instance.EnsureUpdated();
         foreach (ControllerInput c in Instance.m_controllerInput)
             if (c.m_down[(int)input]) return true;
         return false;
@@ -132,6 +143,7 @@ public class SystemInput : Singleton<SystemInput>
     public static bool InputDown(eInput input, eController controller)
     {
         if (!Singleton<SystemInput>.HasInstance()) return false;
+        Instance.EnsureUpdated();
         int c = (int)controller;
         if (c < 0 || c >= Instance.m_controllerInput.Length) return InputDown(input);
         return Instance.m_controllerInput[c].m_down[(int)input];

@@ -182,24 +182,16 @@ public class SystemMenu : Singleton<SystemMenu>
         return m_currentMenu;
     }
 
-    // What the shown menus say: each visible text, the items of each menu ("> " marks the selected one).
+    // What the shown menus say: every visible text, an item's marked "> " when its menu selects it.
     public static string[] VisibleMenuTexts()
     {
         List<string> lines = new List<string>();
-        HashSet<GUIText> inItems = new HashSet<GUIText>();
-        foreach (MenuTextMenu menu in UnityEngine.Object.FindObjectsOfType<MenuTextMenu>())
+        foreach (TextMesh mesh in UnityEngine.Object.FindObjectsOfType<TextMesh>())
         {
-            MenuTextMenuItem selected = menu.GetSelectedItem();
-            List<MenuTextMenuItem> items = new List<MenuTextMenuItem>(menu.GetComponentsInChildren<MenuTextMenuItem>());
-            foreach (MenuTextMenuItem item in items)
-            {
-                foreach (GUIText g in item.GetComponentsInChildren<GUIText>()) inItems.Add(g);
-                string text = item.GetText();
-                if (!string.IsNullOrEmpty(text)) lines.Add((item == selected ? "> " : "  ") + text);
-            }
+            if (string.IsNullOrEmpty(mesh.text)) continue;
+            MenuTextMenuItem item = mesh.GetComponentInParent<MenuTextMenuItem>();
+            lines.Add(item == null ? mesh.text : (item.GetSelected() ? "> " : "  ") + mesh.text);
         }
-        foreach (GUIText g in UnityEngine.Object.FindObjectsOfType<GUIText>())
-            if (!inItems.Contains(g) && !string.IsNullOrEmpty(g.GetText())) lines.Add(g.GetText());
         return lines.ToArray();
     }
 
