@@ -69,6 +69,7 @@ public class Player : MonoBehaviour, IAttacksOwner
     private PlayerData m_playerData;
     private PlayerData m_spawner;
     private exSprite m_sprite;
+    private GUIHealthBar m_healthbar;
     private exSpriteAnimation m_animation;
     private Health m_health;
     private PlayerMovement m_movement;
@@ -78,7 +79,7 @@ public class Player : MonoBehaviour, IAttacksOwner
     private List<Prop> m_props = new List<Prop>();
     private TimedList<string> m_dontAttackList = new TimedList<string>();
     private Material m_originalMaterial;
-    private float m_stunTimer;
+    private float m_stunTime;
     private bool m_collide = true;
     private bool m_initialised;
 
@@ -167,10 +168,10 @@ public class Player : MonoBehaviour, IAttacksOwner
             SetState(next);
         }
         if (m_hasSpecialAttack && m_specialCharge < m_specialAttackChargeTime) m_specialCharge += Time.deltaTime;
-        if (m_stunTimer > 0f)
+        if (m_stunTime > 0f)
         {
-            m_stunTimer -= Time.deltaTime;
-            if (m_stunTimer <= 0f && m_state == ePlayerState.Stunned) SetState(ePlayerState.Idle);
+            m_stunTime -= Time.deltaTime;
+            if (m_stunTime <= 0f && m_state == ePlayerState.Stunned) SetState(ePlayerState.Idle);
         }
         if (m_playerAttacks != null) m_playerAttacks.Update();
         m_statusManager.Update();
@@ -342,6 +343,28 @@ public class Player : MonoBehaviour, IAttacksOwner
         return m_evolveCost;
     }
 
+    // Whether this body evolves (directly or down its line) back into the given one.
+    public bool GetIsEvolveCircular(GameObject into)
+    {
+        List<Player> seen = new List<Player>();
+        List<Player> open = new List<Player> { this };
+        while (open.Count > 0)
+        {
+            Player p = open[0];
+            open.RemoveAt(0);
+            if (p == null || seen.Contains(p)) continue;
+            if (p.gameObject == into) return true;
+            seen.Add(p);
+            if (p.m_evolveTo != null) open.AddRange(p.m_evolveTo);
+        }
+        return false;
+    }
+
+    public bool GetBleeding()
+    {
+        return m_statusManager != null && m_statusManager.GetHasStatusWithClass("Bleeding");
+    }
+
     public exSpriteAnimClip GetIdleAnim()
     {
         return m_animationIdle;
@@ -405,8 +428,8 @@ public class Player : MonoBehaviour, IAttacksOwner
 
     public void Stun(float time, bool force)
     {
-        if (!force && m_state == ePlayerState.Stunned && m_stunTimer > time) return;
-        m_stunTimer = time;
+        if (!force && m_state == ePlayerState.Stunned && m_stunTime > time) return;
+        m_stunTime = time;
         if (m_playerAttacks != null) m_playerAttacks.StopAttack();
         SetState(time > 0f ? ePlayerState.Stunned : ePlayerState.Idle);
     }
@@ -417,6 +440,11 @@ public class Player : MonoBehaviour, IAttacksOwner
         m_movement.Push(direction.normalized * 200f * knockbackMultiplier, 0.2f);
         SetState(ePlayerState.Knockback);
         QueueState(ePlayerState.Idle);
+    }
+
+    public void KnockbackPush(Vector2 direction, float knockbackMultiplier)
+    {
+        Knockback(direction, knockbackMultiplier);
     }
 
     // Health calls this when a hit lands.
