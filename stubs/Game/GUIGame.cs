@@ -40,6 +40,25 @@ public class GUIGame : MonoBehaviour
         }
     }
 
+    // A player's gold flashes (something asks for their gold) until stopped.
+    public void FlashGoldStart(int playerId)
+    {
+        GUIPlayer p = Panel(playerId);
+        if (p != null) p.SetFlashGold(true);
+    }
+
+    public void FlashGoldStop(int playerId)
+    {
+        GUIPlayer p = Panel(playerId);
+        if (p != null) p.SetFlashGold(false);
+    }
+
+    private GUIPlayer Panel(int playerId)
+    {
+        foreach (GUIPlayer p in GetComponentsInChildren<GUIPlayer>(true)) if (p.GetPlayerId() == playerId) return p;
+        return null;
+    }
+
     public void HideHeroStats()
     {
         if (m_heroStats != null) m_heroStats.gameObject.SetActive(false);

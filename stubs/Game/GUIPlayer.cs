@@ -9,6 +9,7 @@ public class GUIPlayer : MonoBehaviour
     private GameObject m_goldIcon;
     private TextMesh m_gold;
     private GUIBar m_barSpecial;
+    private bool m_flashGold;
 
     public void Initialise(int playerId)
     {
@@ -26,7 +27,17 @@ public class GUIPlayer : MonoBehaviour
         if (pd == null) return;
         if (m_name != null) m_name.text = "P" + (m_playerId + 1);
         if (m_gold != null) m_gold.text = pd.Gold.ToString();
-        if (m_goldIcon != null) m_goldIcon.SetActive(pd.IsHero);
+        if (m_goldIcon != null) m_goldIcon.SetActive(pd.IsHero && (!m_flashGold || (int)(Time.time * 4f) % 2 == 0));
+    }
+
+    public void SetFlashGold(bool on)
+    {
+        m_flashGold = on;
+    }
+
+    public bool GetFlashGold()
+    {
+        return m_flashGold;
     }
 
     public static GUIPlayer Build(Transform parent, int playerId)

@@ -17,14 +17,6 @@ public class MenuJoinOptions : MonoBehaviour
         if (m_menuControls == null) return;
         m_menuControls.SetOwner(gameObject);
         m_menuControls.SetPlayerId(m_playerId);
-        if (m_menuControls.m_itemsData.Count == 0)
-        {
-            foreach (string name in Rebindable)
-                m_menuControls.m_itemsData.Add(new MenuTextMenuItemData { m_text = name, m_message = "MsgControls" + name });
-            m_menuControls.m_itemsData.Add(new MenuTextMenuItemData { m_text = "Diagram", m_message = "MsgControlsDiagram" });
-            m_menuControls.m_itemsData.Add(new MenuTextMenuItemData { m_text = "Reset", m_message = "MsgControlsReset" });
-            m_menuControls.m_itemsData.Add(new MenuTextMenuItemData { m_text = "Back", m_message = "MsgControlsBack" });
-        }
         m_menuControls.RegisterInitCallback(UpdateItemTextControls);
     }
 
@@ -97,6 +89,11 @@ public class MenuJoinOptions : MonoBehaviour
         options.m_playerId = playerId;
         options.m_menuControls = SystemMenu.NewList(panel.transform, "Controls", panel, Vector3.zero);
         options.m_menuControls.SetPlayerId(playerId);
+        foreach (string name in Rebindable)
+            options.m_menuControls.m_itemsData.Add(new MenuTextMenuItemData { m_text = name, m_message = "MsgControls" + name });
+        options.m_menuControls.m_itemsData.Add(new MenuTextMenuItemData { m_text = "Diagram", m_message = "MsgControlsDiagram" });
+        options.m_menuControls.m_itemsData.Add(new MenuTextMenuItemData { m_text = "Reset", m_message = "MsgControlsReset" });
+        options.m_menuControls.m_itemsData.Add(new MenuTextMenuItemData { m_text = "Back", m_message = "MsgControlsBack" });
         options.m_menuInputBinding = MenuInputBinding.Build(panel.transform, true);
         return options;
     }

@@ -17,13 +17,6 @@ public class MenuKeyboards : MonoBehaviour
     {
         if (m_menuOptions == null) return;
         m_menuOptions.SetOwner(gameObject);
-        if (m_menuOptions.m_itemsData.Count == 0)
-        {
-            for (int i = 0; i < 4; i++)
-                m_menuOptions.m_itemsData.Add(new MenuTextMenuItemData { m_text = "Keyboard " + (i + 1), m_message = "MsgKeys" + (i + 1) });
-            m_menuOptions.m_itemsData.Add(new MenuTextMenuItemData { m_text = "Reset", m_message = "MsgReset" });
-            m_menuOptions.m_itemsData.Add(new MenuTextMenuItemData { m_text = "Back", m_message = "MsgBack" });
-        }
         m_menuOptions.RegisterInitCallback(InitMenuText);
     }
 
@@ -89,6 +82,10 @@ public class MenuKeyboards : MonoBehaviour
         GameObject root = SystemMenu.NewObject(parent, "MenuKeyboards", false);
         MenuKeyboards kb = root.AddComponent<MenuKeyboards>();
         kb.m_menuOptions = SystemMenu.NewList(root.transform, "Menu", root, Vector3.zero);
+        for (int i = 0; i < 4; i++)
+            kb.m_menuOptions.m_itemsData.Add(new MenuTextMenuItemData { m_text = "Keyboard " + (i + 1), m_message = "MsgKeys" + (i + 1) });
+        kb.m_menuOptions.m_itemsData.Add(new MenuTextMenuItemData { m_text = "Reset", m_message = "MsgReset" });
+        kb.m_menuOptions.m_itemsData.Add(new MenuTextMenuItemData { m_text = "Back", m_message = "MsgBack" });
         kb.m_menuInputBind = MenuInputBinding.Build(root.transform, false);
         kb.m_state = root.AddComponent<MenuStateMachine>();
         SystemMenu.AddStates(kb.m_state, SystemMenu.NewState("Options", kb.m_menuOptions.gameObject),

@@ -38,15 +38,6 @@ public class MenuLibrary : MonoBehaviour
 
     private void Awake()
     {
-        if (m_menuCategories != null && m_menuCategories.m_itemsData.Count == 0)
-        {
-            m_menuCategories.m_itemsData.Add(new MenuTextMenuItemData { m_text = "MONSTERS", m_message = "MsgCategoryMonsters" });
-            m_menuCategories.m_itemsData.Add(new MenuTextMenuItemData { m_text = "WEAPONS", m_message = "MsgCategoryWeapons" });
-            m_menuCategories.m_itemsData.Add(new MenuTextMenuItemData { m_text = "ITEMS", m_message = "MsgCategoryItems" });
-            m_menuCategories.m_itemsData.Add(new MenuTextMenuItemData { m_text = "OBJECTS", m_message = "MsgCategoryObjects" });
-            m_menuCategories.m_itemsData.Add(new MenuTextMenuItemData { m_text = "ACHIEVEMENTS", m_message = "MsgCategoryAchievements" });
-            m_menuCategories.m_itemsData.Add(new MenuTextMenuItemData { m_text = "BACK", m_message = "MsgBack" });
-        }
         foreach (MenuTextMenu m in new[] { m_menuCategories, m_menuItems, m_menuItemsMonster, m_menuItemsAchievements })
             if (m != null) m.SetOwner(gameObject);
     }
@@ -203,6 +194,12 @@ public class MenuLibrary : MonoBehaviour
 
         lib.m_menuCategories = SystemMenu.NewList(root.transform, "Categories", root, new Vector3(-40f, 30f, 0f));
         lib.m_menuCategories.m_prefabMenuItem = row;
+        lib.m_menuCategories.m_itemsData.Add(new MenuTextMenuItemData { m_text = "MONSTERS", m_message = "MsgCategoryMonsters" });
+        lib.m_menuCategories.m_itemsData.Add(new MenuTextMenuItemData { m_text = "WEAPONS", m_message = "MsgCategoryWeapons" });
+        lib.m_menuCategories.m_itemsData.Add(new MenuTextMenuItemData { m_text = "ITEMS", m_message = "MsgCategoryItems" });
+        lib.m_menuCategories.m_itemsData.Add(new MenuTextMenuItemData { m_text = "OBJECTS", m_message = "MsgCategoryObjects" });
+        lib.m_menuCategories.m_itemsData.Add(new MenuTextMenuItemData { m_text = "ACHIEVEMENTS", m_message = "MsgCategoryAchievements" });
+        lib.m_menuCategories.m_itemsData.Add(new MenuTextMenuItemData { m_text = "BACK", m_message = "MsgBack" });
         lib.m_menuItems = SystemMenu.NewList(root.transform, "Items", root, new Vector3(-40f, 30f, 0f));
         lib.m_menuItems.m_prefabMenuItem = row;
         lib.m_menuItems.SetLayout(1, 9, 6f, 0f);

@@ -10,14 +10,6 @@ public class MenuMain : MonoBehaviour
     {
         if (m_menuMain == null) return;
         m_menuMain.SetOwner(gameObject);
-        if (m_menuMain.m_itemsData.Count == 0)
-        {
-            m_menuMain.m_itemsData.Add(new MenuTextMenuItemData { m_text = "PLAY", m_message = "MsgStart" });
-            m_menuMain.m_itemsData.Add(new MenuTextMenuItemData { m_text = "VAULT", m_message = "MsgLibrary" });
-            m_menuMain.m_itemsData.Add(new MenuTextMenuItemData { m_text = "OPTIONS", m_message = "MsgOptions" });
-            m_menuMain.m_itemsData.Add(new MenuTextMenuItemData { m_text = "CREDITS", m_message = "MsgCredits" });
-            m_menuMain.m_itemsData.Add(new MenuTextMenuItemData { m_text = "QUIT", m_message = "MsgQuit" });
-        }
     }
 
     // Play: the players join.
@@ -60,6 +52,11 @@ public class MenuMain : MonoBehaviour
         GameObject build = SystemMenu.NewTextMesh(root.transform, "BuildNumber", null, "CrawlSmall", new Vector3(60f, -60f, 0f)).gameObject;
         build.AddComponent<MenuBuildNumber>();
         main.m_menuMain = SystemMenu.NewList(root.transform, "Menu", root, new Vector3(0f, -10f, 0f));
+        main.m_menuMain.m_itemsData.Add(new MenuTextMenuItemData { m_text = "PLAY", m_message = "MsgStart" });
+        main.m_menuMain.m_itemsData.Add(new MenuTextMenuItemData { m_text = "VAULT", m_message = "MsgLibrary" });
+        main.m_menuMain.m_itemsData.Add(new MenuTextMenuItemData { m_text = "OPTIONS", m_message = "MsgOptions" });
+        main.m_menuMain.m_itemsData.Add(new MenuTextMenuItemData { m_text = "CREDITS", m_message = "MsgCredits" });
+        main.m_menuMain.m_itemsData.Add(new MenuTextMenuItemData { m_text = "QUIT", m_message = "MsgQuit" });
         main.m_states = root.AddComponent<MenuStateMachine>();
         SystemMenu.AddStates(main.m_states, SystemMenu.NewState("MenuLoop", title, build, main.m_menuMain.gameObject));
         return main;

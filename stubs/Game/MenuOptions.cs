@@ -12,14 +12,6 @@ public class MenuOptions : MonoBehaviour
     {
         if (m_menuOptions == null) return;
         m_menuOptions.SetOwner(gameObject);
-        if (m_menuOptions.m_itemsData.Count == 0)
-        {
-            m_menuOptions.m_itemsData.Add(new MenuTextMenuItemData { m_message = "MsgTutorial" });
-            m_menuOptions.m_itemsData.Add(new MenuTextMenuItemData { m_message = "MsgFlicker" });
-            m_menuOptions.m_itemsData.Add(new MenuTextMenuItemData { m_text = "Keyboards", m_message = "MsgKeyboards" });
-            m_menuOptions.m_itemsData.Add(new MenuTextMenuItemData { m_text = "Reset Controls", m_message = "MsgResetControls" });
-            m_menuOptions.m_itemsData.Add(new MenuTextMenuItemData { m_text = "Back", m_message = "MsgBack" });
-        }
         m_menuOptions.RegisterInitCallback(InitMenuText);
     }
 
@@ -77,6 +69,11 @@ public class MenuOptions : MonoBehaviour
         MenuOptions options = root.AddComponent<MenuOptions>();
         SystemMenu.NewText(root.transform, "Title", "OPTIONS", "CrawlMedium", new Vector3(0f, 40f, 0f));
         options.m_menuOptions = SystemMenu.NewList(root.transform, "Menu", root, Vector3.zero);
+        options.m_menuOptions.m_itemsData.Add(new MenuTextMenuItemData { m_message = "MsgTutorial" });
+        options.m_menuOptions.m_itemsData.Add(new MenuTextMenuItemData { m_message = "MsgFlicker" });
+        options.m_menuOptions.m_itemsData.Add(new MenuTextMenuItemData { m_text = "Keyboards", m_message = "MsgKeyboards" });
+        options.m_menuOptions.m_itemsData.Add(new MenuTextMenuItemData { m_text = "Reset Controls", m_message = "MsgResetControls" });
+        options.m_menuOptions.m_itemsData.Add(new MenuTextMenuItemData { m_text = "Back", m_message = "MsgBack" });
         return options;
     }
 }

@@ -12,12 +12,6 @@ public class MenuPause : MonoBehaviour
     {
         if (m_menuPause == null) return;
         m_menuPause.SetOwner(gameObject);
-        if (m_menuPause.m_itemsData.Count == 0)
-        {
-            m_menuPause.m_itemsData.Add(new MenuTextMenuItemData { m_text = "RESUME", m_message = "MsgResume" });
-            m_menuPause.m_itemsData.Add(new MenuTextMenuItemData { m_text = "TIPS", m_message = "MsgTips" });
-            m_menuPause.m_itemsData.Add(new MenuTextMenuItemData { m_text = "QUIT", m_message = "MsgQuit" });
-        }
     }
 
     public void SetPlayerId(int playerId)
@@ -68,6 +62,9 @@ public class MenuPause : MonoBehaviour
         GameObject root = SystemMenu.NewObject(parent, "MenuPause", false);
         MenuPause pause = root.AddComponent<MenuPause>();
         pause.m_menuPause = SystemMenu.NewList(root.transform, "Menu", root, Vector3.zero);
+        pause.m_menuPause.m_itemsData.Add(new MenuTextMenuItemData { m_text = "RESUME", m_message = "MsgResume" });
+        pause.m_menuPause.m_itemsData.Add(new MenuTextMenuItemData { m_text = "TIPS", m_message = "MsgTips" });
+        pause.m_menuPause.m_itemsData.Add(new MenuTextMenuItemData { m_text = "QUIT", m_message = "MsgQuit" });
         GameObject machine = SystemMenu.NewObject(root.transform, "TipsMachine");
         Transform tips = SystemMenu.NewObject(machine.transform, "Tips").transform;
         GameObject vitae = TipPage(tips, "MenuTipVitae", "VITAE", "Your hero grows stronger with each level.");

@@ -22,11 +22,6 @@ public class MenuTextMenuItem : MonoBehaviour
         m_enabled = data == null || data.m_enabled;
         if (data != null && data.m_mouseRect.width > 0f) m_mouseRect = data.m_mouseRect;
         if (m_textComponent == null) m_textComponent = GetComponentInChildren<GUIText>(true);
-        if (m_textComponent == null && data != null && data.m_text != null)
-        {
-            gameObject.AddComponent<TextMesh>();
-            m_textComponent = gameObject.AddComponent<GUIText>();
-        }
         SetText(data != null ? data.m_text : null);
         SetSelected(false);
     }
@@ -42,9 +37,16 @@ public class MenuTextMenuItem : MonoBehaviour
         return m_data != null ? m_data.m_text : null;
     }
 
+    // An item given a text shows it (a text label is made for it the first time).
     public virtual void SetText(string text)
     {
         if (m_data != null) m_data.m_text = text;
+        if (m_textComponent == null && text != null)
+        {
+            gameObject.AddComponent<TextMesh>();
+            m_textComponent = gameObject.AddComponent<GUIText>();
+            SetSelected(m_selected);
+        }
         if (m_textComponent != null) m_textComponent.SetText(text ?? string.Empty);
     }
 

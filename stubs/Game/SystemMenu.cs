@@ -186,7 +186,11 @@ public class SystemMenu : Singleton<SystemMenu>
     public static string[] VisibleMenuTexts()
     {
         List<string> lines = new List<string>();
-        foreach (TextMesh mesh in UnityEngine.Object.FindObjectsOfType<TextMesh>())
+        List<TextMesh> meshes = new List<TextMesh>(UnityEngine.Object.FindObjectsOfType<TextMesh>());
+        // reading order: top to bottom, then left to right
+        meshes.Sort((a, b) => a.transform.position.y != b.transform.position.y
+            ? b.transform.position.y.CompareTo(a.transform.position.y) : a.transform.position.x.CompareTo(b.transform.position.x));
+        foreach (TextMesh mesh in meshes)
         {
             if (string.IsNullOrEmpty(mesh.text)) continue;
             MenuTextMenuItem item = mesh.GetComponentInParent<MenuTextMenuItem>();
