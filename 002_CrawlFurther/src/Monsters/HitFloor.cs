@@ -6,6 +6,7 @@
  * and the art cap is always based on the original size.
  */
 using System.Collections.Generic;
+using CrawlFurther.Util;
 using UnityEngine;
 
 namespace CrawlFurther.Monsters

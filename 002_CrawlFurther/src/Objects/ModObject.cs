@@ -6,7 +6,6 @@ using UnityEngine;
 using BepInEx.Logging;
 using CrawlFurther.Monsters;
 using CrawlFurther.Util;
-using Status = global::Status;
 
 namespace CrawlFurther.Objects
 {
