@@ -92,6 +92,14 @@ public class Room : MonoBehaviour
         return go;
     }
 
+    public GameObject SpawnInRoom(GameObject prefab, Vector3 position)
+    {
+        if (prefab == null) return null;
+        GameObject go = SystemPool.Spawn(prefab, position);
+        if (go != null) go.transform.parent = transform;
+        return go;
+    }
+
     public void AddPropRect(Rect rect)
     {
         m_propRects.Add(rect);

@@ -22,6 +22,12 @@ public class ShuffledIndex
         return m_ids[m_next++];
     }
 
+    // The position in the current order: how many ids it has handed out.
+    public static explicit operator int(ShuffledIndex index)
+    {
+        return index != null ? index.m_next : 0;
+    }
+
     private void Shuffle()
     {
         for (int i = m_ids.Length - 1; i > 0; i--)
