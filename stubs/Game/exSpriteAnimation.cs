@@ -125,6 +125,13 @@ public class exSpriteAnimation : MonoBehaviour
         m_playing = false;
     }
 
+    // The index in the current clip's frames of the frame shown now; -1 when nothing plays.
+    public int GetCurFrameIndex()
+    {
+        if (m_current == null || m_current.clip == null) return -1;
+        return m_current.clip.frameInfos.IndexOf(m_current.clip.GetFrame(m_current.time));
+    }
+
     public void Resume()
     {
         if (m_current != null) m_playing = true;

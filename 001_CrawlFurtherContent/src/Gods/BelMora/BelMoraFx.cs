@@ -229,7 +229,7 @@ namespace CrawlFurther.Content.Gods.BelMora
 			}
 			TideCrest = At(FxKit.Visual("ModBelTideCrest", "FxBelTideCrest", "Play", false), "FxBelTideCrest", 20, 10);
 			Hook = FxKit.Projectile("ModAnchorHook", "DFX_skelMageNewProjectile", "FxHook", "Fly", 230f, 0.42f, 0.5f);
-			OnSpawn<Monsters.HookFx>(Hook, h => h.strength = 240f);
+			OnSpawn<HookFx>(Hook, h => h.strength = 240f);
 			Wave = FxKit.Projectile("ModRiptideWave", "DFX_skelMageNewProjectile", "FxWave", "Fly", 120f, 1.6f, 1f, 2f, goo, 0.5f);
 			if (Wave != null)
 			{

@@ -8,11 +8,11 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Monsters=CrawlFurther.Monsters;
 using Util=CrawlFurther.Util;
 
 namespace CrawlFurther.Content.Gods.BelMora
 {
+    using Monsters=CrawlFurther.Monsters;
   // The Gulper's swallow, as Bel's Swallow. When the gulp connects:
   //
   //   gulp  The hero is hidden and held at Bel's mouth, stunned, while Bel chews.

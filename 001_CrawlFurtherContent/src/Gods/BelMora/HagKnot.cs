@@ -7,11 +7,11 @@
  */
 using System.Collections;
 using UnityEngine;
-using Monsters=CrawlFurther.Monsters;
 using Util=CrawlFurther.Util;
 
 namespace CrawlFurther.Content.Gods.BelMora
 {
+    using Monsters=CrawlFurther.Monsters;
   // The Hag's knot, as Bel's Swallow. A glob that hits the hero coats her; a rasp
   // ties her:
   //

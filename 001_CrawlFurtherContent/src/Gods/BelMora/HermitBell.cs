@@ -5,11 +5,11 @@
  * her feet to make her full. The next shell-on spends that fullness on a tide.
  */
 using UnityEngine;
-using Monsters=CrawlFurther.Monsters;
 using Util=CrawlFurther.Util;
 
 namespace CrawlFurther.Content.Gods.BelMora
 {
+    using Monsters=CrawlFurther.Monsters;
   // The Hermit's bell, as Bel's Swallow. While his shell is on (BelShellOn/Off) the
   // hero's hits land for a third, and each one rings the bell.
   //

@@ -9,11 +9,11 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Monsters=CrawlFurther.Monsters;
 using Util=CrawlFurther.Util;
 
 namespace CrawlFurther.Content.Gods.BelMora
 {
+    using Monsters=CrawlFurther.Monsters;
   // The Jelly's trail, as Bel's Swallow. Bel lays a trail of brine behind her as she
   // moves; a hero who touches it is stung (TrailSting). The trail stretches for a while
   // after her curved rush (BelJet), and she can lash it out at the hero (BelLashOut).

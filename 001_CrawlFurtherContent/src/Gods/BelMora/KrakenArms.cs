@@ -9,11 +9,11 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Monsters=CrawlFurther.Monsters;
 using Util=CrawlFurther.Util;
 
 namespace CrawlFurther.Content.Gods.BelMora
 {
+    using Monsters=CrawlFurther.Monsters;
   // The Kraken, in two parts.
   //
   // Its arms, as Bel's Swallow (KrakenArms). On the erupt signal an arm rises under

@@ -6,11 +6,11 @@
  * the hero moves too fast or the hero is gone.
  */
 using UnityEngine;
-using Monsters=CrawlFurther.Monsters;
 using Util=CrawlFurther.Util;
 
 namespace CrawlFurther.Content.Gods.BelMora
 {
+    using Monsters=CrawlFurther.Monsters;
   // The Lamprey's lunge, as Bel's Swallow. A lunge that is in brine at any point bites
   // harder (WetHit). A bite latches: Bel rides beside the hero for a moment, facing
   // her, and rasps when it runs out. A hit on Bel, or the hero dashing away, shakes it

@@ -6,11 +6,11 @@
  * if she is in range with a clear line.
  */
 using UnityEngine;
-using Monsters=CrawlFurther.Monsters;
 using Util=CrawlFurther.Util;
 
 namespace CrawlFurther.Content.Gods.BelMora
 {
+    using Monsters=CrawlFurther.Monsters;
   // The Lure's baits, as Bel's Swallow. While Bel holds off attacking, her bait grows
   // brighter, a step a second up to three, and each step lengthens the tug she gives
   // on her next lure cast (BelLureTug). Any attack she spawns spends the steps.

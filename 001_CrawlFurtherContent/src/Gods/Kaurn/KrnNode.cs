@@ -177,10 +177,15 @@ namespace CrawlFurther.Content.Gods.Kaurn
         public const float Fan = 22f;
 
         private float m_t;
+        // How many shards, and the angle between neighbours (the sunburst sets its own).
+        public int count = 3;
+        public float fan = Fan;
 
         public void Reset()
         {
             m_t = 0f;
+            count = 3;
+            fan = Fan;
         }
 
         private void OnEnable()
@@ -202,10 +207,10 @@ namespace CrawlFurther.Content.Gods.Kaurn
             float deg = Mathf.Atan2(d.y, d.x) * Mathf.Rad2Deg;
             DamageSource src = FxFactory.SourceOf(gameObject);
 
-            for (int s = -1; s <= 1; ++s)
+            for (int s = 0; s < count; ++s)
             {
                 FxFactory.SpawnOwned(KaurnFx.Shard, transform.position,
-                    src, deg + s * Fan);
+                    src, deg + (s - (count - 1) * 0.5f) * fan);
             }
 
             SystemPool.Despawn(gameObject);
