@@ -18,6 +18,13 @@ public class Boss : MonoBehaviour
         return m_sceneName;
     }
 
+    // The boss fell: its encounter is won.
+    private void OnKilled(DamageInfo damage)
+    {
+        BossEncounter e = SystemLevel.GetBossEncounter();
+        if (e != null && e.GetBoss() == gameObject) e.OnBossKilled();
+    }
+
     public string GetBossUnleashedSceneName()
     {
         return m_unleashedSceneName;

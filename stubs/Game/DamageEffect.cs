@@ -56,6 +56,25 @@ public class DamageEffect : MonoBehaviour
         if (collider != null && !m_ignored.Contains(collider)) m_ignored.Add(collider);
     }
 
+    // What its collider overlaps (on the screen plane) it touches; the owner is never touched.
+    private void Update()
+    {
+        if (!m_damageOn) return;
+        Collider mine = GetComponent<Collider>();
+        if (mine == null || !mine.enabled) return;
+        Bounds b = mine.bounds;
+        GameObject owner = m_source != null ? m_source.m_sourceOwner : null;
+        foreach (Health h in UnityEngine.Object.FindObjectsOfType<Health>())
+        {
+            if (h.gameObject == gameObject || h.gameObject == owner) continue;
+            Collider c = h.GetComponent<Collider>();
+            if (c == null || !c.enabled || m_ignored.Contains(c)) continue;
+            Bounds o = c.bounds;
+            if (b.min.x <= o.max.x && b.max.x >= o.min.x && b.min.y <= o.max.y && b.max.y >= o.min.y) Contact(h.gameObject);
+            if (!gameObject.activeInHierarchy) return;
+        }
+    }
+
     private void OnTriggerEnter(Collider other)
     {
         if (other != null && !m_ignored.Contains(other)) Contact(other.gameObject);

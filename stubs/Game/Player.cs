@@ -182,6 +182,9 @@ public class Player : MonoBehaviour, IAttacksOwner
             ePlayerState want = moving ? ePlayerState.Run : ePlayerState.Idle;
             if (want != m_state) SetState(want);
         }
+        if (m_playerData != null && !m_isGhost && !GetInAttackState() && m_playerData.GetInputDownAttack()
+            && m_playerAttacks != null && m_playerAttacks.CanAttack(false) && !m_statusManager.GetPreventAttack())
+            SetState(ePlayerState.Attack);
         if (IsHumanControlled()) HandleAlternateInput();
     }
 
@@ -584,9 +587,13 @@ public class Player : MonoBehaviour, IAttacksOwner
         if (d != null) m_playerAttacks.SpawnEffect(d, effectId);
     }
 
-    public void AnimSound(AudioCue cue)
+    // The event's object is the sound's cue or the object holding it.
+    public void AnimSound(UnityEngine.Object sound)
     {
-        if (cue != null) cue.Play();
+        AudioCue cue = sound as AudioCue;
+        GameObject go = sound as GameObject;
+        if (cue == null && go != null) cue = go.GetComponent<AudioCue>();
+        if (cue != null) cue.Play(transform.position);
     }
 
     public void AnimRun()

@@ -212,6 +212,12 @@ public class PlayerData
         return !m_isBot && Singleton<SystemPlayers>.HasInstance() && SystemPlayers.Get.GetInputDown(this, KeyCode.Escape);
     }
 
+    public bool GetInputDownAttack()
+    {
+        if (m_isBot) return m_botData.GetInputAttack();
+        return Singleton<SystemPlayers>.HasInstance() && SystemPlayers.Get.GetInputDown(this, KeyCode.Space);
+    }
+
     public bool GetInputDownSpecial()
     {
         if (m_isBot) return false;

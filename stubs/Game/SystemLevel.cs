@@ -59,9 +59,23 @@ public class SystemLevel : Singleton<SystemLevel>
         m_mapGenerator.Generate(m_roomsPerLevel);
         Room start = m_mapGenerator.GetRootRoom();
         m_heroPlayerData = SystemPlayers.GetHeroPlayerData();
+        AudioCue music = m_environment != null ? m_environment.GetMusic() : null;
+        if (music == null && Singleton<Constants>.HasInstance()) music = Constants.Get.m_musicGame;
+        if (music != null) SystemMain.PlayMusic(music, 1f);
         SpawnHero(start);
         if (Singleton<SystemPlayers>.HasInstance()) SystemPlayers.Get.OnLevelStart();
         OnEnteredRoom(start);
+    }
+
+    // The hero walked into another room.
+    private void Update()
+    {
+        GameObject hero = GetHeroObject();
+        if (hero == null || m_mapGenerator == null) return;
+        Vector2 at = hero.transform.position;
+        if (m_currentRoom != null && m_currentRoom.IsPointInRoom(at)) return;
+        Room next = m_mapGenerator.GetRoomAt(at);
+        if (next != null) OnEnteredRoom(next);
     }
 
     public int GetLevelNumber()
@@ -166,6 +180,7 @@ public class SystemLevel : Singleton<SystemLevel>
         Player p = body.GetComponent<Player>();
         if (p != null) p.InitAsPlayer(plrData);
         plrData.Assign(body);
+        if (plrData.IsBot) (body.GetComponent<Bot>() ?? body.AddComponent<Bot>()).Init(plrData);
         if (playSpawnEffect) body.SendMessage("MsgPlaySpawnEffect", SendMessageOptions.DontRequireReceiver);
         OnMonsterSpawned(body);
         return true;
