@@ -9,25 +9,28 @@ public class MenuInputBinding : MonoBehaviour
     private bool m_narrow;
     private eController m_controller = eController.None;
     private eInput m_input;
+    private int m_beginFrame = -1;
 
     public void Begin(eController controller, eInput input)
     {
         m_controller = controller;
         m_input = input;
+        m_beginFrame = Time.frameCount;
         gameObject.SetActive(true);
         if (m_textHold != null) m_textHold.text = "Press a key for " + input;
         if (m_barHold != null) m_barHold.SetValue(0f);
     }
 
-    // The first key pressed completes the binding for the page's owner.
+    // The first key pressed is the input's binding: the page's owner hears OnInputBound(key).
     private void Update()
     {
-        if (m_controller == eController.None || !Input.anyKeyDown) return;
+        // the press that opened the page is not a binding
+        if (m_controller == eController.None || Time.frameCount == m_beginFrame || !Input.anyKeyDown) return;
         foreach (KeyCode key in System.Enum.GetValues(typeof(KeyCode)))
             if (key != KeyCode.None && Input.GetKeyDown(key))
             {
                 m_controller = eController.None;
-                SendMessageUpwards("OnControlsRedefineComplete", (int)key, SendMessageOptions.DontRequireReceiver);
+                SendMessageUpwards("OnInputBound", (int)key, SendMessageOptions.DontRequireReceiver);
                 return;
             }
     }

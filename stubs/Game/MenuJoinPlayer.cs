@@ -53,7 +53,8 @@ public class MenuJoinPlayer : MonoBehaviour
             diagramState.m_backTransitionOnInput = true;
             SystemMenu.AddStates(panel.m_states, SystemMenu.NewState("Join", press),
                 SystemMenu.NewState("Menu", panel.m_deitySelect.gameObject),
-                SystemMenu.NewState("Options", panel.m_options.GetMenu().gameObject),
+                SystemMenu.NewState("Options", panel.m_options.GetOptionsMenu().gameObject),
+                SystemMenu.NewState("Controls", panel.m_options.GetMenu().gameObject),
                 SystemMenu.NewState("InputBinding", panel.m_options.GetBindingPage().gameObject),
                 diagramState, SystemMenu.NewState("Ready", ready));
             panel.m_options.SetStates(panel.m_states);

@@ -46,7 +46,7 @@ public class MenuKeyboards : MonoBehaviour
     }
 
     // The binding page got a key for the current input: the next input, or the keyboard is done.
-    private void OnControlsRedefineComplete(int code)
+    private void OnInputBound(int code)
     {
         if (m_keyboard < 0) return;
         m_binding[(int)Inputs[m_step]] = code;
