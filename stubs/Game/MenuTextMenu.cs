@@ -180,17 +180,6 @@ public class MenuTextMenu : MonoBehaviour
         if (m_itemsAll[index] != null) m_itemsAll[index].SetText(text);
     }
 
-    // Shows or hides an item (by its index in the full list); the selection stays on its item.
-    public void SetItemVisible(int index, bool visible)
-    {
-        if (index < 0 || index >= m_itemsData.Count || m_itemsData[index].m_visible == visible) return;
-        MenuTextMenuItem selected = GetSelectedItem();
-        m_itemsData[index].m_visible = visible;
-        UpdateItemPositions();
-        if (m_items.Count == 0) m_selectedItem = -1;
-        else SetSelectedItem(selected != null && m_items.Contains(selected) ? m_items.IndexOf(selected) : Mathf.Min(m_selectedItem, m_items.Count - 1));
-    }
-
     public bool HasPrevColumn()
     {
         return m_columns > 1 && m_selectedItem > 0 && m_selectedItem % m_columns > 0;
