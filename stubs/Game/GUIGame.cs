@@ -83,18 +83,21 @@ public class GUIGame : MonoBehaviour
         if (m_store != null) m_store.Hide();
     }
 
-    // The HUD: a panel a player (name, portrait, gold, special bar), the hero stats and the shop card.
+    // The HUD's parts are made when a bare GUIGame wakes: a panel a player (name, portrait, gold,
+    // special bar), the hero stats and the shop card.
+    private void Awake()
+    {
+        if (m_heroStats != null) return;
+        for (int i = 0; i < 4; i++) GUIPlayer.Build(transform, i);
+        m_heroStats = GUIHeroStats.Build(transform);
+        m_heroStats.gameObject.SetActive(false);
+        m_store = GUIStore.Build(transform);
+        m_storeDescription = SystemMenu.NewText(m_store.transform, "TextDescription", null, "CrawlTextBodyThin", new Vector3(0f, -20f, 0f));
+        m_store.gameObject.SetActive(false);
+    }
+
     public static GUIGame Build(Transform parent)
     {
-        GameObject root = SystemMenu.NewObject(parent, "GUIGame", false);
-        GUIGame gui = root.AddComponent<GUIGame>();
-        for (int i = 0; i < 4; i++) GUIPlayer.Build(root.transform, i);
-        gui.m_heroStats = GUIHeroStats.Build(root.transform);
-        gui.m_heroStats.gameObject.SetActive(false);
-        gui.m_store = GUIStore.Build(root.transform);
-        gui.m_storeDescription = SystemMenu.NewText(gui.m_store.transform, "TextDescription", null, "CrawlTextBodyThin", new Vector3(0f, -20f, 0f));
-        gui.m_store.gameObject.SetActive(false);
-        root.SetActive(true);
-        return gui;
+        return SystemMenu.NewObject(parent, "GUIGame").AddComponent<GUIGame>();
     }
 }
