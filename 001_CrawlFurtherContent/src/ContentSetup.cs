@@ -10,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using CrawlFurther.Art;
+using CrawlFurther.Combat;
 using CrawlFurther.Content.Bosses;
 using CrawlFurther.Content.Ghosts;
 using CrawlFurther.Content.Gods;

@@ -60,6 +60,14 @@ namespace CrawlFurther.Content.Bosses
             return null;
         }
 
+        // the clone a recolour made of a vanilla asset the boss shares, found by the vanilla name
+        static T Shared<T>(Dictionary<Object, Object> map, string vanillaName) where T : Object
+        {
+            foreach (var kv in map)
+                if (kv.Key != null && kv.Key.name == vanillaName && kv.Value is T) return (T)kv.Value;
+            return null;
+        }
+
         // swap the projectile an attack attachment will spawn. attach=false stops it parenting to the face.
         static void SetEffect(PropTrap t, int i, GameObject fx, bool? attach = null)
         {

@@ -61,9 +61,9 @@ namespace CrawlFurther.Content.Ghosts
             Health hh = hero.GetComponent<Health>();
             if (hh != null && !hh.IsAlive()) { return; }
 
-            List<AttackData> kit = Monsters.Kit.Attacks(p);
+            List<AttackData> kit = CrawlFurther.Monsters.Kit.Attacks(p);
             AttackData motion = (kit != null && special < kit.Count)
-                ? kit[special] : Monsters.Kit.Special(p);
+                ? kit[special] : CrawlFurther.Monsters.Kit.Special(p);
             float reach = (motion != null && motion.m_botData != null
                 && motion.m_botData.m_rangeOuter > 0f)
                 ? motion.m_botData.m_rangeOuter : 60f;

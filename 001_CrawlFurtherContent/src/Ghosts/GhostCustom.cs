@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using CrawlFurther.Art;
-using CrawlFurther.Core;
+using CrawlFurther.Util;
 using CrawlFurther.Gods;
 using CrawlFurther.UI;
 using UnityEngine;

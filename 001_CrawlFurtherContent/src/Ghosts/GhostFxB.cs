@@ -9,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using BepInEx.Logging;
 using CrawlFurther.Art;
-using CrawlFurther.Core;
 using CrawlFurther.Items;
 using CrawlFurther.Monsters;
 using CrawlFurther.Util;

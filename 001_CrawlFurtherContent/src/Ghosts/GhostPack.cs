@@ -162,7 +162,7 @@ namespace CrawlFurther.Content.Ghosts
                     .Once().Ev(1, "AnimDamageOn").Ev(-3, "AnimDamageOff").Build();
                 FxFactory.Reskin(GooPuddle, clip, sh);
                 FxFactory.SetEffect(GooPuddle, true, 0f, 0f, 0f, null, null, null, 1f);
-                FxFactory.SetStatusZone(GooPuddle, status, sendFromTarget: true, touch: false);
+                FxFactory.SetStatusZone(GooPuddle, status, hitsHero: true, hitsMonster: false);
                 FxKit.NoTint(GooPuddle);
                 Strike.Ground(GooPuddle, "FxGooPuddle", 16, 9, 26f, 7f);
             }
@@ -384,8 +384,8 @@ namespace CrawlFurther.Content.Ghosts
             int e = Kit.AddEffect(p, MoteBite, true, true, 6f, 6f);
             l.Clear();
             l.Add(Kit.Attack(orig, Kit.Melee(sh, "Bite", "ModMoteBite", Kit.Voice(p), 3f, e, 70).Build(),
-                delay: 0.9f, range: 8f, cooldown: 18f));
-            Strike.Feet(p, voice, sfx: 5f);
+                cooldown: 0.9f, rangeInner: 8f, rangeOuter: 18f));
+            Strike.Feet(p, voice, nodeY: 5f);
         }
 
         private static void SpitterKit(Player p, SpriteSheet sh)
@@ -396,8 +396,8 @@ namespace CrawlFurther.Content.Ghosts
             int e = Kit.AddEffect(p, GooGlob, false, false, 10f, 1f);
             l.Clear();
             l.Add(Kit.Attack(orig, Kit.Shot(sh, "Spit", "ModSpitterSpit", 3, Kit.Voice(p), 0f, e).Build(),
-                delay: 1.6f, range: 32f, cooldown: 60f, velocity: 25f));
-            Strike.Feet(p, voice, sfx: 9f);
+                cooldown: 1.6f, rangeInner: 32f, rangeOuter: 60f, rangeRetreat: 25f));
+            Strike.Feet(p, voice, nodeY: 9f);
         }
 
         private static void GelKit(Player p, SpriteSheet sh)
@@ -408,8 +408,8 @@ namespace CrawlFurther.Content.Ghosts
             int e = Kit.AddEffect(p, GelSlam, true, true, 9f, 6f);
             l.Clear();
             l.Add(Kit.Attack(orig, Kit.Melee(sh, "Slam", "ModGelSlam", Kit.Voice(p), 3f, e, 60).Build(),
-                delay: 1.4f, range: 8f, cooldown: 22f));
-            Strike.Feet(p, voice, sfx: 6f);
+                cooldown: 1.4f, rangeInner: 8f, rangeOuter: 22f));
+            Strike.Feet(p, voice, nodeY: 6f);
         }
 
         /// <summary>The Brute: a slam, and as its special a bounce that lands a quake
@@ -426,15 +426,15 @@ namespace CrawlFurther.Content.Ghosts
             l.Clear();
             l.Add(Kit.Attack(orig,
                 Kit.Melee(sh, "Slam", "ModBruteSlam", voice, 4f, e, 60).Build(),
-                delay: 1.40f, range: 15.599999f, cooldown: 36.399998f));
+                cooldown: 1.40f, rangeInner: 15.599999f, rangeOuter: 36.399998f));
             exSpriteAnimClip slam = new ClipBuilder(sh, "Bounce", "ModBruteBounce").Once()
                 .EvF(0, "AnimInputMultiplyFreeFace", 0f, 0f)
                 .Ev(2, "AnimInputMultiplyStop").Ev(2, "AnimInputOff")
                 .EvF(2, "AnimMove", 140f, 0f).Ev(2, "AnimCollideOff")
                 .Ev(5, "AnimMoveStop").Ev(5, "AnimCollideOn").Ev(5, "AnimAttack", q, 0f)
                 .EvO(5, "AnimSound", voice, 0f).Ev(-1, "AnimRun").Build();
-            Kit.EnableSpecial(p, Kit.Attack(orig, slam, delay: 0f, range: 25f, cooldown: 58f), delay: 5f);
-            Strike.Feet(p, voice7, sfx: 11.7f);
+            Kit.EnableSpecial(p, Kit.Attack(orig, slam, cooldown: 0f, rangeInner: 25f, rangeOuter: 58f), charge: 5f);
+            Strike.Feet(p, voice7, nodeY: 11.7f);
         }
 
         /// <summary>The Titan: a slam, and as its special a lunge that engulfs the
@@ -450,14 +450,14 @@ namespace CrawlFurther.Content.Ghosts
             l.Clear();
             l.Add(Kit.Attack(orig,
                 Kit.Melee(sh, "Slam", "ModTitanSlam", voice, 4f, e, 50).Build(),
-                delay: 1.6f, range: 19.2f, cooldown: 43.2f));
+                cooldown: 1.6f, rangeInner: 19.2f, rangeOuter: 43.2f));
             exSpriteAnimClip engulf = new ClipBuilder(sh, "Engulf", "ModTitanEngulf").Once()
                 .EvF(0, "AnimInputMultiplyFreeFace", 0f, 0f)
                 .Ev(2, "AnimInputMultiplyStop").Ev(2, "AnimInputOff")
                 .EvF(2, "AnimMove", 160f, 0f).Ev(2, "AnimAttack", q, 0f).EvO(2, "AnimSound", voice, 0f)
                 .Ev(5, "AnimMoveStop").Ev(-1, "AnimRun").Build();
-            Kit.EnableSpecial(p, Kit.Attack(orig, engulf, delay: 0f, range: 25f, cooldown: 72.200005f), delay: 6f);
-            Strike.Feet(p, voice10, sfx: 12f);
+            Kit.EnableSpecial(p, Kit.Attack(orig, engulf, cooldown: 0f, rangeInner: 25f, rangeOuter: 72.200005f), charge: 6f);
+            Strike.Feet(p, voice10, nodeY: 12f);
         }
 
         /// <summary>The King: a slam that also lands a quake, and as its special the
@@ -473,7 +473,7 @@ namespace CrawlFurther.Content.Ghosts
             l.Clear();
             exSpriteAnimClip melee = Kit.Melee(sh, "Slam", "ModKingSlam", voice, 4f, e, 40)
                 .Ev(4, "AnimAttack", rainHit, 0f).Build();
-            l.Add(Kit.Attack(orig, melee, delay: 1.8f, range: 15.599999f, cooldown: 39f));
+            l.Add(Kit.Attack(orig, melee, cooldown: 1.8f, rangeInner: 15.599999f, rangeOuter: 39f));
             // The rain: wind-up, then the rain event with the voice on frame 4
             exSpriteAnimClip spec = new ClipBuilder(sh, "Rain", "ModKingRain").Once()
                 .EvF(0, "AnimInputMultiplyFreeFace", 0f, 0f)
@@ -481,8 +481,8 @@ namespace CrawlFurther.Content.Ghosts
                 .Ev(4, "ModBlobKingRain")
                 .EvO(4, "AnimSound", voice, 0f)
                 .Ev(-1, "AnimRun").Build();
-            Kit.EnableSpecial(p, Kit.Attack(orig, spec, delay: 0f, range: 20f, cooldown: 100f), delay: 7f);
-            Strike.Feet(p, voice156, sfx: 15.599999f);
+            Kit.EnableSpecial(p, Kit.Attack(orig, spec, cooldown: 0f, rangeInner: 20f, rangeOuter: 100f), charge: 7f);
+            Strike.Feet(p, voice156, nodeY: 15.599999f);
         }
 
         /// <summary>Marks a fused blob body.</summary>
@@ -496,6 +496,7 @@ namespace CrawlFurther.Content.Ghosts
         public static void Register()
         {
             BuildFx();
+            PoltergeistLimits.Register();
             Dictionary<string, Player> byId = new Dictionary<string, Player>();
             foreach (MonsterDef def in Blobs)
             {
@@ -709,7 +710,7 @@ namespace CrawlFurther.Content.Ghosts
             exSpriteAnimClip c = Retarget(new ClipBuilder(fsh, "Throw", pre + "Throw").Once()
                 .Ev(3, "AnimAttack", e, 0f).Ev(-1, "AnimRun").Build(), atlas);
             AttackData az = Kit.Attack(Kit.Attacks(MonsterFactory.FindVanilla("EnemySkeletonMage"))[0], c,
-                delay: 1.8f, range: 40f, cooldown: FuseRange);
+                cooldown: 1.8f, rangeInner: 40f, rangeOuter: FuseRange);
             az.m_sound = null;
             List<AttackData> l = Kit.Attacks(p);
             l.Clear();

@@ -1,7 +1,6 @@
 using System;
 using BepInEx.Logging;
 using UnityEngine;
-using CrawlFurther.Core;
 using CrawlFurther.Monsters;
 using CrawlFurther.Util;
 using CrawlFurther.Content.Items;

@@ -619,7 +619,7 @@ namespace CrawlFurther.Content.Ghosts
             foreach (GhostFormEntry e in forms)
             {
                 if (e.form == GhostForm.None) continue;
-                if (!TipRegistry.TryGet("ModGhost" + e.id, ref tip))
+                if (!TipRegistry.TryGet("ModGhost" + e.id, out tip))
                     bad("ghost form " + e.name + " has no tip (ModGhost" + e.id + ")");
             }
         }

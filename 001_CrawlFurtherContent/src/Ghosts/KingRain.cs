@@ -5,7 +5,6 @@
  * room, and the coroutine stops if the monster dies or is disabled.
  */
 using BepInEx.Logging;
-using CrawlFurther.Core;
 using CrawlFurther.Monsters;
 using CrawlFurther.Util;
 using HarmonyLib;

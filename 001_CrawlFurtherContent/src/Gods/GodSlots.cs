@@ -192,11 +192,11 @@ namespace CrawlFurther.Content.Gods
                     box.gameObject.SetActive(false);
                     continue;
                 }
-                exClipping clip = box.GetComponent<exClipping>();
-                if (clip != null) clip.RemovePlane(box); // UpdateClipping asserts if un-clipping records a ZERO rect
+                exClipping clipping = box.GetComponent<exClipping>();
+                if (clipping != null) clipping.RemovePlane(box); // UpdateClipping asserts if un-clipping records a ZERO rect
                 box.gameObject.SetActive(true);
                 starter.SetupPortrait(box, false);
-                if (clip != null) clip.AddPlane(box);
+                if (clipping != null) clipping.AddPlane(box);
             }
             if (pd != null && !pd.IsBot && pd.GetDeity() != deity) pd.SetDeity(deity);
         }

@@ -550,6 +550,27 @@ namespace CrawlFurther.Content.Heroes
             return e;
         }
 
+        /// <summary>The player's saved hero for this slot (the default look when none is saved).</summary>
+        public static Choice Get(int playerId, SlotTier tier)
+        {
+            var store = s_store[tier == SlotTier.Gold ? 1 : 0];
+            Choice c;
+            if (store.TryGetValue(playerId, out c)) return c;
+            var e = Entry(playerId, tier);
+            c = Choice.Parse(e != null ? e.Value : "");
+            store[playerId] = c;
+            return c;
+        }
+
+        public static void Set(int playerId, SlotTier tier, Choice c)
+        {
+            if (c == null) return;
+            c = c.Clone();
+            s_store[tier == SlotTier.Gold ? 1 : 0][playerId] = c;
+            var e = Entry(playerId, tier);
+            if (e != null) e.Value = c.Key;
+        }
+
         /// <summary>The OriginDef the editor's form becomes (a plain official-shaped hero:
         /// the game runs bonuses and costs as always).</summary>
         public static OriginDef Resolve(int playerId, SlotTier tier)
@@ -677,6 +698,29 @@ namespace CrawlFurther.Content.Heroes
 
         static readonly Dictionary<string, ColorSwap[]> s_swapCache = new Dictionary<string, ColorSwap[]>();
 
+        /// <summary>The game's clothes and their shadow onto one named colour's four shades (the
+        /// player colour takes the slot's), as 0xRRGGBB from/to pairs for HeroLooks.SetColours.</summary>
+        internal static int[] ClothPairs(string colourId, int slot)
+        {
+            var shades = ColourShades(colourId, slot);
+            var pairs = new List<int>();
+            string[] roles = { "clothL", "clothM", "clothS", "shadow" };
+            for (int r = 0; r < roles.Length; r++)
+            {
+                int[] src = s_roleSrc[roles[r]];
+                for (int i = 0; i + 1 < src.Length; i += 2)
+                {
+                    float mul = src[i + 1] / 1000f;
+                    var b = shades[r];
+                    pairs.Add(src[i]);
+                    pairs.Add(Mathf.Clamp(Mathf.RoundToInt(b.r * mul), 0, 255) << 16
+                              | Mathf.Clamp(Mathf.RoundToInt(b.g * mul), 0, 255) << 8
+                              | Mathf.Clamp(Mathf.RoundToInt(b.b * mul), 0, 255));
+                }
+            }
+            return pairs.ToArray();
+        }
+
         static readonly string[] s_colourIds = { "Player", "Crimson", "Rust", "Ochre", "Gold", "Moss", "Forest", "Teal", "Sky", "Midnight", "Plum", "Rose", "Umber", "Ash", "Coal", "Bone", "Silver" };
         static readonly string[] s_colourNames = { "PLAYER COLOUR", "CRIMSON", "RUST", "OCHRE", "GOLD", "MOSS", "FOREST", "TEAL", "SKY", "MIDNIGHT", "PLUM", "ROSE", "UMBER", "ASH", "COAL", "BONE", "SILVER" };
         /// <summary>Four shades per colour: first the four player slots, then every named colour.</summary>
@@ -798,6 +842,36 @@ namespace CrawlFurther.Content.Heroes
                 return clip;
             }
             catch (Exception ex) { Plugin.Log.LogWarning("HeroCustom: portrait failed: " + ex); return null; }
+        }
+        /// <summary>Trims the portrait cache to PortraitCacheKeep, least recently used first. The
+        /// players' stored looks, each slot's recent looks and clips an animation still holds are
+        /// kept; a dropped look's atlas, texture and material are destroyed.</summary>
+        static void EvictPortraits()
+        {
+            var keep = new HashSet<string>();
+            foreach (var r in s_recent) keep.UnionWith(r);
+            for (int pid = 0; pid < 4; pid++)
+                foreach (var t in new[] { SlotTier.Silver, SlotTier.Gold })
+                    keep.Add(PortraitKey(Get(pid, t), HeroLooks.SlotOfId(pid), t));
+            var playing = new HashSet<string>();
+            foreach (var an in Object.FindObjectsOfType<exSpriteAnimation>())
+            {
+                var states = s_states(an);
+                if (states != null) playing.UnionWith(states.Keys);
+            }
+            var byAge = new List<KeyValuePair<string, PortraitEntry>>(s_portraits);
+            byAge.Sort((a, b) => a.Value.used.CompareTo(b.Value.used));
+            foreach (var kv in byAge)
+            {
+                if (s_portraits.Count <= PortraitCacheKeep) break;
+                if (keep.Contains(kv.Key) || (kv.Value.clip != null && playing.Contains(kv.Value.clip.name))) continue;
+                s_portraits.Remove(kv.Key);
+                var atlas = kv.Value.sheet != null ? kv.Value.sheet.atlas : null;
+                if (atlas == null) continue;
+                Object.Destroy(atlas.material);
+                Object.Destroy(atlas.texture);
+                Object.Destroy(atlas);
+            }
         }
         /// <summary>Whether the clip's first-frame atlas, its texture and its material are still alive.</summary>
         static bool ClipAlive(exSpriteAnimClip c)

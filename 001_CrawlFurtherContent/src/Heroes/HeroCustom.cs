@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using CrawlFurther.Art;
-using CrawlFurther.Core;
 using CrawlFurther.Ghosts;
 using CrawlFurther.Gods;
 using CrawlFurther.Heroes;

@@ -129,14 +129,14 @@ namespace CrawlFurther.Content.Items
             return b.Build();
         }
 
-        public static void Ensure(exSpriteAnimation an, exSpriteAnimClip clip, bool play)
+        public static void Ensure(exSpriteAnimation an, exSpriteAnimClip clip, bool play = true)
         {
             if (an == null || clip == null) return;
             if (an.GetAnimation(clip.name) == null) an.AddAnimation(clip);
             if (play && an.isActiveAndEnabled) an.Play(clip.name, 0);
         }
 
-        public static void Puffs(GameObject go, GameObject hitPuff, GameObject wallPuff = null)
+        public static void Puffs(GameObject go, GameObject hitPuff = null, GameObject wallPuff = null)
         {
             DamageEffect de = go != null ? go.GetComponent<DamageEffect>() : null;
             if (de == null) return;
@@ -158,7 +158,7 @@ namespace CrawlFurther.Content.Items
             Wear(go, sheet, "Run", true);
             if (go.GetComponent<DepthHandler>() == null) go.AddComponent<DepthHandler>();
             FxFactory.SetEffect(go, false, R.Get<float>(go.GetComponent<Effect>(), "m_destroyAfterTime"),
-                0f, 0f, null, null, true, sendOnContact: false);
+                0f, 0f, null, null, true, freeRotate: false);
             FxFactory.SetContacts(go, null, null, true);
         }
 

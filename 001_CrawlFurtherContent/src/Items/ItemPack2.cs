@@ -5,7 +5,6 @@ using BepInEx.Logging;
 using UnityEngine;
 using HarmonyLib;
 using CrawlFurther.Art;
-using CrawlFurther.Core;
 using CrawlFurther.Items;
 using CrawlFurther.Monsters;
 using CrawlFurther.Util;
@@ -90,7 +89,7 @@ namespace CrawlFurther.Content.Items
             if (soak != null && soak.Has("On") && soak.Has("Loop"))
             {
                 BarnacleLoop = FxFactory.Visual("ModItemBarnacleShell", soak,
-                    new ClipBuilder(soak, "On", "ModItemBarnacleShellClip").Once().Then("Loop", 400).Build());
+                    new ClipBuilder(soak, "On", "ModItemBarnacleShellClip").Once().Then("Loop", 400).Build(), false);
                 ItemArt.Place(BarnacleLoop, "FxItemBarnacle");
             }
 

@@ -20,6 +20,8 @@ using CrawlFurther.Items;
 using CrawlFurther.Util;
 
 namespace CrawlFurther.Content.Items {
+    using Secrets = CrawlFurther.UI.Secrets;
+
     /// <summary>Seven shop potions, sixteen shop artifacts and two secret artifacts that are
     /// kept out of the shops and found as pickups instead.</summary>
     public static class ItemPack3 {

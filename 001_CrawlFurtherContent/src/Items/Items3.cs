@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using CrawlFurther.Core;
 using CrawlFurther.Gods;
 using CrawlFurther.Heroes;
 using CrawlFurther.Util;

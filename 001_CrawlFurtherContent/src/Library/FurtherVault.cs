@@ -14,6 +14,8 @@ using CrawlFurther.Monsters;
 
 namespace CrawlFurther.Content.Library
 {
+    using Secrets = CrawlFurther.UI.Secrets;
+
     public static class FurtherVault
     {
         public const string Name = "Crawl: Further";

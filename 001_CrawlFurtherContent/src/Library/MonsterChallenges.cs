@@ -9,6 +9,8 @@ using CrawlFurther.UI;
 
 namespace CrawlFurther.Content.Library
 {
+    using Secrets = CrawlFurther.UI.Secrets;
+
     /// <summary>Checks that every monster this mod adds has the game's
     /// challenge in the vault.</summary>
     public static class MonsterChallenges

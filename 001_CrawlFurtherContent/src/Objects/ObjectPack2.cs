@@ -6,7 +6,6 @@ using BepInEx;
 using BepInEx.Configuration;
 using UnityEngine;
 using CrawlFurther.Art;
-using CrawlFurther.Core;
 using CrawlFurther.Monsters;
 using CrawlFurther.Util;
 using CrawlFurther.Content.Items;

@@ -1,5 +1,4 @@
 using System;
-using CrawlFurther.Core;
 using CrawlFurther.Monsters;
 using CrawlFurther.Util;
 using HarmonyLib;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using CrawlFurther.Components;
 using CrawlFurther.Monsters;
 using CrawlFurther.Util;
 using HarmonyLib;

@@ -79,16 +79,16 @@ namespace CrawlFurther.Content.Secrets
             var aMark = Strike.Mark(p);
             // The int returned is what the strike arrays and AnimAttack events below refer to, so
             // each effect must be added before the clips that name it.
-            int fHit = Kit.AddEffect(p, SilverFx.GlaiveHit, returnHit: true, returnSource: true,
-                continueHit: 16f, continueSource: 11f);
-            int fRim = Kit.AddEffect(p, SilverFx.GlaiveFx, returnHit: true, returnSource: false,
-                continueHit: 14f, continueSource: 14f);
+            int fHit = Kit.AddEffect(p, SilverFx.GlaiveHit, attach: true, destroyOnAnimEnd: true,
+                offsetX: 16f, offsetY: 11f);
+            int fRim = Kit.AddEffect(p, SilverFx.GlaiveFx, attach: true, destroyOnAnimEnd: false,
+                offsetX: 14f, offsetY: 14f);
             // The strike arrays come in groups of three whose first value is the frame, here 2,
             // the same frame that fires AnimAttack with the rim effect and the sweep wave event.
             var strike1 = Kit.Melee(sh, "Sweep", "ModSilWardenSweep", voice, new[] { 2f, fHit, 40f })
                 .Ev(2, "AnimAttack", fRim).Ev(2, "SilSweepWave")
                 .Build();
-            var strike2 = Kit.Melee(sh, "Sweep", "ModSilWardenSweep2", strike: new[] { 2f, fHit, 50f })
+            var strike2 = Kit.Melee(sh, "Sweep", "ModSilWardenSweep2", null, new[] { 2f, fHit, 50f })
                 .Speed(1.10f).Ev(2, "AnimAttack", fRim).Ev(2, "SilSweepWave")
                 .Build();
             // Two groups, at frames 2 and 3, each matching an AnimAttack event, and the wave fires
@@ -103,14 +103,14 @@ namespace CrawlFurther.Content.Secrets
                 .EvO(5, "AnimSound", voice)
                 .Ev(-1, "AnimRun").Build();
             A.Clear();
-            // The three attacks share one acquire distance; the crescent's 2.0 against 0.45 and
-            // its longer range of 54 set it apart from the two sweeps.
-            A.Add(Kit.Attack(melee, strike1, 0.45f, acquire: 12f, range: 36f));
-            A.Add(Kit.Attack(melee, strike2, 0.45f, acquire: 12f, range: 38f));
-            A.Add(Kit.Attack(melee, crescent, 2.0f, acquire: 12f, range: 54f));
-            // The special's windup of 0 leaves the timing to the cast clip's own events; the last
-            // argument, 6.5, is passed to SetSpecial alongside it.
-            Kit.SetSpecial(p, Kit.Attack(special, moonfall, windupSec: 0f, range: 140f, outside: 0f, acquire: 20f), 6.5f);
+            // The three attacks share one inner range; the crescent's 2.0 against 0.45 and
+            // its longer outer range of 54 set it apart from the two sweeps.
+            A.Add(Kit.Attack(melee, strike1, 0.45f, rangeInner: 12f, rangeOuter: 36f));
+            A.Add(Kit.Attack(melee, strike2, 0.45f, rangeInner: 12f, rangeOuter: 38f));
+            A.Add(Kit.Attack(melee, crescent, 2.0f, rangeInner: 12f, rangeOuter: 54f));
+            // The special's cooldown of 0 leaves the timing to the cast clip's own events; the last
+            // argument, 6.5, is the charge time passed to SetSpecial alongside it.
+            Kit.SetSpecial(p, Kit.Attack(special, moonfall, cooldown: 0f, rangeOuter: 140f, rangeRetreat: 0f, rangeInner: 20f), 6.5f);
             // Random order means the three attacks above are not tried in list order.
             Kit.Order(p, Attacks.eAttackOrderType.Random, 0.6f);
             // aMark was taken before the attacks were replaced and is handed back here with 12.
@@ -124,20 +124,20 @@ namespace CrawlFurther.Content.Secrets
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
             var aMark = Strike.Mark(p);
-            int fHit = Kit.AddEffect(p, SilverFx.GoreHit, returnHit: true, returnSource: true,
-                continueHit: 19f, continueSource: 12f);
-            int fFx = Kit.AddEffect(p, SilverFx.AntlerFx, returnHit: true, returnSource: false,
-                continueHit: 12f, continueSource: 14f);
-            int fComet = Kit.AddEffect(p, SilverFx.CometHit, returnHit: true, returnSource: true,
-                continueHit: 4f, continueSource: 12f);
+            int fHit = Kit.AddEffect(p, SilverFx.GoreHit, attach: true, destroyOnAnimEnd: true,
+                offsetX: 19f, offsetY: 12f);
+            int fFx = Kit.AddEffect(p, SilverFx.AntlerFx, attach: true, destroyOnAnimEnd: false,
+                offsetX: 12f, offsetY: 14f);
+            int fComet = Kit.AddEffect(p, SilverFx.CometHit, attach: true, destroyOnAnimEnd: true,
+                offsetX: 4f, offsetY: 12f);
             var strike1 = Kit.Melee(sh, "Gore", "ModSilStagGore", voice, new[] { 3f, fHit, 60f })
                 .Ev(3, "AnimAttack", fFx).Build();
-            var strike2 = Kit.Melee(sh, "Gore", "ModSilStagGore2", strike: new[] { 3f, fHit, 70f })
+            var strike2 = Kit.Melee(sh, "Gore", "ModSilStagGore2", null, new[] { 3f, fHit, 70f })
                 .Speed(1.10f).Ev(3, "AnimAttack", fFx).Build();
             // A finisher built on GoreHit, used only as the second hit of the charge at frame 3,
             // after the frame 2 hit with the normal gore effect.
             var fToss = Kit.AddEffect(p, FxKit.Finisher(SilverFx.GoreHit, "ModSilGoreHitToss", 1f, 1.1f, null, 2.4f, null, 1f, null, 18f),
-                returnHit: true, returnSource: true, continueHit: 19f, continueSource: 12f);
+                attach: true, destroyOnAnimEnd: true, offsetX: 19f, offsetY: 12f);
             var charge = Kit.Melee(sh, "Gore", "ModSilStagCharge", voice, new[] { 2f, fHit, 140f, 3f, fToss, 40f })
                 .Speed(0.9f).Ev(2, "AnimAttack", fFx).Ev(3, "AnimAttack", fFx).Build();
             // Rise plays once, then six loop frames and one end frame; the frame numbers below run
@@ -152,10 +152,10 @@ namespace CrawlFurther.Content.Secrets
                 .Ev(21, "SilCometEnd").Ev(21, "AnimCollideOn").Ev(21, "AnimStopInvincibility")
                 .Ev(-1, "AnimRun").Build();
             A.Clear();
-            A.Add(Kit.Attack(melee, strike1, 0.4f, acquire: 10f, range: 36f));
-            A.Add(Kit.Attack(melee, strike2, 0.4f, acquire: 10f, range: 38f));
-            A.Add(Kit.Attack(melee, charge, 1.9f, acquire: 10f, range: 56f));
-            Kit.SetSpecial(p, Kit.Attack(special, comet, windupSec: 0f, range: 150f, outside: 0f, acquire: 30f), 6.5f);
+            A.Add(Kit.Attack(melee, strike1, 0.4f, rangeInner: 10f, rangeOuter: 36f));
+            A.Add(Kit.Attack(melee, strike2, 0.4f, rangeInner: 10f, rangeOuter: 38f));
+            A.Add(Kit.Attack(melee, charge, 1.9f, rangeInner: 10f, rangeOuter: 56f));
+            Kit.SetSpecial(p, Kit.Attack(special, comet, cooldown: 0f, rangeOuter: 150f, rangeRetreat: 0f, rangeInner: 30f), 6.5f);
             Kit.Order(p, Attacks.eAttackOrderType.Random, 0.6f);
             Strike.Feet(p, aMark, 12f);
         }
@@ -167,34 +167,34 @@ namespace CrawlFurther.Content.Secrets
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
             var aMark = Strike.Mark(p);
-            // returnHit and returnSource are both false here, unlike the melee effects of the
+            // attach and destroyOnAnimEnd are both false here, unlike the melee effects of the
             // other two kits.
-            var starshot = Kit.AddEffect(p, SilverFx.Starshot, returnHit: false, returnSource: false,
-                continueHit: 9f, continueSource: 1f);
+            var starshot = Kit.AddEffect(p, SilverFx.Starshot, attach: false, destroyOnAnimEnd: false,
+                offsetX: 9f, offsetY: 1f);
             // Shots fire on frame 3 and carry the starshot effect as their projectile.
-            var strike = Kit.Shot(sh, "Starshot", "ModSilAstrarchStarshot", 3, voice, projs: new[] { starshot }).Build();
-            Kit.AddEffect(p, SilverFx.Starshot, returnHit: false, returnSource: false,
-                continueHit: 9f, continueSource: 1f, tail: -20f);
-            Kit.AddEffect(p, SilverFx.Starshot, returnHit: false, returnSource: false,
-                continueHit: 9f, continueSource: 1f, tail: 20f);
-            var strike2 = Kit.Shot(sh, "Starshot", "ModSilAstrarchStarshot2", 3, projs: new[] { starshot }).Speed(1.15f).Build();
+            var strike = Kit.Shot(sh, "Starshot", "ModSilAstrarchStarshot", 3, voice, effects: new[] { starshot }).Build();
+            Kit.AddEffect(p, SilverFx.Starshot, attach: false, destroyOnAnimEnd: false,
+                offsetX: 9f, offsetY: 1f, angle: -20f);
+            Kit.AddEffect(p, SilverFx.Starshot, attach: false, destroyOnAnimEnd: false,
+                offsetX: 9f, offsetY: 1f, angle: 20f);
+            var strike2 = Kit.Shot(sh, "Starshot", "ModSilAstrarchStarshot2", 3, null, effects: new[] { starshot }).Speed(1.15f).Build();
             // A finisher around Starshot with an emitter of 6 Starshot pieces, used only by the
             // slower nova cast.
             var nova = Kit.AddEffect(p, FxKit.Finisher(SilverFx.Starshot, "ModSilStarshotNova", 1.6f, 1.1f, null, 1f,
                     FxKit.Emitter("ModSilStarRing", SilverFx.Starshot, 6), 0.75f, null, 18f),
-                returnHit: false, returnSource: false, continueHit: 9f, continueSource: 1f);
-            var novaCast = Kit.Shot(sh, "Starshot", "ModSilAstrarchNova", 3, voice, projs: new[] { nova }).Speed(0.85f).Build();
+                attach: false, destroyOnAnimEnd: false, offsetX: 9f, offsetY: 1f);
+            var novaCast = Kit.Shot(sh, "Starshot", "ModSilAstrarchNova", 3, voice, effects: new[] { nova }).Speed(0.85f).Build();
             var constellation = Cast(sh, "Constellation", "ModSilAstrarchConstellation", 5).Ev(5, "SilConstellation")
                 .EvO(5, "AnimSound", voice).Ev(-1, "AnimRun").Build();
             A.Clear();
-            // outside 40 is passed to the three ranged attacks, and acquire 40 with range 100 is
-            // much wider than the melee kits' 10 to 12 and 36 to 56.
-            A.Add(Kit.Attack(melee, strike, 0.45f, acquire: 40f, range: 100f, outside: 40f));
-            A.Add(Kit.Attack(melee, strike2, 0.45f, acquire: 40f, range: 100f, outside: 40f));
-            A.Add(Kit.Attack(melee, novaCast, 2.0f, acquire: 35f, range: 95f, outside: 40f));
-            // Unlike the other two specials, acquire is 0 and outside is 30, with a longer 7
-            // second value for SetSpecial.
-            Kit.SetSpecial(p, Kit.Attack(special, constellation, windupSec: 0f, range: 160f, outside: 30f, acquire: 0f), 7f);
+            // A retreat range of 40 is passed to the three ranged attacks, and inner 40 with outer
+            // 100 is much wider than the melee kits' 10 to 12 and 36 to 56.
+            A.Add(Kit.Attack(melee, strike, 0.45f, rangeInner: 40f, rangeOuter: 100f, rangeRetreat: 40f));
+            A.Add(Kit.Attack(melee, strike2, 0.45f, rangeInner: 40f, rangeOuter: 100f, rangeRetreat: 40f));
+            A.Add(Kit.Attack(melee, novaCast, 2.0f, rangeInner: 35f, rangeOuter: 95f, rangeRetreat: 40f));
+            // Unlike the other two specials, the inner range is 0 and the retreat range 30, with a
+            // longer 7 second charge for SetSpecial.
+            Kit.SetSpecial(p, Kit.Attack(special, constellation, cooldown: 0f, rangeOuter: 160f, rangeRetreat: 30f, rangeInner: 0f), 7f);
             Kit.Order(p, Attacks.eAttackOrderType.Random, 0.6f);
             // The Astrarch passes 8 here where the two melee forms pass 12.
             Strike.Feet(p, aMark, 8f);
@@ -620,6 +620,162 @@ namespace CrawlFurther.Content.Secrets
             // never rotated.
             p = ModUtil.SafePoint(feet, p, 6f);
             FxFactory.SpawnOwned(impact, p, Own(), 0f);
+        }
+    }
+
+    // Cometstag: a charge armed by a straight run, and a bouncing comet ram.
+    public class SilCometRun : SilverBrain
+    {
+        public const float Speed = 230f, ChargeTime = 1f, ChargeLife = 6f, TrailGap = .05f;
+        public const int MaxBounces = 3;
+        bool m_comet;
+        Vector2 m_dir;
+        int m_bounces;
+        float m_trail;
+        Vector2 m_last;
+        Vector2 m_runDir;
+        float m_straight, m_charged;
+        float m_flown;
+        public bool Charged { get { return m_charged > 0f; } }
+
+        void OnEnable()
+        {
+            m_comet = false; m_straight = 0f; m_charged = 0f;
+            m_last = transform.position;
+            SetGlow(false);
+            if (m_player != null) m_player.AnimCollideOn();   // evolve/respawn may leave it off
+        }
+        void OnDisable() { m_comet = false; SetGlow(false); }
+        void SetGlow(bool on) { if (SilverFx.AntlerGlow != null) ModInd.Set(gameObject, SilverFx.AntlerGlow, on, 0f); }
+
+        public void SilCometStart()
+        {
+            if (!Alive) return;
+            m_comet = true; m_dir = Facing; m_bounces = 0; m_trail = 0f; m_flown = 0f;
+            if (m_move != null) m_move.Stop();
+        }
+        public void SilCometEnd() { m_comet = false; if (m_move != null) m_move.Stop(); }
+
+        void Update()
+        {
+            if (!Alive) { if (m_charged > 0f) { m_charged = 0f; SetGlow(false); } m_comet = false; return; }
+            if (m_comet)
+            {
+                m_flown += Time.deltaTime;
+                if (m_flown > 1.4f)
+                {
+                    // safety net: everything that normally ends the ride has failed.
+                    SilCometEnd();
+                    if (m_player != null) m_player.AnimCollideOn();
+                }
+                else Fly();
+                m_last = transform.position;
+                return;
+            }
+            // Wind-up guard: run speed sustained in one direction for a second arms 6 s of charge.
+            Vector2 pos = transform.position;
+            float dt = Mathf.Max(.0001f, Time.deltaTime);
+            Vector2 velocity = (pos - m_last) / dt;
+            m_last = pos;
+            float steady = m_move != null ? R.Get<float>(m_move, "m_speedMax") : 90f;
+            if (m_charged > 0f)
+            {
+                m_charged -= Time.deltaTime;
+                if (m_charged <= 0f) SetGlow(false);
+                return;
+            }
+            if (velocity.magnitude >= steady * .75f)
+            {
+                Vector2 dir = velocity.normalized;
+                if (m_straight > 0f && Vector2.Angle(dir, m_runDir) > 20f) m_straight = 0f;
+                if (m_straight <= 0f) m_runDir = dir;
+                m_straight += Time.deltaTime;
+                if (m_straight >= ChargeTime)
+                {
+                    m_straight = 0f; m_charged = ChargeLife; SetGlow(true);
+                }
+            }
+            else m_straight = Mathf.Max(0f, m_straight - Time.deltaTime * 2f);
+        }
+
+        void Fly()
+        {
+            Vector2 pos = transform.position;
+            float step = Speed * Time.deltaTime;
+            RaycastHit wall;
+            if (m_bounces <= MaxBounces
+                && Physics.Raycast(new Vector3(pos.x, pos.y, 0f), new Vector3(m_dir.x, m_dir.y, 0f), out wall, step + 7f, Constants.COL_MASK_WALLS))
+            {
+                if (m_bounces >= MaxBounces) { m_bounces++; if (m_move != null) m_move.Stop(); return; }
+                m_bounces++;
+                Vector2 n = wall.normal;
+                m_dir = Vector2.Reflect(m_dir, n).normalized;
+                if (SilverFx.Bounce != null)
+                    FxFactory.SpawnOwned(SilverFx.Bounce, (Vector2)wall.point + n * 4f + new Vector2(0, -2f), Own(), 0f);
+                if (m_move != null) m_move.SetDirection(m_dir);
+                return;
+            }
+            if (m_bounces > MaxBounces) return;        // the fourth wall: parked until the label ends
+            ModUtil.Teleport(gameObject, pos + m_dir * step);
+            if (m_move != null) { m_move.Stop(); m_move.SetDirection(m_dir); }
+            m_trail -= Time.deltaTime;
+            if (m_trail <= 0f && SilverFx.CometTrail != null)
+            {
+                m_trail = TrailGap;
+                FxFactory.SpawnOwned(SilverFx.CometTrail, Feet + new Vector2(0, 12f), Own(), Angle(m_dir));
+            }
+        }
+
+        // A charged gore hit on the hero spends the charge in a burst.
+        void MsgOnAttackContact(DamageInfo d)
+        {
+            var hero = ModUtil.Hero();
+            if (m_charged <= 0f || !Alive || d == null || hero == null || d.m_victim != hero || !From(d, "ModSilGoreHit")) return;
+            m_charged = 0f; SetGlow(false);
+            if (SilverFx.ChargeBurst != null)
+                FxFactory.SpawnOwned(SilverFx.ChargeBurst, hero.transform.position, Own(), 0f);
+        }
+    }
+
+    // A placed star marker, listed while it is enabled.
+    public class SilStarFx : MonoBehaviour
+    {
+        public static readonly List<SilStarFx> All = new List<SilStarFx>();
+        public float born;
+        GameObject m_owner;
+        public bool consumed;
+
+        public void Reset()
+        {
+            born = Time.time; consumed = false; m_owner = null;
+        }
+
+        void OnEnable() { if (!All.Contains(this)) All.Add(this); }
+        void OnDisable() { All.Remove(this); }
+
+        public GameObject Owner
+        {
+            get
+            {
+                if (m_owner == null)
+                {
+                    var src = FxFactory.SourceOf(gameObject);
+                    if (src != null) m_owner = src.m_sourceOwner != null ? src.m_sourceOwner : src.m_source;
+                }
+                return m_owner;
+            }
+            set { m_owner = value; }
+        }
+        public Vector2 Pos { get { return transform.position; } }
+
+        // Bursts once, then goes back to the pool.
+        public void Burst()
+        {
+            if (consumed) return;
+            consumed = true;
+            if (SilverFx.StarBurst != null)
+                SystemPool.Spawn(SilverFx.StarBurst, transform.position);
+            SystemPool.Despawn(gameObject);
         }
     }
 }

@@ -130,8 +130,8 @@ namespace CrawlFurther.Content.Secrets
             var voice = Kit.Voice(p); int strike = Strike.Mark(p);
             // This hitbox is shared by both rakes and by the first hit of the pounce; trail is the
             // visual swipe fired on the same frame.
-            int hit = Kit.AddEffect(p, StmFx.RakeHit, hitbox: true, wolf: true, htX: 14f, htY: 8f);
-            int trail = Kit.AddEffect(p, StmFx.RakeFx, htX: 12f, htY: 9f);
+            int hit = Kit.AddEffect(p, StmFx.RakeHit, attach: true, destroyOnAnimEnd: true, offsetX: 14f, offsetY: 8f);
+            int trail = Kit.AddEffect(p, StmFx.RakeFx, offsetX: 12f, offsetY: 9f);
             // r stays unbuilt here and is built when it is added to the list. The second rake uses
             // the same 3 and hit but no voice, 65 instead of 55, and speed 1.1.
             var r = Kit.Melee(sh, "Rake", "ModStmGrotesqueRake", voice, 3, hit, 55f)
@@ -141,7 +141,7 @@ namespace CrawlFurther.Content.Secrets
             // gash is a second hitbox made by FxKit.Finisher over the same RakeHit art, with
             // StatusBleeding attached. It is used only by the pounce.
             int gash = Kit.AddEffect(p, FxKit.Finisher(StmFx.RakeHit, "ModStmRakeHitGash", 1f, 1.1f,
-                FxFactory.GetStatus("StatusBleeding"), 1f), hitbox: true, wolf: true, htX: 14f, htY: 8f);
+                FxFactory.GetStatus("StatusBleeding"), 1f), attach: true, destroyOnAnimEnd: true, offsetX: 14f, offsetY: 8f);
             // The pounce passes a second pair, 4 and gash with 30, after its first hit on frame 2,
             // and fires the trail on both frames 2 and 4.
             var slam = Kit.Melee(sh, "Rake", "ModStmGrotesquePounce", voice, 2, hit, 130f, 4, gash, 30f)
@@ -182,14 +182,14 @@ namespace CrawlFurther.Content.Secrets
             var voice = Kit.Voice(p); int strike = Strike.Mark(p);
             // Each of the four strikes has its own hitbox and visual pair. The whirl's pair has
             // htX 0, matching its 0 value in Melee and in Kit.Attack.
-            int cutHit = Kit.AddEffect(p, StmFx.CutHit, hitbox: true, wolf: true, htX: 12f, htY: 11f);
-            int cutFx = Kit.AddEffect(p, StmFx.CutFx, htX: 10f, htY: 14f);
-            int slamHit = Kit.AddEffect(p, StmFx.SlamHit, hitbox: true, wolf: true, htX: 16f, htY: 4f);
+            int cutHit = Kit.AddEffect(p, StmFx.CutHit, attach: true, destroyOnAnimEnd: true, offsetX: 12f, offsetY: 11f);
+            int cutFx = Kit.AddEffect(p, StmFx.CutFx, offsetX: 10f, offsetY: 14f);
+            int slamHit = Kit.AddEffect(p, StmFx.SlamHit, attach: true, destroyOnAnimEnd: true, offsetX: 16f, offsetY: 4f);
             int slamFx = Kit.AddEffect(p, StmFx.SlamFx, false, false, 17f);
-            int thrHit = Kit.AddEffect(p, StmFx.ThrustHit, hitbox: true, wolf: true, htX: 22f, htY: 13f);
-            int thrFx = Kit.AddEffect(p, StmFx.ThrustFx, htX: 6f, htY: 17f);
-            int whlHit = Kit.AddEffect(p, StmFx.WhirlHit, hitbox: true, wolf: true, htX: 0f, htY: 9f);
-            int whlFx = Kit.AddEffect(p, StmFx.WhirlFx, htX: 0f, htY: 7f);
+            int thrHit = Kit.AddEffect(p, StmFx.ThrustHit, attach: true, destroyOnAnimEnd: true, offsetX: 22f, offsetY: 13f);
+            int thrFx = Kit.AddEffect(p, StmFx.ThrustFx, offsetX: 6f, offsetY: 17f);
+            int whlHit = Kit.AddEffect(p, StmFx.WhirlHit, attach: true, destroyOnAnimEnd: true, offsetX: 0f, offsetY: 9f);
+            int whlFx = Kit.AddEffect(p, StmFx.WhirlFx, offsetX: 0f, offsetY: 7f);
             // Every strike fires StmIdolReroll at frame 0, so the idol changes at the start of
             // whichever strike runs.
             var cut = Kit.Melee(sh, "Cut", "ModStmSixfoldCut", voice, 3, cutHit, 40f)
@@ -226,7 +226,7 @@ namespace CrawlFurther.Content.Secrets
         {
             var a = Kit.Attacks(p); var strike0 = a[0]; var special = Kit.Special(p);
             var voice = Kit.Voice(p); int strike = Strike.Mark(p);
-            int hit = Kit.AddEffect(p, StmFx.StampHit, hitbox: true, wolf: true, htX: 14f, htY: 8f);
+            int hit = Kit.AddEffect(p, StmFx.StampHit, attach: true, destroyOnAnimEnd: true, offsetX: 14f, offsetY: 8f);
             int fx = Kit.AddEffect(p, StmFx.StampFx, false, false, 14f);
             // drive, back and score all fire AnimAttack with fx and StmGambitSlam on frame 3. Only
             // the check slam adds the wider fx2 on frame 4, with 0.1.
@@ -283,7 +283,7 @@ namespace CrawlFurther.Content.Secrets
         {
             var a = Kit.Attacks(p); var strike0 = a[0]; var special = Kit.Special(p);
             var voice = Kit.Voice(p); int strike = Strike.Mark(p);
-            int hit = Kit.AddEffect(p, StmFx.SmashHit, hitbox: true, wolf: true, htX: 15f, htY: 5f);
+            int hit = Kit.AddEffect(p, StmFx.SmashHit, attach: true, destroyOnAnimEnd: true, offsetX: 15f, offsetY: 5f);
             int fx = Kit.AddEffect(p, StmFx.CapitalFx, false, false, 15f);
             // The smash hit and its fx come on frame 4, one frame later than the first hits of
             // Grotesque and Gambit.
@@ -321,8 +321,8 @@ namespace CrawlFurther.Content.Secrets
         {
             var a = Kit.Attacks(p); var strike0 = a[0]; var special = Kit.Special(p);
             var voice = Kit.Voice(p); int strike = Strike.Mark(p);
-            int hit = Kit.AddEffect(p, StmFx.LamentHit, hitbox: true, wolf: true, htX: 13f, htY: 13f);
-            int fx = Kit.AddEffect(p, StmFx.LamentFx, htX: 12f, htY: 14f);
+            int hit = Kit.AddEffect(p, StmFx.LamentHit, attach: true, destroyOnAnimEnd: true, offsetX: 13f, offsetY: 13f);
+            int fx = Kit.AddEffect(p, StmFx.LamentFx, offsetX: 12f, offsetY: 14f);
             var lament = Kit.Melee(sh, "Lament", "ModStmLachrymosaLament", voice, 4, hit, 50f)
                 .Ev(4, "AnimAttack", fx);
             var griever = Kit.Melee(sh, "Lament", "ModStmLachrymosaLament2", null, 4, hit, 60f)
@@ -330,8 +330,8 @@ namespace CrawlFurther.Content.Secrets
             // grief is a finisher over the LamentHit art carrying StatusLavaSteveGoo, used only by
             // the weep's second hit.
             int grief = Kit.AddEffect(p, FxKit.Finisher(StmFx.LamentHit, "ModStmLamentHitGrief", 1f,
-                1.1f, FxFactory.GetStatus("StatusLavaSteveGoo"), 1f), hitbox: true, wolf: true, htX: 13f,
-                htY: 13f);
+                1.1f, FxFactory.GetStatus("StatusLavaSteveGoo"), 1f), attach: true, destroyOnAnimEnd: true, offsetX: 13f,
+                offsetY: 13f);
             // The weep hits on frame 3 with hit and 120, then on frame 5 with grief and 30, and
             // plays fx on both frames at speed 0.9.
             var weep = Kit.Melee(sh, "Lament", "ModStmLachrymosaWeep", voice,

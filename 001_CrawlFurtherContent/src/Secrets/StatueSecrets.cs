@@ -486,4 +486,157 @@ namespace CrawlFurther.Content.Secrets
             ModInd.Set(hero, StmFx.Check, true, CheckTime);
         }
     }
+    // === The Caryatid ===
+
+    // Raises a column under the hero that stands a while; two at most, the oldest crumbles
+    // first. Beside one of her columns she takes less damage.
+    public class StmCaryatidBrain : StmBrain
+    {
+        public const int MaxColumns = 2;
+        public const float ColumnLife = 8f;
+        public const float CrumbleTime = 0.5f;
+        public const float ShelterRange = 40f;
+        public const float ShelterResist = 2f;
+
+        class Column { public GameObject go; public float until; public bool crumbling; }
+        readonly List<Column> m_columns = new List<Column>();
+        bool m_sheltered;
+
+        void OnEnable() { m_sheltered = false; }
+
+        protected override void OnDisable()
+        {
+            base.OnDisable();
+            foreach (var c in m_columns)
+                if (c.go && c.go.activeInHierarchy) SystemPool.Despawn(c.go);
+            m_columns.Clear();
+            m_sheltered = false;
+            ModInd.Set(gameObject, StmFx.Shelter, false, 0f);
+        }
+
+        public void StmRaiseColumn()
+        {
+            if (!Alive) return;
+            GameObject hero = LiveHero();
+            Vector2 at = hero ? (Vector2)hero.transform.position : ModUtil.SafePoint(Feet, Feet + Facing * 40f, 8f);
+            if (StmFx.ColumnBurst) FxFactory.SpawnOwned(StmFx.ColumnBurst, at, Own(), 0f);
+            if (!StmFx.Column) return;
+            int standing = 0;
+            foreach (var c in m_columns) if (!c.crumbling) standing++;
+            if (standing >= MaxColumns)
+                foreach (var c in m_columns) if (!c.crumbling) { Crumble(c); break; }
+            GameObject col = SystemPool.Spawn(StmFx.Column, at);
+            if (col) m_columns.Add(new Column { go = col, until = Time.time + ColumnLife });
+        }
+
+        void Crumble(Column c)
+        {
+            c.crumbling = true;
+            c.until = Time.time + CrumbleTime;
+            var an = c.go ? c.go.GetComponent<exSpriteAnimation>() : null;
+            if (an == null || StmFx.ColumnCrumble == null) return;
+            if (an.GetAnimation(StmFx.ColumnCrumble.name) == null) an.AddAnimation(StmFx.ColumnCrumble);
+            an.Play(StmFx.ColumnCrumble.name, 0);
+        }
+
+        void Update()
+        {
+            bool near = false;
+            for (int i = m_columns.Count - 1; i >= 0; i--)
+            {
+                var c = m_columns[i];
+                if (!c.go || !c.go.activeInHierarchy) { m_columns.RemoveAt(i); continue; }
+                if (Time.time > c.until)
+                {
+                    if (!c.crumbling) { Crumble(c); continue; }
+                    SystemPool.Despawn(c.go);
+                    m_columns.RemoveAt(i);
+                    continue;
+                }
+                if (!c.crumbling && ((Vector2)c.go.transform.position - Feet).sqrMagnitude < ShelterRange * ShelterRange)
+                    near = true;
+            }
+            near &= Alive;
+            Resist(near ? ShelterResist : 1f);
+            if (near == m_sheltered) return;
+            m_sheltered = near;
+            ModInd.Set(gameObject, StmFx.Shelter, near, 0f);
+        }
+    }
+
+    // === The Lachrymosa ===
+
+    /// <summary>The lights-out sound and how long the dark lasts.</summary>
+    public static class LightsOut
+    {
+        public const float Dark = 4f;
+        static GameObject s_cue;
+
+        public static GameObject Cue
+        {
+            get
+            {
+                if (!s_cue) s_cue = Kit.SoundGO("SoundHauntCastStart");
+                return s_cue;
+            }
+        }
+    }
+
+    // Watched by the hero she is slow stone that takes less damage; unseen she is swift and hits
+    // harder (Patch_StatueDamageOut). Lights out leaves her unseen for a while.
+    public class StmLachBrain : StmBrain
+    {
+        public const float WatchCone = 0.5f;
+        public const float StoneSpeed = 0.4f;
+        public const float StoneResist = 2f;
+        public const float SwiftSpeed = 1.35f;
+        public const float Fierce = 1.35f;
+
+        public bool Unseen { get; private set; }
+        float m_darkUntil;
+        int m_shown = -1;
+
+        void OnEnable() { m_darkUntil = 0f; m_shown = -1; Unseen = false; }
+
+        protected override void OnDisable()
+        {
+            base.OnDisable();
+            if (m_move) m_move.ResetSpeedMultiplier();
+            ModInd.Set(gameObject, StmFx.Seen, false, 0f);
+            ModInd.Set(gameObject, StmFx.Unseen, false, 0f);
+            Unseen = false;
+        }
+
+        public void StmLightsOut()
+        {
+            if (!Alive) return;
+            m_darkUntil = Time.time + LightsOut.Dark;
+            if (StmFx.Snuff) SystemPool.Spawn(StmFx.Snuff, Feet);
+        }
+
+        bool Watched()
+        {
+            if (Time.time < m_darkUntil) return false;
+            GameObject hero = LiveHero();
+            var mv = hero ? hero.GetComponent<PlayerMovement>() : null;
+            if (!mv) return false;
+            Vector2 face = R.Get<Vector2>(mv, "m_faceDirection");
+            Vector2 to = Feet - (Vector2)hero.transform.position;
+            return face.sqrMagnitude > 0.01f && to.sqrMagnitude > 1f && Vector2.Dot(face.normalized, to.normalized) > WatchCone;
+        }
+
+        void Update()
+        {
+            if (!Alive) return;
+            bool seen = Watched();
+            Unseen = !seen;
+            Resist(seen ? StoneResist : 1f);
+            int state = seen ? 1 : 0;
+            if (state == m_shown) return;
+            m_shown = state;
+            if (m_move) m_move.SetSpeedMultiplier(seen ? StoneSpeed : SwiftSpeed);
+            ModInd.Set(gameObject, StmFx.Seen, seen, 0f);
+            ModInd.Set(gameObject, StmFx.Unseen, !seen, 0f);
+        }
+    }
 }

@@ -233,7 +233,7 @@ namespace CrawlFurther.Content.Weapons
             Vector2 f = WpnUtil.Facing(transform);
             Vector2 at = (Vector2)transform.position;
             WpnUtil.Spawn(WeaponFx.LashTip, at + f * TipX,
-                Monsters.FxFactory.SourceOf(gameObject), WpnUtil.Angle(f));
+                CrawlFurther.Monsters.FxFactory.SourceOf(gameObject), WpnUtil.Angle(f));
         }
     }
 
