@@ -111,7 +111,7 @@ namespace CrawlFurther.Content.Secrets
             {
                 var set = effects[e].m_contactData;
                 if (set == null) continue;
-                for (int c = 0; c < set.Length; c++)
+                for (int c = 0; c < set.Count; c++)
                 {
                     if (set[c] == null || set[c].m_spawnOnHit == null) continue;
                     UnityEngine.GameObject replacement = Of(set[c].m_spawnOnHit);
