@@ -25,8 +25,9 @@ public class GUIPlayer : MonoBehaviour
     {
         PlayerData pd = SystemPlayers.GetPlayer(m_playerId);
         if (pd == null) return;
-        if (m_name != null) m_name.text = "P" + (m_playerId + 1);
-        if (m_gold != null) m_gold.text = pd.Gold.ToString();
+        // a player not in the game shows an empty panel
+        if (m_name != null) m_name.text = pd.IsActive ? "P" + (m_playerId + 1) : string.Empty;
+        if (m_gold != null) m_gold.text = pd.IsActive ? pd.Gold.ToString() : string.Empty;
         if (m_goldIcon != null) m_goldIcon.SetActive(pd.IsHero && (!m_flashGold || (int)(Time.time * 4f) % 2 == 0));
     }
 
