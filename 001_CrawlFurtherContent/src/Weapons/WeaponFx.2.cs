@@ -108,7 +108,7 @@ namespace CrawlFurther.Content.Weapons
         public const float Base = 0.55f;
         public const float PerGold = 0.0045f;
         public const float MaxBonus = 0.9f;
-        public const float KillGold = 2f;
+        public const int KillGold = 2;
 
         // Victims already paid out for this swing.
         private readonly HashSet<GameObject> m_paid = new HashSet<GameObject>();
