@@ -6,13 +6,36 @@ using UnityEngine;
 public class Ghost : MonoBehaviour
 {
     private float m_fodderOpacity = 1f;
+    private float m_spawnDelay = 1f;
+    private float m_delayLeft;
+
+    // A new ghost waits a moment before it may act.
+    private void OnEnable()
+    {
+        m_delayLeft = m_spawnDelay;
+    }
+
+    private void Update()
+    {
+        if (m_delayLeft > 0f) m_delayLeft -= Time.deltaTime;
+    }
+
+    public void SkipGhostSpawnDelay()
+    {
+        m_delayLeft = 0f;
+    }
+
+    public bool GetCanAct()
+    {
+        return m_delayLeft <= 0f;
+    }
 
     // Spawns a fodder body in front of the ghost for its player; false when the player has none.
     private bool SpawnFodder()
     {
         Player p = GetComponent<Player>();
         PlayerData pd = p != null ? p.GetPlayerData() : null;
-        if (pd == null || !pd.CanSpawnFodder() || !Singleton<SystemLevel>.HasInstance()) return false;
+        if (pd == null || !GetCanAct() || !pd.CanSpawnFodder() || !Singleton<SystemLevel>.HasInstance()) return false;
         return SystemLevel.Get.SpawnFodder(p, transform.position);
     }
 
