@@ -18,6 +18,9 @@ public class Ghost : MonoBehaviour
     private void Update()
     {
         if (m_delayLeft > 0f) m_delayLeft -= Time.deltaTime;
+        Player p = GetComponent<Player>();
+        PlayerData pd = p != null ? p.GetPlayerData() : null;
+        if (pd != null && pd.GetInputDownAttack()) SpawnFodder();
     }
 
     public void SkipGhostSpawnDelay()
