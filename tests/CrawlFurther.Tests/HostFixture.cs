@@ -6,7 +6,8 @@ using Xunit;
 namespace CrawlFurther.Tests
 {
     // Boots the host in-process once for every test (the mod keeps static state): a fresh game folder
-    // holding the plug-ins the build put in the host's BepInEx/plugins/, then a few seconds of frames.
+    // holding the plug-ins the build put in the host's BepInEx/plugins/ and the config the jobs need at
+    // start (test mode, dev keys), then a few seconds of frames.
     public sealed class HostFixture
     {
         public string BootText { get; private set; }
@@ -24,6 +25,10 @@ namespace CrawlFurther.Tests
                 Directory.CreateDirectory(Path.GetDirectoryName(to));
                 File.Copy(f, to);
             }
+            Directory.CreateDirectory(Path.Combine(root, "BepInEx/config"));
+            File.WriteAllText(Path.Combine(root, "BepInEx/config/CrawlMod.Debug.cfg"),
+                "[General]\nDebugKeys = true\n[Testing]\nTestMode = true\n");
+            Root = root;
             BootText = Host.Program.Boot(root);
             Run("frames 60");
         }
@@ -33,6 +38,9 @@ namespace CrawlFurther.Tests
 
         // Everything the host and the plug-ins printed since the start.
         public string Log { get { return Host.Program.Output; } }
+
+        // The game folder the host plays from.
+        public string Root { get; private set; }
     }
 
     [CollectionDefinition("Host")]
