@@ -86,6 +86,17 @@ public class PlayerMovement : MonoBehaviour
         m_pushTimer = time;
     }
 
+    // Animation events: a move forwards at a speed until AnimMoveStop, and a shove forwards.
+    public void AnimMove(float speed)
+    {
+        Push(m_faceDirection * speed, 10f);
+    }
+
+    public void AddImpulseForwards(float amount)
+    {
+        AddImpulse(m_faceDirection * amount);
+    }
+
     public void AnimCancelKnockback()
     {
         m_pushTimer = 0f;

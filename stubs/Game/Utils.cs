@@ -4,14 +4,15 @@ using UnityEngine;
 
 public static class Utils
 {
-    // Gives the renderer the clipping variant of the paletted sprite shader, keeping the
-    // palette texture of the source material.
+    // Puts the clipping variant of the paletted sprite shader on the target's material, with the
+    // palette of the source's material.
     public static void SetPalettedClipShader(Renderer source, Renderer target)
     {
-        if (source == null || target == null || source.sharedMaterial == null) return;
-        Material m = new Material(source.sharedMaterial);
+        Material m = target != null ? target.sharedMaterial : null;
+        if (m == null) return;
         Shader clip = Shader.Find("ex2D/Alpha Blended (Clipping)");
         if (clip != null) m.shader = clip;
-        target.sharedMaterial = m;
+        Material from = source != null ? source.sharedMaterial : null;
+        if (from != null && from.HasProperty("_PaletteTex")) m.SetTexture("_PaletteTex", from.GetTexture("_PaletteTex"));
     }
 }

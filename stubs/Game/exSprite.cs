@@ -24,6 +24,7 @@ public class exSprite : exSpriteBase
         {
             Renderer r = GetComponent<Renderer>();
             if (r != null) r.sharedMaterial = atlas.material;
+            if (clippingPlane != null && clippingPlane.HasPlaneInfo(this)) clippingPlane.UpdatePlane(this);
         }
         updateFlags |= UpdateFlags.Vertex | UpdateFlags.UV | UpdateFlags.Index;
     }
