@@ -96,6 +96,11 @@ public class PlayerGameData
         if (m_playerData != null) m_playerData.OnGoldCollected(amount);
     }
 
+    public void OnGoldCollected(float amount)
+    {
+        OnGoldCollected(Mathf.RoundToInt(amount));
+    }
+
     // ---- modifiers ----
 
     public void AddBaseModifier(string source, PlayerModifier modifier)
