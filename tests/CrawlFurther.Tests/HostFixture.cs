@@ -7,7 +7,7 @@ namespace CrawlFurther.Tests
 {
     // Boots the host in-process once for every test (the mod keeps static state): a fresh game folder
     // holding the plug-ins the build put in the host's BepInEx/plugins/ and the config the jobs need at
-    // start (test mode, dev keys), then a few seconds of frames.
+    // start (test mode, dev keys, mod bosses), then a few seconds of frames.
     public sealed class HostFixture
     {
         public string BootText { get; private set; }
@@ -28,6 +28,7 @@ namespace CrawlFurther.Tests
             Directory.CreateDirectory(Path.Combine(root, "BepInEx/config"));
             File.WriteAllText(Path.Combine(root, "BepInEx/config/CrawlMod.Debug.cfg"),
                 "[General]\nDebugKeys = true\n[Testing]\nTestMode = true\n");
+            File.WriteAllText(Path.Combine(root, "BepInEx/config/com.valtalin.crawlfurther.cfg"), "[Bosses]\nEnabled = true\n");
             Root = root;
             BootText = Host.Program.Boot(root);
             Run("frames 60");

@@ -237,12 +237,6 @@ namespace CrawlFurther.Util
         {
             return s.Length <= n ? s : s.Substring(0, n);
         }
-
-        public static Vector3 WithX(this Vector3 v, float x)
-        {
-            v.x = x;
-            return v;
-        }
     }
 
     /// <summary>
