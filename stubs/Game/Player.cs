@@ -617,9 +617,22 @@ public class Player : MonoBehaviour, IAttacksOwner
         if (m_movement != null) m_movement.ResetSpeedMultiplier();
     }
 
-    public void AnimInputMultiplyFreeFace()
+    // The player's move input counts this much (0: stands, free to turn) until AnimInputMultiplyStop.
+    public void AnimInputMultiply(float multiplier)
     {
-        if (m_movement != null) m_movement.ResetSpeedMultiplier();
+        if (m_movement != null) m_movement.SetSpeedMultiplier(multiplier);
+    }
+
+    public void AnimInputMultiplyFreeFace(float multiplier)
+    {
+        AnimInputMultiply(multiplier);
+    }
+
+    public void AnimShadowAlpha(float alpha)
+    {
+        Transform shadow = transform.Find("Shadow");
+        exSprite s = shadow != null ? shadow.GetComponent<exSprite>() : null;
+        if (s != null) s.color = new Color(s.color.r, s.color.g, s.color.b, alpha);
     }
 
     public void AnimMoveStick()
