@@ -68,7 +68,7 @@ public class Health : MonoBehaviour
         damage.m_victim = gameObject;
         float amount = damage.m_amount;
         if (damage.m_source != null && damage.m_source.m_damageMod != null) amount = damage.m_source.m_damageMod.Modify(amount);
-        amount *= m_damageResistanceFinal;
+        if (m_damageResistanceFinal > 0f) amount /= m_damageResistanceFinal;
         if (m_vulnerable) amount *= m_vulnerableDamageMult;
         if (m_maxDamagePerHit > 0f) amount = Mathf.Min(amount, m_maxDamagePerHit);
         m_healthCurrent = Mathf.Max(0f, m_healthCurrent - amount);
