@@ -1,6 +1,8 @@
-// Stand-in for the engine's UnityEngine.TextMesh: 3D text settings (plain data; nothing is drawn).
+// Stand-in for the engine's UnityEngine.TextMesh: 3D text settings (plain data; nothing is drawn); as in the
+// engine, adding one adds the MeshRenderer it requires.
 namespace UnityEngine
 {
+    [RequireComponent(typeof(MeshRenderer))]
     public class TextMesh : Component
     {
         public string text { get; set; } = "";
