@@ -262,15 +262,19 @@ namespace UnityEngine
             }
         }
 
-        static object RemapValue(object v, Dictionary<Object, Object> map)
+        static readonly MethodInfo s_memberwiseClone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
+
+        // Objects of the game's [Serializable] classes are copied by value (to the engine's depth limit of 10), as the engine serializes them.
+        static object RemapValue(object v, Dictionary<Object, Object> map, int depth = 0)
         {
             if (v is Object o) return map.TryGetValue(o, out Object m) ? m : v;
+            if (depth > 10) return v;
             if (v is Array arr)
             {
                 var copy = (Array)arr.Clone();
-                if (arr.Rank == 1)
+                if (arr.Rank == 1 && !arr.GetType().GetElementType().IsValueType)
                     for (int i = 0; i < copy.Length; i++)
-                        if (copy.GetValue(i) is Object e && map.TryGetValue(e, out Object me)) copy.SetValue(me, i);
+                        if (copy.GetValue(i) != null) copy.SetValue(RemapValue(copy.GetValue(i), map, depth + 1), i);
                 return copy;
             }
             Type vt = v.GetType();
@@ -278,7 +282,15 @@ namespace UnityEngine
             {
                 var src = (IList)v;
                 var copy = (IList)Activator.CreateInstance(vt, src.Count);
-                foreach (object e in src) copy.Add(e is Object eo && map.TryGetValue(eo, out Object me) ? me : e);
+                foreach (object e in src) copy.Add(e == null ? null : RemapValue(e, map, depth + 1));
+                return copy;
+            }
+            if (vt.IsClass && vt.IsSerializable && vt.Assembly != typeof(object).Assembly && !(v is Delegate))
+            {
+                object copy = s_memberwiseClone.Invoke(v, null);
+                for (Type t = vt; t != null && t != typeof(object); t = t.BaseType)
+                    foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        if (!f.FieldType.IsValueType && f.GetValue(copy) != null) f.SetValue(copy, RemapValue(f.GetValue(copy), map, depth + 1));
                 return copy;
             }
             return v;

@@ -1,0 +1,85 @@
+using System.Collections.Generic;
+using System.Linq;
+using CrawlFurther.Compat;
+using CrawlFurther.Monsters;
+using HarmonyLib;
+using UnityEngine;
+using Xunit;
+
+namespace CrawlFurther.Tests
+{
+    // Jobs 3 and 21: the mod's bosses (Bosses.Enabled in the fixture's config), F10 and the game's boss pick.
+    [Collection("Host")]
+    public class BossTests
+    {
+        private readonly HostFixture m_host;
+        public BossTests(HostFixture host) { m_host = host; }
+
+        private static Boss Built(string displayName)
+        {
+            return BossFactory.Built.Single(b => b.GetDisplayName() == displayName);
+        }
+
+        private static List<DamageEffectData> Slots(Boss boss, string part)
+        {
+            PropTrap trap = boss.GetComponentsInChildren<PropTrap>(true).Single(t => t.name == part);
+            return Traverse.Create(trap).Field("m_attackDamageEffects").GetValue<List<DamageEffectData>>();
+        }
+
+        // Job 3: each F10 steps the forced boss through the built bosses and back to random; a run
+        // started while one is forced gets it as its boss.
+        [Fact]
+        public void F10ForcesAModBossAndTheNextRunGetsIt()
+        {
+            Assert.Null(BossFactory.Forced);
+            m_host.Run("key F10");
+            Assert.Contains("Next boss: - Challenge THE LEVIATHAN -", m_host.Run("look"));
+            m_host.Run("key F10");
+            Assert.Contains("Next boss: - Challenge PANDEMONIUM -", m_host.Run("look"));
+            m_host.Run("play");
+            Assert.Same(Built("- Challenge PANDEMONIUM -"), SystemGame.Get.GetNextBoss());
+            m_host.Run("key F10");
+            Assert.Contains("Next boss: random", m_host.Run("look"));
+            Assert.Null(BossFactory.Forced);
+        }
+
+        // With none forced, the game's own boss gives way to a built one at BossFactory.Chance.
+        [Fact]
+        public void WithoutAForcedBossTheGamesPickIsReplacedAtTheChance()
+        {
+            float chance = BossFactory.Chance;
+            try
+            {
+                BossFactory.Chance = 1f;
+                m_host.Run("play");
+                Assert.Contains(SystemGame.Get.GetNextBoss(), BossFactory.Built);
+                BossFactory.Chance = 0f;
+                m_host.Run("play");
+                Assert.True(CompatBosses.IsVanillaBoss(SystemGame.Get.GetNextBoss()));
+            }
+            finally { BossFactory.Chance = chance; }
+        }
+
+        // Job 21: both bosses are built from the game's bosses, their parts fire the mod's effects,
+        // the game's own bosses keep theirs, and a spawned boss runs the mod's boss brain.
+        [Fact]
+        public void LeviathanAndPandemoniumAreBuiltWithTheirAttacks()
+        {
+            Boss leviathan = Built("- Challenge THE LEVIATHAN -"), pandemonium = Built("- Challenge PANDEMONIUM -");
+            Assert.Equal(2, BossFactory.Built.Count);
+            Assert.All(Slots(leviathan, "TrapA").Skip(1).Take(6), d => Assert.Equal("ModLevBrineJet", d.m_object.name));
+            Assert.Equal("ModAnchorHook", Slots(leviathan, "TrapB")[4].m_object.name);
+            Assert.False(Slots(leviathan, "TrapB")[4].m_attach);
+            Assert.Equal("ModJuggleBall", Slots(pandemonium, "TentacleL")[0].m_object.name);
+            Assert.Equal("ModBossDie", Slots(pandemonium, "TentacleR")[2].m_object.name);
+            Assert.Equal("ModSpotlightBeam", Slots(pandemonium, "Eye")[0].m_object.name);
+
+            Boss hydra = Resources.FindObjectsOfTypeAll<Boss>().Single(b => b.name == "BossHydra");
+            Assert.DoesNotContain(Slots(hydra, "TrapA"), d => d.m_object.name.StartsWith("Mod"));
+
+            GameObject body = SystemPool.Spawn(pandemonium.gameObject, Vector3.zero);
+            try { Assert.Equal("Pandemonium", Traverse.Create(body.GetComponent("BossBrain")).Field("kind").GetValue().ToString()); }
+            finally { SystemPool.Despawn(body); }
+        }
+    }
+}
