@@ -113,6 +113,7 @@ public class Player : MonoBehaviour, IAttacksOwner
         m_isHero = playerData != null && playerData.IsHero;
         m_isGhost = false;
         if (m_playerAI != null) m_playerAI.enabled = false;
+        if (playerData != null) playerData.Assign(gameObject);
         Init();
         ApplyColorSwap();
     }

@@ -1,0 +1,137 @@
+using System;
+using System.Linq;
+using CrawlFurther.Content.Secrets;
+using CrawlFurther.Monsters;
+using CrawlFurther.Testing;
+using UnityEngine;
+using Xunit;
+
+namespace CrawlFurther.Tests
+{
+    // Jobs 17 and 19: the secret statues, the gold secret's Coffer Mimic line and the monster secrets.
+    [Collection("Host")]
+    public class SecretTests
+    {
+        private readonly HostFixture m_host;
+        public SecretTests(HostFixture host) { m_host = host; }
+
+        // A run with a human monster player in slot 3 (a pad), who leaves again when `body` is done.
+        internal static void WithHumanMonster(HostFixture host, Action<PlayerData> body)
+        {
+            host.Run("play");
+            PlayerData p3 = SystemPlayers.Get.AssignPlayer(2, eController.Pad1);
+            try
+            {
+                p3.SetDeity(SystemDeity.GetDeity(0));
+                SystemLevel.Get.SpawnMonster(p3, SystemDeity.GetDeity(0).GetStartingMonsters()[0], TestGame.BesideHero(), true);
+                host.Run("frames 2");
+                body(p3);
+            }
+            finally
+            {
+                if (p3.GameObject != null) UnityEngine.Object.Destroy(p3.GameObject);
+                SystemPlayers.Get.UnassignPlayer(2);
+                host.Run("frames 1");
+            }
+        }
+
+        private static DamageInfo Hit(float amount, GameObject by)
+        {
+            return new DamageInfo { m_amount = amount, m_source = new DamageSource { m_source = by, m_sourceOwner = by, m_sourceOwnerPlayer = by } };
+        }
+
+        // Job 17: a secret statue placed in the room shows its monster, is closed to bots, and a human monster
+        // player who wakes it becomes that secret with its behaviour.
+        [Fact]
+        public void ASecretStatueWakesIntoItsMonsterForAHumanOnly()
+        {
+            WithHumanMonster(m_host, p3 =>
+            {
+                GameObject statue = StatuePlacement.Spawn(TestGame.BesideHero(), SystemLevel.GetCurrentRoom().transform, SecretStatues.Grotesque);
+                m_host.Run("frames 2");
+                PropMonsterStatue prop = statue.GetComponent<PropMonsterStatue>();
+                Assert.Equal("ModStmGrotesque", prop.GetMonster().gameObject.name);
+                PlayerData bot = SystemPlayers.GetActivePlayers().First(p => p.IsBot);
+                Assert.False(prop.GetCanAction(bot, false));
+                Assert.True(prop.GetCanAction(p3, false));
+
+                Assert.True(prop.OnAction(p3.GameObject.GetComponent<Player>(), false));
+                Assert.Equal("ModStmGrotesque", p3.GameObject.name.Replace("(Clone)", "").Trim());
+                Assert.NotNull(p3.GameObject.GetComponent<StmGrotesqueBrain>());
+                Assert.Contains("Secret statue taken: ModStmGrotesque", m_host.Log);
+            });
+        }
+
+        // The Grotesque's damage rules (Patch_StatueDamageIn): in stone a hit does no harm and is stored; out of
+        // stone its first killing blow crumbles it to rubble (no harm while rubble) and it reforms with some
+        // health; the next killing blow kills.
+        [Fact]
+        public void TheGrotesqueStoresHitsInStoneAndCrumblesOnceBeforeItDies()
+        {
+            m_host.Run("play");
+            GameObject hero = SystemLevel.GetHeroObject();
+            GameObject body = MonsterFactory.Built["StmGrotesque"].gameObject.Spawn(TestGame.BesideHero(), Quaternion.identity);
+            try
+            {
+                Health health = body.GetComponent<Health>();
+                StmGrotesqueBrain brain = body.GetComponent<StmGrotesqueBrain>();
+                float full = health.GetHealthCurrent();
+                brain.StmStoneOn();
+                Assert.False(health.Damage(Hit(2f, hero)));
+                Assert.Equal(full, health.GetHealthCurrent());
+                m_host.Run("frames 200");
+                Assert.False(brain.Stone);
+
+                Assert.False(health.Damage(Hit(full + 5f, hero)));
+                Assert.True(brain.Rubble);
+                Assert.True(health.IsAlive());
+                Assert.False(health.Damage(Hit(full + 5f, hero)));
+                m_host.Run("frames 270");
+                Assert.False(brain.Rubble);
+                Assert.True(health.GetHealthCurrent() >= Mathf.Min(StmGrotesqueBrain.ReformHealth, full));
+
+                Assert.True(health.Damage(Hit(full + 50f, hero)));
+                Assert.False(health.IsAlive());
+            }
+            finally { UnityEngine.Object.Destroy(body); }
+        }
+
+        // Job 19: the panel makes the player the Coffer Mimic, the gold secret's starter, whose line branches
+        // into the Vault Warden and the Gilt Regent; every monster of the line is a registered vault secret.
+        [Fact]
+        public void ThePanelMakesAPlayerTheCofferMimicWithItsGoldLine()
+        {
+            WithHumanMonster(m_host, p3 =>
+            {
+                m_host.Run("key F2");
+                m_host.Run("click Secrets");
+                m_host.Run("click Coffer Mimic");
+                string said = m_host.Run("frames 2");
+                m_host.Run("key F2");
+                Assert.Contains("P3 is now Coffer Mimic", said);
+                Player mimic = p3.GameObject.GetComponent<Player>();
+                Assert.StartsWith(GoldSecret.StarterId, mimic.gameObject.name);
+                Assert.Equal(new[] { "ModGoldWarden", "ModGoldRegent" }, mimic.GetEvolveTo().Select(e => e.gameObject.name).OrderByDescending(n => n));
+                Assert.Equal(7, GoldSecret.TreeIds.Count);
+                Assert.All(GoldSecret.TreeIds, id => Assert.Equal("Gold", CrawlFurther.UI.Secrets.Find(id).group));
+                Assert.DoesNotContain(SystemDeity.GetDeities().SelectMany(d => d.GetStartingMonsters()), g => GoldSecret.TreeIds.Contains(g.name));
+            });
+        }
+
+        // The Treasurer's ledger caps every hit it takes at 1.2 (Books, written by field name).
+        [Fact]
+        public void TheTreasurerTakesNoMoreThanItsCapPerHit()
+        {
+            m_host.Run("play");
+            GameObject body = MonsterFactory.Built["GoldTreasurer"].gameObject.Spawn(TestGame.BesideHero(), Quaternion.identity);
+            try
+            {
+                Health health = body.GetComponent<Health>();
+                float before = health.GetHealthCurrent();
+                Assert.True(health.Damage(Hit(5f, SystemLevel.GetHeroObject())));
+                Assert.Equal(before - 1.2f, health.GetHealthCurrent(), 3);
+            }
+            finally { UnityEngine.Object.Destroy(body); }
+        }
+    }
+}
