@@ -1,0 +1,121 @@
+using System.IO;
+using CrawlFurther.Content.Ghosts;
+using CrawlFurther.Ghosts;
+using CrawlFurther.UI;
+using UnityEngine;
+using Xunit;
+
+namespace CrawlFurther.Tests
+{
+    // Job 20: ghost forms, their blobs and fodder, and the ghost button on the menus and in its config.
+    [Collection("Host")]
+    public class GhostTests
+    {
+        private readonly HostFixture m_host;
+        public GhostTests(HostFixture host) { m_host = host; }
+
+        private string Panel(string click)
+        {
+            m_host.Run("click " + click);
+            return m_host.Run("frames 2");
+        }
+
+        // A player picks a form on the panel and becomes that ghost; the game's fodder call gives the form's
+        // own blob; a form that picks its own blob refuses another, and the silver slot stays locked.
+        [Fact]
+        public void APlayerBecomesAGhostOfTheChosenFormAndSpawnsItsBlob()
+        {
+            SecretTests.WithHumanMonster(m_host, p3 =>
+            {
+                m_host.Run("key F2");
+                m_host.Run("click Become");
+                try
+                {
+                    Assert.Contains("P3 is a POLTERGEIST ghost", Panel("POLTERGEIST"));
+                    Panel("Become a ghost");
+                    Assert.False(p3.IsAlive);
+                    Assert.NotNull(p3.GameObject);
+                    Assert.Equal(GhostForm.Poltergeist, GhostPack.FormOf(p3));
+                    // its own Spitter is still locked: the game's own blob
+                    Assert.Same(GhostPack.PlainBlob(p3), p3.GetFodderPrefab());
+                    Assert.Contains("The POLTERGEIST ghost cannot pick Gel Blob", Panel("Gel Blob"));
+                    Assert.Contains("P3 is a BANSHEE ghost", Panel("BANSHEE"));
+                    Assert.Same(GhostV11.Keener.gameObject, p3.GetFodderPrefab());
+                    Assert.Contains("SILVER SHADE is still locked", Panel("SILVER SHADE"));
+                    Assert.Equal(GhostForm.Banshee, GhostPack.FormOf(p3));
+
+                    Panel("Progress");
+                    Panel("Open everything for this session (nothing is saved)");
+                    Panel("Become");
+                    Panel("POLTERGEIST");
+                    Assert.Same(GhostPack.Spitter.gameObject, p3.GetFodderPrefab());
+                    Assert.Contains("P3 is a SILVER SHADE ghost", Panel("SILVER SHADE"));
+                    Assert.Contains("P3's ghost spawns the Gel Blob", Panel("Gel Blob"));
+                    Assert.Same(GhostPack.Gel.gameObject, p3.GetFodderPrefab());
+                }
+                finally
+                {
+                    if (Unlocks.UnlockAll) { Panel("Progress"); Panel("Open everything for this session (nothing is saved)"); }
+                    GhostPack.Chosen.Remove(p3.Id);
+                    GhostBlobs.Chosen.Remove(p3.Id);
+                    m_host.Run("key F2");
+                }
+            });
+        }
+
+        // The keyboards page lists each keyboard's ghost button; holding a key on a row binds it, the choice
+        // is saved in the controls config and named for that keyboard's player; no other keyboard may take
+        // it, nor a game key; the mouse always uses the middle click.
+        [Fact]
+        public void TheGhostButtonIsBoundOnTheKeyboardsPageAndSaved()
+        {
+            m_host.Run("open MenuKeyboards");
+            m_host.Run("frames 2");
+            Assert.Contains("Ghost 1:C", m_host.Run("look"));
+            for (int i = 0; i < 7; i++) { m_host.Run("key DownArrow"); m_host.Run("frames 10"); }
+            m_host.Run("key Return");
+            m_host.Run("frames 5");
+            try
+            {
+                for (int i = 0; i < 50; i++) { Input.HostPress(KeyCode.G); m_host.Run("frames 1"); }
+                m_host.Run("frames 30");
+                Assert.Contains("Ghost 1:G", m_host.Run("look"));
+                Assert.Contains("Keyboard1 = G", File.ReadAllText(Path.Combine(m_host.Root, "BepInEx/config", GhostControls.FILE)));
+                Assert.Equal("G", GhostControls.NameOf((int)eController.Keyboard));
+                Assert.Equal("keys 1 has G", GhostControls.Refuse(5, (int)KeyCode.G));
+                Assert.Equal("X is taken", GhostControls.Refuse(5, (int)KeyCode.X));
+                Assert.Equal("middle click", GhostControls.NameOf((int)eController.Mouse));
+            }
+            finally { GhostControls.ResetAll(); m_host.Run("open MenuMain"); }
+            Assert.Contains("Keyboard1 = auto", File.ReadAllText(Path.Combine(m_host.Root, "BepInEx/config", GhostControls.FILE)));
+        }
+
+        // A player who joins on the keyboard finds the ghost row on the join page's controls and the ghost
+        // button named under the input diagram.
+        [Fact]
+        public void TheJoinPageShowsTheGhostRowAndTheDiagramLine()
+        {
+            SystemPlayers.Get.UnassignAll();
+            try
+            {
+                m_host.Run("open MenuJoin");
+                m_host.Run("frames 2");
+                m_host.Run("key Return");
+                m_host.Run("frames 5");
+                m_host.Run("key K");
+                m_host.Run("frames 5");
+                for (int i = 0; i < 2; i++) { m_host.Run("key DownArrow"); m_host.Run("frames 10"); }
+                m_host.Run("key Return");
+                m_host.Run("frames 5");
+                Assert.Contains("Ghost power, blob special: C", m_host.Run("look"));
+                m_host.Run("key Escape");
+                m_host.Run("frames 10");
+                for (int i = 0; i < 2; i++) { m_host.Run("key UpArrow"); m_host.Run("frames 10"); }
+                m_host.Run("key Return");
+                m_host.Run("frames 5");
+                Assert.Contains("Ghost:C", m_host.Run("look"));
+            }
+            finally { SystemPlayers.Get.UnassignAll(); m_host.Run("open MenuMain"); }
+        }
+    }
+}
