@@ -1,0 +1,122 @@
+using System.Linq;
+using CrawlFurther.Content.Items;
+using CrawlFurther.Items;
+using CrawlFurther.Testing;
+using UnityEngine;
+using Xunit;
+
+namespace CrawlFurther.Tests
+{
+    // Job 22: shop items and the hero perks they drive (HeroItemHooks, HeroPerks, HeroPerks2, HeroPerks3).
+    [Collection("Host")]
+    public class ItemTests
+    {
+        private readonly HostFixture m_host;
+        public ItemTests(HostFixture host) { m_host = host; }
+
+        private PlayerData StartWith(params string[] items)
+        {
+            m_host.Run("play");
+            m_host.Run("frames 5");
+            PlayerData hero = SystemPlayers.GetHeroPlayerData();
+            // The stand-in keeps the hero's body from run to run: respawn it as the game would.
+            hero.GameObject.SetActive(false);
+            hero.GameObject.SetActive(true);
+            foreach (string id in items) TestGame.GiveItem(ItemRegistry.Items[id]);
+            return hero;
+        }
+
+        private static void Drop(PlayerData hero, params string[] items)
+        {
+            foreach (string id in items) hero.GameData.RemovePowerupPrefab(ItemRegistry.Items[id]);
+        }
+
+        private static PlayerData Monster()
+        {
+            return SystemPlayers.GetPlayers().First(p => p != null && !p.IsHero);
+        }
+
+        private static DamageInfo Hit(GameObject from, float amount, bool status = false)
+        {
+            DamageInfo d = new DamageInfo(amount, 0f, 0f, Vector2.zero, new DamageSource(from, from, null));
+            d.m_isDamageFromStatus = status;
+            return d;
+        }
+
+        [Fact]
+        public void MarrowFlaskKillsGrowAPlateThatTakesTheNextBlow()
+        {
+            PlayerData hero = StartWith("ArtifactMarrowFlask");
+            GameObject foe = new GameObject("ItemTestFoe");
+            try
+            {
+                for (int i = 0; i < 4; i++) hero.OnKilledPlayer(Monster(), false);
+                Health health = hero.GameObject.GetComponent<Health>();
+                float before = health.GetHealthCurrent();
+                Assert.Equal(1, hero.GameObject.GetComponent<HeroPerks>().plates);
+
+                Assert.False(health.Damage(Hit(foe, 1f)));
+                Assert.Equal(before, health.GetHealthCurrent());
+                Assert.Equal(0, hero.GameObject.GetComponent<HeroPerks>().plates);
+                Assert.True(health.Damage(Hit(foe, 1f)));
+                Assert.True(health.GetHealthCurrent() < before);
+            }
+            finally { Object.Destroy(foe); Drop(hero, "ArtifactMarrowFlask"); }
+        }
+
+        [Fact]
+        public void PlatesCapAtTwoCountOnlyMonsterKillsAndLetStatusDamageThrough()
+        {
+            PlayerData hero = StartWith("ArtifactMarrowFlask");
+            GameObject foe = new GameObject("ItemTestFoe");
+            try
+            {
+                HeroPerks perks = hero.GameObject.GetComponent<HeroPerks>();
+                for (int i = 0; i < 4; i++) hero.OnKilledPlayer(hero, true);
+                Assert.Equal(0, perks.plates);
+                for (int i = 0; i < 16; i++) hero.OnKilledPlayer(Monster(), false);
+                Assert.Equal(2, perks.plates);
+
+                Health health = hero.GameObject.GetComponent<Health>();
+                Assert.True(health.Damage(Hit(foe, .25f, true)));
+                Assert.Equal(2, perks.plates);
+            }
+            finally { Object.Destroy(foe); Drop(hero, "ArtifactMarrowFlask"); }
+        }
+
+        [Fact]
+        public void JestersBellDoublesEverySixthOfTheHerosHits()
+        {
+            PlayerData hero = StartWith("ArtifactJestersBell");
+            GameObject foe = new GameObject("ItemTestFoe");
+            foe.AddComponent<Health>().ChangeHealth(3f);
+            try
+            {
+                float[] dealt = new float[6];
+                for (int i = 0; i < 6; i++)
+                {
+                    DamageInfo d = Hit(hero.GameObject, .1f);
+                    foe.GetComponent<Health>().Damage(d);
+                    dealt[i] = d.m_amount;
+                }
+                Assert.Equal(new[] { .1f, .1f, .1f, .1f, .1f, .2f }, dealt);
+            }
+            finally { Object.Destroy(foe); Drop(hero, "ArtifactJestersBell"); }
+        }
+
+        [Fact]
+        public void PhoenixFeatherRefusesOneDeadlyHitAndIsUsedUp()
+        {
+            PlayerData hero = StartWith("ArtifactPhoenixFeather");
+            GameObject foe = new GameObject("ItemTestFoe");
+            try
+            {
+                Health health = hero.GameObject.GetComponent<Health>();
+                Assert.False(health.Damage(Hit(foe, 99f)));
+                Assert.Equal(.5f, health.GetHealthCurrent());
+                Assert.False(hero.GameData.HasPowerup(ItemRegistry.Items["ArtifactPhoenixFeather"]));
+            }
+            finally { Object.Destroy(foe); hero.GameObject.SetActive(false); hero.GameObject.SetActive(true); }
+        }
+    }
+}
