@@ -16,6 +16,7 @@ public class SystemMenu : Singleton<SystemMenu>
     private Action m_promptAction2;
     private Action m_promptBack;
     private GameObject m_prompt;
+    private float m_titleIntroLeft;
 
     // The game's menus, each an inactive child until shown.
     protected override void Awake()
@@ -160,9 +161,16 @@ public class SystemMenu : Singleton<SystemMenu>
         Instance.m_bossAttemptsAllowed = attempts;
     }
 
+    // The title intro at the game's start: the main menu opens once it has played for that long.
+    public void PlayTitleIntro(float seconds)
+    {
+        m_titleIntroLeft = seconds;
+    }
+
     // Shows the menu child of that name (hiding the one shown before); false when there is none.
     public bool OpenMenu(string name)
     {
+        m_titleIntroLeft = 0f;
         Transform t = transform.Find(name);
         if (t == null) return false;
         if (m_currentMenu != null && m_currentMenu != t.gameObject) m_currentMenu.SetActive(false);
@@ -252,6 +260,7 @@ public class SystemMenu : Singleton<SystemMenu>
 
     private void Update()
     {
+        if (m_titleIntroLeft > 0f && (m_titleIntroLeft -= Time.deltaTime) <= 0f) OpenMenu("MenuMain");
         if (m_prompt != null && m_promptBack != null && SystemInput.InputDown(eInput.Back)) ClosePrompt(m_promptBack);
     }
 }
