@@ -93,6 +93,8 @@ public class SystemLevel : Singleton<SystemLevel>
         PlayerData hero = m_heroPlayerData;
         if (hero == null || m_prefabHero == null) return;
         GameObject body = hero.GameObject;
+        Health health = body != null ? body.GetComponent<Health>() : null;
+        if (health != null && health.IsDead()) { SystemPool.Despawn(body); body = null; } // a fallen hero is spawned anew
         if (body == null)
         {
             body = SystemPool.Spawn(m_prefabHero, room != null ? room.transform.position : Vector3.zero);
