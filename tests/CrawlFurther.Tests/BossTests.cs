@@ -50,11 +50,12 @@ namespace CrawlFurther.Tests
             float chance = BossFactory.Chance;
             try
             {
+                // one draw per place in the boss order: the second run is the one drawn at the new chance
                 BossFactory.Chance = 1f;
-                m_host.Run("play");
+                m_host.Run("play"); m_host.Run("play");
                 Assert.Contains(SystemGame.Get.GetNextBoss(), BossFactory.Built);
                 BossFactory.Chance = 0f;
-                m_host.Run("play");
+                m_host.Run("play"); m_host.Run("play");
                 Assert.True(CompatBosses.IsVanillaBoss(SystemGame.Get.GetNextBoss()));
             }
             finally { BossFactory.Chance = chance; }

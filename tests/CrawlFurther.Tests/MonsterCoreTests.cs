@@ -47,6 +47,7 @@ namespace CrawlFurther.Tests
             m_host.Run("play");
             GameObject hero = SystemLevel.GetHeroObject();
             Health heroHealth = hero.GetComponent<Health>();
+            heroHealth.ResetHealth();
             GameObject starter = Spawn(new MonsterDef { id = "TestCoreStarter", basePrefab = "EnemySkeleton", evolveCost = 0f,
                                                         traits = new MonsterTraits { maxPlates = 1, showPlateCount = true } });
             GameObject brute = Spawn(new MonsterDef { id = "TestCoreBrute", basePrefab = "EnemySkeleton", evolveCost = 4.5f, health = 10f, damageMult = 1.5f });
