@@ -129,6 +129,28 @@ namespace CrawlFurther.Tests
             finally { SystemPool.Despawn(body); FxFactory.OnSpawn.Remove(echo); Forget("TestCoreEcho"); }
         }
 
+        // A gold thief's hit takes one gold from the hero and floats a number over the thief.
+        [Fact]
+        public void AGoldThiefsHitTakesOneGoldAndFloatsANumber()
+        {
+            m_host.Run("play");
+            GameObject hero = SystemLevel.GetHeroObject();
+            hero.GetComponent<Health>().ResetHealth();
+            PlayerData heroData = SystemPlayers.GetHeroPlayerData();
+            heroData.OnGoldCollected(3);
+            float gold = heroData.Gold;
+            GameObject thief = Spawn(new MonsterDef { id = "TestCoreThief", basePrefab = "EnemySkeleton", evolveCost = 0f,
+                                                      traits = new MonsterTraits { stealsGold = true } });
+            try
+            {
+                Assert.False(Showing("ModFloatNumber"));
+                Assert.True(Hit(hero, thief, 0.5f));
+                Assert.Equal(gold - 1f, heroData.Gold);
+                Assert.True(Showing("ModFloatNumber"));
+            }
+            finally { SystemPool.Despawn(thief); hero.GetComponent<Health>().ResetHealth(); Forget("TestCoreThief"); }
+        }
+
         // The evolve challenge goal of a mod monster: its own goal (at most MaxGoal), none, or one by its cost.
         [Fact]
         public void AModMonstersChallengeGoalFollowsItsDef()
