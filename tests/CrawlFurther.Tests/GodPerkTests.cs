@@ -49,6 +49,9 @@ namespace CrawlFurther.Tests
             GameObject grub = Spawn("Zhekra", 0, new Vector2(200f, 0f));
             m_hero.GetComponent<Player>().AddStatus(ZhekraFx.Implant, ModUtil.MonsterSource(grub), "zhkimplant");
             int larvae = Named(ZhekraFx.LarvaFree.name, m_hero.transform.position, 20f).Count;
+            // status damage is left alone: it hatches nothing
+            Assert.True(m_hero.GetComponent<Health>().Damage(new DamageInfo(0.5f, 0f, 0f, Vector2.right, ModUtil.MonsterSource(grub)) { m_isDamageFromStatus = true }));
+            Assert.Equal(larvae, Named(ZhekraFx.LarvaFree.name, m_hero.transform.position, 20f).Count);
             Assert.True(Hit(m_hero, 0.5f, ModUtil.MonsterSource(grub)));
             List<GameObject> hatched = Named(ZhekraFx.LarvaFree.name, m_hero.transform.position, 20f);
             Assert.Equal(larvae + 1, hatched.Count);
@@ -76,9 +79,12 @@ namespace CrawlFurther.Tests
             Assert.True(Hit(body, 999f, ModUtil.HeroSource()));
             m_host.Run("frames 1");
             GameObject seed = Named("ModSeed", m_hero.transform.position, 20f).Single();
+            m_hero.transform.position = seed.transform.position;
+            m_host.Run("frames 60");
+            Assert.True(seed.activeInHierarchy); // unripe: the hero beside it sets nothing off
             m_hero.transform.position = seed.transform.position + new Vector3(100f, 0f, 0f);
-            m_host.Run("frames 160");
-            Assert.True(seed.activeInHierarchy);
+            m_host.Run("frames 100");
+            Assert.True(seed.activeInHierarchy); // ripe, but the hero is far
             m_hero.transform.position = seed.transform.position;
             m_host.Run("frames 2");
             Assert.False(seed.activeInHierarchy);
