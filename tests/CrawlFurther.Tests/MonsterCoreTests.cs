@@ -47,6 +47,7 @@ namespace CrawlFurther.Tests
             m_host.Run("play");
             GameObject hero = SystemLevel.GetHeroObject();
             Health heroHealth = hero.GetComponent<Health>();
+            heroHealth.ResetHealth();
             GameObject starter = Spawn(new MonsterDef { id = "TestCoreStarter", basePrefab = "EnemySkeleton", evolveCost = 0f,
                                                         traits = new MonsterTraits { maxPlates = 1, showPlateCount = true } });
             GameObject brute = Spawn(new MonsterDef { id = "TestCoreBrute", basePrefab = "EnemySkeleton", evolveCost = 4.5f, health = 10f, damageMult = 1.5f });
@@ -126,6 +127,28 @@ namespace CrawlFurther.Tests
                 Assert.Equal(1, echoes);
             }
             finally { SystemPool.Despawn(body); FxFactory.OnSpawn.Remove(echo); Forget("TestCoreEcho"); }
+        }
+
+        // A gold thief's hit takes one gold from the hero and floats a number over the thief.
+        [Fact]
+        public void AGoldThiefsHitTakesOneGoldAndFloatsANumber()
+        {
+            m_host.Run("play");
+            GameObject hero = SystemLevel.GetHeroObject();
+            hero.GetComponent<Health>().ResetHealth();
+            PlayerData heroData = SystemPlayers.GetHeroPlayerData();
+            heroData.OnGoldCollected(3);
+            float gold = heroData.Gold;
+            GameObject thief = Spawn(new MonsterDef { id = "TestCoreThief", basePrefab = "EnemySkeleton", evolveCost = 0f,
+                                                      traits = new MonsterTraits { stealsGold = true } });
+            try
+            {
+                Assert.False(Showing("ModFloatNumber"));
+                Assert.True(Hit(hero, thief, 0.5f));
+                Assert.Equal(gold - 1f, heroData.Gold);
+                Assert.True(Showing("ModFloatNumber"));
+            }
+            finally { SystemPool.Despawn(thief); hero.GetComponent<Health>().ResetHealth(); Forget("TestCoreThief"); }
         }
 
         // The evolve challenge goal of a mod monster: its own goal (at most MaxGoal), none, or one by its cost.
