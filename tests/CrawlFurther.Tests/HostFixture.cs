@@ -7,10 +7,12 @@ namespace CrawlFurther.Tests
 {
     // Boots the host in-process once for every test (the mod keeps static state): a fresh game folder
     // holding the plug-ins the build put in the host's BepInEx/plugins/ and the config the jobs need at
-    // start (test mode, dev keys, mod bosses), then a few seconds of frames.
+    // start (test mode, dev keys, mod bosses), then five seconds of frames.
     public sealed class HostFixture
     {
         public string BootText { get; private set; }
+        // What the screen showed once the start had settled (the load banner fades after a while).
+        public string BootLook { get; private set; }
 
         public HostFixture()
         {
@@ -31,7 +33,8 @@ namespace CrawlFurther.Tests
             File.WriteAllText(Path.Combine(root, "BepInEx/config/com.valtalin.crawlfurther.cfg"), "[Bosses]\nEnabled = true\n");
             Root = root;
             BootText = Host.Program.Boot(root);
-            Run("frames 60");
+            Run("frames 300");
+            BootLook = Run("look");
         }
 
         // Runs one host command (help, frames N, key K, click TEXT, look, open MENU, play); returns what it printed.
