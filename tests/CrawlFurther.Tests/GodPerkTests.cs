@@ -23,8 +23,7 @@ namespace CrawlFurther.Tests
         public GodPerkTests(HostFixture host)
         {
             m_host = host;
-            m_host.Run("play");
-            m_hero = ModUtil.Hero();
+            m_hero = m_host.PlayAlone();
         }
 
         private GameObject Spawn(string god, int starter, Vector2 fromHero)

@@ -40,6 +40,16 @@ namespace CrawlFurther.Tests
         // Runs one host command (help, frames N, key K, click TEXT, look, open MENU, play); returns what it printed.
         public string Run(string command) { return Host.Program.Run(command); }
 
+        // `play` with the hero alone (for tests that hit or place her): the hitboxes still flying from the last
+        // run are cleared before it starts, and the monster player's body (its bot hunts the hero) after.
+        public UnityEngine.GameObject PlayAlone()
+        {
+            foreach (DamageEffect d in UnityEngine.Object.FindObjectsOfType<DamageEffect>()) SystemPool.Despawn(d.gameObject);
+            Run("play");
+            foreach (PlayerData pd in SystemPlayers.GetActivePlayers()) if (!pd.IsHero) SystemPool.Despawn(pd.GameObject);
+            return SystemLevel.GetHeroObject();
+        }
+
         // Everything the host and the plug-ins printed since the start.
         public string Log { get { return Host.Program.Output; } }
 
