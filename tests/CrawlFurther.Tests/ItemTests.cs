@@ -16,12 +16,9 @@ namespace CrawlFurther.Tests
 
         private PlayerData StartWith(params string[] items)
         {
-            m_host.Run("play");
+            m_host.PlayAlone();
             m_host.Run("frames 5");
             PlayerData hero = SystemPlayers.GetHeroPlayerData();
-            // The stand-in keeps the hero's body from run to run: respawn it as the game would.
-            hero.GameObject.SetActive(false);
-            hero.GameObject.SetActive(true);
             foreach (string id in items) TestGame.GiveItem(ItemRegistry.Items[id]);
             return hero;
         }
@@ -116,7 +113,7 @@ namespace CrawlFurther.Tests
                 Assert.Equal(.5f, health.GetHealthCurrent());
                 Assert.False(hero.GameData.HasPowerup(ItemRegistry.Items["ArtifactPhoenixFeather"]));
             }
-            finally { Object.Destroy(foe); hero.GameObject.SetActive(false); hero.GameObject.SetActive(true); }
+            finally { Object.Destroy(foe); }
         }
     }
 }
