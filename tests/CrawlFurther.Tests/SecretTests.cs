@@ -64,7 +64,7 @@ namespace CrawlFurther.Tests
 
         // The Grotesque's damage rules (Patch_StatueDamageIn): in stone a hit does no harm and is stored; out of
         // stone its first killing blow crumbles it to rubble (no harm while rubble) and it reforms with some
-        // health; the next killing blow kills.
+        // health; the next killing blow kills. The clips' events are sent as the animation would.
         [Fact]
         public void TheGrotesqueStoresHitsInStoneAndCrumblesOnceBeforeItDies()
         {
@@ -79,19 +79,55 @@ namespace CrawlFurther.Tests
                 brain.StmStoneOn();
                 Assert.False(health.Damage(Hit(2f, hero)));
                 Assert.Equal(full, health.GetHealthCurrent());
-                m_host.Run("frames 200");
+                body.SendMessage("StmStoneBurst");   // the stone clip's event
                 Assert.False(brain.Stone);
 
                 Assert.False(health.Damage(Hit(full + 5f, hero)));
                 Assert.True(brain.Rubble);
                 Assert.True(health.IsAlive());
                 Assert.False(health.Damage(Hit(full + 5f, hero)));
-                m_host.Run("frames 270");
+                body.SendMessage("StmReformed");     // the reform clip's last frame
                 Assert.False(brain.Rubble);
                 Assert.True(health.GetHealthCurrent() >= Mathf.Min(StmGrotesqueBrain.ReformHealth, full));
 
                 Assert.True(health.Damage(Hit(full + 50f, hero)));
                 Assert.False(health.IsAlive());
+            }
+            finally { UnityEngine.Object.Destroy(body); }
+        }
+
+        // The Lachrymosa (Patch_StatueDamageOut): watched by the hero she is stone and takes half; once the
+        // hero turns away she is unseen, takes full hits and her own hits are fiercer (other rules scale them too).
+        [Fact]
+        public void TheLachrymosaHitsHarderAndTakesMoreWhenUnseen()
+        {
+            m_host.Run("play");
+            GameObject hero = SystemLevel.GetHeroObject();
+            GameObject body = MonsterFactory.Built["StmLachrymosa"].gameObject.Spawn(TestGame.BesideHero(), Quaternion.identity);
+            try
+            {
+                Health health = body.GetComponent<Health>();
+                StmLachBrain brain = body.GetComponent<StmLachBrain>();
+                bool right = body.transform.position.x > hero.transform.position.x;
+                m_host.Run("key " + (right ? "RightArrow" : "LeftArrow"));
+                m_host.Run("frames 1");
+                Assert.False(brain.Unseen);
+                float before = health.GetHealthCurrent();
+                health.Damage(Hit(1f, hero));
+                Assert.Equal(before - 0.5f, health.GetHealthCurrent(), 3);
+                DamageInfo hers = Hit(1f, body);
+                hero.GetComponent<Health>().Damage(hers);
+                float seenHit = hers.m_amount;
+
+                m_host.Run("key " + (right ? "LeftArrow" : "RightArrow"));
+                m_host.Run("frames 1");
+                Assert.True(brain.Unseen);
+                before = health.GetHealthCurrent();
+                health.Damage(Hit(1f, hero));
+                Assert.Equal(before - 1f, health.GetHealthCurrent(), 3);
+                hers = Hit(1f, body);
+                hero.GetComponent<Health>().Damage(hers);
+                Assert.Equal(seenHit * StmLachBrain.Fierce, hers.m_amount, 3);
             }
             finally { UnityEngine.Object.Destroy(body); }
         }
