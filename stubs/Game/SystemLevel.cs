@@ -206,7 +206,9 @@ public class SystemLevel : Singleton<SystemLevel>
         GameObject old = plrData.GameObject;
         GameObject ghost = SystemPool.Spawn(prefab, position);
         if (ghost == null) return;
-        if (old != null && old != ghost) SystemPool.Despawn(old);
+        // The corpse goes; a body still alive (left behind by its ghost) stays.
+        Health oldHealth = old != null ? old.GetComponent<Health>() : null;
+        if (old != null && old != ghost && (oldHealth == null || !oldHealth.IsAlive())) SystemPool.Despawn(old);
         Player p = ghost.GetComponent<Player>();
         if (p != null) p.InitAsGhost(plrData);
         plrData.Assign(ghost);

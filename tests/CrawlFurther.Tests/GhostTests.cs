@@ -1,7 +1,6 @@
 using System.IO;
 using CrawlFurther.Content.Ghosts;
 using CrawlFurther.Ghosts;
-using CrawlFurther.UI;
 using UnityEngine;
 using Xunit;
 
@@ -25,6 +24,7 @@ namespace CrawlFurther.Tests
         [Fact]
         public void APlayerBecomesAGhostOfTheChosenFormAndSpawnsItsBlob()
         {
+            bool opened = false;
             SecretTests.WithHumanMonster(m_host, p3 =>
             {
                 m_host.Run("key F2");
@@ -45,7 +45,7 @@ namespace CrawlFurther.Tests
                     Assert.Equal(GhostForm.Banshee, GhostPack.FormOf(p3));
 
                     Panel("Progress");
-                    Panel("Open everything for this session (nothing is saved)");
+                    opened = Panel("Open everything for this session (nothing is saved)").Contains("Everything is open");
                     Panel("Become");
                     Panel("POLTERGEIST");
                     Assert.Same(GhostPack.Spitter.gameObject, p3.GetFodderPrefab());
@@ -55,12 +55,54 @@ namespace CrawlFurther.Tests
                 }
                 finally
                 {
-                    if (Unlocks.UnlockAll) { Panel("Progress"); Panel("Open everything for this session (nothing is saved)"); }
+                    if (opened) { Panel("Progress"); Panel("Open everything for this session (nothing is saved)"); }
                     GhostPack.Chosen.Remove(p3.Id);
                     GhostBlobs.Chosen.Remove(p3.Id);
                     m_host.Run("key F2");
                 }
             });
+        }
+
+        // The gold slot: a gold spectre in a living monster presses its ghost button (keyboard 2: B) and jumps
+        // out as a ghost, leaving the monster behind as its thrall.
+        [Fact]
+        public void AGoldSpectreLeavesItsMonsterBehindAsAThrall()
+        {
+            m_host.Run("play");
+            PlayerData p3 = SystemPlayers.Get.AssignPlayer(2, (eController)5);
+            GameObject thrall = null;
+            bool opened = false;
+            m_host.Run("key F2");
+            try
+            {
+                p3.SetDeity(SystemDeity.GetDeity(0));
+                SystemLevel.Get.SpawnMonster(p3, SystemDeity.GetDeity(0).GetStartingMonsters()[0], CrawlFurther.Testing.TestGame.BesideHero(), true);
+                Panel("Progress");
+                opened = Panel("Open everything for this session (nothing is saved)").Contains("Everything is open");
+                Panel("Become");
+                Assert.Contains("P3 is a GOLD SPECTRE ghost", Panel("GOLD SPECTRE"));
+                Panel("Secrets");
+                Panel("Gambit");
+                thrall = p3.GameObject;
+                Assert.True(p3.IsAlive);
+                m_host.Run("frames 30");
+                m_host.Run("key B");
+                m_host.Run("frames 2");
+                Assert.False(p3.IsAlive);
+                Assert.NotSame(thrall, p3.GameObject);
+                Assert.NotNull(thrall.GetComponent<ThrallMark>());
+                Assert.True(thrall.GetComponent<Health>().IsAlive());
+            }
+            finally
+            {
+                if (opened) { Panel("Progress"); Panel("Open everything for this session (nothing is saved)"); }
+                m_host.Run("key F2");
+                GhostPack.Chosen.Remove(p3.Id);
+                if (thrall != null) Object.Destroy(thrall);
+                if (p3.GameObject != null) Object.Destroy(p3.GameObject);
+                SystemPlayers.Get.UnassignPlayer(2);
+                m_host.Run("frames 1");
+            }
         }
 
         // The keyboards page lists each keyboard's ghost button; holding a key on a row binds it, the choice
