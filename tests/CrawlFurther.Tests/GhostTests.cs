@@ -19,8 +19,9 @@ namespace CrawlFurther.Tests
             return m_host.Run("frames 2");
         }
 
-        // A player picks a form on the panel and becomes that ghost; the game's fodder call gives the form's
-        // own blob; a form that picks its own blob refuses another, and the silver slot stays locked.
+        // A player picks a form on the panel and becomes that ghost, with the form's body and powers; the game's
+        // fodder call gives the form's own blob once that is open (the game's blob till then); a form that picks
+        // its own blob refuses another, and the silver slot stays locked until it is open, then picks any blob.
         [Fact]
         public void APlayerBecomesAGhostOfTheChosenFormAndSpawnsItsBlob()
         {
@@ -36,6 +37,8 @@ namespace CrawlFurther.Tests
                     Assert.False(p3.IsAlive);
                     Assert.NotNull(p3.GameObject);
                     Assert.Equal(GhostForm.Poltergeist, GhostPack.FormOf(p3));
+                    Assert.Equal(GhostForm.Poltergeist, p3.GameObject.GetComponent<GhostFormFx>().form);
+                    Assert.NotNull(p3.GameObject.GetComponent<GhostAbilityFx>());
                     // its own Spitter is still locked: the game's own blob
                     Assert.Same(GhostPack.PlainBlob(p3), p3.GetFodderPrefab());
                     Assert.Contains("The POLTERGEIST ghost cannot pick Gel Blob", Panel("Gel Blob"));
