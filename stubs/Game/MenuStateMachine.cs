@@ -1,6 +1,6 @@
 // Stand-in for the game's MenuStateMachine: a menu's named states; entering one turns its objects on
 // and off and tells the menu (OnEnterState); Accept/Back move to the next/back state where the state
-// says so; each frame the menu hears OnUpdateState(state).
+// says so (else the following/preceding one); each frame the menu hears OnUpdateState(state).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -82,8 +82,11 @@ public class MenuStateMachine : MonoBehaviour
         if (m_queuedState >= 0) SetState(m_queuedState);
         if (m_state < 0 || m_state >= m_states.Count || m_states[m_state] == null) return;
         MenuState s = m_states[m_state];
-        if (s.m_transitionOnInput && s.m_nextStateId >= 0 && Down(eInput.Accept)) SetState(s.m_nextStateId);
-        else if (s.m_backTransitionOnInput && s.m_backStateId >= 0 && Down(eInput.Back)) SetState(s.m_backStateId);
+        // a state with no next (back) state of its own moves on to the one after (before) it in the list
+        int next = s.m_nextStateId >= 0 ? s.m_nextStateId : m_state + 1 < m_states.Count ? m_state + 1 : -1;
+        int back = s.m_backStateId >= 0 ? s.m_backStateId : m_state - 1;
+        if (s.m_transitionOnInput && next >= 0 && Down(eInput.Accept)) SetState(next);
+        else if (s.m_backTransitionOnInput && back >= 0 && Down(eInput.Back)) SetState(back);
         SendMessage("OnUpdateState", GetStateName(), SendMessageOptions.DontRequireReceiver);
     }
 

@@ -18,7 +18,6 @@ namespace CrawlFurther.Tests
             {
                 SystemMain.PlayMusic(Constants.Get.m_musicTitle, 0f);   // the title between runs
                 m_host.Run("play");
-                m_host.Run("frames 5");
                 AudioCue now = SystemAudio.GetMusic();
                 if (now != null && now.name.StartsWith("ModMusic_")) playing = now.name;
             }

@@ -1,0 +1,78 @@
+using System.IO;
+using CrawlFurther.UI;
+using Xunit;
+
+namespace CrawlFurther.Tests
+{
+    // Job 27: monster tips (the panel and its Options rows) and the pause menu's tip pages.
+    [Collection("Host")]
+    public class TipsTests
+    {
+        private readonly HostFixture m_host;
+        public TipsTests(HostFixture host) { m_host = host; }
+
+        private void Keys(params string[] keys)
+        {
+            foreach (string k in keys) { m_host.Run("key " + k); m_host.Run("frames 1"); }
+        }
+
+        [Fact]
+        public void AHumanMonsterPlayerGetsItsTipAndTheOptionsRowsCycleWhoSeesThem()
+        {
+            m_host.Run("play");     // P1 the hero, P2 the monster player
+            SystemPlayers.Get.AssignPlayer(1, eController.Pad1);
+            string tip;
+            try
+            {
+                m_host.Run("play");
+                m_host.Run("key F2");
+                m_host.Run("click Become");
+                m_host.Run("click GOBLIN");   // a human monster player takes a body
+                m_host.Run("key F2");
+                m_host.Run("frames 5");
+                tip = m_host.Run("look");
+            }
+            finally { SystemPlayers.Get.AssignBot(1); }
+            Assert.Contains("menu: P2 - ", tip);          // the panel over the player's HUD: who, the monster
+            Assert.Contains("menu: Attack: ", tip);
+
+            m_host.Run("open MenuOptions");
+            Assert.Contains("menu:   Tips: ALL", m_host.Run("look"));
+            Keys("DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "Return");
+            string cfg = File.ReadAllText(Path.Combine(m_host.Root, "BepInEx/config/CrawlMod.Tips.cfg"));
+            bool p2 = MonsterTips.ShowFor(1), p1 = MonsterTips.ShowFor(0);
+            string row = m_host.Run("look");
+            Keys("Return");
+            Assert.Contains("menu: > Tips: OFF", m_host.Run("look"));
+            Keys("Return");
+            Assert.Contains("menu: > Tips: ALL", m_host.Run("look"));
+            m_host.Run("open MenuMain");
+
+            Assert.Contains("menu: > Tips: P1 ONLY", row);
+            Assert.Contains("TipsFor = P1", cfg);
+            Assert.True(p1);
+            Assert.False(p2);
+        }
+
+        [Fact]
+        public void ThePauseTipsGoOnPastTheGamesPagesIntoTheModsTopics()
+        {
+            m_host.Run("play");
+            m_host.Run("open MenuPause");
+            try
+            {
+                Keys("DownArrow", "Return");
+                Assert.Contains("menu: VITAE", m_host.Run("look"));
+                Keys("Return", "Return");
+                string first = m_host.Run("look");
+                Assert.Contains("menu: STATUS", first);
+                Assert.Contains("menu: 1/2", first);
+                Keys("DownArrow");      // the next topic, past the second STATUS page
+                Assert.Contains("menu: ICONS", m_host.Run("look"));
+                Keys("Escape", "Escape", "Escape", "Escape");
+                Assert.Contains("menu: > TIPS", m_host.Run("look"));
+            }
+            finally { m_host.Run("open MenuMain"); }
+        }
+    }
+}
