@@ -219,7 +219,12 @@ public class MenuDeitySelectPlayer : MonoBehaviour
         panel.m_arrowR = SystemMenu.NewSprite(root.transform, "ArrowR", "AtlasMenuMain", 0, new Vector3(20f, -30f, 0f)).gameObject;
         panel.m_monsters = new exSprite[3];
         for (int i = 0; i < 3; i++)
-            panel.m_monsters[i] = SystemMenu.NewSprite(root.transform, "Monster" + (i + 1), "AtlasMenuMain", 0, new Vector3(-10f + 10f * i, -45f, 0f));
+        {
+            // each starter in its own box: the box's frame, and the monster clipped to it
+            Transform box = SystemMenu.NewSprite(root.transform, "MonsterBox" + (i + 1), "AtlasMenuMain", 0, new Vector3(-10f + 10f * i, -45f, 0f)).transform;
+            panel.m_monsters[i] = SystemMenu.NewSprite(box, "Monster", "AtlasMenuMain", 0, Vector3.zero);
+            panel.m_monsters[i].gameObject.AddComponent<exClipping>();
+        }
         return panel;
     }
 }
