@@ -15,7 +15,7 @@ namespace CrawlFurther.Tests
         {
             Assert.Contains("loaded plug-in Crawl Further Core", m_host.BootText);
             Assert.Contains("loaded plug-in Crawl: Further", m_host.BootText);
-            m_host.Run("frames 300");
+            m_host.Run("frames 1");     // the banner shows only for the first 12 s of the game
             Assert.Matches(@"Harmony patches applied \(CrawlFurther\): \d+ ok, 0 failed", m_host.Log);
             Assert.Matches(@"Harmony patches applied \(CrawlFurther.Content\): \d+ ok, 0 failed", m_host.Log);
             Match banner = Regex.Match(m_host.Run("look"), @"Crawl: Further 1\.4\.6 loaded: 21/21 packs, (\d+) monsters");
