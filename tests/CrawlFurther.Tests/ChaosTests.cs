@@ -64,7 +64,11 @@ namespace CrawlFurther.Tests
                 Assert.False(ChaosMode.FromMenu);
                 m_host.Run("play");
                 Assert.False(ChaosMode.Active);
-                Assert.Null(ChaosSpells.Second(SystemPlayers.GetHeroPlayerData()));
+                PlayerData again = SystemPlayers.GetHeroPlayerData();
+                Powerup.Collect(Spell("SpellBerserker"), again, false, false);
+                Powerup.Collect(Spell("SpellHyperdash"), again, false, false);
+                Assert.Same(Spell("SpellHyperdash"), ChaosSpells.First(again));   // the game's swap
+                Assert.Null(ChaosSpells.Second(again));
             }
             finally
             {

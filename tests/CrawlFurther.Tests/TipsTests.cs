@@ -46,8 +46,14 @@ namespace CrawlFurther.Tests
             Assert.Contains("menu: > Tips: OFF", m_host.Run("look"));
             Keys("Return");
             Assert.Contains("menu: > Tips: ALL", m_host.Run("look"));
+            Keys("DownArrow", "Return", "Return");
+            bool off = MonsterTips.ShowFor(0);
+            Assert.Contains("menu: > Tooltips: OFF", m_host.Run("look"));
+            Keys("Return");
+            Assert.Contains("menu: > Tooltips: ALWAYS", m_host.Run("look"));
             m_host.Run("open MenuMain");
 
+            Assert.False(off);      // Tooltips OFF hides tips whatever Tips says
             Assert.Contains("menu: > Tips: P1 ONLY", row);
             Assert.Contains("TipsFor = P1", cfg);
             Assert.True(p1);
