@@ -94,6 +94,8 @@ public class DamageEffect : MonoBehaviour
         ContactData cd = m_contactData.Count > 0 ? m_contactData[0] : null;
         if (!h.Damage(info, cd != null && cd.m_hitFriendly)) return false;
         m_lastHit[target] = Time.time;
+        // The hitbox hears of its own contact (its owner heard it from the hit).
+        if (m_source == null || m_source.m_sourceOwner != gameObject) SendMessage("MsgOnAttackContact", info, SendMessageOptions.DontRequireReceiver);
         GameObject puff = cd != null && cd.m_spawnOnHit != null ? cd.m_spawnOnHit : m_spawnOnHit;
         if (puff != null) SystemPool.Spawn(puff, target.transform.position);
         if (cd != null && cd.m_destroyOnHit) SystemPool.Despawn(gameObject);

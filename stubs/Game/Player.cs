@@ -534,6 +534,10 @@ public class Player : MonoBehaviour, IAttacksOwner
         {
             if (w.m_animationIdle != null) m_animationIdle = w.m_animationIdle;
             if (w.m_animationRun != null) m_animationRun = w.m_animationRun;
+            // The held weapon's attacks and hitboxes are the body's attacks.
+            m_attacks = new List<AttackData>(w.m_attacks);
+            m_attackDamageEffects = new List<DamageEffectData>(w.m_attackDamageEffects);
+            if (m_playerAttacks != null) m_playerAttacks.Setup(m_attacks, m_attackDamageEffects, m_attackOrderType, m_comboResetTime);
         }
         OnAnimationSetChanged();
     }
