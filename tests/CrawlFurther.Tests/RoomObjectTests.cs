@@ -1,0 +1,102 @@
+using CrawlFurther.Items;
+using CrawlFurther.Objects;
+using CrawlFurther.Testing;
+using UnityEngine;
+using Xunit;
+
+namespace CrawlFurther.Tests
+{
+    // Job 24: room objects A and B, their spawning rules, buffs, secrets and config.
+    [Collection("Host")]
+    public class RoomObjectTests
+    {
+        private readonly HostFixture m_host;
+        public RoomObjectTests(HostFixture host) { m_host = host; }
+
+        private PlayerData Start()
+        {
+            m_host.Run("play");
+            m_host.Run("frames 5");
+            return SystemPlayers.GetHeroPlayerData();
+        }
+
+        private static bool Use(GameObject obj, PlayerData pd)
+        {
+            return obj.GetComponent<ModObject>().OnAction(pd.GameObject.GetComponent<Player>(), false);
+        }
+
+        [Fact]
+        public void AWardShrineTakesItsPriceOnceAndWardsTheHero()
+        {
+            PlayerData hero = Start();
+            GameObject shrine = TestGame.PlaceObject("WardShrine");
+            try
+            {
+                TestGame.AddGold(hero, 40);
+                float gold = hero.Gold;
+                Assert.True(Use(shrine, hero));
+                Assert.Equal(gold - 30f, hero.Gold);
+                Assert.True(ObjectKit.HasBuff(hero, "modobjward"));
+
+                Assert.False(Use(shrine, hero));
+                Assert.Equal(gold - 30f, hero.Gold);
+            }
+            finally { Object.Destroy(shrine); ObjectKit.ClearBuffs(hero); }
+        }
+
+        [Fact]
+        public void AHeroShortOfThePriceIsRefusedAndKeepsHisGold()
+        {
+            PlayerData hero = Start();
+            GameObject shrine = TestGame.PlaceObject("WardShrine");
+            try
+            {
+                hero.SpendGold((int)hero.Gold);
+                TestGame.AddGold(hero, 10);
+                Assert.False(Use(shrine, hero));
+                Assert.Equal(10f, hero.Gold);
+                Assert.False(ObjectKit.HasBuff(hero, "modobjward"));
+            }
+            finally { Object.Destroy(shrine); }
+        }
+
+        [Fact]
+        public void TheCursedAltarsBuffLastsTheFloorAndEndsOnTheNext()
+        {
+            PlayerData hero = Start();
+            GameObject altar = TestGame.PlaceObject("CursedAltar");
+            try
+            {
+                Assert.True(Use(altar, hero));
+                m_host.Run("frames 120");
+                Assert.True(ObjectKit.HasBuff(hero, "modobjcurse_dmg"));
+                Assert.True(ObjectKit.HasBuff(hero, "modobjcurse_res"));
+
+                TestGame.NextFloor();
+                m_host.Run("frames 300");
+                Assert.False(ObjectKit.HasBuff(hero, "modobjcurse_dmg"));
+                Assert.False(ObjectKit.HasBuff(hero, "modobjcurse_res"));
+            }
+            finally { Object.Destroy(altar); ObjectKit.ClearBuffs(hero); }
+        }
+
+        [Fact]
+        public void TheSkeletonKeyMakesTheKeyholeTenTimesLikelierWhenARoomFills()
+        {
+            PlayerData hero = Start();
+            Room room = SystemLevel.GetCurrentRoom();
+            ObjSpawn spawn = ObjectKit.Defs["BKeyhole"].spawn;
+
+            SystemLevel.Get.SpawnRoomContent(room);
+            Assert.Equal(2.5f, spawn.weight);
+
+            TestGame.GiveItem(ItemRegistry.Items["ArtifactSkeletonKey"]);
+            try
+            {
+                SystemLevel.Get.SpawnRoomContent(room);
+                Assert.Equal(25f, spawn.weight);
+            }
+            finally { hero.GameData.RemovePowerupPrefab(ItemRegistry.Items["ArtifactSkeletonKey"]); }
+        }
+    }
+}
