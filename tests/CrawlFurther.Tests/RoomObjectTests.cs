@@ -68,12 +68,11 @@ namespace CrawlFurther.Tests
             try
             {
                 Assert.True(Use(altar, hero));
-                m_host.Run("frames 120");
                 Assert.True(ObjectKit.HasBuff(hero, "modobjcurse_dmg"));
                 Assert.True(ObjectKit.HasBuff(hero, "modobjcurse_res"));
 
                 TestGame.NextFloor();
-                m_host.Run("frames 300");
+                m_host.Run("frames 30");
                 Assert.False(ObjectKit.HasBuff(hero, "modobjcurse_dmg"));
                 Assert.False(ObjectKit.HasBuff(hero, "modobjcurse_res"));
             }
