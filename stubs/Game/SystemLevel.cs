@@ -198,7 +198,7 @@ public class SystemLevel : Singleton<SystemLevel>
     private IEnumerator SpawnGhostLater(PlayerData plrData, Vector2 position, float delay)
     {
         yield return new WaitForSeconds(delay);
-        SpawnGhostNow(plrData, position);
+        SpawnGhost(plrData, position, 0f);
     }
 
     private void SpawnGhostNow(PlayerData plrData, Vector2 position)

@@ -31,6 +31,7 @@ namespace CrawlFurther.Tests
             {
                 if (p3.GameObject != null) UnityEngine.Object.Destroy(p3.GameObject);
                 SystemPlayers.Get.UnassignPlayer(2);
+                SystemLevel.Get.StopAllCoroutines(); // a ghost still due for a P3 that died must not land on the next test's P3
                 host.Run("frames 1");
             }
         }
