@@ -86,8 +86,7 @@ namespace CrawlFurther.Monsters
         private void OnDisable()
         {
             DropPlateFx();
-            if (m_regen) ModInd.Regen(gameObject, false);
-            m_regen = false;
+            SetRegen(false);
             Hide(false);
             if (m_sprintUntil > 0f && m_move != null) m_move.ResetSpeedMultiplier();
             m_sprintUntil = 0f;
