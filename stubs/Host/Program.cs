@@ -11,7 +11,7 @@ namespace Host
 {
     public static class Program
     {
-        const string Help = "commands: help | frames N | key K | click TEXT | look | open MENU | play | quit";
+        const string Help = "commands: help | frames N | key K [K2 ...] | type TEXT | click TEXT [#N] | look | open MENU | play | quit";
 
         private static readonly StringBuilder s_output = new StringBuilder();
         private static TextWriter s_tee;
@@ -66,12 +66,24 @@ namespace Host
                         Console.WriteLine("ran " + n + " frames");
                         break;
                     case "key":
-                        KeyCode key;
-                        if (!Enum.TryParse(arg, true, out key)) { Console.WriteLine("key: unknown key " + arg); break; }
-                        Input.HostPress(key);
+                        string[] names = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                        KeyCode[] keys = new KeyCode[names.Length];
+                        string unknown = names.Length == 0 ? arg : null;
+                        for (int i = 0; i < names.Length && unknown == null; i++)
+                            if (!Enum.TryParse(names[i], true, out keys[i])) unknown = names[i];
+                        if (unknown != null) { Console.WriteLine("key: unknown key " + unknown); break; }
+                        foreach (KeyCode key in keys) Input.HostPress(key);
                         EngineLoop.Frame();
                         break;
-                    case "click": GUIRecord.Click(arg); EngineLoop.Frame(); break;
+                    case "type": GUIRecord.Type(arg); EngineLoop.Frame(); break;
+                    case "click":
+                        int hash = arg.LastIndexOf(" #"), nth;
+                        if (hash < 0 || !int.TryParse(arg.Substring(hash + 2), out nth) || nth < 1) nth = 1;
+                        else arg = arg.Substring(0, hash).TrimEnd();
+                        if (arg.Length > 1 && arg[0] == '"' && arg[arg.Length - 1] == '"') arg = arg.Substring(1, arg.Length - 2);
+                        GUIRecord.Click(arg, nth);
+                        EngineLoop.Frame();
+                        break;
                     case "look":
                         foreach (string s in GUIRecord.Labels) Console.WriteLine("label: " + s);
                         foreach (string s in GUIRecord.Buttons) Console.WriteLine("button: " + s);

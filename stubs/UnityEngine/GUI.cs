@@ -1,6 +1,6 @@
 // Stand-in for the engine's UnityEngine.GUI: immediate-mode controls. Nothing is rendered; every text drawn
 // goes to GUIRecord.Labels, every button/toggle to GUIRecord.Buttons, and a button returns true once when
-// the host clicked its text (GUIRecord.Click).
+// the host clicked its text (GUIRecord.Click); the focused text field returns what the host typed (GUIRecord.Type).
 namespace UnityEngine
 {
     public class GUI
@@ -62,8 +62,7 @@ namespace UnityEngine
         public static string TextField(Rect position, string text, GUIStyle style) { return TextField(position, text, -1, style); }
         public static string TextField(Rect position, string text, int maxLength, GUIStyle style)
         {
-            GUIRecord.Label(text);
-            return text;
+            return GUIRecord.TextField(text, maxLength);
         }
 
         public static void DrawTexture(Rect position, Texture image) { }

@@ -1,4 +1,5 @@
 using System.Linq;
+using CrawlFurther.Items;
 using UnityEngine;
 using Xunit;
 
@@ -12,23 +13,60 @@ namespace CrawlFurther.Tests
         public TestModeTests(HostFixture host) { m_host = host; }
 
         [Fact]
-        public void F2PanelSpawnsAMonsterBesideTheHero()
+        public void F2PanelSpawnsAHostileModMonsterBesideTheHero()
         {
             m_host.Run("play");
             m_host.Run("frames 10");
             m_host.Run("key F2");
             Assert.Contains("button: Close (F2)", m_host.Run("look"));
-            int before = Object.FindObjectsOfType<Player>().Length;
+            Player[] before = Object.FindObjectsOfType<Player>();
             m_host.Run("click Spawn");
-            m_host.Run("click BEHOLDER");
+            m_host.Run("type kraken");
+            m_host.Run("click Abyss Kraken");
             string said = m_host.Run("frames 2");
-            int after = Object.FindObjectsOfType<Player>().Length;
-            m_host.Run("click Remove the test bots");
+            Player[] spawned = Object.FindObjectsOfType<Player>().Except(before).ToArray();
+            foreach (Player p in spawned) SystemPool.Despawn(p.gameObject); // an AI monster takes no slot
+            m_host.Run("type");
             m_host.Run("key F2");
 
-            Assert.Contains("BEHOLDER spawned beside the hero", said);
-            Assert.Equal(before + 1, after);
+            Assert.Contains("Abyss Kraken spawned beside the hero", said);
+            Assert.Single(spawned);
             Assert.DoesNotContain("button: Close (F2)", m_host.Run("look"));
+        }
+
+        [Fact]
+        public void ItemsPageGivesTheHeroAModItemAndAModWeaponPickedThroughTheFilter()
+        {
+            m_host.Run("play");
+            PlayerData hero = SystemPlayers.GetHeroPlayerData();
+            m_host.Run("key F2");
+            m_host.Run("click Items");
+            m_host.Run("type marrow fl");
+            m_host.Run("click Marrow Flask");
+            string item = m_host.Run("frames 2");
+            m_host.Run("key Tab");
+            m_host.Run("type moonglaive");
+            m_host.Run("click Moonglaive");
+            string weapon = m_host.Run("frames 2");
+            bool has = hero.GameData.HasPowerup(ItemRegistry.Items["ArtifactMarrowFlask"]);
+            m_host.Run("type");
+            m_host.Run("key Tab");
+            m_host.Run("type");
+            m_host.Run("key F2");
+
+            Assert.Contains("The hero has Marrow Flask", item);
+            Assert.True(has);
+            Assert.Contains("The hero holds Moonglaive", weapon);
+        }
+
+        [Fact]
+        public void TabBackQuoteOpensTheGamesDebugMenuWithTheModsLabels()
+        {
+            string menu = m_host.Run("key Tab BackQuote") + m_host.Run("look");
+            m_host.Run("key Tab BackQuote");
+
+            Assert.Contains("button: Library 1. Find All (writes your save)", menu);
+            Assert.DoesNotContain("(writes your save)", m_host.Run("look"));
         }
 
         [Fact]
@@ -39,9 +77,7 @@ namespace CrawlFurther.Tests
             SystemLibrary.OnEntryFound(SystemPlayers.GetHeroPlayerData(), entry.m_prefab, entry.m_type);
             Assert.False(entry.IsFound(""));
 
-            Input.HostPress(KeyCode.Tab);
-            Input.HostPress(KeyCode.Delete);
-            Assert.Contains("would wipe your save: blocked in test mode", m_host.Run("frames 1"));
+            Assert.Contains("would wipe your save: blocked in test mode", m_host.Run("key Tab Delete"));
         }
     }
 }
