@@ -1,75 +1,167 @@
 using System.Collections.Generic;
-using System.Linq;
+using System.IO;
+using BossKit;
+using CrawlAPI;
 using CrawlFurther.Compat;
+using CrawlFurther.Gods;
 using CrawlFurther.Monsters;
-using CrawlFurther.Testing;
-using HarmonyLib;
+using CrawlFurther.UI;
+using CrawlOnline.Client;
+using CrawlOnline.Host;
 using UnityEngine;
 using Xunit;
 
 namespace CrawlFurther.Tests
 {
-    // Job 34: compatibility with other mods. The host loads plug-ins only at its start and the fixture
-    // starts without the other mods' stand-ins, so their own paths are not reached here: the tests run
-    // a boss mod's pick as any boss mod makes it (its own Harmony postfix on the game's boss choice), and
-    // what the compat code does while the other mods are absent.
+    // Job 34: compatibility with other mods. The fixture loads the three other mods' stand-ins as the README's
+    // start does; a session starts as Crawl Online's config says, a deity mod's god and a boss mod's boss reach
+    // their API as those mods give them.
     [Collection("Host")]
     public class CompatTests
     {
-        internal static Boss s_theirBoss;
         private readonly HostFixture m_host;
         public CompatTests(HostFixture host) { m_host = host; }
 
-        [Fact]
-        public void AnotherBossModsPickStaysAndTheBossCheckNamesIt()
+        private static List<string> Notes(System.Action<System.Action<string>, System.Action<string>> check)
         {
-            Boss hydra = Resources.FindObjectsOfTypeAll<Boss>().First(b => b.name == "BossHydra");
-            s_theirBoss = Object.Instantiate(hydra);
-            s_theirBoss.gameObject.SetActive(false);
-            Harmony theirs = new Harmony("tests.bossmod");
-            float chance = BossFactory.Chance;
+            List<string> bad = new List<string>(), notes = new List<string>();
+            check(bad.Add, notes.Add);
+            Assert.Empty(bad);
+            return notes;
+        }
+
+        // A key pressed, then what the screen shows once the menus have taken it.
+        private string Key(string key)
+        {
+            m_host.Run("key " + key);
+            m_host.Run("frames 2");
+            return m_host.Run("look");
+        }
+
+        // A user sets Crawl Online's session in its config.
+        private static void Session(string mode) { CrawlOnline.Plugin.CfgSession.Value = mode; }
+
+        [Fact]
+        public void WithTheThreeLoadedTheModStartsWhole()
+        {
+            foreach (string guid in new[] { "crawl.online", "org.anumania.plugins.crawlapi", "com.zac.crawlbosskit" })
+                Assert.Contains("(" + guid + ")", m_host.BootText);
+            Assert.Contains("21/21 packs", m_host.BootLook);
+            Assert.Contains("self-test OK", m_host.BootLook);
+            string report = File.ReadAllText(Path.Combine(m_host.Root, "BepInEx/plugins/CrawlFurther/CrawlMod_selftest.txt"));
+            Assert.Contains("Crawl Online 0.4.1 found (CrawlOnline)", report);
+            Assert.Contains("CrawlAPI found (CrawlAPI), 0 custom deities", report);
+            Assert.Contains("CrawlBossKit 1.0.0 (com.zac.crawlbosskit)", report);
+        }
+
+        // Hosting: the session's unlock-all, a remote player's ghost button, and the rejoin fix when a client that
+        // went quiet says hello again. The network's part (a client's hello and input) is played here.
+        [Fact]
+        public void HostingAsItsConfigSaysTheSessionPathsAct()
+        {
+            CrawlOnline.Plugin.CfgUnlockAll.Value = true;
+            Session("Host");
+            HostSession.Client friend = new HostSession.Client { Name = "Friend" };
             try
             {
-                theirs.Patch(AccessTools.Method(typeof(SystemGame), "CalcNextBoss"),
-                    postfix: new HarmonyMethod(typeof(TheirBossPick), nameof(TheirBossPick.Postfix)));
-                BossFactory.Chance = 1f;
-                m_host.Run("play");
-                Assert.Same(s_theirBoss, SystemGame.Get.GetNextBoss());
-                Assert.True(CompatBosses.IsForeignBoss(s_theirBoss));
-                Assert.False(CompatBosses.IsForeignBoss(BossFactory.Built[0]));
+                m_host.Run("frames 1");
+                Assert.Contains("  online now: hosting; unlock-all while hosting: True", Notes(CompatOnline.SelfCheck));
+                Assert.True(Unlocks.IsUnlocked(Unlocks.IdFor("God", SlotTier.Silver)));
 
-                List<string> bad = new List<string>(), notes = new List<string>();
-                CompatBosses.SelfCheck(bad.Add, notes.Add);
-                Assert.Contains("another mod picks final bosses: Harmony id tests.bossmod", notes);
-                Assert.Contains(notes, n => n.StartsWith("  CalcNextBoss postfixes in order: TheirBossPick.Postfix, ") && n.EndsWith("(ours)"));
-                Assert.Empty(bad);
+                CrawlOnline.Online.Host.HandleHello(7, friend);  // a client joins, sends its ghost chord and input
+                friend.Pad.m_counters[0]++;
+                friend.Pad.m_counters[1]++;
+                friend.LastInputSeq = 1;
+                friend.LastClientTimeAt = Time.realtimeSinceStartup;
+                m_host.Run("frames 1");
+                Assert.True(CompatOnline.GhostPressed(friend.Pad));
+
+                m_host.Run("frames 240");                       // four seconds without input, then hello again
+                CrawlOnline.Online.Host.HandleHello(7, friend);
+                Assert.DoesNotContain(friend, CrawlOnline.Online.Host.Clients);
+                Assert.Contains("Friend joined again 4.0 s after its last input; the old session was dropped", m_host.Log);
+            }
+            finally { Session("None"); CrawlOnline.Plugin.CfgUnlockAll.Value = false; }
+        }
+
+        // Joined as a client: the local player's ghost button goes out with the captured input.
+        [Fact]
+        public void JoiningAsItsConfigSaysSendsTheLocalGhostButton()
+        {
+            SystemPlayers.Get.UnassignAll();
+            m_host.Run("play");                                 // P1 plays on the first keyboard
+            Session("Join");
+            try
+            {
+                m_host.Run("frames 2");
+                LocalInput.Slot keys = LocalInput.Slots[4];
+                byte presses = keys.Counters[0];
+                m_host.Run("key C");                            // the first keyboard's ghost button
+                Assert.True(keys.Engaged);
+                Assert.Equal((byte)(presses + 1), keys.Counters[0]);
+                Assert.Equal((byte)(presses + 1), keys.Counters[1]);
+                Assert.Contains("  online now: client; unlock-all while hosting: False", Notes(CompatOnline.SelfCheck));
+            }
+            finally { Session("None"); }
+        }
+
+        // A deity mod's god given to CrawlAPI: its Custom entry stands beside the idols, and confirming it opens
+        // the list of the gods it was given, the one highlighted shown on the panel.
+        [Fact]
+        public void TheCustomEntryStandsBesideTheIdolsAndOpensTheGodsGivenToCrawlApi()
+        {
+            Deity stranger = new Deity("THE STRANGER", "A god another mod gave.", "", new GameObject[0]);
+            DeityAPI.customDeities.Add(stranger);
+            SystemPlayers.Get.UnassignAll();
+            m_host.Run("open MenuJoin");
+            try
+            {
+                Key("Return");                                  // P1 joins
+                string look = m_host.Run("look");
+                for (int i = 0; i < 40 && !look.Contains("menu: SILVER IDOL"); i++)
+                    look = Key("RightArrow");
+                Assert.Contains("menu: SILVER IDOL", look);
+                Assert.Contains("menu: GOLD IDOL", Key("RightArrow"));
+                Assert.Contains("menu: > Custom", Key("RightArrow"));
+
+                look = Key("Return");
+                Assert.Contains("menu: > THE STRANGER", look);
+                Assert.Contains("menu: A god another mod gave.", look);
+                Assert.Contains("CrawlAPI found (CrawlAPI), 1 custom deities", Notes(CompatCrawlApi.SelfCheck));
+                Key("Escape");                                  // P1 leaves
             }
             finally
             {
-                theirs.UnpatchAll("tests.bossmod");
-                BossFactory.Chance = chance;
-                Object.Destroy(s_theirBoss.gameObject);
+                DeityAPI.customDeities.Remove(stranger);
+                SystemPlayers.Get.UnassignAll();
+                m_host.Run("open MenuMain");
             }
         }
 
+        // A boss mod registers its boss with the kit: the kit's pick stays against the mod's own boss swap, and
+        // the boss check lists the kit boss and the pick order.
         [Fact]
-        public void WithoutTheOtherModsTheirChecksFindNothingAndTestModeStaysActive()
+        public void ABossModsKitBossIsPickedAndStaysAndTheBossCheckListsIt()
         {
-            List<string> bad = new List<string>(), notes = new List<string>();
-            CompatOnline.SelfCheck(bad.Add, notes.Add);
-            CompatCrawlApi.SelfCheck(bad.Add, notes.Add);
-            CompatBosses.SelfCheck(bad.Add, notes.Add);
-            Assert.Equal(new[] { "Crawl Online not installed: nothing to check", "CrawlAPI not installed: nothing to check",
-                                 "no other boss mod installed: nothing to check" }, notes);
-            Assert.Empty(bad);
-            Assert.Empty(CompatCrawlApi.CustomDeities);
-            Assert.True(TestMode.Active);
+            KitBoss hydra = BossKit.Kit.Register(new BossInfo { TemplateName = "BossHydra" });
+            hydra.Weight.Value = 1e9f;                          // set in the kit's config: near certain
+            float chance = BossFactory.Chance;
+            try
+            {
+                BossFactory.Chance = 1f;
+                m_host.Run("play");
+                Assert.Same(hydra.Template, SystemGame.Get.GetNextBoss());
+                Assert.True(CompatBosses.IsForeignBoss(hydra.Template));
+                List<string> notes = Notes(CompatBosses.SelfCheck);
+                Assert.Contains(notes, n => n.StartsWith("  kit boss BossHydra: built, mode Normal"));
+                Assert.Contains("  CalcNextBoss postfixes in order: BossPick.Postfix, Patch_CalcNextBoss.Postfix (ours)", notes);
+            }
+            finally
+            {
+                BossKit.Kit.Bosses.Remove(hydra);
+                BossFactory.Chance = chance;
+                Object.Destroy(hydra.Template.gameObject);
+            }
         }
-    }
-
-    // Patched by hand (no HarmonyPatch attribute), so that a PatchAll over this assembly leaves it out.
-    static class TheirBossPick
-    {
-        internal static void Postfix(ref Boss __result) { __result = CompatTests.s_theirBoss; }
     }
 }

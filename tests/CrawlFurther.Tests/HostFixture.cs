@@ -27,6 +27,13 @@ namespace CrawlFurther.Tests
                 Directory.CreateDirectory(Path.GetDirectoryName(to));
                 File.Copy(f, to);
             }
+            // The other mods' stand-ins join them, each in its own folder, as the README's start puts them there.
+            foreach (string m in new[] { "CrawlOnline", "CrawlAPI", "CrawlBossKit" })
+            {
+                Directory.CreateDirectory(Path.Combine(root, "BepInEx/plugins", m));
+                File.Copy(Path.Combine(bin.FullName, "../../../../../stubs/OtherMods", m, "bin", bin.Parent.Name, bin.Name, m + ".dll"),
+                    Path.Combine(root, "BepInEx/plugins", m, m + ".dll"));
+            }
             Directory.CreateDirectory(Path.Combine(root, "BepInEx/config"));
             File.WriteAllText(Path.Combine(root, "BepInEx/config/CrawlMod.Debug.cfg"),
                 "[General]\nDebugKeys = true\n[Testing]\nTestMode = true\n");

@@ -1,4 +1,4 @@
-// Stand-in for another mod: the deity API mod's list of the gods other mods gave it.
+// Stand-in for another mod: the deity API mod's list of the gods other mods gave it (a mod adds its god here).
 using System.Collections.Generic;
 
 namespace CrawlAPI

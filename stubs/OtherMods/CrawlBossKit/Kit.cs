@@ -1,4 +1,4 @@
-// Stand-in for another mod: the boss kit's register of bosses. Empty until code registers one.
+// Stand-in for another mod: the boss kit's register of bosses. Empty until a boss mod registers one.
 using System.Collections.Generic;
 using BepInEx.Configuration;
 

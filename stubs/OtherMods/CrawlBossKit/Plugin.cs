@@ -1,5 +1,7 @@
-// Stand-in for another mod: the boss kit's plug-in class; its config holds the kit bosses' settings.
+// Stand-in for another mod: the boss kit's plug-in class; its config holds the kit bosses' settings, and it patches
+// the game's boss choice (BossPick.cs).
 using BepInEx;
+using HarmonyLib;
 
 namespace BossKit
 {
@@ -9,6 +11,7 @@ namespace BossKit
         private void Awake()
         {
             Kit.Config = Config;
+            new Harmony(Info.Metadata.GUID).PatchAll(typeof(Plugin).Assembly);
         }
     }
 }

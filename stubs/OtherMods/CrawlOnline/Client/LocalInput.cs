@@ -23,5 +23,18 @@ namespace CrawlOnline.Client
         public static Slot[] Slots = new Slot[] { new Slot(), new Slot(), new Slot(), new Slot(), new Slot(), new Slot(), new Slot(), new Slot() };
         /// <summary>A slot changed since the last input was sent.</summary>
         public static bool Changed;
+
+        /// <summary>Each frame while capturing: a slot is engaged while a local human player plays on its controller.</summary>
+        internal static void Capture()
+        {
+            for (int i = 0; i < Slots.Length; i++)
+            {
+                PlayerData pd = SystemPlayers.GetPlayerWithController((eController)i);
+                bool engaged = pd != null && pd.IsHuman;
+                if (Slots[i].Engaged != engaged)
+                    Changed = true;
+                Slots[i].Engaged = engaged;
+            }
+        }
     }
 }

@@ -1,7 +1,9 @@
-// Stand-in for another mod: the online-play mod's session on the hosting PC. It has no clients until code adds
-// them (HandleHello); nothing goes over a network.
+// Stand-in for another mod: the online-play mod's session on the hosting PC. It has no clients until one says
+// hello (HandleHello); nothing goes over a network. Each client's input plays on the host through its pad.
 using System;
 using System.Collections.Generic;
+using InControl;
+using UnityEngine;
 
 namespace CrawlOnline.Host
 {
@@ -25,6 +27,8 @@ namespace CrawlOnline.Host
             public ulong LastInputSeq;
             /// <summary>When (realtimeSinceStartup) the last input was received.</summary>
             public float LastClientTimeAt;
+            /// <summary>The pad the client's input plays on, attached while the client is in the session.</summary>
+            public NetGamepad Pad;
         }
 
         /// <summary>The client slots; null where there is none.</summary>
@@ -38,8 +42,12 @@ namespace CrawlOnline.Host
             if (Array.IndexOf(Clients, client) >= 0)
                 return;
             int free = Array.IndexOf(Clients, null);
-            if (free >= 0)
-                Clients[free] = client;
+            if (free < 0)
+                return;
+            Clients[free] = client;
+            if (client.Pad == null)
+                client.Pad = new NetGamepad(client.Name ?? "Online pad");
+            InputManager.AttachDevice(client.Pad);
         }
 
         /// <summary>The client leaves the session; when announced, the reason goes to the log.</summary>
@@ -49,8 +57,26 @@ namespace CrawlOnline.Host
             if (i < 0)
                 return;
             Clients[i] = null;
+            if (client.Pad != null)
+                InputManager.DetachDevice(client.Pad);
             if (announce)
                 Log.LogInfo((client.Name ?? "a client") + " left: " + reason);
+        }
+
+        /// <summary>Each frame: every client's pad takes the presses received.</summary>
+        internal void Update()
+        {
+            foreach (Client c in Clients)
+                if (c != null && c.Pad != null)
+                    c.Pad.Update((ulong)Time.frameCount, Time.deltaTime);
+        }
+
+        /// <summary>The session ends: every client leaves.</summary>
+        internal void End()
+        {
+            foreach (Client c in Clients)
+                if (c != null)
+                    Drop(c, "the session ended", true);
         }
     }
 }
