@@ -49,6 +49,7 @@ public class MenuDeitySelectPlayer : MonoBehaviour
                         m_prefabMenuItem = SystemDeity.GetUnlocked(d) ? m_prefabMenuItem : m_prefabMenuItemLocked });
             m_menu.m_itemsData.Add(new MenuTextMenuItemData { m_message = "MsgTrials", m_prefabMenuItem = m_prefabMenuItem });
         }
+        m_menu.Initialise(); // the strip holds its items once the panel has started
         if (m_menuTrials != null)
         {
             m_menuTrials.SetPlayerId(m_playerId);
@@ -166,25 +167,22 @@ public class MenuDeitySelectPlayer : MonoBehaviour
         m_lastSelectedTrials = -2;
     }
 
-    // The player takes the panel's god (a random unlocked one for Random).
+    // The player takes the god of the strip's selected item (a random unlocked one for Random); the
+    // join panel hears that the god is selected.
     private void OnSelect(bool trials)
     {
-        if (m_selectedItemType == eSelectedItemType.Locked) return;
-        Deity deity = m_deity;
-        if (deity == null && m_selectedItemType == eSelectedItemType.Random)
+        int sel = trials ? m_menuTrials.GetSelectedId() : m_menu.GetSelectedId();
+        Deity deity = trials ? TrialDeity(sel) : SystemDeity.GetDeity(sel - 1);
+        if (!trials && sel == 0)
         {
             int id = SystemDeity.GetRandomUnlockedDeityId();
             deity = id >= 0 ? SystemDeity.GetDeity(id) : null;
         }
-        if (deity == null) return;
+        if (deity == null || !SystemDeity.GetUnlocked(deity)) return;
         PlayerData player = SystemPlayers.GetPlayer(m_playerId);
         if (player != null) player.SetDeity(deity);
         m_selected = true;
-    }
-
-    public bool GetSelected()
-    {
-        return m_selected;
+        SendMessageUpwards("MsgQueueState", "DeitySelected", SendMessageOptions.DontRequireReceiver);
     }
 
     public int GetPlayerId()
@@ -203,7 +201,8 @@ public class MenuDeitySelectPlayer : MonoBehaviour
         panel.m_prefabMenuItem = MenuItemImage.BuildPrefab(prefabs, "ItemDeity");
         panel.m_prefabMenuItemLocked = MenuItemImage.BuildPrefab(prefabs, "ItemDeityLocked");
         panel.m_menu = SystemMenu.NewList(root.transform, "Menu", root, new Vector3(0f, -30f, 0f));
-        panel.m_menu.SetLayout(32, 0, 0f, 6f);
+        GameObject arrow = SystemMenu.NewSprite(prefabs, "Arrow", "AtlasMenuMain", 0, Vector3.zero).gameObject;
+        panel.m_menu.SetLayout(3, 2, 6f, 6f, arrow); // three to a row, three rows shown
         panel.m_menu.SetPlayerId(playerId);
         panel.m_menuTrials = SystemMenu.NewList(root.transform, "MenuTrials", root, new Vector3(0f, -30f, 0f));
         panel.m_menuTrials.SetLayout(32, 0, 0f, 6f);

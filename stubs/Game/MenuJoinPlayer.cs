@@ -1,5 +1,6 @@
 // Stand-in for the game's MenuJoinPlayer: one player's panel of the join screen: press to join, then
-// pick a god (m_deitySelect); its states are Join, Menu, Options, Controls, InputBinding, InputDiagram.
+// pick a god (m_deitySelect); its states are Join, Menu, Options, Controls, InputBinding, InputDiagram
+// and DeitySelected (READY).
 using UnityEngine;
 
 public class MenuJoinPlayer : MonoBehaviour
@@ -21,7 +22,11 @@ public class MenuJoinPlayer : MonoBehaviour
     {
         if (m_data == null) m_data = SystemPlayers.GetPlayer(m_playerId);
         string state = m_states != null ? m_states.GetStateName() : string.Empty;
-        if (m_inputDiagram != null) m_inputDiagram.gameObject.SetActive(state == "InputDiagram");
+        if (m_inputDiagram == null) return;
+        m_inputDiagram.gameObject.SetActive(state == "InputDiagram");
+        // the diagram pictures the player's controller: a pad, or the keys
+        if (state == "InputDiagram" && m_data != null)
+            m_inputDiagram.Play(m_data.ControllerId >= eController.Pad1 && m_data.ControllerId <= eController.Pad4 ? "InputDiagramPad" : "InputDiagramKeys");
     }
 
     public PlayerData GetPlayerData()
@@ -45,6 +50,7 @@ public class MenuJoinPlayer : MonoBehaviour
             panel.m_options = MenuJoinOptions.Build(root, i);
             GameObject diagram = SystemMenu.NewSprite(root.transform, "InputDiagram", "AtlasMenuMain", 0, Vector3.zero).gameObject;
             panel.m_inputDiagram = diagram.AddComponent<exSpriteAnimation>();
+            foreach (string clip in new[] { "InputDiagramKeys", "InputDiagramPad" }) panel.m_inputDiagram.AddAnimation(DiagramClip(clip));
             GameObject ready = SystemMenu.NewText(root.transform, "TextReady", "READY", "CrawlMedium", Vector3.zero).gameObject;
             panel.m_states = root.AddComponent<MenuStateMachine>();
             panel.m_states.SetPlayerId(i);
@@ -56,22 +62,34 @@ public class MenuJoinPlayer : MonoBehaviour
                 SystemMenu.NewState("Options", panel.m_options.GetOptionsMenu().gameObject),
                 SystemMenu.NewState("Controls", panel.m_options.GetMenu().gameObject),
                 SystemMenu.NewState("InputBinding", panel.m_options.GetBindingPage().gameObject),
-                diagramState, SystemMenu.NewState("Ready", ready));
+                diagramState, SystemMenu.NewState("DeitySelected", ready));
             panel.m_options.SetStates(panel.m_states);
         }
         return join;
     }
 
+    // A controls picture of the menu atlas.
+    private static exSpriteAnimClip DiagramClip(string name)
+    {
+        exSpriteAnimClip clip = ScriptableObject.CreateInstance<exSpriteAnimClip>();
+        clip.name = name;
+        clip.frameInfos.Add(new exSpriteAnimClip.FrameInfo { atlas = SystemMenu.FindAsset<exAtlas>("AtlasMenuMain"), index = 0, length = 0.1f });
+        clip.length = 0.1f;
+        return clip;
+    }
+
     // In Join the first free panel takes the controller that pressed Accept; in Menu, Special opens the
-    // controls page and Back leaves; a chosen god makes the panel Ready.
+    // controls page and Back leaves; a chosen god queues DeitySelected. A panel whose player left
+    // shows Join again.
     private void Update()
     {
         if (m_states == null) return;
         string state = m_states.GetStateName();
         PlayerData pd = SystemPlayers.GetPlayer(m_playerId);
-        if (state == "Join")
+        if (state != "Join" && state != string.Empty && pd != null && !pd.IsActive) m_states.SetState("Join");
+        else if (state == "Join")
         {
-            if (pd == null || FirstFreePanel() != this) return;
+            if (pd == null || pd.IsActive || FirstFreePanel() != this) return;
             for (int c = 0; c < 8; c++)
                 if (SystemInput.InputDown(eInput.Accept, (eController)c) && !ControllerTaken((eController)c))
                 {
@@ -83,8 +101,7 @@ public class MenuJoinPlayer : MonoBehaviour
         }
         else if (state == "Menu" && pd != null)
         {
-            if (m_deitySelect != null && m_deitySelect.GetSelected()) m_states.SetState("Ready");
-            else if (SystemInput.InputDown(eInput.Special, m_playerId)) m_states.SetState("Options");
+            if (SystemInput.InputDown(eInput.Special, m_playerId)) m_states.SetState("Options");
             else if (SystemInput.InputDown(eInput.Back, m_playerId))
             {
                 pd.Leave();
@@ -97,7 +114,8 @@ public class MenuJoinPlayer : MonoBehaviour
     {
         MenuJoinPlayer first = null;
         foreach (MenuJoinPlayer p in FindObjectsOfType<MenuJoinPlayer>())
-            if (p.m_states != null && p.m_states.GetStateName() == "Join" && (first == null || p.m_playerId < first.m_playerId)) first = p;
+            if (p.m_states != null && p.m_states.GetStateName() == "Join" && !SystemPlayers.GetPlayer(p.m_playerId).IsActive
+                && (first == null || p.m_playerId < first.m_playerId)) first = p;
         return first;
     }
 

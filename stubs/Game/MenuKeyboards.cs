@@ -1,10 +1,11 @@
-// Stand-in for the game's MenuKeyboards: the page that sets up keyboards 1-4: picking one asks for
-// its keys one input at a time (its binding page), Reset clears them all.
+// Stand-in for the game's MenuKeyboards: the page that sets up keyboards 1-4 for players sharing the
+// keyboard: picking one asks for its keys one input at a time (its binding page: the moves, the
+// actions, then the menus' Accept and Back), Reset clears them all.
 using UnityEngine;
 
 public class MenuKeyboards : MonoBehaviour
 {
-    private static readonly eInput[] Inputs = { eInput.Up, eInput.Down, eInput.Left, eInput.Right, eInput.Jump, eInput.Attack, eInput.Special };
+    private static readonly eInput[] Inputs = { eInput.Up, eInput.Down, eInput.Left, eInput.Right, eInput.Jump, eInput.Attack, eInput.Special, eInput.Accept, eInput.Back };
 
     private MenuTextMenu m_menuOptions;
     private MenuStateMachine m_state;

@@ -49,8 +49,10 @@ public class MenuLibrary : MonoBehaviour
         m_selectedItem = -1;
     }
 
+    // A page entered is drawn anew: its selected entry is read again.
     private void OnEnterState()
     {
+        m_selectedItem = -1;
         if (m_states != null && m_states.GetStateName() == "Category") UpdateCategory(true, true);
     }
 
@@ -97,7 +99,6 @@ public class MenuLibrary : MonoBehaviour
     private void SetCategory(eCategory category)
     {
         m_category = category;
-        m_selectedItem = -1;
         if (category == eCategory.Achievements)
         {
             m_states.SetState("Achievements");

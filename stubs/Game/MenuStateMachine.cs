@@ -77,6 +77,12 @@ public class MenuStateMachine : MonoBehaviour
         m_queuedState = GetStateId(name);
     }
 
+    // A menu's part asks for a state (entered at the next Update).
+    private void MsgQueueState(string name)
+    {
+        QueueState(name);
+    }
+
     private void Update()
     {
         if (m_queuedState >= 0) SetState(m_queuedState);

@@ -26,6 +26,13 @@ public class MenuTextMenu : MonoBehaviour
     private GameObject m_owner;
     private bool m_active = true;
     private List<Action> m_initCallbacks = new List<Action>();
+    private int m_shownFrame = -1;
+
+    // A list shown this frame takes no input until the next: the press that showed it is not its own.
+    private void OnEnable()
+    {
+        m_shownFrame = Time.frameCount;
+    }
 
     private void Start()
     {
@@ -227,7 +234,7 @@ public class MenuTextMenu : MonoBehaviour
 
     private void Update()
     {
-        if (!m_initialised || !m_active || m_items.Count == 0) return;
+        if (!m_initialised || !m_active || m_items.Count == 0 || Time.frameCount == m_shownFrame) return;
         int cols = Mathf.Max(1, m_columns);
         int sel = Mathf.Max(0, m_selectedItem);
         if (Down(eInput.Up) && sel - cols >= 0) SetSelectedItem(sel - cols);
@@ -252,9 +259,11 @@ public class MenuTextMenu : MonoBehaviour
         if (selected != null) SetSelectedItem(Mathf.Max(0, m_items.IndexOf(selected)));
     }
 
-    // Items per row, the rows shown at once (0: all), and the spacing of rows and columns.
-    public void SetLayout(int columns, int maxItems, float itemSpacing, float columnSpacing)
+    // Items per row, the rows shown at once (0: all), the spacing of rows and columns, and the scroll
+    // arrows' prefab.
+    public void SetLayout(int columns, int maxItems, float itemSpacing, float columnSpacing, GameObject arrow = null)
     {
+        m_prefabArrow = arrow;
         m_columns = columns;
         m_maxItems = maxItems;
         m_itemSpacing = itemSpacing;

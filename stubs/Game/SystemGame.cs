@@ -56,13 +56,12 @@ public class SystemGame : Singleton<SystemGame>
         return m_nextBoss;
     }
 
-    // A new game: every player's data reset, the boss chosen, the first floor.
+    // A new game: the boss chosen; its first floor follows (NextLevel).
     public void OnStartGame()
     {
         m_level = 0;
         m_gameActive = true;
         m_nextBoss = CalcNextBoss();
-        NextLevel();
     }
 
     public void NextLevel()

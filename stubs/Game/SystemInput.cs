@@ -152,6 +152,7 @@ public class SystemInput : Singleton<SystemInput>
     public static bool InputHeld(eInput input, eController controller)
     {
         if (!Singleton<SystemInput>.HasInstance()) return false;
+        Instance.EnsureUpdated();
         int c = (int)controller;
         return c >= 0 && c < Instance.m_controllerInput.Length && Instance.m_controllerInput[c].m_held[(int)input];
     }

@@ -65,6 +65,7 @@ public class SystemLevel : Singleton<SystemLevel>
         SpawnHero(start);
         if (Singleton<SystemPlayers>.HasInstance()) SystemPlayers.Get.OnLevelStart();
         OnEnteredRoom(start);
+        SpawnMonsterPlayers();
     }
 
     // The hero walked into another room.

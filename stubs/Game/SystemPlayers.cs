@@ -132,17 +132,30 @@ public class SystemPlayers : Singleton<SystemPlayers>
             while (hero.GameData.Level < 10) hero.GameData.LevelUp();
     }
 
-    // A human player's move input: the keyboard player uses the arrow keys or WASD.
+    // A human player's move input: the first keyboard's player uses the arrow keys or WASD, the other
+    // controllers their own Up, Down, Left and Right.
     public Vector2 GetInputMove(PlayerData pd)
     {
-        if (pd == null || pd.ControllerId != eController.Keyboard) return Vector2.zero;
+        if (pd == null || pd.ControllerId == eController.None || pd.ControllerId == eController.Mouse) return Vector2.zero;
+        if (pd.ControllerId != eController.Keyboard)
+            return new Vector2(Held(pd, eInput.Right) - Held(pd, eInput.Left), Held(pd, eInput.Up) - Held(pd, eInput.Down));
         float x = (Input.GetKey(KeyCode.RightArrow) || Input.GetKey(KeyCode.D) ? 1f : 0f) - (Input.GetKey(KeyCode.LeftArrow) || Input.GetKey(KeyCode.A) ? 1f : 0f);
         float y = (Input.GetKey(KeyCode.UpArrow) || Input.GetKey(KeyCode.W) ? 1f : 0f) - (Input.GetKey(KeyCode.DownArrow) || Input.GetKey(KeyCode.S) ? 1f : 0f);
         return new Vector2(x, y);
     }
 
+    // A player's press of the first keyboard's key, or on another controller of the input that key is
+    // (Space attacks, LeftShift is the special, Escape goes back).
     public bool GetInputDown(PlayerData pd, KeyCode key)
     {
-        return pd != null && (pd.ControllerId == eController.Keyboard || pd.ControllerId == eController.Mouse) && Input.GetKeyDown(key);
+        if (pd == null || pd.ControllerId == eController.None) return false;
+        if (pd.ControllerId == eController.Keyboard || pd.ControllerId == eController.Mouse) return Input.GetKeyDown(key);
+        eInput input = key == KeyCode.Space ? eInput.Attack : key == KeyCode.LeftShift ? eInput.Special : eInput.Back;
+        return SystemInput.InputDown(input, pd.ControllerId);
+    }
+
+    private static float Held(PlayerData pd, eInput input)
+    {
+        return SystemInput.InputHeld(input, pd.ControllerId) ? 1f : 0f;
     }
 }

@@ -1,3 +1,5 @@
+using CrawlFurther.Content.Gods;
+using CrawlFurther.Gods;
 using Xunit;
 
 namespace CrawlFurther.Tests
@@ -22,14 +24,16 @@ namespace CrawlFurther.Tests
             Keys("F2");
         }
 
+        // Locked, the silver idol entry (after the gods on the strip) shows its challenge; open, it opens the god
+        // editor: Vhorrul's perk and three starters confirm through the origin picker to READY with that idol.
         [Fact]
-        public void TheSilverIdolIsLockedByItsChallengeThenOpensTheGodEditor()
+        public void TheSilverIdolIsLockedByItsChallengeThenConfirmsAGodOfVhorrulsPerk()
         {
             SystemPlayers.Get.UnassignAll();
             m_host.Run("open MenuJoin");
             try
             {
-                Keys("Return", "RightArrow", "LeftArrow");     // P1 joins; the silver idol entry
+                Keys("Return", "LeftArrow", "LeftArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow");   // P1 joins; the idols' row
                 string locked = m_host.Run("look");
                 Keys("Return");
                 Assert.Contains("menu: SILVER IDOL", locked);
@@ -37,19 +41,24 @@ namespace CrawlFurther.Tests
                 Assert.DoesNotContain("menu: PERK OF", m_host.Run("look"));
 
                 OpenEverything();
-                Keys("RightArrow", "LeftArrow");
+                Keys("UpArrow", "DownArrow");
                 Assert.Contains("menu: Any 3 starters, only", m_host.Run("look"));
                 Keys("Return");
                 string perk = m_host.Run("look");
                 Keys("RightArrow");
-                string next = m_host.Run("look");
                 Assert.Contains("menu: PERK OF", perk);
                 Assert.Contains("Only this perk", perk);
-                Assert.Contains("menu: MONSTERS", perk);
-                Assert.NotEqual(perk, next);                       // another god's perk
+                Assert.Contains("menu: VHORRUL", m_host.Run("look"));   // another god's perk
                 Keys("DownArrow", "Return");
-                Assert.Contains("menu: DONE", m_host.Run("look"));  // the starters page
-                Keys("Escape", "Escape", "Escape");
+                Assert.Contains("menu: DONE", m_host.Run("look"));      // the starters page
+                Keys("Return", "RightArrow", "Return", "DownArrow", "Return", "Return");   // three starters, DONE
+                Keys("Return", "Return");                               // the origin and the ghost form
+                Assert.Contains("menu: READY", m_host.Run("look"));
+                Deity idol = SystemPlayers.GetPlayer(0).GetDeity();
+                Assert.Equal("Silver Idol", idol.GetName());
+                Assert.DoesNotContain(idol, SystemDeity.GetDeities());
+                Assert.Equal("Vhorrul", CustomGod.Get(0, SlotTier.Silver).PerkGod.GetName());
+                Assert.Equal(3, idol.GetStartingMonsters().Length);
                 OpenEverything();
             }
             finally

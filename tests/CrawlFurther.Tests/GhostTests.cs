@@ -71,37 +71,74 @@ namespace CrawlFurther.Tests
         [Fact]
         public void AGoldSpectreLeavesItsMonsterBehindAsAThrall()
         {
-            m_host.Run("play");
-            PlayerData p3 = SystemPlayers.Get.AssignPlayer(2, (eController)5);
             GameObject thrall = null;
             bool opened = false;
-            m_host.Run("key F2");
+            SecretTests.WithHumanMonster(m_host, p3 =>
+            {
+                m_host.Run("key F2");
+                try
+                {
+                    Panel("Progress");
+                    opened = Panel("Open everything for this session (nothing is saved)").Contains("Everything is open");
+                    Panel("Become");
+                    Assert.Contains("P3 is a GOLD SPECTRE ghost", Panel("GOLD SPECTRE"));
+                    Panel("Secrets");
+                    Panel("Gambit");
+                    thrall = p3.GameObject;
+                    Assert.True(p3.IsAlive);
+                    m_host.Run("frames 30");
+                    m_host.Run("key B");
+                    m_host.Run("frames 2");
+                    Assert.False(p3.IsAlive);
+                    Assert.NotSame(thrall, p3.GameObject);
+                    Assert.NotNull(thrall.GetComponent<ThrallMark>());
+                    Assert.True(thrall.GetComponent<Health>().IsAlive());
+                }
+                finally
+                {
+                    if (opened) { Panel("Progress"); Panel("Open everything for this session (nothing is saved)"); }
+                    m_host.Run("key F2");
+                    GhostPack.Chosen.Remove(p3.Id);
+                    if (thrall != null) Object.Destroy(thrall);
+                }
+            });
+        }
+
+        // A second person sets keyboard 2's keys, joins from the join menu with a god and the BINDER form, plays a
+        // monster in the run with those keys, on its death becomes a BINDER ghost, and has a body again on the
+        // next floor.
+        [Fact]
+        public void ASecondKeyboardJoinsPlaysAMonsterAndDiesIntoItsChosenGhost()
+        {
+            m_host.Run("play");
+            m_host.Join(true, 1, 0, 2);
+            m_host.Run("play");
+            PlayerData p3 = SystemPlayers.GetPlayer(2);
             try
             {
-                p3.SetDeity(SystemDeity.GetDeity(0));
-                SystemLevel.Get.SpawnMonster(p3, SystemDeity.GetDeity(0).GetStartingMonsters()[0], CrawlFurther.Testing.TestGame.BesideHero(), true);
-                Panel("Progress");
-                opened = Panel("Open everything for this session (nothing is saved)").Contains("Everything is open");
-                Panel("Become");
-                Assert.Contains("P3 is a GOLD SPECTRE ghost", Panel("GOLD SPECTRE"));
-                Panel("Secrets");
-                Panel("Gambit");
-                thrall = p3.GameObject;
+                Assert.Equal(eController.Keyboard + 1, p3.ControllerId);
+                Player monster = p3.GameObject.GetComponent<Player>();
+                Assert.Contains(SystemDeity.GetDeity(0).GetStartingMonsters(), m => m.name == monster.name);
+                float x = monster.transform.position.x;
+                m_host.Run("key Keypad6");
+                Assert.True(monster.transform.position.x > x);
+                m_host.Run("key Keypad5");
+                Assert.True(monster.GetInAttackState());
+
+                monster.GetComponent<Health>().Damage(new DamageInfo(999f, 0f, 0f, Vector2.zero, new DamageSource(SystemLevel.GetHeroObject(), SystemLevel.GetHeroObject(), null)));
+                m_host.Run("frames 70");
+                Assert.Equal(GhostForm.Binder, GhostPack.FormOf(p3));
+                Assert.Equal(GhostForm.Binder, p3.GameObject.GetComponent<GhostFormFx>().form);
+
+                m_host.Run("key F2");
+                Panel("Run");
+                Panel("Next floor");
+                m_host.Run("key F2");
                 Assert.True(p3.IsAlive);
-                m_host.Run("frames 30");
-                m_host.Run("key B");
-                m_host.Run("frames 2");
-                Assert.False(p3.IsAlive);
-                Assert.NotSame(thrall, p3.GameObject);
-                Assert.NotNull(thrall.GetComponent<ThrallMark>());
-                Assert.True(thrall.GetComponent<Health>().IsAlive());
             }
             finally
             {
-                if (opened) { Panel("Progress"); Panel("Open everything for this session (nothing is saved)"); }
-                m_host.Run("key F2");
                 GhostPack.Chosen.Remove(p3.Id);
-                if (thrall != null) Object.Destroy(thrall);
                 if (p3.GameObject != null) Object.Destroy(p3.GameObject);
                 SystemPlayers.Get.UnassignPlayer(2);
                 m_host.Run("frames 1");
@@ -135,8 +172,8 @@ namespace CrawlFurther.Tests
             Assert.Contains("Keyboard1 = auto", File.ReadAllText(Path.Combine(m_host.Root, "BepInEx/config", GhostControls.FILE)));
         }
 
-        // A player who joins on the keyboard finds the ghost row on the join page's controls and the ghost
-        // button named under the input diagram.
+        // A player who joins on the keyboard finds the ghost row on the join page's controls, and the input
+        // diagram pictures the keys with the ghost button drawn in (so no line names it).
         [Fact]
         public void TheJoinPageShowsTheGhostRowAndTheDiagramLine()
         {
@@ -152,7 +189,9 @@ namespace CrawlFurther.Tests
                 for (int i = 0; i < 2; i++) { m_host.Run("key DownArrow"); m_host.Run("frames 10"); }
                 m_host.Run("key Return");
                 m_host.Run("frames 5");
-                Assert.Contains("Ghost power, blob special: C", m_host.Run("look"));
+                exSpriteAnimation diagram = SystemMenu.Get.transform.Find("MenuJoin/MenuJoinPlayer1/InputDiagram").GetComponent<exSpriteAnimation>();
+                Assert.Equal("InputDiagramKeys_ModGhost", diagram.GetCurrentAnimation().clip.name);
+                Assert.DoesNotContain("Ghost power, blob special", m_host.Run("look"));
                 m_host.Run("key Escape");
                 m_host.Run("frames 10");
                 for (int i = 0; i < 2; i++) { m_host.Run("key UpArrow"); m_host.Run("frames 10"); }

@@ -50,6 +50,39 @@ namespace CrawlFurther.Tests
             return SystemLevel.GetHeroObject();
         }
 
+        // Keyboard 2's keys as a second person sharing the keyboard sets them on the keyboards page: the number
+        // pad's 8 2 4 6 move, 0 jumps, 5 attacks, 9 is the special, + accepts and - goes back.
+        private static readonly string[] Keyboard2 = { "Keypad8", "Keypad2", "Keypad4", "Keypad6", "Keypad0", "Keypad5", "Keypad9", "KeypadPlus", "KeypadMinus" };
+
+        public void Keys(params string[] keys)
+        {
+            foreach (string k in keys) { Run("key " + k); Run("frames 1"); }
+        }
+
+        // A person joins the join menu's first free panel and confirms the god, the origin and the ghost form
+        // that many steps right of the first of each list (READY): on the first keyboard, or on keyboard 2 (its
+        // keys set on the keyboards page first).
+        public void Join(bool keyboard2, int god, int origin = 0, int form = 0)
+        {
+            if (keyboard2 && SystemInput.GetBinding((eController)5) == null)
+            {
+                Run("open MenuKeyboards");
+                for (int i = 0; i < 8; i++) Keys("UpArrow");    // a list keeps its place from an earlier visit
+                Keys("DownArrow", "Return");
+                Keys(Keyboard2);
+                Keys("UpArrow");
+            }
+            // up, left, right and accept on that keyboard
+            string[] k = keyboard2 ? new[] { "Keypad8", "Keypad4", "Keypad6", "KeypadPlus" } : new[] { "UpArrow", "LeftArrow", "RightArrow", "Return" };
+            Run("open MenuJoin");
+            Keys(k[3], k[0], k[0], k[0], k[0], k[1], k[1]);      // joins; the strip's first entry
+            foreach (int steps in new[] { god, origin, form })
+            {
+                for (int i = 0; i < steps; i++) Keys(k[2]);
+                Keys(k[3]);
+            }
+        }
+
         // Everything the host and the plug-ins printed since the start.
         public string Log { get { return Host.Program.Output; } }
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using CrawlFurther.Heroes;
 using CrawlFurther.Testing;
@@ -16,6 +17,43 @@ namespace CrawlFurther.Tests
         private static int Origin(string id) { return HeroClasses.All.FindIndex(o => o.id == id); }
 
         private static PlayerData Bot() { return SystemPlayers.GetActivePlayers().First(p => !p.IsHero); }
+
+        // HUNTRESS picked on Vhorrul on the god-select menu confirms to READY and is the hero's origin in the run
+        // (her bow, her gear); the run starts before its first floor does.
+        [Fact]
+        public void TheHuntressPickedOnTheGodMenuIsTheHerosOriginInTheRun()
+        {
+            List<string> heard = new List<string>();
+            System.Action run = () => heard.Add("RunStart"), floor = () => heard.Add("FloorStart");
+            SystemPlayers.Get.UnassignAll();
+            PlayerData p1 = SystemPlayers.GetPlayer(0);
+            try
+            {
+                m_host.Join(false, 2, 2);
+                Assert.Contains("menu: READY", m_host.Run("look"));
+                GameEvents.RunStart += run;
+                GameEvents.FloorStart += floor;
+                m_host.Run("play");
+                Assert.Equal(new[] { "RunStart", "FloorStart" }, heard);
+                Assert.True(p1.IsHero);
+                Assert.Equal("Vhorrul", p1.GetDeity().GetName());
+                Assert.Equal("Huntress", HeroClasses.For(p1).id);
+                Assert.Equal("WeaponBowStarting", p1.GameData.GetWeaponData().m_weapon.name);
+                m_host.Run("frames 1");
+                Assert.Contains("GearHuntress", p1.GameObject.transform.Find("ModHeroGear").GetComponent<exSprite>().atlas.name);
+            }
+            finally
+            {
+                GameEvents.RunStart -= run;
+                GameEvents.FloorStart -= floor;
+                HeroClasses.Chosen.Remove(0);
+                CrawlFurther.Content.Ghosts.GhostPack.Chosen.Remove(0);
+                if (p1.GameObject != null) SystemPool.Despawn(p1.GameObject);
+                p1.SetDeity(null);
+                SystemPlayers.Get.UnassignAll();
+                m_host.Run("open MenuMain");
+            }
+        }
 
         [Fact]
         public void AHeroGivenTheSellswordOriginCarriesItsShieldSpell()

@@ -4,7 +4,7 @@ using Xunit;
 namespace CrawlFurther.Tests
 {
     // Job 30: the mod's dressing of the game's screens: the title's wordmark, version line and cursor pips,
-    // and the wordmark in the credits.
+    // the wordmark in the credits, and the god grid's pages.
     [Collection("Host")]
     public class ScreenTests
     {
@@ -38,6 +38,37 @@ namespace CrawlFurther.Tests
                 Assert.Equal(1, logo.GetComponentsInChildren<CrawlFurther.UI.TitleWordmark>(true).Length);
             }
             finally { m_host.Run("open MenuMain"); }
+        }
+
+        // The god grid reads Random, the gods (Gholoth first) and the idols after them, three to a row and three
+        // rows to a page: its 14 entries show 9, then the last 5 on the second page.
+        [Fact]
+        public void TheGodGridReadsRandomTheGodsThenTheIdolsOnTwoPages()
+        {
+            SystemPlayers.Get.UnassignAll();
+            m_host.Run("open MenuJoin");
+            Transform strip = SystemMenu.Get.transform.Find("MenuJoin/MenuJoinPlayer1/DeitySelect/Menu");
+            try
+            {
+                m_host.Keys("Return", "UpArrow", "UpArrow", "UpArrow", "UpArrow", "LeftArrow", "LeftArrow");
+                Assert.Contains("menu: RANDOM", m_host.Run("look"));
+                m_host.Keys("RightArrow");
+                Assert.Contains("menu: Gholoth", m_host.Run("look"));
+                Assert.Equal(9, strip.GetComponentsInChildren<MenuItemImage>().Length);
+                m_host.Keys("DownArrow", "DownArrow", "DownArrow", "RightArrow");
+                Assert.Contains("menu: TRIALS", m_host.Run("look"));
+                m_host.Keys("LeftArrow", "LeftArrow", "DownArrow");
+                Assert.Contains("menu: SILVER IDOL", m_host.Run("look"));
+                m_host.Keys("RightArrow");
+                Assert.Contains("menu: GOLD IDOL", m_host.Run("look"));
+                Assert.Equal(5, strip.GetComponentsInChildren<MenuItemImage>().Length);
+            }
+            finally
+            {
+                SystemPlayers.GetPlayer(0).SetDeity(null);
+                SystemPlayers.Get.UnassignAll();
+                m_host.Run("open MenuMain");
+            }
         }
     }
 }

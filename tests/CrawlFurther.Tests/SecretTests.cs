@@ -15,15 +15,16 @@ namespace CrawlFurther.Tests
         private readonly HostFixture m_host;
         public SecretTests(HostFixture host) { m_host = host; }
 
-        // A run with a human monster player in slot 3 (a pad), who leaves again when `body` is done.
+        // A run with a human monster player in slot 3: a second person on keyboard 2 joins from the join menu
+        // (Gholoth) beside the hero and the bot, plays the next run, and leaves again when `body` is done.
         internal static void WithHumanMonster(HostFixture host, Action<PlayerData> body)
         {
             host.Run("play");
-            PlayerData p3 = SystemPlayers.Get.AssignPlayer(2, eController.Pad1);
+            host.Join(true, 1);
+            host.Run("play");
+            PlayerData p3 = SystemPlayers.GetPlayer(2);
             try
             {
-                p3.SetDeity(SystemDeity.GetDeity(0));
-                SystemLevel.Get.SpawnMonster(p3, SystemDeity.GetDeity(0).GetStartingMonsters()[0], TestGame.BesideHero(), true);
                 host.Run("frames 2");
                 body(p3);
             }

@@ -19,21 +19,9 @@ namespace CrawlFurther.Tests
         [Fact]
         public void AHumanMonsterPlayerGetsItsTipAndTheOptionsRowsCycleWhoSeesThem()
         {
-            m_host.Run("play");     // P1 the hero, P2 the monster player
-            SystemPlayers.Get.AssignPlayer(1, eController.Pad1);
-            string tip;
-            try
-            {
-                m_host.Run("play");
-                m_host.Run("key F2");
-                m_host.Run("click Become");
-                m_host.Run("click GOBLIN");   // a human monster player takes a body
-                m_host.Run("key F2");
-                m_host.Run("frames 5");
-                tip = m_host.Run("look");
-            }
-            finally { SystemPlayers.Get.AssignBot(1); }
-            Assert.Contains("menu: P2 - ", tip);          // the panel over the player's HUD: who, the monster
+            string tip = null;
+            SecretTests.WithHumanMonster(m_host, p3 => { m_host.Run("frames 5"); tip = m_host.Run("look"); });
+            Assert.Contains("menu: P3 - ", tip);          // the panel over the player's HUD: who, the monster
             Assert.Contains("menu: Attack: ", tip);
 
             m_host.Run("open MenuOptions");

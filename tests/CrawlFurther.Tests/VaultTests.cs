@@ -49,5 +49,22 @@ namespace CrawlFurther.Tests
             }
             finally { Keys("Escape"); m_host.Run("open MenuMain"); }
         }
+
+        // After the MONSTERS page, the WEAPONS grid shows its own first weapon, not the monster page's challenge.
+        [Fact]
+        public void TheWeaponsPageAfterTheMonstersPageShowsAWeapon()
+        {
+            m_host.Run("open MenuLibrary");
+            m_host.Run("frames 1");
+            try
+            {
+                for (int i = 0; i < 8; i++) Keys("UpArrow");    // the strip keeps its place from an earlier visit
+                Keys("Return", "Escape", "DownArrow", "Return");
+                string weapons = m_host.Run("look");
+                Assert.Contains("menu: STARTINGTHIEVINGKNIFE", weapons);
+                Assert.DoesNotContain("CHALLENGE", weapons);
+            }
+            finally { Keys("Escape", "UpArrow"); m_host.Run("open MenuMain"); }
+        }
     }
 }
