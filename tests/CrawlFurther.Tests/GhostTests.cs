@@ -199,7 +199,7 @@ namespace CrawlFurther.Tests
                 m_host.Run("frames 5");
                 Assert.Contains("Ghost:C", m_host.Run("look"));
             }
-            finally { SystemPlayers.Get.UnassignAll(); m_host.Run("open MenuMain"); }
+            finally { SystemPlayers.GetPlayer(0).SetDeity(null); SystemPlayers.Get.UnassignAll(); m_host.Run("open MenuMain"); }
         }
     }
 }
