@@ -41,7 +41,8 @@ namespace CrawlFurther.Tests
         }
 
         // The god grid reads Random, the gods (Gholoth first) and the idols after them, three to a row and three
-        // rows to a page: its 14 entries show 9, then the last 5 on the second page.
+        // rows to a page: its 14 entries and the deity API mod's Custom entry (the fixture loads it) show 9, then the
+        // last 6 on the second page.
         [Fact]
         public void TheGodGridReadsRandomTheGodsThenTheIdolsOnTwoPages()
         {
@@ -61,7 +62,7 @@ namespace CrawlFurther.Tests
                 Assert.Contains("menu: SILVER IDOL", m_host.Run("look"));
                 m_host.Keys("RightArrow");
                 Assert.Contains("menu: GOLD IDOL", m_host.Run("look"));
-                Assert.Equal(5, strip.GetComponentsInChildren<MenuItemImage>().Length);
+                Assert.Equal(6, strip.GetComponentsInChildren<MenuItemImage>().Length);
             }
             finally
             {
