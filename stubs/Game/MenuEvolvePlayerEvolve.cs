@@ -25,15 +25,21 @@ public class MenuEvolvePlayerEvolve : MonoBehaviour
     private GUIText m_textFlavour;
     private PlayerData m_playerData;
     private PlayerMonsterData m_monsterDataCurr;
+    private int m_shownFrame;
 
     public void OnShow(PlayerData playerData, PlayerMonsterData monsterData)
     {
         m_playerData = playerData;
         m_monsterDataCurr = monsterData;
         m_selectedItem = 0;
+        m_shownFrame = Time.frameCount;
         GameObject prefab = monsterData != null ? monsterData.GetPrefab() : null;
         Player monster = prefab != null ? prefab.GetComponent<Player>() : null;
         if (m_monsterCurr != null) SetMonsterSprite(m_monsterCurr, m_monsterCurrAnim, monster);
+        Player[] to = monster != null ? monster.GetEvolveTo() : new Player[0];
+        for (int hand = 0; hand < 2; hand++)
+            if (hand < to.Length) SetHand(hand, to[hand], monsterData.GetEvolveCost(hand));
+            else SetHand(hand, null, 0f);
         if (m_text != null) m_text.SetText(prefab != null ? prefab.name : string.Empty);
         if (m_containerWrath != null) m_containerWrath.SetActive(false);
         if (m_textBack != null) m_textBack.SetActive(true);
@@ -73,11 +79,16 @@ public class MenuEvolvePlayerEvolve : MonoBehaviour
         return m_selectedItem;
     }
 
+    // Left and right pick a hand; Accept (not the press that opened the page) evolves into it when the
+    // player can pay, and the page shows the evolved monster.
     private void Update()
     {
         if (m_playerData == null) return;
         if (SystemInput.InputDown(eInput.Left, m_playerData.Id)) m_selectedItem = 0;
         else if (SystemInput.InputDown(eInput.Right, m_playerData.Id)) m_selectedItem = 1;
+        else if (SystemInput.InputDown(eInput.Accept, m_playerData.Id) && Time.frameCount != m_shownFrame
+            && m_monsterDataCurr != null && m_monsterDataCurr.Evolve(m_selectedItem))
+            OnShow(m_playerData, m_monsterDataCurr);
     }
 
     // The evolve page: the current monster, a hand each side with its cost, the wrath box and texts.

@@ -43,6 +43,7 @@ public class MenuPause : MonoBehaviour
     private void MsgQuit()
     {
         gameObject.SetActive(false);
+        if (Singleton<SystemGame>.HasInstance()) SystemGame.Get.QuitGame();
         if (Singleton<SystemMenu>.HasInstance()) SystemMenu.Instance.OpenMenu("MenuMain");
     }
 

@@ -11,6 +11,15 @@ public class Pickup : MonoBehaviour
     private bool m_canMonsterCollect;
     private bool m_canGhostCollect;
 
+    private const float CollectRadius = 12f;
+
+    // A player's body that touches it and may collect it does.
+    private void Update()
+    {
+        foreach (Player p in FindObjectsOfType<Player>())
+            if (p.GetPlayerData() != null && Vector2.Distance(p.transform.position, transform.position) <= CollectRadius && Collect(p)) return;
+    }
+
     public string GetMessage()
     {
         return m_message;

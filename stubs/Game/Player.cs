@@ -260,6 +260,7 @@ public class Player : MonoBehaviour, IAttacksOwner
         if (id < 0 || !m_playerAttacks.StartAttack(id)) return false;
         m_specialCharge = 0f;
         m_state = ePlayerState.Attack;
+        if (m_isHero && m_playerData != null) m_playerData.GameData.UseSpell(this); // the hero's special is its spell
         return true;
     }
 

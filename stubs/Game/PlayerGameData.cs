@@ -85,10 +85,13 @@ public class PlayerGameData
         IncrementLifeStat(stat, amount);
     }
 
+    // Ectoplasm the player's ghost gathers is developed; any that reaches it otherwise is a gift.
     public void OnEctoplasmCollected(float amount)
     {
         if (m_playerData != null) m_playerData.AddEctoplasm(amount);
         IncrementLifeStat(PlayerStats.eStat.LocalEctoplasm, amount);
+        Player body = m_playerData != null && m_playerData.GameObject != null ? m_playerData.GameObject.GetComponent<Player>() : null;
+        IncrementLifeStat(body != null && body.GetIsGhost() ? PlayerStats.eStat.EctoplasmDeveloped : PlayerStats.eStat.EctoplasmGift, amount);
     }
 
     public void OnGoldCollected(int amount)

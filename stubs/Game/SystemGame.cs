@@ -5,6 +5,8 @@ using UnityEngine;
 
 public class SystemGame : Singleton<SystemGame>
 {
+    // The level a run plays in: made when the run starts, gone when the players quit to the menus.
+    public GameObject m_prefabLevel;
     private int m_level;
     private bool m_tutorialMatch;
     private bool m_gameActive;
@@ -59,6 +61,7 @@ public class SystemGame : Singleton<SystemGame>
     // A new game: every player's data reset, the boss chosen, the first floor.
     public void OnStartGame()
     {
+        if (!Singleton<SystemLevel>.HasInstance() && m_prefabLevel != null) Instantiate(m_prefabLevel);
         m_level = 0;
         m_gameActive = true;
         m_nextBoss = CalcNextBoss();
@@ -76,6 +79,50 @@ public class SystemGame : Singleton<SystemGame>
     {
         m_gameActive = false;
         foreach (PlayerData pd in SystemPlayers.GetPlayers()) if (pd.IsActive) pd.OnGameComplete(won);
+    }
+
+    // Back to the menus: the run ends and its level goes (a challenge quit is not scored).
+    public void QuitGame()
+    {
+        m_gameActive = false;
+        if (Singleton<SystemMenu>.HasInstance()) SystemMenu.EndChallengeMode();
+        if (Singleton<SystemLevel>.HasInstance()) Destroy(SystemLevel.Get.gameObject);
+    }
+
+    // The menus asked for a monster challenge: its run starts.
+    private void Update()
+    {
+        if (!m_gameActive && Singleton<SystemMenu>.HasInstance() && SystemMenu.GetChallengeMode()) StartChallenge();
+    }
+
+    // A monster challenge: the challenger plays the monster with its controller against a bot hero,
+    // level after level.
+    private void StartChallenge()
+    {
+        SystemPlayers players = SystemPlayers.Get;
+        players.UnassignAll();
+        PlayerData challenger = players.AssignPlayer(0, SystemMenu.GetChallengeModeController());
+        players.SetHero(players.AssignBot(1));
+        challenger.GameData.SetStartingMonsters(new[] { SystemMenu.GetChallengeModeMonster().gameObject });
+        SystemMenu.Get.CloseMenu();
+        OnStartGame();
+        SystemLevel.Get.SpawnMonsterPlayers();
+    }
+
+    // In a challenge a fallen hero starts the next level, and the challenger's fall ends the challenge
+    // with the level reached as its score. False outside a challenge.
+    public bool OnChallengePlayerKilled(PlayerData killed)
+    {
+        if (!m_gameActive || !Singleton<SystemMenu>.HasInstance() || !SystemMenu.GetChallengeMode()) return false;
+        if (killed.IsHero)
+        {
+            NextLevel();
+            return true;
+        }
+        SystemLibrary.Get.SetChallengeScore(m_level);
+        QuitGame();
+        SystemMenu.Get.OpenMenu("MenuLibrary");
+        return true;
     }
 
     private Boss CalcNextBoss()

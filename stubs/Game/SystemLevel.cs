@@ -37,6 +37,19 @@ public class SystemLevel : Singleton<SystemLevel>
         m_bossEncounter.transform.parent = transform;
     }
 
+    // The level goes with its run, and the bodies in it with it.
+    protected override void OnDestroy()
+    {
+        base.OnDestroy();
+        foreach (GameObject m in m_monsters) if (m != null) SystemPool.Despawn(m);
+        foreach (PlayerData pd in SystemPlayers.GetActivePlayers())
+            if (pd.GameObject != null)
+            {
+                SystemPool.Despawn(pd.GameObject);
+                pd.Unassign();
+            }
+    }
+
     public void Setup(CameraMain camera, Camera cameraGUI, GUIGame gui, SpawnGroup enemies, SpawnGroup props, SpawnGroup statues, SpawnGroup weapons)
     {
         m_gui = gui;
@@ -95,15 +108,19 @@ public class SystemLevel : Singleton<SystemLevel>
         GameObject body = hero.GameObject;
         Health health = body != null ? body.GetComponent<Health>() : null;
         if (health != null && health.IsDead()) { SystemPool.Despawn(body); body = null; } // a fallen hero is spawned anew
-        if (body == null)
-        {
-            body = SystemPool.Spawn(m_prefabHero, room != null ? room.transform.position : Vector3.zero);
-            Player p = body.GetComponent<Player>();
-            if (p != null) p.InitAsPlayer(hero);
-            hero.Assign(body);
-            hero.GameData.InstantiatePowerups(body, true, true, false);
-        }
+        if (body == null) SpawnHeroBody(hero, room != null ? room.transform.position : Vector3.zero);
         else if (room != null) body.transform.position = room.transform.position;
+    }
+
+    // A hero body for the player, made from its own game data: its weapon and its powerups.
+    private void SpawnHeroBody(PlayerData hero, Vector2 position)
+    {
+        GameObject body = SystemPool.Spawn(m_prefabHero, position);
+        Player p = body.GetComponent<Player>();
+        if (p != null) p.InitAsPlayer(hero);
+        hero.Assign(body);
+        if (p != null && hero.GameData.GetWeaponData() != null) p.ChangeWeapon(hero.GameData.GetWeaponData());
+        hero.GameData.InstantiatePowerups(body, true, true, false);
     }
 
     // Every monster player takes its next monster in the current room.
@@ -237,7 +254,8 @@ public class SystemLevel : Singleton<SystemLevel>
     }
 
     // A body fell. A player's kill is credited, a dead monster player becomes a ghost, and the
-    // hero's death goes to the boss encounter when one is on.
+    // hero's death goes to the boss encounter when one is on, else the crown passes to the player
+    // the kill is credited to.
     public void OnPlayerKilled(Player killed, DamageInfo damage)
     {
         if (killed == null) return;
@@ -249,12 +267,33 @@ public class SystemLevel : Singleton<SystemLevel>
             OnMonsterDespawned(killed.gameObject);
             return;
         }
+        if (Singleton<SystemGame>.HasInstance() && SystemGame.Get.OnChallengePlayerKilled(pd)) return;
         if (killed.GetIsHero())
         {
             if (m_bossEncounter != null && m_bossEncounter.GetActive()) m_bossEncounter.OnHeroKilled(killed, damage);
+            else if (credit != null && credit != pd && credit.IsActive) StartCoroutine(PassCrown(pd, credit));
             return;
         }
         SpawnGhost(pd, killed.transform.position, 1f);
+    }
+
+    // A moment after the hero fell, the player the kill is credited to is the hero, in a hero body
+    // where its own body stood, and the fallen hero's player is a ghost where the hero fell.
+    private IEnumerator PassCrown(PlayerData fallen, PlayerData killer)
+    {
+        yield return new WaitForSeconds(1.5f);
+        if (!killer.IsActive || killer.IsHero) yield break;
+        GameObject old = killer.GameObject, corpse = fallen.GameObject;
+        Vector2 at = old != null ? old.transform.position : corpse != null ? corpse.transform.position : Vector3.zero;
+        SystemPlayers.Get.SetHero(killer);
+        m_heroPlayerData = killer;
+        if (old != null)
+        {
+            OnMonsterDespawned(old);
+            SystemPool.Despawn(old);
+        }
+        SpawnHeroBody(killer, at);
+        if (fallen.IsActive) SpawnGhost(fallen, corpse != null ? (Vector2)corpse.transform.position : at, 0f);
     }
 
     // ---- debug ----

@@ -53,26 +53,54 @@ namespace CrawlFurther.Tests
             finally { HeroClasses.Chosen.Remove(bot.Id); bot.SetDeity(god); bot.GameData.SetWeaponData(before); }
         }
 
+        // The kill credit handover: a hero killed by a player's own effect (an echo that carries no player)
+        // is credited to the player behind it, who takes the crown a moment later in a hero body made from
+        // its own game data: the weapon and clothes' colours of the origin picked for it.
         [Fact]
-        public void AHeroKilledByAnOwnedEffectIsCreditedToThePlayerBehindIt()
+        public void AHeroKilledByAnOwnedEffectPassesTheCrownToThePlayerBehindIt()
         {
             m_host.Run("play");
             m_host.Run("frames 5");
-            PlayerData bot = Bot();
-            Player hero = SystemPlayers.GetHeroPlayerData().GameObject.GetComponent<Player>();
+            PlayerData bot = Bot(), hero = SystemPlayers.GetHeroPlayerData();
+            Texture2D ramp = (Texture2D)bot.Setup.m_heroMaterial.GetTexture("_ColorRamp");
+            Color32[] plain = ramp.GetPixels32();
             GameObject echo = new GameObject("OriginTestEcho");
             try
             {
+                m_host.Run("key F2");
+                m_host.Run("click Become");
+                m_host.Run("click REAVER");              // the bot's origin
+                m_host.Run("key F2");
                 int kills = bot.GetKills();
-                DamageInfo blow = new DamageInfo(99f, 0f, 0f, Vector2.zero, new DamageSource(echo, bot.GameObject, null));
-                SystemLevel.Get.OnPlayerKilled(hero, blow);
+                hero.GameObject.GetComponent<Health>().Damage(new DamageInfo(99f, 0f, 0f, Vector2.zero, new DamageSource(echo, bot.GameObject, null)));
                 Assert.Equal(kills + 1, bot.GetKills());
-
-                blow = new DamageInfo(99f, 0f, 0f, Vector2.zero, new DamageSource(echo, echo, null));
-                SystemLevel.Get.OnPlayerKilled(hero, blow);
-                Assert.Equal(kills + 1, bot.GetKills());
+                m_host.Run("frames 120");
+                Assert.True(bot.IsHero);
+                Assert.True(hero.GameObject.GetComponent<Player>().GetIsGhost());
+                Player body = bot.GameObject.GetComponent<Player>();
+                Assert.True(body.GetIsHero());
+                Assert.Equal("WeaponBattleAxeIdle", body.GetIdleAnim().name);
+                Assert.NotEqual(plain, ramp.GetPixels32());
             }
-            finally { Object.Destroy(echo); }
+            finally { Object.Destroy(echo); HeroClasses.Chosen.Remove(bot.Id); }
+        }
+
+        // The hero's spell (HYPERDASH, one a gold hero may take) is cast with the special key once charged.
+        [Fact]
+        public void TheHeroCastsItsSpellWithTheSpecialKey()
+        {
+            GameObject hero = m_host.PlayAlone();
+            m_host.Run("key F2");
+            m_host.Run("click Items");
+            m_host.Run("click HYPERDASH");
+            m_host.Run("key F2");
+            Player body = hero.GetComponent<Player>();
+            Attacks attacks = body.GetAttackComponent();
+            m_host.Run("frames 320");
+            Assert.True(body.GetSpecialReady());
+            m_host.Run("key LeftShift");
+            Assert.Equal("SpellHyperdashCast", attacks.GetAttack(attacks.GetCurrAttackId()).m_animationFront.name);
+            Assert.False(body.GetSpecialReady());
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using BepInEx.Configuration;
 using CrawlFurther.Gods;
 using CrawlFurther.UI;
 using UnityEngine;
@@ -55,6 +56,46 @@ namespace CrawlFurther.Tests
             m_host.Run("key F2");
             Assert.True(open);
             Assert.False(Unlocks.IsUnlocked("TestsSilver"));
+        }
+
+        // The crown passes from P1 to the bot, P1's ghost (its god picked) gathers the ectoplasm dropped for it and
+        // evolves its first monster on the evolve screen: both count in the unlock file (test mode off, as it earns
+        // nothing).
+        [Fact]
+        public void GatheredEctoplasmAndAnEvolutionCountInTheUnlockFile()
+        {
+            ConfigEntry<bool> testMode = Further.Config("CrawlMod.Debug.cfg").Bind("Testing", "TestMode", false, "");
+            m_host.Run("play");
+            PlayerData p1 = SystemPlayers.GetHeroPlayerData();
+            int evolutions = Unlocks.Get("Evolutions"), ectoplasm = Unlocks.Get("Ectoplasm");
+            try
+            {
+                m_host.Run("key F2");
+                m_host.Run("click Become");
+                m_host.Run("click Become the hero (kills the hero)");
+                m_host.Run("frames 120");
+                m_host.Run("click Run");
+                m_host.Run("click Gholoth");                    // the god of P1, now a ghost
+                m_host.Run("key F2");
+                Assert.True(p1.GameObject.GetComponent<Player>().GetIsGhost());
+
+                testMode.Value = false;
+                GameObject wisp = Resources.FindObjectsOfTypeAll<Pickup>().First(p => p.name == "EctoplasmPickup").gameObject;
+                for (int i = 0; i < 5; i++) SystemLevel.GetGhostPickupManager().SpawnPickup(wisp, p1.GameObject.transform.position);
+                m_host.Run("frames 2");
+                m_host.Run("open MenuEvolve");
+                foreach (string k in new[] { "Return", "Return" }) { m_host.Run("key " + k); m_host.Run("frames 1"); }
+                m_host.Run("frames 310");
+                string saved = File.ReadAllText(Path.Combine(m_host.Root, "BepInEx/config/CrawlFurther.Unlocks.cfg"));
+                Assert.Contains("Ectoplasm = " + (ectoplasm + 5), saved);
+                Assert.Contains("Evolutions = " + (evolutions + 1), saved);
+            }
+            finally
+            {
+                testMode.Value = true;
+                p1.SetDeity(null);
+                m_host.Run("open MenuMain");
+            }
         }
     }
 }

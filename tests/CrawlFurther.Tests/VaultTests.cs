@@ -1,6 +1,9 @@
 using System.Linq;
 using System.Text.RegularExpressions;
+using BepInEx.Configuration;
+using CrawlFurther;
 using CrawlFurther.UI;
+using UnityEngine;
 using Xunit;
 
 namespace CrawlFurther.Tests
@@ -48,6 +51,60 @@ namespace CrawlFurther.Tests
                 Assert.Contains("menu: A SILVER SECRET", m_host.Run("look"));
             }
             finally { Keys("Escape"); m_host.Run("open MenuMain"); }
+        }
+
+        // The game's debug menu (Tab + `) runs the item whose label starts so.
+        private void DebugMenu(string item)
+        {
+            Input.HostPress(KeyCode.Tab);
+            Input.HostPress(KeyCode.BackQuote);
+            m_host.Run("frames 1");
+            string look = m_host.Run("look");
+            m_host.Run("click " + look.Split('\n').First(l => l.StartsWith("button: " + item)).Substring(8));
+            Input.HostPress(KeyCode.Tab);
+            Input.HostPress(KeyCode.BackQuote);
+            m_host.Run("frames 1");
+        }
+
+        // The first monster's challenge from the vault: it plays the monster against the hero, and when the
+        // monster falls the challenge ends with the level reached as its score: recorded without test mode,
+        // "not recorded" with it.
+        [Fact]
+        public void AMonsterChallengeFromTheVaultEndsWithItsScore()
+        {
+            ConfigEntry<bool> testMode = Further.Config("CrawlMod.Debug.cfg").Bind("Testing", "TestMode", false, "");
+            SystemLibrary.LibraryEntryMonster beholder = SystemLibrary.GetMonsters()[0];
+            m_host.Run("open MenuPause");           // a run left going is quit first
+            Keys("DownArrow", "DownArrow", "Return");
+            DebugMenu("Library 1. Find All");
+            try
+            {
+                foreach (bool on in new[] { false, true })
+                {
+                    testMode.Value = on;
+                    m_host.Run("open MenuLibrary");
+                    Keys("UpArrow", "UpArrow", "UpArrow", "UpArrow", "UpArrow", "UpArrow", "UpArrow", "Return"); // MONSTERS, its first cell
+                    m_host.Run("frames 2");
+                    PlayerData challenger = SystemPlayers.GetPlayer(0);
+                    GameObject hero = SystemLevel.GetHeroObject();
+                    Assert.Equal(beholder.m_prefab.name, challenger.GameObject.name);
+                    int said = m_host.Log.Length;
+                    challenger.GameObject.GetComponent<Health>().Damage(new DamageInfo(99f, 0f, 0f, Vector2.zero, new DamageSource(hero, hero, SystemPlayers.GetHeroPlayerData())));
+                    m_host.Run("frames 2");
+                    Assert.False(Singleton<SystemLevel>.HasInstance());
+                    Assert.Equal(on ? 0 : 1, beholder.GetLastScore());
+                    Assert.Equal(on, m_host.Log.Substring(said).Contains("Challenge level 1 not recorded: test mode is on"));
+                    beholder.SetScores("", 0, 0);
+                }
+            }
+            finally
+            {
+                testMode.Value = true;
+                DebugMenu("Library 4. Clear Found Entries");
+                m_host.Run("open MenuPause");       // the pause menu opens on RESUME again
+                Keys("UpArrow", "UpArrow", "Return");
+                m_host.Run("open MenuMain");
+            }
         }
     }
 }
