@@ -85,21 +85,23 @@ namespace CrawlFurther.Tests
             finally { Object.Destroy(echo); HeroClasses.Chosen.Remove(bot.Id); }
         }
 
-        // The hero's spell (HYPERDASH, one a gold hero may take) is cast with the special key once charged.
+        // The hero's spell (Ember Volley, one a gold hero may take) is cast with the special key once charged.
         [Fact]
         public void TheHeroCastsItsSpellWithTheSpecialKey()
         {
             GameObject hero = m_host.PlayAlone();
             m_host.Run("key F2");
             m_host.Run("click Items");
-            m_host.Run("click HYPERDASH");
+            m_host.Run("type ember vol");
+            m_host.Run("click Ember Volley");
+            m_host.Run("type");
             m_host.Run("key F2");
             Player body = hero.GetComponent<Player>();
             Attacks attacks = body.GetAttackComponent();
             m_host.Run("frames 320");
             Assert.True(body.GetSpecialReady());
             m_host.Run("key LeftShift");
-            Assert.Equal("SpellHyperdashCast", attacks.GetAttack(attacks.GetCurrAttackId()).m_animationFront.name);
+            Assert.Same(SystemPlayers.GetHeroPlayerData().GameData.GetPowerupSwappable().GetSpecialAttack(), attacks.GetAttack(attacks.GetCurrAttackId()));
             Assert.False(body.GetSpecialReady());
         }
     }

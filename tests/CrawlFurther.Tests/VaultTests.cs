@@ -53,17 +53,12 @@ namespace CrawlFurther.Tests
             finally { Keys("Escape"); m_host.Run("open MenuMain"); }
         }
 
-        // The game's debug menu (Tab + `) runs the item whose label starts so.
+        // The game's debug menu (Tab + `) runs one of its items.
         private void DebugMenu(string item)
         {
-            Input.HostPress(KeyCode.Tab);
-            Input.HostPress(KeyCode.BackQuote);
-            m_host.Run("frames 1");
-            string look = m_host.Run("look");
-            m_host.Run("click " + look.Split('\n').First(l => l.StartsWith("button: " + item)).Substring(8));
-            Input.HostPress(KeyCode.Tab);
-            Input.HostPress(KeyCode.BackQuote);
-            m_host.Run("frames 1");
+            m_host.Run("key Tab BackQuote");
+            m_host.Run("click " + item);
+            m_host.Run("key Tab BackQuote");
         }
 
         // The first monster's challenge from the vault: it plays the monster against the hero, and when the
@@ -76,7 +71,7 @@ namespace CrawlFurther.Tests
             SystemLibrary.LibraryEntryMonster beholder = SystemLibrary.GetMonsters()[0];
             m_host.Run("open MenuPause");           // a run left going is quit first
             Keys("DownArrow", "DownArrow", "Return");
-            DebugMenu("Library 1. Find All");
+            DebugMenu("Library 1. Find All (writes your save)");
             try
             {
                 foreach (bool on in new[] { false, true })
@@ -100,7 +95,7 @@ namespace CrawlFurther.Tests
             finally
             {
                 testMode.Value = true;
-                DebugMenu("Library 4. Clear Found Entries");
+                DebugMenu("Library 4. Clear Found Entries (erases your library)");
                 m_host.Run("open MenuPause");       // the pause menu opens on RESUME again
                 Keys("UpArrow", "UpArrow", "Return");
                 m_host.Run("open MenuMain");
