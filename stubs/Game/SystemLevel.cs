@@ -195,6 +195,12 @@ public class SystemLevel : Singleton<SystemLevel>
         else SpawnGhostNow(plrData, position);
     }
 
+    // The ghost leaves a body: it spawns where that body stands.
+    public void SpawnGhost(PlayerData plrData, GameObject body, float delay)
+    {
+        SpawnGhost(plrData, (Vector2)body.transform.position, delay);
+    }
+
     private IEnumerator SpawnGhostLater(PlayerData plrData, Vector2 position, float delay)
     {
         yield return new WaitForSeconds(delay);

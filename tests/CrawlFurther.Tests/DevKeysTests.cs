@@ -12,10 +12,12 @@ namespace CrawlFurther.Tests
         public DevKeysTests(HostFixture host) { m_host = host; }
 
         [Fact]
-        public void F8ExportsAtlasesAndClipsAndF9TogglesTheTint()
+        public void F8ExportsEveryAtlasAndClipAndF9TogglesTheTint()
         {
             string dir = Path.Combine(m_host.Root, "BepInEx/plugins/CrawlFurther/ex2d_export");
-            m_host.Run("key F8");
+            string said = m_host.Run("key F8");
+            int reported = int.Parse(System.Text.RegularExpressions.Regex.Match(said, @"ex2D export: (\d+) files").Groups[1].Value);
+            Assert.Equal(reported, Directory.GetFiles(dir, "*", SearchOption.AllDirectories).Length - 1); // all but index.txt
             byte[] png = File.ReadAllBytes(Path.Combine(dir, "atlases/AtlasEnemies.png"));
             Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png.Take(4).ToArray());
             Assert.Contains("\"cellW\"", File.ReadAllText(Path.Combine(dir, "atlases/AtlasEnemies.json")));

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using CrawlFurther.Content.Ghosts;
 using CrawlFurther.Ghosts;
 using UnityEngine;
@@ -161,6 +162,29 @@ namespace CrawlFurther.Tests
                 Assert.Contains("Ghost:C", m_host.Run("look"));
             }
             finally { SystemPlayers.Get.UnassignAll(); m_host.Run("open MenuMain"); }
+        }
+
+        // A ghost form picked on the panel for the hero is refused, and the player keeps the form chosen before.
+        [Fact]
+        public void AGhostFormPickRefusedForTheHeroLeavesTheEarlierForm()
+        {
+            m_host.Run("play");
+            PlayerData hero = SystemPlayers.GetHeroPlayerData();
+            int before;
+            bool had = GhostPack.Chosen.TryGetValue(hero.Id, out before);
+            m_host.Run("key F2");
+            m_host.Run("click Become");
+            string auto = m_host.Run("look").Split('\n').First(l => l.StartsWith("button: Auto")).Substring(8).Trim();
+            m_host.Run("click P" + (hero.Id + 1) + " hero");
+            string said = Panel("BANSHEE");
+            int after;
+            bool has = GhostPack.Chosen.TryGetValue(hero.Id, out after);
+            m_host.Run("click " + auto);
+            m_host.Run("key F2");
+
+            Assert.Contains("That player is the hero", said);
+            Assert.Equal(had, has);
+            Assert.Equal(before, after);
         }
     }
 }

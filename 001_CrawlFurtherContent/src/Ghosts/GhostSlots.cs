@@ -695,7 +695,7 @@ namespace CrawlFurther.Content.Ghosts
                     if (mv != null) mv.InitAsAI(ai);
 
                     // the ghost leaves the body
-                    Singleton<SystemLevel>.Get.SpawnGhost(pd, p.transform.position, 0f);
+                    Singleton<SystemLevel>.Get.SpawnGhost(pd, p.gameObject, 0f);
 
                     // the new ghost may act at once
                     if (pd.GameObject != null && pd.GameObject != p.gameObject)

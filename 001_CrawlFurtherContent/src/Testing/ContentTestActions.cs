@@ -32,17 +32,22 @@ namespace CrawlFurther.Content.Testing
             {
                 var player = Player();
                 if(player.IsBot) throw new TestModeException("Bots always use the plain Wisp: pick a human player");
-                // A locked form cannot be worn: the pick is undone.
+                // A refused pick (a locked form, or a player who cannot become a ghost) is undone.
                 var entry = GhostPack.Forms[(int)item.Value];
                 int before;
                 var was = GhostPack.Chosen.TryGetValue(player.Id, out before);
                 GhostPack.Chosen[player.Id] = (int)item.Value;
-                if(GhostPack.DefOf(player) != entry)
+                try
+                {
+                    if(GhostPack.DefOf(player) != entry)
+                        throw new TestModeException(item.Label + " is still locked: switch on Open everything on the Progress page");
+                    TestGame.BecomeGhost(player);
+                }
+                catch(TestModeException)
                 {
                     if(was) GhostPack.Chosen[player.Id] = before; else GhostPack.Chosen.Remove(player.Id);
-                    throw new TestModeException(item.Label + " is still locked: switch on Open everything on the Progress page");
+                    throw;
                 }
-                TestGame.BecomeGhost(player);
                 TestMode.Say("P" + (player.Id + 1) + " is a " + item.Label + " ghost");
             });
 

@@ -230,7 +230,7 @@ namespace CrawlFurther.Content.Weapons
             }
 
             exAtlas modAtlas = ScriptableObject.CreateInstance<exAtlas>();
-            modAtlas.name = "ModAtlas_" + name;
+            modAtlas.name = "ModAtlas_" + name + "_Hero";
             modAtlas.texture = tex;
             modAtlas.elements = elems;
 

@@ -315,10 +315,11 @@ namespace CrawlFurther.Monsters
             return template != null && Patch_SpawnEffectEcho.EchoOf.TryGetValue(template, out eo) ? eo : null;
         }
 
-        // An effect that is just its art: a one-play clip (optionally chaining a thenAnim)
-        // on an Effect that never moves or damages.
+        // An effect that is just its art: a one-play clip (optionally chaining a thenAnim), or with
+        // loop a looping clip that lives until it is removed, on an Effect that never moves or damages.
         public static GameObject Inert(string name, string art, string anim, bool destroyOnAnimEnd = true,
-            float life = 0f, GameObject spawnOnDestroy = null, string thenAnim = null, int thenRepeat = 1)
+            float life = 0f, GameObject spawnOnDestroy = null, string thenAnim = null, int thenRepeat = 1,
+            bool loop = false)
         {
             GameObject go = FxFactory.Clone("FX_RatBallSpawner", name);
             if (go == null) return null;
@@ -331,7 +332,8 @@ namespace CrawlFurther.Monsters
             // unskinned.
             if (sheet != null && sheet.Has(anim))
             {
-                ClipBuilder cb = new ClipBuilder(sheet, anim, name + "Clip").Once();
+                ClipBuilder cb = new ClipBuilder(sheet, anim, name + "Clip");
+                if (loop) cb.Loop(); else cb.Once();
                 // thenAnim is chained after anim, with thenRepeat passed on to Then.
                 if (thenAnim != null) cb.Then(thenAnim, thenRepeat);
                 FxFactory.Reskin(go, cb.Build(), sheet);
@@ -342,9 +344,9 @@ namespace CrawlFurther.Monsters
                     esp.offset = Vector2.zero;
                 }
             }
-            // destroyOnAnimEnd and life decide when the object ends, and spawnOnDestroy is what it
-            // leaves behind.
-            FxFactory.SetEffect(go, destroyOnAnimEnd, life, 0f, 0f, spawnOnDestroy, null, null, null, false);
+            // destroyOnAnimEnd (never with loop) and life decide when the object ends, and
+            // spawnOnDestroy is what it leaves behind.
+            FxFactory.SetEffect(go, destroyOnAnimEnd && !loop, life, 0f, 0f, spawnOnDestroy, null, null, null, false);
             FxFactory.SetMotion(go, 0f, 0f, 0f, null, 50f, 0f, null, -1f, false, -1f);
             FxFactory.SetDamage(go, 0f, -1f, -1f, null, -1f, -1f, null, null, false);
             return go;

@@ -488,7 +488,7 @@ namespace CrawlFurther.UI
             foot.anchor = TextAnchor.MiddleLeft;
             foot.alignment = TextAlignment.Left;
             foot.color = DimColour;
-            foot.text = "Left / Right: skip to the previous / next topic";
+            foot.text = "Up / Down: skip to the previous / next topic";
             Place(foot, BodyLeft, FooterY);
 
             var lines = pg.body.Split('\n');

@@ -279,7 +279,7 @@ namespace CrawlFurther.Content.Gods.Jinx
 
             CrystalBolt = FxKit.Projectile("ModCrystalBolt", "DFX_skelMageNewProjectile", "FxOrb", "Fly", 160f, 1.1f, 0.9f, 0.4f, dizzy, 0.25f, 0f, 0f, true, true);
 
-            FateMark = FxKit.Inert("ModFateMark", "FxFateMark", "Play", destroyOnAnimEnd: true);
+            FateMark = FxKit.Inert("ModFateMark", "FxFateMark", "Play", loop: true);
             if (FateMark != null)
             {
                 Strike.ArtAt(FateMark, "FxFateMark", 12, 24);

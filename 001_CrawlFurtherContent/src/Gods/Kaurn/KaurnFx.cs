@@ -355,7 +355,7 @@ namespace CrawlFurther.Content.Gods.Kaurn
 
             // the rod's glow is keyed to its own bottom cell: the flare sits above it
             RodGlow = Look("ModKrnRodGlow", "FxKrnRodGlow", "Play", 7, 23);
-            RodDark = FxKit.Inert("ModKrnRodDark", "FxKrnRodDark", "Play", destroyOnAnimEnd: true);
+            RodDark = FxKit.Inert("ModKrnRodDark", "FxKrnRodDark", "Play", loop: true);
             Strike.ArtAt(RodDark, "FxKrnRodDark", 7, 23);   // its bottom edge sits on the pillar's deck
 
             Stud = Post("ModKrnStud", "FxKrnStud", "Land", "Idle", 8, 6f, 6, 8);

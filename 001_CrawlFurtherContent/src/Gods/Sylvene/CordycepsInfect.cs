@@ -1,7 +1,6 @@
 /*
  * Gives a monster two tricks. ModSylInfect gathers Player objects that SylveneMonster.IsKin
- * accepts within 60 units, sorts them nearest first and infects at most the two closest, or the
- * monster itself when no kin is near. A landed
+ * accepts within 60 units, sorts them nearest first and infects at most the two closest. A landed
  * ModSylSporeSpine hit seeds stalks on the hero, with this monster as the point they pull toward.
  */
 using System;
@@ -27,9 +26,8 @@ namespace CrawlFurther.Content.Gods.Sylvene {
             }
             near.Sort((a, b) => (((Vector2)a.transform.position - Me).sqrMagnitude)
                 .CompareTo(((Vector2)b.transform.position - Me).sqrMagnitude));
-            // With fewer than two kin in range, each of them is infected; with none, it seizes
-            // on itself.
-            if (near.Count == 0) { Infected.Infect(gameObject, Own); return; }
+            // With fewer than two kin in range, each of them is infected; with none, nothing
+            // happens.
             for (int i = 0; i < near.Count && i < MaxKin; i++) Infected.Infect(near[i].gameObject, Own);
         }
 
