@@ -7,8 +7,8 @@ using UnityEngine;
 [Serializable]
 public class Attacks
 {
-    // How the next attack is picked. The mod names the two orders many ways: every spelling of
-    // one order shares its value.
+    // How the next attack is picked. The game's orders are distinct; the mod names two of them many
+    // ways: every spelling of one order shares its value.
     public enum eAttackOrderType
     {
         Sequential = 0,
@@ -30,7 +30,6 @@ public class Attacks
         AttackAfterMove = Sequential,
         AlwaysMove = Sequential,
         BeingDmgAnotherBeingOneEnemyOnly = Sequential,
-        BasicSpecialMove = Sequential,
         NormalAttackOnly = Sequential,
         SAME_ORDER_LONGEST_COOLDOWN = Sequential,
         Random = 1,
@@ -39,6 +38,7 @@ public class Attacks
         RandomUnique = Random,
         NoRepeat = Random,
         SpecialRandom = Random,
+        BasicSpecialMove = 2,
     }
 
     private IAttacksOwner m_owner;
@@ -197,7 +197,11 @@ public class Attacks
         GameObject ownerObject = m_owner.GetGameObject();
         Quaternion face = m_owner.GetFaceRotation(effectId);
         bool flipped = m_owner.GetFlipped(effectId);
-        Vector2 at = m_owner.GetAttackSpawnNode() + CalculateEffectOffset(effectData, effectId, face, flipped);
+        Vector2 at = GetSpawnPoint(effectData, ownerObject);
+        // A loose effect at the attack node or ANY point spawns there: its offset is applied only otherwise.
+        DamageEffectData.eSpawnPoint point = effectData.m_spawnPoint;
+        if (effectData.m_attach || (point != DamageEffectData.eSpawnPoint.ATTACK_NODE && point != DamageEffectData.eSpawnPoint.ANY))
+            at += CalculateEffectOffset(effectData, effectId, face, flipped);
         Quaternion rot = Quaternion.Euler(0f, 0f, face.eulerAngles.z + effectData.m_angle.GetRandom());
         GameObject fx = SystemPool.Spawn(effectData.m_object, new Vector3(at.x, at.y, ownerObject.transform.position.z), rot);
         if (fx == null) return null;
@@ -208,6 +212,25 @@ public class Attacks
             m_currAttackId, effectId, p != null ? p.GetDamageModifierStack(true) : null, false);
         fx.SendMessage(Constants.MSG_SETSPAWNER, source, SendMessageOptions.DontRequireReceiver);
         return fx;
+    }
+
+    // Where the effect's point is: the target (the hero, for any owner but her), the owner's own
+    // position, or its attack node.
+    private Vector2 GetSpawnPoint(DamageEffectData effectData, GameObject ownerObject)
+    {
+        switch (effectData.m_spawnPoint)
+        {
+            case DamageEffectData.eSpawnPoint.Target:
+                GameObject hero = SystemLevel.GetHeroObject();
+                if (hero != null && hero != ownerObject) return hero.transform.position;
+                break;
+            case DamageEffectData.eSpawnPoint.ANY:
+            case DamageEffectData.eSpawnPoint.ORIGIN:
+            case DamageEffectData.eSpawnPoint.OWNS_ATTACK:
+            case DamageEffectData.eSpawnPoint.ONTO_ATTACKING_MONSTER:
+                return ownerObject.transform.position;
+        }
+        return m_owner.GetAttackSpawnNode();
     }
 
     private Vector2 CalculateEffectOffset(DamageEffectData effectData, int effectId, Quaternion faceRotation, bool flipped)

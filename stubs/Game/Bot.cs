@@ -1,4 +1,5 @@
-// Stand-in for the game's Bot: steers a bot player's body towards the hero.
+// Stand-in for the game's Bot: steers a bot player's body towards the hero, attacking when near
+// and using its special when ready.
 using System;
 using UnityEngine;
 
@@ -13,14 +14,17 @@ public class Bot : MonoBehaviour
 
     private void Update()
     {
-        if (m_playerData == null || m_playerData.BotData == null) return;
+        if (m_playerData == null || m_playerData.BotData == null || m_playerData.GameObject != gameObject) return;
         GameObject hero = SystemLevel.GetHeroObject();
-        if (hero == null || hero == gameObject)
+        Health health = GetComponent<Health>();
+        if (hero == null || hero == gameObject || (health != null && health.IsDead()))
         {
-            m_playerData.BotData.SetInput(Vector2.zero, false);
+            m_playerData.BotData.SetInput(Vector2.zero, false, false);
             return;
         }
+        Player me = GetComponent<Player>();
         Vector2 to = (Vector2)hero.transform.position - (Vector2)transform.position;
-        m_playerData.BotData.SetInput(to.sqrMagnitude > 400f ? to.normalized : Vector2.zero, to.sqrMagnitude <= 900f);
+        m_playerData.BotData.SetInput(to.sqrMagnitude > 400f ? to.normalized : Vector2.zero, to.sqrMagnitude <= 900f,
+            me != null && me.GetSpecialReady());
     }
 }

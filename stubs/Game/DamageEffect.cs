@@ -92,8 +92,10 @@ public class DamageEffect : MonoBehaviour
         DamageInfo info = new DamageInfo(m_damage, m_knockbackMultiplier, m_stunTime, dir.sqrMagnitude > 0f ? dir.normalized : Vector2.zero, m_source);
         if (m_statusFinal != null && UnityEngine.Random.value < m_statusChanceFinal) info.m_status = m_statusFinal;
         ContactData cd = m_contactData.Count > 0 ? m_contactData[0] : null;
-        if (!h.Damage(info, cd != null && cd.m_hitFriendly)) return false;
+        // The contact counts whether the hit landed or was blocked.
+        bool landed = h.Damage(info, cd != null && cd.m_hitFriendly);
         m_lastHit[target] = Time.time;
+        if (!landed) return false;
         // The hitbox hears of its own contact (its owner heard it from the hit).
         if (m_source == null || m_source.m_sourceOwner != gameObject) SendMessage("MsgOnAttackContact", info, SendMessageOptions.DontRequireReceiver);
         GameObject puff = cd != null && cd.m_spawnOnHit != null ? cd.m_spawnOnHit : m_spawnOnHit;

@@ -5,34 +5,27 @@ using UnityEngine;
 [Serializable]
 public class DamageEffectData
 {
-    // Where the effect appears. The mod names the same points several ways: spellings of one
+    // Where the effect appears. The game's points are distinct; the mod's other spellings of one
     // point share its value.
     public enum eSpawnPoint
     {
-        ATTACK_NODE = 0,
-        ANY = ATTACK_NODE,
-        Relative = ATTACK_NODE,
-        Default = ATTACK_NODE,
-        DEFAULT = ATTACK_NODE,
-        None = ATTACK_NODE,
-        Self = ATTACK_NODE,
-        EFFECTOR = ATTACK_NODE,
-        Owner = ATTACK_NODE,
-        OwnerTr = ATTACK_NODE,
-        OWNS_ATTACK = ATTACK_NODE,
-        ORIGIN = ATTACK_NODE,
-        Body = ATTACK_NODE,
-        Entity = ATTACK_NODE,
-        MonsterPosition = ATTACK_NODE,
-        SelfOriented = ATTACK_NODE,
-        SelfOrientedCenter = ATTACK_NODE,
-        ONTO_ATTACKING_MONSTER = ATTACK_NODE,
-        ANY_OBJECT = ATTACK_NODE,
-        Face = ATTACK_NODE,
-        Feet_Front = ATTACK_NODE,
-        Bottom = ATTACK_NODE,
-        Top = ATTACK_NODE,
-        Beneath = ATTACK_NODE,
+        DEFAULT = 0,
+        Default = DEFAULT,
+        Relative = DEFAULT,
+        None = DEFAULT,
+        Self = DEFAULT,
+        Owner = DEFAULT,
+        OwnerTr = DEFAULT,
+        Body = DEFAULT,
+        Entity = DEFAULT,
+        MonsterPosition = DEFAULT,
+        SelfOriented = DEFAULT,
+        SelfOrientedCenter = DEFAULT,
+        Face = DEFAULT,
+        Feet_Front = DEFAULT,
+        Bottom = DEFAULT,
+        Top = DEFAULT,
+        Beneath = DEFAULT,
         Target = 1,
         AtTarget = Target,
         AtTargetPosition = Target,
@@ -44,6 +37,13 @@ public class DamageEffectData
         ONTO_PLAYER = Target,
         WeaponTarget = Target,
         Hazard = Target,
+        ATTACK_NODE = 2,
+        ANY = 3,
+        ORIGIN = 4,
+        ANY_OBJECT = 5,
+        OWNS_ATTACK = 6,
+        ONTO_ATTACKING_MONSTER = 7,
+        EFFECTOR = 8,
     }
 
     public GameObject m_object;

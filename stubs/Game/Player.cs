@@ -114,6 +114,7 @@ public class Player : MonoBehaviour, IAttacksOwner
         m_isGhost = false;
         if (m_playerAI != null) m_playerAI.enabled = false;
         if (playerData != null) playerData.Assign(gameObject);
+        if (playerData != null && playerData.IsBot) (GetComponent<Bot>() ?? gameObject.AddComponent<Bot>()).Init(playerData);
         Init();
         ApplyColorSwap();
     }
@@ -183,15 +184,12 @@ public class Player : MonoBehaviour, IAttacksOwner
             ePlayerState want = moving ? ePlayerState.Run : ePlayerState.Idle;
             if (want != m_state) SetState(want);
         }
-        if (m_playerData != null && !m_isGhost && !GetInAttackState() && m_playerData.GetInputDownAttack()
+        // A player's body takes its input (a human's or a bot's) while it lives.
+        if (m_playerData == null || m_isGhost || (m_health != null && m_health.IsDead())) return;
+        if (!GetInAttackState() && m_playerData.GetInputDownAttack()
             && m_playerAttacks != null && m_playerAttacks.CanAttack(false) && !m_statusManager.GetPreventAttack())
             SetState(ePlayerState.Attack);
-        if (IsHumanControlled()) HandleAlternateInput();
-    }
-
-    private bool IsHumanControlled()
-    {
-        return m_playerData != null && m_playerData.IsHuman && !m_isGhost;
+        HandleAlternateInput();
     }
 
     public void SetState(ePlayerState state)

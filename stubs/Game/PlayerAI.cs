@@ -32,7 +32,8 @@ public class PlayerAI : MonoBehaviour
         m_timeSinceAttack += Time.deltaTime;
         Player me = GetComponent<Player>();
         GameObject hero = SystemLevel.GetHeroObject();
-        if (me == null || hero == null || me.GetInAttackState())
+        Health health = GetComponent<Health>();
+        if (me == null || hero == null || me.GetInAttackState() || (health != null && health.IsDead()))
         {
             m_moveRatio = 0f;
             return;

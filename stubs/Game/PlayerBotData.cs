@@ -7,11 +7,13 @@ public class PlayerBotData
 {
     private Vector2 m_inputMove;
     private bool m_inputAttack;
+    private bool m_inputSpecial;
 
-    public void SetInput(Vector2 move, bool attack)
+    public void SetInput(Vector2 move, bool attack, bool special)
     {
         m_inputMove = move;
         m_inputAttack = attack;
+        m_inputSpecial = special;
     }
 
     public Vector2 GetInputMove()
@@ -22,5 +24,10 @@ public class PlayerBotData
     public bool GetInputAttack()
     {
         return m_inputAttack;
+    }
+
+    public bool GetInputSpecial()
+    {
+        return m_inputSpecial;
     }
 }

@@ -220,7 +220,7 @@ public class PlayerData
 
     public bool GetInputDownSpecial()
     {
-        if (m_isBot) return false;
+        if (m_isBot) return m_botData.GetInputSpecial();
         return Singleton<SystemPlayers>.HasInstance() && SystemPlayers.Get.GetInputDown(this, KeyCode.LeftShift);
     }
 }

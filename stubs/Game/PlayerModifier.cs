@@ -24,16 +24,15 @@ public class PlayerModifier : ValueModifier
         eMELEE_DAMAGE = Damage,
         attack = Damage,
         mult_might = Damage,
+        GROWTH = Damage,
         CriticalDamage = 9,
         critDamage = CriticalDamage,
         MaxHealth = 12,
-        GROWTH = MaxHealth,
         AttackSpeed = 19,
         AttackSpeedMultiplier = AttackSpeed,
         AttackCooldown = AttackSpeed,
         cooldown = AttackSpeed,
         div_aim_CoolDown = AttackSpeed,
-        br = AttackSpeed,
         CastSpeed = 20,
         SPELL_CAST_SPEED = CastSpeed,
         PrecogCooldown = CastSpeed,
@@ -47,6 +46,7 @@ public class PlayerModifier : ValueModifier
         baseDamageTaken = DamageResistance,
         CooldownSpecial = 28,
         StatChange_SpecialAttackCooldown = CooldownSpecial,
+        br = 29,
     }
 
     public eType m_modify;

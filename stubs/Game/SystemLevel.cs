@@ -182,7 +182,6 @@ public class SystemLevel : Singleton<SystemLevel>
         Player p = body.GetComponent<Player>();
         if (p != null) p.InitAsPlayer(plrData);
         plrData.Assign(body);
-        if (plrData.IsBot) (body.GetComponent<Bot>() ?? body.AddComponent<Bot>()).Init(plrData);
         if (playSpawnEffect) body.SendMessage("MsgPlaySpawnEffect", SendMessageOptions.DontRequireReceiver);
         OnMonsterSpawned(body);
         return true;

@@ -25,13 +25,14 @@ public class SystemPool : Singleton<SystemPool>
         return go;
     }
 
-    // A spawned copy not yet active, to set up before SpawnFinalize wakes it.
+    // A spawned copy, in play, that takes the caller's messages (its spawner) before SpawnFinalize.
     public static GameObject SpawnBegin(GameObject prefab, Vector3 position, Quaternion rotation)
     {
         if (prefab == null) return null;
         GameObject go = SpawnInternal(prefab);
         go.transform.position = position;
         go.transform.rotation = rotation;
+        go.SetActive(true);
         return go;
     }
 
