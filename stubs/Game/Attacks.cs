@@ -198,7 +198,8 @@ public class Attacks
         Quaternion face = m_owner.GetFaceRotation(effectId);
         bool flipped = m_owner.GetFlipped(effectId);
         Vector2 at = GetSpawnPoint(effectData, ownerObject);
-        // A loose effect at the attack node or ANY point spawns there: its offset is applied only otherwise.
+        // The offset moves an attached effect, or one at any point but ATTACK_NODE and ANY: a loose effect
+        // at those two spawns on the point itself.
         DamageEffectData.eSpawnPoint point = effectData.m_spawnPoint;
         if (effectData.m_attach || (point != DamageEffectData.eSpawnPoint.ATTACK_NODE && point != DamageEffectData.eSpawnPoint.ANY))
             at += CalculateEffectOffset(effectData, effectId, face, flipped);

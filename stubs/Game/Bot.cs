@@ -1,5 +1,5 @@
-// Stand-in for the game's Bot: steers a bot player's body towards the hero, attacking when near
-// and using its special when ready.
+// Stand-in for the game's Bot: steers a bot player's body to face and near the hero, attacking when
+// near and using its special when ready.
 using System;
 using UnityEngine;
 
@@ -23,7 +23,9 @@ public class Bot : MonoBehaviour
             return;
         }
         Player me = GetComponent<Player>();
+        PlayerMovement movement = GetComponent<PlayerMovement>();
         Vector2 to = (Vector2)hero.transform.position - (Vector2)transform.position;
+        if (movement != null) movement.SetDirection(to);
         m_playerData.BotData.SetInput(to.sqrMagnitude > 400f ? to.normalized : Vector2.zero, to.sqrMagnitude <= 900f,
             me != null && me.GetSpecialReady());
     }

@@ -5,27 +5,29 @@ using UnityEngine;
 [Serializable]
 public class DamageEffectData
 {
-    // Where the effect appears. The game's points are distinct; the mod's other spellings of one
-    // point share its value.
+    // Where the effect appears. The game's points keep distinct values; every other spelling the mod
+    // uses shares the value of the point it means (its default point, ANY_OBJECT, it also calls
+    // Relative, Self, Owner...).
     public enum eSpawnPoint
     {
-        DEFAULT = 0,
-        Default = DEFAULT,
-        Relative = DEFAULT,
-        None = DEFAULT,
-        Self = DEFAULT,
-        Owner = DEFAULT,
-        OwnerTr = DEFAULT,
-        Body = DEFAULT,
-        Entity = DEFAULT,
-        MonsterPosition = DEFAULT,
-        SelfOriented = DEFAULT,
-        SelfOrientedCenter = DEFAULT,
-        Face = DEFAULT,
-        Feet_Front = DEFAULT,
-        Bottom = DEFAULT,
-        Top = DEFAULT,
-        Beneath = DEFAULT,
+        ANY_OBJECT = 0,
+        DEFAULT = ANY_OBJECT,
+        Default = ANY_OBJECT,
+        Relative = ANY_OBJECT,
+        None = ANY_OBJECT,
+        Self = ANY_OBJECT,
+        Owner = ANY_OBJECT,
+        OwnerTr = ANY_OBJECT,
+        Body = ANY_OBJECT,
+        Entity = ANY_OBJECT,
+        MonsterPosition = ANY_OBJECT,
+        SelfOriented = ANY_OBJECT,
+        SelfOrientedCenter = ANY_OBJECT,
+        Face = ANY_OBJECT,
+        Feet_Front = ANY_OBJECT,
+        Bottom = ANY_OBJECT,
+        Top = ANY_OBJECT,
+        Beneath = ANY_OBJECT,
         Target = 1,
         AtTarget = Target,
         AtTargetPosition = Target,
@@ -40,10 +42,9 @@ public class DamageEffectData
         ATTACK_NODE = 2,
         ANY = 3,
         ORIGIN = 4,
-        ANY_OBJECT = 5,
-        OWNS_ATTACK = 6,
-        ONTO_ATTACKING_MONSTER = 7,
-        EFFECTOR = 8,
+        OWNS_ATTACK = 5,
+        ONTO_ATTACKING_MONSTER = 6,
+        EFFECTOR = 7,
     }
 
     public GameObject m_object;

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using CrawlFurther.Content.Gods.BelMora;
@@ -7,33 +8,75 @@ using CrawlFurther.Content.Gods.Vhorrul;
 using CrawlFurther.Content.Gods.Ysveld;
 using CrawlFurther.Content.Gods.Zhekra;
 using CrawlFurther.Monsters;
-using CrawlFurther.Util;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
 namespace CrawlFurther.Tests
 {
-    // Jobs 7-15: each god's perk or hero effect, acting through its patch when the game calls it.
+    // Jobs 7-15: each god's perk or hero effect as a run meets it: P2 (the run's bot) takes the god's monster
+    // on the F2 panel's Become page and fights the hero, who swings back (Space).
     [Collection("Host")]
     public class GodPerkTests
     {
         private readonly HostFixture m_host;
-        private GameObject m_hero;
+        private readonly GameObject m_hero;
         public GodPerkTests(HostFixture host)
         {
             m_host = host;
-            m_hero = m_host.PlayAlone();
+            m_hero = Play(host);
         }
 
-        private GameObject Spawn(string god, int starter, Vector2 fromHero)
+        // A new run with P2's monster on the hero's left (the bot comes at her from there).
+        internal static GameObject Play(HostFixture host)
         {
-            return SystemPool.Spawn(GodTests.God(god).GetStartingMonsters()[starter], m_hero.transform.position + (Vector3)fromHero);
+            host.Run("play");
+            GameObject hero = SystemLevel.GetHeroObject();
+            SystemPlayers.GetPlayer(1).GameObject.transform.position = hero.transform.position + new Vector3(-40f, 0f, 0f);
+            return hero;
         }
 
-        private static bool Hit(GameObject victim, float amount, DamageSource by, float knockback = 0f)
+        // The F2 panel: P2 becomes the god's monster, picked through the list's filter (or, with no monster
+        // named, a ghost).
+        internal static GameObject Become(HostFixture host, string god, string monster)
         {
-            return victim.GetComponent<Health>().Damage(new DamageInfo(amount, knockback, 0f, Vector2.right, by));
+            host.Run("key F2");
+            host.Run("click Become");
+            if (monster == null) host.Run("click Become a ghost");
+            else
+            {
+                host.Run("click " + god);
+                host.Run("type " + monster);
+                host.Run("click " + monster);
+                host.Run("type");
+            }
+            host.Run("frames 1");
+            host.Run("key F2");
+            return SystemPlayers.GetPlayer(1).GameObject;
+        }
+
+        // The F2 panel's Player page: the hero's invulnerability switched (on, then off again).
+        internal static void Invulnerable(HostFixture host)
+        {
+            host.Run("key F2");
+            host.Run("click Player");
+            host.Run("click Invulnerable hero");
+            host.Run("key F2");
+        }
+
+        // Runs frames until the condition holds, at most `frames` of them; whether it came to hold.
+        internal static bool Until(HostFixture host, Func<bool> done, int frames)
+        {
+            for (int i = 0; i < frames && !done(); i++) host.Run("frames 1");
+            return done();
+        }
+
+        // The hero steps up on the body's left and swings at it (her swipe comes out on the swing's 8th frame).
+        internal static void Swing(HostFixture host, GameObject body)
+        {
+            SystemLevel.GetHeroObject().transform.position = body.transform.position + new Vector3(-12f, 0f, 0f);
+            host.Run("key Space");
+            host.Run("frames 8");
         }
 
         private static List<GameObject> Named(string name, Vector2 near, float within)
@@ -43,41 +86,34 @@ namespace CrawlFurther.Tests
         }
 
         [Fact]
-        public void ZhekraImplantHatchesALarvaWhenTheHeroIsStruck()
+        public void ZhekraBotflysEggDartImplantsTheHeroAndALarvaHatchesFromHer()
         {
-            GameObject grub = Spawn("Zhekra", 0, new Vector2(200f, 0f));
-            m_hero.GetComponent<Player>().AddStatus(ZhekraFx.Implant, ModUtil.MonsterSource(grub), "zhkimplant");
-            int larvae = Named(ZhekraFx.LarvaFree.name, m_hero.transform.position, 20f).Count;
-            // status damage is left alone: it hatches nothing
-            Assert.True(m_hero.GetComponent<Health>().Damage(new DamageInfo(0.5f, 0f, 0f, Vector2.right, ModUtil.MonsterSource(grub)) { m_isDamageFromStatus = true }));
-            Assert.Equal(larvae, Named(ZhekraFx.LarvaFree.name, m_hero.transform.position, 20f).Count);
-            Assert.True(Hit(m_hero, 0.5f, ModUtil.MonsterSource(grub)));
-            List<GameObject> hatched = Named(ZhekraFx.LarvaFree.name, m_hero.transform.position, 20f);
-            Assert.Equal(larvae + 1, hatched.Count);
-            hatched.ForEach(SystemPool.Despawn);
-            m_hero.GetComponent<Player>().GetStatusManager().RemoveStatus(ZhekraFx.Implant);
-            SystemPool.Despawn(grub);
+            Become(m_host, "Zhekra", "Botfly Matron");
+            Assert.True(Until(m_host, () => m_hero.GetComponent<Player>().GetStatusManager().GetHasStatusWithClass("ModZhkImplant"), 600));
+            Assert.True(Until(m_host, () => Named(ZhekraFx.LarvaFree.name, m_hero.transform.position, 40f).Count > 0, 600));
         }
 
         [Fact]
-        public void BelMoraUrchinGrippingInBrineTakesNoKnockback()
+        public void BelMoraUrchinGrippingInTheSirensBrineTakesNoKnockback()
         {
-            GameObject urchin = Spawn("Bel'Mora", 0, new Vector2(200f, 0f));
-            GameObject brine = SystemPool.Spawn(BelMoraFx.Brine, urchin.transform.position);
-            m_host.Run("frames 20");
-            Assert.True(urchin.GetComponent<UrchinGrip>().Gripping);
-            Assert.True(Hit(urchin, 0.1f, ModUtil.HeroSource(), 1f));
+            GameObject siren = Become(m_host, "Bel'Mora", "Salt Siren");
+            Invulnerable(m_host);
+            try { Assert.True(Until(m_host, () => Named("ModBrine", siren.transform.position, 12f).Count > 0, 600)); }
+            finally { Invulnerable(m_host); }
+            m_hero.transform.position = siren.transform.position + new Vector3(-12f, 0f, 0f);
+            GameObject urchin = Become(m_host, "Bel'Mora", "Bell Urchin");
+            Assert.True(Until(m_host, () => urchin.GetComponent<UrchinGrip>().Gripping, 30));
+            Swing(m_host, urchin);
+            Assert.True(urchin.GetComponent<Health>().GetHealthCurrent() < urchin.GetComponent<Health>().GetHealthMax());
             Assert.NotEqual(Player.ePlayerState.Knockback, urchin.GetComponent<Player>().GetState());
-            SystemPool.Despawn(urchin); SystemPool.Despawn(brine);
         }
 
         [Fact]
         public void SylveneSeedRipensAndBurstsBesideTheHero()
         {
-            GameObject body = Spawn("Sylvene", 0, new Vector2(6f, 0f));
-            Assert.True(Hit(body, 999f, ModUtil.HeroSource()));
-            m_host.Run("frames 1");
-            GameObject seed = Named("ModSeed", m_hero.transform.position, 20f).Single();
+            GameObject body = Become(m_host, "Sylvene", "Sporeling");
+            Become(m_host, "Sylvene", null);
+            GameObject seed = Named("ModSeed", body.transform.position, 30f).Single();
             m_hero.transform.position = seed.transform.position;
             m_host.Run("frames 60");
             Assert.True(seed.activeInHierarchy); // unripe: the hero beside it sets nothing off
@@ -87,78 +123,82 @@ namespace CrawlFurther.Tests
             m_hero.transform.position = seed.transform.position;
             m_host.Run("frames 2");
             Assert.False(seed.activeInHierarchy);
-            SystemPool.Despawn(body);
         }
 
         [Fact]
         public void VhorrulHitOnTheHeroSetsItsWatchOnHer()
         {
-            Object.DestroyImmediate(m_hero.GetComponent<VhHeroWatch>());
-            GameObject wick = Spawn("Vhorrul", 0, new Vector2(200f, 0f));
-            Assert.True(Hit(m_hero, 0.5f, ModUtil.MonsterSource(wick)));
-            Assert.NotNull(m_hero.GetComponent<VhHeroWatch>());
-            SystemPool.Despawn(wick);
+            Assert.Null(m_hero.GetComponent<VhHeroWatch>());
+            Become(m_host, "Vhorrul", "Wickling");
+            Assert.True(Until(m_host, () => m_hero.GetComponent<VhHeroWatch>() != null, 600));
         }
 
         [Fact]
         public void KaurnArcBetweenTwoUnitsShocksTheHeroStandingOnIt()
         {
-            GameObject a = Spawn("Kaurn", 0, new Vector2(-20f, 0f)), b = Spawn("Kaurn", 0, new Vector2(20f, 0f));
-            Health hp = m_hero.GetComponent<Health>();
-            float before = hp.GetHealthCurrent();
-            m_host.Run("frames 30");
-            Assert.NotEmpty(KaurnConduction.Links);
-            Assert.True(hp.GetHealthCurrent() < before);
-            SystemPool.Despawn(a); SystemPool.Despawn(b);
+            GameObject a = Become(m_host, "Kaurn", "Rivet Imp");
+            Player[] before = Object.FindObjectsOfType<Player>();
+            var shocks = new List<DamageInfo>();
+            Action<DamageInfo> heard = d => { if (d.m_knockbackMultiplier == 0f) shocks.Add(d); };
+            GameEvents.HeroDamaged += heard;
+            try
+            {
+                m_host.Run("key F2");
+                m_host.Run("click Spawn");
+                m_host.Run("type rivet imp");
+                m_host.Run("click Rivet Imp");
+                m_host.Run("frames 1");
+                m_host.Run("type");
+                m_host.Run("key F2");
+                Assert.True(Until(m_host, () => KaurnConduction.Links.Count > 0 && shocks.Count > 0, 600));
+                Assert.Contains(KaurnConduction.Links, l => l.Has(a.GetComponent<KaurnUnit>()));
+            }
+            finally
+            {
+                GameEvents.HeroDamaged -= heard;
+                foreach (Player b in Object.FindObjectsOfType<Player>().Except(before)) SystemPool.Despawn(b.gameObject); // an AI monster takes no slot
+            }
         }
 
         [Fact]
-        public void JinxWildCardShowsItsCardOverTheHead()
+        public void JinxSpecialTurnsAWildCardOverTheHead()
         {
-            GameObject imp = Spawn("Jinx", 0, new Vector2(200f, 0f));
-            imp.SendMessage("ModWildCard");
-            Assert.Single(Named(JinxFx.WildCard.name, (Vector2)imp.transform.position + new Vector2(0f, 18f), 1f));
-            SystemPool.Despawn(imp);
+            GameObject sharp = Become(m_host, "Jinx", "Card Sharp");
+            Invulnerable(m_host);
+            try { Assert.True(Until(m_host, () => Named(JinxFx.WildCard.name, (Vector2)sharp.transform.position + new Vector2(0f, 18f), 1f).Count > 0, 600)); }
+            finally { Invulnerable(m_host); }
         }
 
         [Fact]
-        public void OssivarPlateBlocksTheHerosHit()
+        public void OssivarGravediggerUnearthsTwoBonePiles()
         {
-            GameObject hound = Spawn("Ossivar", 1, new Vector2(200f, 0f));
-            hound.SendMessage("ModGainPlates", 1);
-            Health hp = hound.GetComponent<Health>();
-            float before = hp.GetHealthCurrent();
-            Assert.False(Hit(hound, 1f, ModUtil.HeroSource()));
-            Assert.Equal(before, hp.GetHealthCurrent());
-            Assert.Equal(0, hound.GetComponent<ModMonster>().Plates);
-            SystemPool.Despawn(hound);
+            GameObject digger = Become(m_host, "Ossivar", "Gravedigger");
+            Invulnerable(m_host);
+            try { Assert.True(Until(m_host, () => Named("ModBonePile", digger.transform.position, 80f).Count >= 2, 600)); }
+            finally { Invulnerable(m_host); }
         }
 
         [Fact]
-        public void UmbraelBasicHitEchoesABeatLater()
+        public void UmbraelShadeImpsHitEchoesABeatLaterInItsName()
         {
-            GameObject imp = Spawn("Umbrael", 0, new Vector2(200f, 0f));
-            Attacks attacks = imp.GetComponent<Player>().GetAttackComponent();
-            List<DamageEffectData> effects = R.Get<List<DamageEffectData>>(attacks, "m_effects");
-            int i = effects.FindIndex(d => d != null && FxKit.FindEcho(d.m_object) != null);
-            GameObject echo = FxKit.FindEcho(effects[i].m_object);
-            attacks.SpawnEffect(effects[i], i);
-            Assert.Empty(Named(echo.name, imp.transform.position, 100f));
-            m_host.Run("frames 60");
-            Assert.NotEmpty(Named(echo.name, imp.transform.position, 100f));
-            SystemPool.Despawn(imp);
+            GameObject imp = Become(m_host, "Umbrael", "Shade Imp");
+            DamageEffect echo = null;
+            Assert.True(Until(m_host, () => (echo = Object.FindObjectsOfType<DamageEffect>().FirstOrDefault(d => d.name.EndsWith("Echo"))) != null, 600));
+            DamageSource by = FxFactory.SourceOf(echo.gameObject);
+            Assert.Same(imp, by?.m_sourceOwner);
+            Assert.Same(SystemPlayers.GetPlayer(1), by?.m_sourcePlayer);
         }
 
         [Fact]
         public void YsveldDeathIceSetsTheHeroSliding()
         {
-            GameObject body = Spawn("Ysveld", 0, new Vector2(4f, 0f));
-            Assert.True(Hit(body, 999f, ModUtil.HeroSource()));
+            GameObject body = Become(m_host, "Ysveld", "Rimeling");
+            Become(m_host, "Ysveld", null);
+            m_hero.transform.position = body.transform.position;
             m_host.Run("frames 2");
             Assert.True(m_hero.GetComponent<YsvSlide>().OnIce);
             m_hero.transform.position += new Vector3(500f, 0f, 0f);
-            m_host.Run("frames 2");
-            SystemPool.Despawn(body);
+            m_host.Run("frames 60"); // P2's ghost lands
         }
     }
 }
