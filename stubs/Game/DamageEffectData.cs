@@ -5,34 +5,29 @@ using UnityEngine;
 [Serializable]
 public class DamageEffectData
 {
-    // Where the effect appears. The mod names the same points several ways: spellings of one
-    // point share its value.
+    // Where the effect appears. The game's points keep distinct values; every other spelling the mod
+    // uses shares the value of the point it means (its default point, ANY_OBJECT, it also calls
+    // Relative, Self, Owner...).
     public enum eSpawnPoint
     {
-        ATTACK_NODE = 0,
-        ANY = ATTACK_NODE,
-        Relative = ATTACK_NODE,
-        Default = ATTACK_NODE,
-        DEFAULT = ATTACK_NODE,
-        None = ATTACK_NODE,
-        Self = ATTACK_NODE,
-        EFFECTOR = ATTACK_NODE,
-        Owner = ATTACK_NODE,
-        OwnerTr = ATTACK_NODE,
-        OWNS_ATTACK = ATTACK_NODE,
-        ORIGIN = ATTACK_NODE,
-        Body = ATTACK_NODE,
-        Entity = ATTACK_NODE,
-        MonsterPosition = ATTACK_NODE,
-        SelfOriented = ATTACK_NODE,
-        SelfOrientedCenter = ATTACK_NODE,
-        ONTO_ATTACKING_MONSTER = ATTACK_NODE,
-        ANY_OBJECT = ATTACK_NODE,
-        Face = ATTACK_NODE,
-        Feet_Front = ATTACK_NODE,
-        Bottom = ATTACK_NODE,
-        Top = ATTACK_NODE,
-        Beneath = ATTACK_NODE,
+        ANY_OBJECT = 0,
+        DEFAULT = ANY_OBJECT,
+        Default = ANY_OBJECT,
+        Relative = ANY_OBJECT,
+        None = ANY_OBJECT,
+        Self = ANY_OBJECT,
+        Owner = ANY_OBJECT,
+        OwnerTr = ANY_OBJECT,
+        Body = ANY_OBJECT,
+        Entity = ANY_OBJECT,
+        MonsterPosition = ANY_OBJECT,
+        SelfOriented = ANY_OBJECT,
+        SelfOrientedCenter = ANY_OBJECT,
+        Face = ANY_OBJECT,
+        Feet_Front = ANY_OBJECT,
+        Bottom = ANY_OBJECT,
+        Top = ANY_OBJECT,
+        Beneath = ANY_OBJECT,
         Target = 1,
         AtTarget = Target,
         AtTargetPosition = Target,
@@ -44,6 +39,12 @@ public class DamageEffectData
         ONTO_PLAYER = Target,
         WeaponTarget = Target,
         Hazard = Target,
+        ATTACK_NODE = 2,
+        ANY = 3,
+        ORIGIN = 4,
+        OWNS_ATTACK = 5,
+        ONTO_ATTACKING_MONSTER = 6,
+        EFFECTOR = 7,
     }
 
     public GameObject m_object;
