@@ -32,22 +32,26 @@ public class BossEncounter : MonoBehaviour
         return m_boss;
     }
 
-    // The fight begins in this room with this boss (the portal the hero came through, if any).
+    // The fight begins in this room with this boss, else the game's next one (the portal the hero came
+    // through, if any): the players are taken there, the boss spawns and its intro shows.
     public void Start(Room room, GameObject portal, Boss boss)
     {
         m_bossRoom = room;
         m_portal = portal;
-        m_prefabBoss = boss ?? m_prefabBoss;
+        m_prefabBoss = boss != null ? boss : Singleton<SystemGame>.HasInstance() ? SystemGame.Get.GetNextBoss() : null;
         m_teleportRoom = SystemLevel.GetCurrentRoom();
         GameObject hero = SystemLevel.GetHeroObject();
         m_teleportPosition = hero != null ? (Vector2)hero.transform.position : Vector2.zero;
         m_heroKilled = false;
         m_encounterActive = true;
         if (Singleton<SystemPlayers>.HasInstance()) SystemPlayers.Get.OnBossAttempt();
+        if (room != null && room != m_teleportRoom) SystemLevel.Get.OnTeleportToRoom(room);
         if (m_prefabBoss != null && room != null)
         {
-            m_boss = SystemPool.Spawn(m_prefabBoss.gameObject, room.transform.position);
+            m_boss = SystemPool.Spawn(m_prefabBoss.gameObject, room.transform.position + new Vector3(0f, 40f, 0f));
             if (m_boss != null) m_destroyOnEncounterEnd.Add(m_boss);
+            if (Singleton<SystemMain>.HasInstance()) SystemMain.Get.LoadLevel(m_prefabBoss.GetBossUnleashedSceneName());
+            if (Singleton<SystemMenu>.HasInstance()) MenuBoss.Show(SystemMenu.Get.transform, m_prefabBoss);
         }
     }
 

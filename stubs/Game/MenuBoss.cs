@@ -34,6 +34,17 @@ public class MenuBoss : MonoBehaviour
         if (m_time >= m_duration) gameObject.SetActive(false);
     }
 
+    // A boss fight's intro: a new scene of its own with the boss's picture and name, gone once played.
+    public static MenuBoss Show(Transform parent, Boss boss)
+    {
+        MenuBoss intro = Build(parent);
+        exSpriteAnimation anim = boss.GetComponent<exSpriteAnimation>();
+        intro.SetBoss(boss.GetDisplayName(), anim != null ? anim.defaultAnimation : null);
+        intro.gameObject.SetActive(true);
+        Destroy(intro.gameObject, intro.m_duration);
+        return intro;
+    }
+
     // The boss intro: the boss's animated picture and name, and the hydra's parts.
     public static MenuBoss Build(Transform parent)
     {

@@ -701,4 +701,29 @@ public class Player : MonoBehaviour, IAttacksOwner
     {
         m_props.Remove(prop);
     }
+
+    // A player's body at a prop: the prop is offered to the player, and the action key uses it.
+    private void LateUpdate()
+    {
+        if (!m_initialised || m_playerData == null || !m_playerData.IsHuman || m_playerData.GameObject != gameObject) return;
+        if (m_health != null && !m_health.IsAlive()) return;
+        Prop prop = GetPropInReach();
+        if (prop != null && prop.OnPlayerCanAction(m_playerData, false) && SystemInput.InputDown(eInput.Accept, m_playerData.ControllerId))
+            prop.OnAction(this, false);
+    }
+
+    // The current room's prop nearest this body, within reach.
+    private Prop GetPropInReach()
+    {
+        Room room = SystemLevel.GetCurrentRoom();
+        if (room == null) return null;
+        Prop nearest = null;
+        float reach = 20f;
+        foreach (Prop p in room.GetComponentsInChildren<Prop>())
+        {
+            float d = Vector2.Distance(p.GetActionCenterPoint(), transform.position);
+            if (p.gameObject != gameObject && d <= reach) { nearest = p; reach = d; }
+        }
+        return nearest;
+    }
 }

@@ -16,6 +16,11 @@ public class PropMonsterStatue : Prop
             spr.SetSprite(clip.frameInfos[0].atlas, clip.frameInfos[0].index, false);
     }
 
+    public void SetMonster(Player monster)
+    {
+        m_prefabMonster = monster;
+    }
+
     public Player GetMonster()
     {
         return m_prefabMonster;

@@ -14,6 +14,7 @@ public class Room : MonoBehaviour
     public bool m_hasStairs;
     public Vector2 m_size = new Vector2(320f, 180f);
     public List<DoorData> m_doors = new List<DoorData>();
+    public GameObject m_prefabMonsterStatue;
     private List<GameObject> m_propRectObjects = new List<GameObject>();
     private List<Rect> m_propRects = new List<Rect>();
     private List<GameObject> m_unspawnedEnemies = new List<GameObject>();
@@ -106,6 +107,7 @@ public class Room : MonoBehaviour
     }
 
     // Spawns props from the group into the room, each where no other prop stands; returns how many.
+    // A monster drawn (a statue group's) stands there as a monster statue.
     public int SpawnProps(SpawnGroup group)
     {
         if (group == null) return 0;
@@ -117,13 +119,29 @@ public class Room : MonoBehaviour
             Vector2 at = CalcRandomPointInRoom(24f);
             Rect r = new Rect(at.x - 8f, at.y - 8f, 16f, 16f);
             if (m_propRects.Exists(o => o.Overlaps(r))) continue;
-            GameObject go = SystemPool.Spawn(prefab, at);
+            Player monster = prefab.GetComponent<Player>();
+            GameObject go = SystemPool.Spawn(monster != null ? m_prefabMonsterStatue : prefab, at);
             if (go == null) continue;
+            if (monster != null) go.GetComponent<PropMonsterStatue>().SetMonster(monster);
             go.transform.parent = transform;
             m_propRects.Add(r);
             m_propRectObjects.Add(go);
             n++;
         }
         return n;
+    }
+
+    // The shop: a row of pedestals, each stocked with an item drawn from its group.
+    public void SpawnShop(GameObject pedestal, SpawnGroup[] groups)
+    {
+        for (int i = 0; i < groups.Length; i++)
+        {
+            GameObject item = groups[i] != null ? groups[i].GetObject() : null;
+            IPurchasable purchasable = item != null ? item.GetComponent<IPurchasable>() : null;
+            if (purchasable == null) continue;
+            Vector3 at = transform.position + new Vector3((i - (groups.Length - 1) * 0.5f) * 40f, 40f, 0f);
+            GameObject go = SpawnInRoom(pedestal, at);
+            if (go != null) go.GetComponent<PropPurchasable>().SetPurchasable(purchasable);
+        }
     }
 }

@@ -56,9 +56,11 @@ public class SystemGame : Singleton<SystemGame>
         return m_nextBoss;
     }
 
-    // A new game: every player's data reset, the boss chosen, the first floor.
+    // A new game: any fight still open ended, the boss chosen, the first floor.
     public void OnStartGame()
     {
+        BossEncounter fight = SystemLevel.GetBossEncounter();
+        if (fight != null && fight.GetActive()) { fight.StopAllCoroutines(); fight.EndEncounter(); } // a fight left open ends
         m_level = 0;
         m_gameActive = true;
         m_nextBoss = CalcNextBoss();

@@ -149,7 +149,7 @@ public class SystemLevel : Singleton<SystemLevel>
                 if (p != null) p.InitAsAI(null);
                 OnMonsterSpawned(m);
             }
-        if (!room.m_isPowerupRoom && m_prefabProps != null) room.SpawnProps(m_prefabProps);
+        if (!room.m_isPowerupRoom && !room.m_bossRoom && m_prefabProps != null) room.SpawnProps(m_prefabProps);
         if (room.m_hasEnemies && m_prefabStatues != null && UnityEngine.Random.value < 0.25f) room.SpawnProps(m_prefabStatues);
     }
 

@@ -43,6 +43,28 @@ namespace CrawlFurther.Tests
             Assert.Null(BossFactory.Forced);
         }
 
+        // Job 21 in a run: with the Leviathan forced (F10), the hero at level 10 goes through the portal room's
+        // portal; the fight is the Leviathan's, in the boss room, and its intro shows its name. The fight stays
+        // open: the next run ends it.
+        [Fact]
+        public void TheRunsBossFightIsTheForcedLeviathanWithItsIntro()
+        {
+            m_host.Run("key F10");
+            try
+            {
+                GameObject hero = m_host.PlayAlone();
+                m_host.Panel("Player", "Everyone: skip to level 10");
+                m_host.Panel("Run", "Go to the portal room");
+                m_host.WalkTo(hero, SystemLevel.GetCurrentRoom().GetComponentInChildren<PropPortal>().transform.position);
+                m_host.Run("key Return");
+                Assert.True(SystemLevel.GetBossEncounterActive());
+                Assert.True(SystemLevel.GetCurrentRoom().m_bossRoom);
+                Assert.Same(Built("- Challenge THE LEVIATHAN -"), CompatBosses.EncounterBoss);
+                Assert.Contains("menu: - Challenge THE LEVIATHAN -", m_host.Run("look"));
+            }
+            finally { m_host.Run("key F10"); m_host.Run("key F10"); }
+        }
+
         // With none forced, the game's own boss gives way to a built one at BossFactory.Chance.
         [Fact]
         public void WithoutAForcedBossTheGamesPickIsReplacedAtTheChance()

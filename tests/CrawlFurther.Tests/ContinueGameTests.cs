@@ -1,5 +1,6 @@
 using System;
 using CrawlFurther.Game;
+using UnityEngine;
 using Xunit;
 
 namespace CrawlFurther.Tests
@@ -11,20 +12,31 @@ namespace CrawlFurther.Tests
         private readonly HostFixture m_host;
         public ContinueGameTests(HostFixture host) { m_host = host; }
 
-        private static BossEncounter StartBossFight()
+        // The boss fight as test mode starts it ("Go to the boss now", the game's pick).
+        private BossEncounter Fight()
         {
-            BossEncounter enc = SystemLevel.GetBossEncounter();
-            enc.Start(SystemLevel.GetCurrentRoom(), null, null);
-            return enc;
+            m_host.Panel("Run", "Go to the boss now");
+            return SystemLevel.GetBossEncounter();
+        }
+
+        // The body falls to blows from the other.
+        private void Fell(GameObject body, GameObject by)
+        {
+            Health health = body.GetComponent<Health>();
+            for (int i = 0; i < 50 && health.IsAlive(); i++)
+            {
+                health.Damage(new DamageInfo(999f, 0f, 0f, Vector2.zero, new DamageSource(by, by, null)));
+                m_host.Run("frames 1");
+            }
         }
 
         [Fact]
         public void ABossWinOffersToContinueAndTheRunGoesOn()
         {
-            m_host.Run("play");
+            GameObject hero = m_host.PlayAlone();
             int allowed = SystemMenu.GetBossAttemptsAllowed(), continued = -1;
-            BossEncounter enc = StartBossFight();
-            enc.OnBossKilled();
+            BossEncounter enc = Fight();
+            Fell(enc.GetBoss(), hero);
             m_host.Run("frames 2");
             string look = m_host.Run("look");
             Assert.Contains("Keep playing?", look);
@@ -43,11 +55,31 @@ namespace CrawlFurther.Tests
         [Fact]
         public void ALostFightWithNoEarlierWinEndsTheRun()
         {
-            m_host.Run("play");
-            BossEncounter enc = StartBossFight();
-            enc.OnHeroKilled(SystemLevel.GetHeroObject().GetComponent<Player>(), null);
+            GameObject hero = m_host.PlayAlone();
+            Fell(hero, Fight().GetBoss());
             m_host.Run("frames 200");
             Assert.DoesNotContain("Keep playing?", m_host.Run("look"));
+            Assert.False(SystemGame.GetGameActive());
+        }
+
+        // After a win and a continue, a lost fight offers to play on again; ending there keeps the win.
+        [Fact]
+        public void ALostFightAfterAWinOffersToPlayOnAndEndingKeepsTheWin()
+        {
+            GameObject hero = m_host.PlayAlone();
+            BossEncounter enc = Fight();
+            Fell(enc.GetBoss(), hero);
+            m_host.Run("frames 2");
+            m_host.Run("key Return");
+            m_host.Run("frames 400");
+
+            Fell(hero, Fight().GetBoss());
+            m_host.Run("frames 200");
+            Assert.Contains("keeps the win", m_host.Run("look"));
+            m_host.Run("key DownArrow");
+            m_host.Run("key Return");
+            m_host.Run("frames 2");
+            Assert.True(enc.GetWon());
             Assert.False(SystemGame.GetGameActive());
         }
     }

@@ -50,6 +50,27 @@ namespace CrawlFurther.Tests
             return SystemLevel.GetHeroObject();
         }
 
+        // Test mode's panel (F2): on the page, the action pressed; returns what the panel said.
+        public string Panel(string page, string action)
+        {
+            Run("key F2");
+            Run("click " + page);
+            string said = Run("click " + action) + Run("frames 1");
+            Run("key F2");
+            return said;
+        }
+
+        // The keyboard player walks the body (an arrow key a frame) until it stands at the point.
+        public void WalkTo(UnityEngine.GameObject body, UnityEngine.Vector2 to)
+        {
+            for (int i = 0; i < 400; i++)
+            {
+                UnityEngine.Vector2 d = to - (UnityEngine.Vector2)body.transform.position;
+                if (d.magnitude < 4f) return;
+                Run("key " + (System.Math.Abs(d.x) > System.Math.Abs(d.y) ? (d.x > 0 ? "RightArrow" : "LeftArrow") : (d.y > 0 ? "UpArrow" : "DownArrow")));
+            }
+        }
+
         // Everything the host and the plug-ins printed since the start.
         public string Log { get { return Host.Program.Output; } }
 

@@ -40,6 +40,36 @@ namespace CrawlFurther.Tests
             return d;
         }
 
+        // The game's shop: "Go to the shop" leads to pedestals stocked from the shop groups, mod items among
+        // them. The hero walks to the potion pedestal and buys with the action key; as the game hands the potion
+        // over (Powerup.Collect), the mod's potion perk acts: its burst pops at the hero.
+        [Fact]
+        public void TheShopSellsModItemsAndABoughtPotionActs()
+        {
+            Powerup[] potions = { ItemPack3.TrollMarrow, ItemPack3.WyrmBlood, ItemPack3.HaresDew, ItemPack3.BerserkerGrog,
+                ItemPack3.Stoneskin, ItemPack3.Quicksilver, ItemPack3.ChaosBrew };
+            PlayerData hero = StartWith();
+            PropPurchasable pedestal = null;
+            for (int floor = 0; floor < 5 && pedestal == null; floor++)
+            {
+                if (floor > 0) m_host.Panel("Run", "Reload this floor");
+                m_host.Panel("Run", "Go to the shop");
+                PropPurchasable[] shop = SystemLevel.GetCurrentRoom().GetComponentsInChildren<PropPurchasable>();
+                Assert.Equal(4, shop.Length);
+                Assert.Contains(shop, p => ItemRegistry.Items.ContainsValue(p.GetPurchasable() as Powerup));
+                pedestal = shop.FirstOrDefault(p => potions.Contains(p.GetPurchasable() as Powerup)); // now and then a vanilla one
+            }
+            Powerup potion = (Powerup)pedestal.GetPurchasable();
+            TestGame.AddGold(hero, 100);
+            float gold = hero.Gold;
+
+            m_host.WalkTo(hero.GameObject, pedestal.transform.position);
+            m_host.Run("key Return");
+            Assert.Equal(gold - potion.GetCost(), hero.Gold);
+            string burst = ItemPack3.Quaff[System.Array.IndexOf(potions, potion)].name;
+            Assert.Contains(Object.FindObjectsOfType<Transform>(), t => t.name.StartsWith(burst));
+        }
+
         [Fact]
         public void MarrowFlaskKillsGrowAPlateThatTakesTheNextBlow()
         {

@@ -15,14 +15,16 @@ namespace CrawlFurther.Tests
 
         private PlayerData Start()
         {
-            m_host.Run("play");
+            m_host.PlayAlone();
             m_host.Run("frames 5");
             return SystemPlayers.GetHeroPlayerData();
         }
 
-        private static bool Use(GameObject obj, PlayerData pd)
+        // The hero walks to the object and presses the action key.
+        private void Use(GameObject obj, PlayerData pd)
         {
-            return obj.GetComponent<ModObject>().OnAction(pd.GameObject.GetComponent<Player>(), false);
+            m_host.WalkTo(pd.GameObject, obj.transform.position);
+            m_host.Run("key Return");
         }
 
         [Fact]
@@ -34,11 +36,11 @@ namespace CrawlFurther.Tests
             {
                 TestGame.AddGold(hero, 40);
                 float gold = hero.Gold;
-                Assert.True(Use(shrine, hero));
+                Use(shrine, hero);
                 Assert.Equal(gold - 30f, hero.Gold);
                 Assert.True(ObjectKit.HasBuff(hero, "modobjward"));
 
-                Assert.False(Use(shrine, hero));
+                Use(shrine, hero);
                 Assert.Equal(gold - 30f, hero.Gold);
             }
             finally { Object.Destroy(shrine); ObjectKit.ClearBuffs(hero); }
@@ -53,7 +55,7 @@ namespace CrawlFurther.Tests
             {
                 hero.SpendGold((int)hero.Gold);
                 TestGame.AddGold(hero, 10);
-                Assert.False(Use(shrine, hero));
+                Use(shrine, hero);
                 Assert.Equal(10f, hero.Gold);
                 Assert.False(ObjectKit.HasBuff(hero, "modobjward"));
             }
@@ -67,7 +69,7 @@ namespace CrawlFurther.Tests
             GameObject altar = TestGame.PlaceObject("CursedAltar");
             try
             {
-                Assert.True(Use(altar, hero));
+                Use(altar, hero);
                 Assert.True(ObjectKit.HasBuff(hero, "modobjcurse_dmg"));
                 Assert.True(ObjectKit.HasBuff(hero, "modobjcurse_res"));
 
