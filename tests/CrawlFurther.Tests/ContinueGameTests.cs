@@ -1,4 +1,5 @@
 using System;
+using CrawlFurther.Compat;
 using CrawlFurther.Game;
 using UnityEngine;
 using Xunit;
@@ -15,6 +16,7 @@ namespace CrawlFurther.Tests
         // The boss fight as test mode starts it ("Go to the boss now", the game's pick).
         private BossEncounter Fight()
         {
+            m_host.Panel("Run", "The game's pick");
             m_host.Panel("Run", "Go to the boss now");
             return SystemLevel.GetBossEncounter();
         }
@@ -36,6 +38,7 @@ namespace CrawlFurther.Tests
             GameObject hero = m_host.PlayAlone();
             int allowed = SystemMenu.GetBossAttemptsAllowed(), continued = -1;
             BossEncounter enc = Fight();
+            Assert.Same(SystemGame.Get.GetNextBoss(), CompatBosses.EncounterBoss);
             Fell(enc.GetBoss(), hero);
             m_host.Run("frames 2");
             string look = m_host.Run("look");

@@ -29,7 +29,7 @@ namespace CrawlFurther.Tests
             }
             Directory.CreateDirectory(Path.Combine(root, "BepInEx/config"));
             File.WriteAllText(Path.Combine(root, "BepInEx/config/CrawlMod.Debug.cfg"),
-                "[General]\nDebugKeys = true\n[Testing]\nTestMode = true\n");
+                "[General]\nDebugKeys = true\n[Testing]\nTestMode = true\n[SecretStatues]\nForce = Normal\n");
             File.WriteAllText(Path.Combine(root, "BepInEx/config/com.valtalin.crawlfurther.cfg"), "[Bosses]\nEnabled = true\n");
             Root = root;
             BootText = Host.Program.Boot(root);
