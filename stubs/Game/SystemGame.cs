@@ -56,7 +56,7 @@ public class SystemGame : Singleton<SystemGame>
         return m_nextBoss;
     }
 
-    // A new game: any fight still open ended, the boss chosen, the first floor.
+    // A new game: every player's data reset, the boss chosen, the first floor.
     public void OnStartGame()
     {
         BossEncounter fight = SystemLevel.GetBossEncounter();

@@ -40,16 +40,6 @@ namespace CrawlFurther.Tests
         // Runs one host command (help, frames N, key K, click TEXT, look, open MENU, play); returns what it printed.
         public string Run(string command) { return Host.Program.Run(command); }
 
-        // `play` with the hero alone (for tests that hit or place her): the hitboxes still flying from the last
-        // run are cleared before it starts, and the monster player's body (its bot hunts the hero) after.
-        public UnityEngine.GameObject PlayAlone()
-        {
-            foreach (DamageEffect d in UnityEngine.Object.FindObjectsOfType<DamageEffect>()) SystemPool.Despawn(d.gameObject);
-            Run("play");
-            foreach (PlayerData pd in SystemPlayers.GetActivePlayers()) if (!pd.IsHero) SystemPool.Despawn(pd.GameObject);
-            return SystemLevel.GetHeroObject();
-        }
-
         // Test mode's panel (F2): on the page, the action pressed; returns what the panel said.
         public string Panel(string page, string action)
         {
@@ -69,6 +59,16 @@ namespace CrawlFurther.Tests
                 if (d.magnitude < 4f) return;
                 Run("key " + (System.Math.Abs(d.x) > System.Math.Abs(d.y) ? (d.x > 0 ? "RightArrow" : "LeftArrow") : (d.y > 0 ? "UpArrow" : "DownArrow")));
             }
+        }
+
+        // `play` with the hero alone (for tests that hit or place her): the hitboxes still flying from the last
+        // run are cleared before it starts, and the monster player's body (its bot hunts the hero) after.
+        public UnityEngine.GameObject PlayAlone()
+        {
+            foreach (DamageEffect d in UnityEngine.Object.FindObjectsOfType<DamageEffect>()) SystemPool.Despawn(d.gameObject);
+            Run("play");
+            foreach (PlayerData pd in SystemPlayers.GetActivePlayers()) if (!pd.IsHero) SystemPool.Despawn(pd.GameObject);
+            return SystemLevel.GetHeroObject();
         }
 
         // Everything the host and the plug-ins printed since the start.
