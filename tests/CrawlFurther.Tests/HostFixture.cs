@@ -50,15 +50,22 @@ namespace CrawlFurther.Tests
             return said;
         }
 
-        // The keyboard player walks the body (an arrow key a frame) until it stands at the point.
-        public void WalkTo(UnityEngine.GameObject body, UnityEngine.Vector2 to)
+        // The player on the first keyboard (or keyboard 2) walks the body, a key a frame, until it stands at the point.
+        public void WalkTo(UnityEngine.GameObject body, UnityEngine.Vector2 to, bool keyboard2 = false)
         {
+            string[] keys = keyboard2 ? Keyboard2 : new[] { "UpArrow", "DownArrow", "LeftArrow", "RightArrow" };
             for (int i = 0; i < 400; i++)
             {
                 UnityEngine.Vector2 d = to - (UnityEngine.Vector2)body.transform.position;
                 if (d.magnitude < 4f) return;
-                Run("key " + (System.Math.Abs(d.x) > System.Math.Abs(d.y) ? (d.x > 0 ? "RightArrow" : "LeftArrow") : (d.y > 0 ? "UpArrow" : "DownArrow")));
+                Run("key " + keys[System.Math.Abs(d.x) > System.Math.Abs(d.y) ? (d.x > 0 ? 3 : 2) : (d.y > 0 ? 0 : 1)]);
             }
+        }
+
+        // The player on the first keyboard (or keyboard 2) presses the action key (Accept).
+        public void Action(bool keyboard2 = false)
+        {
+            Run("key " + (keyboard2 ? Keyboard2[7] : "Return"));
         }
 
         // `play` with the hero alone (for tests that hit or place her): the hitboxes still flying from the last

@@ -1,6 +1,8 @@
+using System.Collections.Generic;
 using CrawlFurther.Items;
 using CrawlFurther.Objects;
 using CrawlFurther.Testing;
+using HarmonyLib;
 using UnityEngine;
 using Xunit;
 
@@ -79,6 +81,24 @@ namespace CrawlFurther.Tests
                 Assert.False(ObjectKit.HasBuff(hero, "modobjcurse_res"));
             }
             finally { Object.Destroy(altar); ObjectKit.ClearBuffs(hero); }
+        }
+
+        // A trap bites: the human monster player walks to a placed trap and fires it with the action key.
+        [Fact]
+        public void AMonsterPlayerFiresAPlacedTrapWithTheActionKey()
+        {
+            SecretTests.WithHumanMonster(m_host, p3 =>
+            {
+                GameObject trap = TestGame.PlaceObject("SteamVent");
+                try
+                {
+                    m_host.WalkTo(p3.GameObject, trap.transform.position, true);
+                    m_host.Action(true);
+                    string bite = Traverse.Create(trap.GetComponent<PropTrap>()).Field("m_attackDamageEffects").GetValue<List<DamageEffectData>>()[0].m_object.name;
+                    Assert.Contains(Object.FindObjectsOfType<DamageEffect>(), d => d.name.StartsWith(bite));
+                }
+                finally { Object.Destroy(trap); }
+            });
         }
 
         [Fact]

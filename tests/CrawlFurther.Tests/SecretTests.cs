@@ -42,25 +42,30 @@ namespace CrawlFurther.Tests
             return new DamageInfo { m_amount = amount, m_source = new DamageSource { m_source = by, m_sourceOwner = by, m_sourceOwnerPlayer = by } };
         }
 
-        // Job 17: a secret statue placed in the room shows its monster, is closed to bots, and a human monster
-        // player who wakes it becomes that secret with its behaviour.
+        // Job 17 in a run: with [SecretStatues] Force = Normal (the fixture's config) a statue room holds a secret
+        // statue, showing its monster and closed to bots; the human monster player walks to it and wakes it with
+        // the action key, becoming that secret.
         [Fact]
-        public void ASecretStatueWakesIntoItsMonsterForAHumanOnly()
+        public void AStatueRoomsSecretStatueWakesIntoItsMonsterForAHuman()
         {
             WithHumanMonster(m_host, p3 =>
             {
-                GameObject statue = StatuePlacement.Spawn(TestGame.BesideHero(), SystemLevel.GetCurrentRoom().transform, SecretStatues.Grotesque);
+                PropMonsterStatue statue = null;
+                for (int i = 0; i < 30 && statue == null; i++)
+                {
+                    m_host.Panel("Run", i % 3 == 2 ? "Reload this floor" : "Next room");
+                    statue = SystemLevel.GetCurrentRoom().GetComponentsInChildren<PropMonsterStatue>().FirstOrDefault(s => s.GetComponent<SecretStatueMark>() != null);
+                }
                 m_host.Run("frames 2");
-                PropMonsterStatue prop = statue.GetComponent<PropMonsterStatue>();
-                Assert.Equal("ModStmGrotesque", prop.GetMonster().gameObject.name);
-                PlayerData bot = SystemPlayers.GetActivePlayers().First(p => p.IsBot);
-                Assert.False(prop.GetCanAction(bot, false));
-                Assert.True(prop.GetCanAction(p3, false));
+                string id = statue.GetComponent<SecretStatueMark>().Id;
+                Assert.Equal(id, statue.GetMonster().gameObject.name);
+                Assert.False(statue.GetCanAction(SystemPlayers.GetActivePlayers().First(p => p.IsBot), false));
 
-                Assert.True(prop.OnAction(p3.GameObject.GetComponent<Player>(), false));
-                Assert.Equal("ModStmGrotesque", p3.GameObject.name.Replace("(Clone)", "").Trim());
-                Assert.NotNull(p3.GameObject.GetComponent<StmGrotesqueBrain>());
-                Assert.Contains("Secret statue taken: ModStmGrotesque", m_host.Log);
+                m_host.WalkTo(p3.GameObject, statue.transform.position, true);
+                m_host.Action(true);
+                Assert.Equal(id, p3.GameObject.name.Replace("(Clone)", "").Trim());
+                Assert.NotNull(p3.GameObject.GetComponent<StmBrain>());
+                Assert.Contains("Secret statue taken: " + id, m_host.Log);
             });
         }
 
