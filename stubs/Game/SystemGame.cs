@@ -59,11 +59,11 @@ public class SystemGame : Singleton<SystemGame>
     // A new game: the boss chosen; its first floor follows (NextLevel).
     public void OnStartGame()
     {
-        BossEncounter fight = SystemLevel.GetBossEncounter();
-        if (fight != null && fight.GetActive()) { fight.StopAllCoroutines(); fight.EndEncounter(); } // a fight left open ends
         m_level = 0;
         m_gameActive = true;
         m_nextBoss = CalcNextBoss();
+        BossEncounter fight = SystemLevel.GetBossEncounter();
+        if (fight != null && fight.GetActive()) { fight.StopAllCoroutines(); fight.EndEncounter(); } // a fight left open ends
     }
 
     public void NextLevel()
