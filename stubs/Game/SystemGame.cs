@@ -65,6 +65,8 @@ public class SystemGame : Singleton<SystemGame>
         m_level = 0;
         m_gameActive = true;
         m_nextBoss = CalcNextBoss();
+        BossEncounter fight = SystemLevel.GetBossEncounter();
+        if (fight != null && fight.GetActive()) { fight.StopAllCoroutines(); fight.EndEncounter(); } // a fight left open ends
     }
 
     public void NextLevel()

@@ -36,7 +36,7 @@ namespace CrawlFurther.Tests
             }
             Directory.CreateDirectory(Path.Combine(root, "BepInEx/config"));
             File.WriteAllText(Path.Combine(root, "BepInEx/config/CrawlMod.Debug.cfg"),
-                "[General]\nDebugKeys = true\n[Testing]\nTestMode = true\n");
+                "[General]\nDebugKeys = true\n[Testing]\nTestMode = true\n[SecretStatues]\nForce = Normal\n");
             File.WriteAllText(Path.Combine(root, "BepInEx/config/com.valtalin.crawlfurther.cfg"), "[Bosses]\nEnabled = true\n");
             Root = root;
             BootText = Host.Program.Boot(root);
@@ -46,6 +46,34 @@ namespace CrawlFurther.Tests
 
         // Runs one host command (help, frames N, key K, click TEXT, look, open MENU, play); returns what it printed.
         public string Run(string command) { return Host.Program.Run(command); }
+
+        // Test mode's panel (F2): on the page, the action pressed; returns what the panel said.
+        public string Panel(string page, string action)
+        {
+            Run("key F2");
+            Run("click " + page);
+            string said = Run("click " + action) + Run("frames 1");
+            Run("key F2");
+            return said;
+        }
+
+        // The player on the first keyboard (or keyboard 2) walks the body, a key a frame, until it stands at the point.
+        public void WalkTo(UnityEngine.GameObject body, UnityEngine.Vector2 to, bool keyboard2 = false)
+        {
+            string[] keys = keyboard2 ? Keyboard2 : new[] { "UpArrow", "DownArrow", "LeftArrow", "RightArrow" };
+            for (int i = 0; i < 400; i++)
+            {
+                UnityEngine.Vector2 d = to - (UnityEngine.Vector2)body.transform.position;
+                if (d.magnitude < 4f) return;
+                Run("key " + keys[System.Math.Abs(d.x) > System.Math.Abs(d.y) ? (d.x > 0 ? 3 : 2) : (d.y > 0 ? 0 : 1)]);
+            }
+        }
+
+        // The player on the first keyboard (or keyboard 2) presses the action key (Accept).
+        public void Action(bool keyboard2 = false)
+        {
+            Run("key " + (keyboard2 ? Keyboard2[7] : "Return"));
+        }
 
         // `play` with the hero alone (for tests that hit or place her): the hitboxes still flying from the last
         // run are cleared before it starts, and the monster player's body (its bot hunts the hero) after.

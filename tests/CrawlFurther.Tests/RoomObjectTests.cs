@@ -1,6 +1,8 @@
+using System.Collections.Generic;
 using CrawlFurther.Items;
 using CrawlFurther.Objects;
 using CrawlFurther.Testing;
+using HarmonyLib;
 using UnityEngine;
 using Xunit;
 
@@ -15,14 +17,16 @@ namespace CrawlFurther.Tests
 
         private PlayerData Start()
         {
-            m_host.Run("play");
+            m_host.PlayAlone();
             m_host.Run("frames 5");
             return SystemPlayers.GetHeroPlayerData();
         }
 
-        private static bool Use(GameObject obj, PlayerData pd)
+        // The hero walks to the object and presses the action key.
+        private void Use(GameObject obj, PlayerData pd)
         {
-            return obj.GetComponent<ModObject>().OnAction(pd.GameObject.GetComponent<Player>(), false);
+            m_host.WalkTo(pd.GameObject, obj.transform.position);
+            m_host.Run("key Return");
         }
 
         [Fact]
@@ -34,11 +38,11 @@ namespace CrawlFurther.Tests
             {
                 TestGame.AddGold(hero, 40);
                 float gold = hero.Gold;
-                Assert.True(Use(shrine, hero));
+                Use(shrine, hero);
                 Assert.Equal(gold - 30f, hero.Gold);
                 Assert.True(ObjectKit.HasBuff(hero, "modobjward"));
 
-                Assert.False(Use(shrine, hero));
+                Use(shrine, hero);
                 Assert.Equal(gold - 30f, hero.Gold);
             }
             finally { Object.Destroy(shrine); ObjectKit.ClearBuffs(hero); }
@@ -53,7 +57,7 @@ namespace CrawlFurther.Tests
             {
                 hero.SpendGold((int)hero.Gold);
                 TestGame.AddGold(hero, 10);
-                Assert.False(Use(shrine, hero));
+                Use(shrine, hero);
                 Assert.Equal(10f, hero.Gold);
                 Assert.False(ObjectKit.HasBuff(hero, "modobjward"));
             }
@@ -67,7 +71,7 @@ namespace CrawlFurther.Tests
             GameObject altar = TestGame.PlaceObject("CursedAltar");
             try
             {
-                Assert.True(Use(altar, hero));
+                Use(altar, hero);
                 Assert.True(ObjectKit.HasBuff(hero, "modobjcurse_dmg"));
                 Assert.True(ObjectKit.HasBuff(hero, "modobjcurse_res"));
 
@@ -77,6 +81,24 @@ namespace CrawlFurther.Tests
                 Assert.False(ObjectKit.HasBuff(hero, "modobjcurse_res"));
             }
             finally { Object.Destroy(altar); ObjectKit.ClearBuffs(hero); }
+        }
+
+        // A trap bites: the human monster player walks to a placed trap and fires it with the action key.
+        [Fact]
+        public void AMonsterPlayerFiresAPlacedTrapWithTheActionKey()
+        {
+            SecretTests.WithHumanMonster(m_host, p3 =>
+            {
+                GameObject trap = TestGame.PlaceObject("SteamVent");
+                try
+                {
+                    m_host.WalkTo(p3.GameObject, trap.transform.position, true);
+                    m_host.Action(true);
+                    string bite = Traverse.Create(trap.GetComponent<PropTrap>()).Field("m_attackDamageEffects").GetValue<List<DamageEffectData>>()[0].m_object.name;
+                    Assert.Contains(Object.FindObjectsOfType<DamageEffect>(), d => d.name.StartsWith(bite));
+                }
+                finally { Object.Destroy(trap); }
+            });
         }
 
         [Fact]
