@@ -29,6 +29,7 @@ public class SystemLevel : Singleton<SystemLevel>
     protected override void Awake()
     {
         base.Awake();
+        if (m_mapGenerator == null) m_mapGenerator = GetComponentInChildren<MapGenerator>();
         if (m_mapGenerator == null) m_mapGenerator = new GameObject("MapGenerator").AddComponent<MapGenerator>();
         m_mapGenerator.transform.parent = transform;
         if (m_ghostPickupManager == null) m_ghostPickupManager = new GameObject("GhostPickupManager").AddComponent<GhostPickupManager>();
