@@ -1,5 +1,5 @@
 // Stand-in for the game's GUIGame: the in-game HUD. Sources hide it (Hide) and show it again (Show);
-// it shows while no source hides it. It holds the hero stats panel and the shop card.
+// it shows during a run while no source hides it. It holds the hero stats panel and the shop card.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -26,6 +26,17 @@ public class GUIGame : MonoBehaviour
     {
         return m_hiddenBy.Count > 0;
     }
+
+    // The HUD shows during a run only: while no level holds it (the menus) it is hidden, hero stats too.
+    private void Update()
+    {
+        bool inRun = SystemLevel.GetGUI() == this;
+        if (inRun != m_hiddenBy.Contains(NoRun)) return;
+        if (inRun) Show(NoRun);
+        else Hide(NoRun, true);
+    }
+
+    private const string NoRun = "NoRun";
 
     private void Apply(bool heroStatsToo)
     {

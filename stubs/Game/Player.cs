@@ -117,6 +117,7 @@ public class Player : MonoBehaviour, IAttacksOwner
         if (playerData != null && playerData.IsBot) (GetComponent<Bot>() ?? gameObject.AddComponent<Bot>()).Init(playerData);
         Init();
         ApplyColorSwap();
+        if (playerData != null) SystemLibrary.OnEntryFound(playerData, gameObject, null); // the player finds the monster it plays
     }
 
     public void InitAsAI(GameObject spawner)
@@ -530,6 +531,7 @@ public class Player : MonoBehaviour, IAttacksOwner
         if (m_playerData == null || m_playerData.GameData == null) return;
         m_playerData.GameData.SetWeaponData(weaponData);
         Weapon w = weaponData != null ? weaponData.m_weapon : null;
+        if (w != null) SystemLibrary.OnEntryFound(m_playerData, w.gameObject, weaponData.m_combo != null ? weaponData.m_combo.m_name : null); // the hero finds the weapon it takes
         if (w != null)
         {
             if (w.m_animationIdle != null) m_animationIdle = w.m_animationIdle;

@@ -32,7 +32,8 @@ public class Powerup : MonoBehaviour, IPurchasable
     private Powerup m_prefab;
 
     // A hero collects a powerup: its modifiers and stat points go on, a swappable one takes the
-    // hand (the held one drops), and an instance follows the body. Returns that instance.
+    // hand (the held one drops), one picked up (not a god's gift) is found in the library, and an
+    // instance follows the body. Returns that instance.
     public static Powerup Collect(Powerup powerupPrefab, PlayerData player, bool fromDeity, bool silent)
     {
         if (powerupPrefab == null || player == null || player.GameData == null) return null;
@@ -45,6 +46,7 @@ public class Powerup : MonoBehaviour, IPurchasable
         }
         gd.AddPowerupPrefab(powerupPrefab);
         ApplyPowerupModifiers(powerupPrefab, player);
+        if (!fromDeity) SystemLibrary.OnEntryFound(player, powerupPrefab.gameObject, null);
         Powerup inst = gd.InstantiatePowerup(powerupPrefab, player.GameObject);
         return inst;
     }

@@ -69,13 +69,15 @@ namespace CrawlFurther.Tests
             Assert.DoesNotContain("(writes your save)", m_host.Run("look"));
         }
 
+        // A run's start has the hero take her weapon and the monster player play its monster, which the game
+        // finds in the vault; in test mode neither is written.
         [Fact]
         public void GuardsKeepVaultFindsAndSaveWipeKeysOut()
         {
             m_host.Run("play");
-            SystemLibrary.LibraryEntryMonster entry = SystemLibrary.GetMonsters().First(e => e.m_prefab != null && !e.IsFound(""));
-            SystemLibrary.OnEntryFound(SystemPlayers.GetHeroPlayerData(), entry.m_prefab, entry.m_type);
-            Assert.False(entry.IsFound(""));
+            WeaponData weapon = SystemPlayers.GetHeroPlayerData().GameData.GetWeaponData();
+            Assert.False(SystemLibrary.GetLibraryEntry(weapon.m_weapon.gameObject, weapon.m_combo.m_name).IsFound(""));
+            Assert.False(SystemLibrary.GetLibraryEntry(SystemPlayers.GetPlayer(1).GameObject, null).IsFound(""));
 
             Assert.Contains("would wipe your save: blocked in test mode", m_host.Run("key Tab Delete"));
         }

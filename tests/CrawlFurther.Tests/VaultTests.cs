@@ -78,6 +78,31 @@ namespace CrawlFurther.Tests
             m_host.Run("key Tab BackQuote");
         }
 
+        // Without test mode, the monster the monster player plays in a run is found: the vault counts it.
+        [Fact]
+        public void AMonsterPlayedInARunIsFoundInTheVault()
+        {
+            ConfigEntry<bool> testMode = Further.Config("CrawlMod.Debug.cfg").Bind("Testing", "TestMode", false, "");
+            DebugMenu("Library 4. Clear Found Entries (erases your library)");
+            try
+            {
+                testMode.Value = false;
+                m_host.Run("play");
+                m_host.Run("open MenuPause");
+                Keys("DownArrow", "DownArrow", "Return");   // QUIT
+                m_host.Run("open MenuLibrary");
+                for (int i = 0; i < 8; i++) Keys("UpArrow");    // MONSTERS: the strip keeps its place from an earlier visit
+                Assert.Contains("1 of " + SystemLibrary.GetMonsters().Count + " monsters found", m_host.Run("look"));
+            }
+            finally
+            {
+                testMode.Value = true;
+                Keys("Escape");
+                DebugMenu("Library 4. Clear Found Entries (erases your library)");
+                m_host.Run("open MenuMain");
+            }
+        }
+
         // The first monster's challenge from the vault: it plays the monster against the hero, and when the
         // monster falls the challenge ends with the level reached as its score: recorded without test mode,
         // "not recorded" with it.
