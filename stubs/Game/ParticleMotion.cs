@@ -1,5 +1,5 @@
-// Stand-in for the game's ParticleMotion: moves a spawned object along its direction, speeding up
-// to a top speed, dropping a trail.
+// Stand-in for the game's ParticleMotion: moves a spawned object along the direction it was spawned facing,
+// speeding up to a top speed, dropping a trail.
 using System;
 using UnityEngine;
 
@@ -25,7 +25,8 @@ public class ParticleMotion : MonoBehaviour
 
     private void OnEnable()
     {
-        float a = transform.rotation.eulerAngles.z * Mathf.Deg2Rad;
+        Effect effect = GetComponent<Effect>(); // an Effect has already turned its visual: it keeps the spawn rotation
+        float a = (effect != null ? effect.GetOriginalRotation() : transform.rotation).eulerAngles.z * Mathf.Deg2Rad;
         m_direction = new Vector2(Mathf.Cos(a), Mathf.Sin(a));
         m_currentSpeed = m_speed.GetRandom();
         m_currentSpeedMax = m_speedMax.GetRandom();

@@ -176,6 +176,9 @@ public class Player : MonoBehaviour, IAttacksOwner
             if (m_stunTime <= 0f && m_state == ePlayerState.Stunned) SetState(ePlayerState.Idle);
         }
         if (m_playerAttacks != null) m_playerAttacks.Update();
+        // The sprite faces the way the body faces: flipped facing left, which mirrors its attacks' offsets.
+        Vector2 face = m_movement != null ? m_movement.GetFaceDirection() : Vector2.right;
+        if (m_sprite != null && Mathf.Abs(face.x) > 0.01f) m_sprite.isHFlipped = face.x < 0f;
         m_statusManager.Update();
         if (m_state == ePlayerState.Attack && m_playerAttacks != null && !m_playerAttacks.GetAttacking()) SetState(ePlayerState.Idle);
         if (m_state == ePlayerState.Idle || m_state == ePlayerState.Run)

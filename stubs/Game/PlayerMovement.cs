@@ -47,6 +47,8 @@ public class PlayerMovement : MonoBehaviour
         if (!m_inputOff.Empty()) return Vector2.zero;
         Player p = GetComponent<Player>();
         PlayerData pd = p != null ? p.GetPlayerData() : m_playerData;
+        Health health = GetComponent<Health>();
+        if (health != null && health.IsDead()) return Vector2.zero; // a dead body takes no input of its own
         if (pd != null) return pd.GetInputMove();
         if (m_ai && m_playerAI != null && m_playerAI.enabled) return m_playerAI.GetFaceDirection() * m_playerAI.GetMoveRatio();
         return Vector2.zero;

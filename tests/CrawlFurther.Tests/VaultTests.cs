@@ -78,8 +78,8 @@ namespace CrawlFurther.Tests
             m_host.Run("key Tab BackQuote");
         }
 
-        // The first monster's challenge from the vault: it plays the monster against the hero, and when the
-        // monster falls the challenge ends with the level reached as its score: recorded without test mode,
+        // The first monster's challenge from the vault: it plays the monster against a bot hero, and when the
+        // hero fells the monster the challenge ends with the level reached as its score: recorded without test mode,
         // "not recorded" with it.
         [Fact]
         public void AMonsterChallengeFromTheVaultEndsWithItsScore()
@@ -97,12 +97,9 @@ namespace CrawlFurther.Tests
                     m_host.Run("open MenuLibrary");
                     Keys("UpArrow", "UpArrow", "UpArrow", "UpArrow", "UpArrow", "UpArrow", "UpArrow", "Return", "Return"); // MONSTERS, its first cell
                     m_host.Run("frames 2");
-                    PlayerData challenger = SystemPlayers.GetPlayer(0);
-                    GameObject hero = SystemLevel.GetHeroObject();
-                    Assert.Equal(beholder.m_prefab.name, challenger.GameObject.name);
+                    Assert.Equal(beholder.m_prefab.name, SystemPlayers.GetPlayer(0).GameObject.name);
                     int said = m_host.Log.Length;
-                    challenger.GameObject.GetComponent<Health>().Damage(new DamageInfo(99f, 0f, 0f, Vector2.zero, new DamageSource(hero, hero, SystemPlayers.GetHeroPlayerData())));
-                    m_host.Run("frames 2");
+                    m_host.Run("frames 300");           // the bot hero hunts the challenger down
                     Assert.False(Singleton<SystemLevel>.HasInstance());
                     Assert.Equal(on ? 0 : 1, beholder.GetLastScore());
                     Assert.Equal(on, m_host.Log.Substring(said).Contains("Challenge level 1 not recorded: test mode is on"));
