@@ -79,8 +79,8 @@ public class MenuJoinPlayer : MonoBehaviour
     }
 
     // In Join the first free panel takes the controller that pressed Accept; in Menu, Special opens the
-    // controls page and Back leaves; a chosen god queues DeitySelected. A panel whose player left
-    // shows Join again.
+    // controls page and Back leaves; a chosen god queues DeitySelected, and Back there goes back to the
+    // god select. A panel whose player left shows Join again.
     private void Update()
     {
         if (m_states == null) return;
@@ -108,6 +108,7 @@ public class MenuJoinPlayer : MonoBehaviour
                 m_states.SetState("Join");
             }
         }
+        else if (state == "DeitySelected" && SystemInput.InputDown(eInput.Back, m_playerId)) m_states.SetState("Menu");
     }
 
     private static MenuJoinPlayer FirstFreePanel()

@@ -105,34 +105,45 @@ namespace CrawlFurther.Tests
             finally { Session("None"); }
         }
 
-        // A deity mod's god given to CrawlAPI: its Custom entry stands beside the idols, and confirming it opens
-        // the list of the gods it was given, the one highlighted shown on the panel.
+        // A deity mod's god given to CrawlAPI: a player picks the silver idol (READY) and goes back; beside the idols,
+        // the Custom entry opens the list of the gods given, and the one confirmed there goes through the same origin
+        // and ghost-form steps to READY. The run's hero worships it.
         [Fact]
-        public void TheCustomEntryStandsBesideTheIdolsAndOpensTheGodsGivenToCrawlApi()
+        public void BesideThePickedIdolTheCustomEntryPicksAGodGivenToCrawlApi()
         {
+            const string open = "Open everything for this session (nothing is saved)";
             Deity stranger = new Deity("THE STRANGER", "A god another mod gave.", "", new GameObject[0]);
             DeityAPI.customDeities.Add(stranger);
             SystemPlayers.Get.UnassignAll();
+            m_host.Panel("Progress", open);                     // the idols open
             m_host.Run("open MenuJoin");
             try
             {
-                Key("Return");                                  // P1 joins
-                string look = m_host.Run("look");
-                for (int i = 0; i < 40 && !look.Contains("menu: SILVER IDOL"); i++)
-                    look = Key("RightArrow");
-                Assert.Contains("menu: SILVER IDOL", look);
-                Assert.Contains("menu: GOLD IDOL", Key("RightArrow"));
-                Assert.Contains("menu: > Custom", Key("RightArrow"));
+                m_host.Keys("Return", "LeftArrow", "LeftArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow");
+                Assert.Contains("menu: SILVER IDOL", m_host.Run("look"));   // P1 joined; the idols' row
+                m_host.Keys("Return", "DownArrow", "Return", "Return", "RightArrow", "Return", "DownArrow", "Return", "Return");
+                m_host.Keys("Return", "Return");                // its perk, three starters; the origin and the ghost form
+                Assert.Contains("menu: READY", m_host.Run("look"));
+                Assert.Equal("Silver Idol", SystemPlayers.GetPlayer(0).GetDeity().GetName());
 
-                look = Key("Return");
+                m_host.Keys("Escape", "RightArrow");            // back to the strip: the gold idol, then Custom
+                Assert.Contains("menu: > Custom", Key("RightArrow"));
+                string look = Key("Return");
                 Assert.Contains("menu: > THE STRANGER", look);
                 Assert.Contains("menu: A god another mod gave.", look);
+                m_host.Keys("Return", "Return", "Return");      // the god, the origin and the ghost form
+                Assert.Contains("menu: READY", m_host.Run("look"));
                 Assert.Contains("CrawlAPI found (CrawlAPI), 1 custom deities", Notes(CompatCrawlApi.SelfCheck));
-                Key("Escape");                                  // P1 leaves
+
+                m_host.Run("play");
+                Assert.True(SystemPlayers.GetPlayer(0).IsHero);
+                Assert.Same(stranger, SystemPlayers.GetPlayer(0).GetDeity());
             }
             finally
             {
+                m_host.Panel("Progress", open);
                 DeityAPI.customDeities.Remove(stranger);
+                SystemPlayers.GetPlayer(0).SetDeity(null);
                 SystemPlayers.Get.UnassignAll();
                 m_host.Run("open MenuMain");
             }

@@ -1,7 +1,8 @@
 // Stand-in for another mod: the deity API mod's Custom entry on each god-select panel, after the entries the game
 // and other mods put there, and its list of the gods other mods gave it (DeityAPI.customDeities). Confirming Custom
 // opens that list in place of the panel's; the god highlighted there shows on the panel, and confirming it picks it
-// as the panel picks its own gods.
+// through the panel's own pick (OnSelect): there, with Custom selected, the player takes the god chosen in the list
+// and the join panel hears that the god is selected.
 using HarmonyLib;
 using UnityEngine;
 
@@ -20,10 +21,34 @@ namespace CrawlAPI
         }
     }
 
+    // The panel's pick, last of all (another mod's prefix may put it off: then it does nothing): with Custom selected
+    // and a god chosen in the list, the player takes that god in place of the strip's.
+    [HarmonyPatch(typeof(MenuDeitySelectPlayer), "OnSelect")]
+    [HarmonyPriority(Priority.Last)]
+    internal static class GodSelectPick
+    {
+        private static bool Prefix(MenuDeitySelectPlayer __instance, bool trials, MenuTextMenu ___m_menu, bool __runOriginal)
+        {
+            ModDeityList list = __instance.GetComponent<ModDeityList>();
+            if (!__runOriginal || trials || list == null || list.m_chosen == null || ___m_menu == null)
+                return __runOriginal;
+            MenuTextMenuItem item = ___m_menu.GetSelectedItem();
+            if (item == null || item.GetMessage() != "MsgOnSelectModDeities")
+                return true;
+            PlayerData player = SystemPlayers.GetPlayer(__instance.GetPlayerId());
+            if (player != null)
+                player.SetDeity(list.m_chosen);
+            __instance.SendMessageUpwards("MsgQueueState", "DeitySelected", SendMessageOptions.DontRequireReceiver);
+            return false;
+        }
+    }
+
     /// <summary>On a god-select panel: the list of the gods other mods gave the deity API.</summary>
     public class ModDeityList : MonoBehaviour
     {
         internal MenuDeitySelectPlayer m_panel;
+        /// <summary>The god last confirmed in the list.</summary>
+        internal Deity m_chosen;
         private MenuTextMenu m_list;
         private int m_shown = -2;
         private int m_openedAt;
@@ -67,6 +92,7 @@ namespace CrawlAPI
         // A god of the list was confirmed: the panel picks the god it shows.
         private void MsgSelectModDeity()
         {
+            m_chosen = DeityAPI.customDeities[m_list.GetSelectedId()];
             Close();
             m_panel.SendMessage("MsgSelect");
         }
