@@ -4,6 +4,7 @@ using BossKit;
 using CrawlAPI;
 using CrawlFurther.Compat;
 using CrawlFurther.Gods;
+using CrawlFurther.Heroes;
 using CrawlFurther.Monsters;
 using CrawlFurther.UI;
 using CrawlOnline.Client;
@@ -54,8 +55,9 @@ namespace CrawlFurther.Tests
             Assert.Contains("CrawlBossKit 1.0.0 (com.zac.crawlbosskit)", report);
         }
 
-        // Hosting: the session's unlock-all, a remote player's ghost button, and the rejoin fix when a client that
-        // went quiet says hello again. The network's part (a client's hello and input) is played here.
+        // Hosting: the session's unlock-all, a remote player's ghost button, the mesh push of a monster player's tip
+        // panel, the texture push of the hero's looks to a client that has them, and the rejoin fix when a client that
+        // went quiet says hello again. The network's part (a client's hello, input and what it was sent) is played here.
         [Fact]
         public void HostingAsItsConfigSaysTheSessionPathsAct()
         {
@@ -68,20 +70,41 @@ namespace CrawlFurther.Tests
                 Assert.Contains("  online now: hosting; unlock-all while hosting: True", Notes(CompatOnline.SelfCheck));
                 Assert.True(Unlocks.IsUnlocked(Unlocks.IdFor("God", SlotTier.Silver)));
 
-                CrawlOnline.Online.Host.HandleHello(7, friend);  // a client joins, sends its ghost chord and input
+                CrawlOnline.Online.Host.HandleHello(7, friend);  // a client joins, sends its ghost chord
                 friend.Pad.m_counters[0]++;
                 friend.Pad.m_counters[1]++;
-                friend.LastInputSeq = 1;
-                friend.LastClientTimeAt = Time.realtimeSinceStartup;
                 m_host.Run("frames 1");
                 Assert.True(CompatOnline.GhostPressed(friend.Pad));
 
-                m_host.Run("frames 240");                       // four seconds without input, then hello again
+                int meshes = SceneCapture.UpdatedMeshes.Count;  // a second keyboard's monster gets its tip panel
+                SecretTests.WithHumanMonster(m_host, p3 => m_host.Run("frames 5"));
+                Assert.True(SceneCapture.UpdatedMeshes.Count > meshes);
+
+                Texture ramp = SystemPlayers.GetPlayer(0).Setup.m_heroMaterial.GetTexture("_ColorRamp");
+                int id = CrawlOnline.Online.Host.Capture.Defs.GetTextureId(ramp);
+                friend.Defs.Sent[2].Add(id);                    // the friend was sent the hero's colours; P1 picks HUNTRESS
+                SystemPlayers.Get.UnassignAll();
+                m_host.Join(false, 2, 2);
+                Assert.Contains(id, friend.TexRequests);
+                Assert.Equal(TextureVersions.Get(ramp), friend.TexSentVersion[id]);
+
+                friend.LastInputSeq = 1;                        // its last input, four seconds without, then hello again
+                friend.LastClientTimeAt = Time.realtimeSinceStartup;
+                m_host.Run("frames 240");
                 CrawlOnline.Online.Host.HandleHello(7, friend);
                 Assert.DoesNotContain(friend, CrawlOnline.Online.Host.Clients);
                 Assert.Contains("Friend joined again 4.0 s after its last input; the old session was dropped", m_host.Log);
             }
-            finally { Session("None"); CrawlOnline.Plugin.CfgUnlockAll.Value = false; }
+            finally
+            {
+                Session("None");
+                CrawlOnline.Plugin.CfgUnlockAll.Value = false;
+                HeroClasses.Chosen.Remove(0);
+                CrawlFurther.Content.Ghosts.GhostPack.Chosen.Remove(0);
+                SystemPlayers.GetPlayer(0).SetDeity(null);
+                SystemPlayers.Get.UnassignAll();
+                m_host.Run("open MenuMain");
+            }
         }
 
         // Joined as a client: the local player's ghost button goes out with the captured input.
