@@ -267,6 +267,11 @@ public class Player : MonoBehaviour, IAttacksOwner
         return m_hasSpecialAttack;
     }
 
+    public void SetHasSpecialAttack(bool hasSpecialAttack)
+    {
+        m_hasSpecialAttack = hasSpecialAttack;
+    }
+
     public bool GetSpecialReady()
     {
         return m_hasSpecialAttack && m_specialCharge >= GetSpecialChargeTime();

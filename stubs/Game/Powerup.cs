@@ -64,7 +64,10 @@ public class Powerup : MonoBehaviour, IPurchasable
         m_activateTimer = 0f;
         Player p = owner != null ? owner.GetComponent<Player>() : null;
         if (p != null && m_specialAttack != null && p.GetAttackComponent() != null)
+        {
             p.GetAttackComponent().SetSpecialAttack(m_specialAttack, m_specialAttackDamageEffects);
+            p.SetHasSpecialAttack(true);
+        }
         if (owner != null) transform.parent = owner.transform;
     }
 

@@ -19,7 +19,7 @@ namespace CrawlFurther.Tests
         private static PlayerData Bot() { return SystemPlayers.GetActivePlayers().First(p => !p.IsHero); }
 
         // HUNTRESS picked on Vhorrul on the god-select menu confirms to READY and is the hero's origin in the run
-        // (her bow, her gear); the run starts before its first floor does.
+        // (her bow, her gear, her clothes' colours); the run starts before its first floor does.
         [Fact]
         public void TheHuntressPickedOnTheGodMenuIsTheHerosOriginInTheRun()
         {
@@ -41,6 +41,9 @@ namespace CrawlFurther.Tests
                 Assert.Equal("WeaponBowStarting", p1.GameData.GetWeaponData().m_weapon.name);
                 m_host.Run("frames 1");
                 Assert.Contains("GearHuntress", p1.GameObject.transform.Find("ModHeroGear").GetComponent<exSprite>().atlas.name);
+                ColorSwap cloth = HeroLooks.Tables["Huntress#" + HeroLooks.SlotOf(p1)][0];    // her clothes' colour on the ramp
+                Texture2D ramp = (Texture2D)p1.Setup.m_heroMaterial.GetTexture("_ColorRamp");
+                Assert.Equal((Color32)cloth.m_to, ramp.GetPixels32()[HeroLooks.Slot(cloth.m_from)]);
             }
             finally
             {
@@ -123,24 +126,43 @@ namespace CrawlFurther.Tests
             finally { Object.Destroy(echo); HeroClasses.Chosen.Remove(bot.Id); }
         }
 
-        // The hero's spell (Ember Volley, one a gold hero may take) is cast with the special key once charged.
+        // The gold hero: GOLD HERO picked on the god-select menu opens the hero editor; the spell picked there
+        // (Tribal Shield) is the hero's in the run and is cast with the special key once charged.
         [Fact]
-        public void TheHeroCastsItsSpellWithTheSpecialKey()
+        public void TheGoldHerosSpellIsCastWithTheSpecialKey()
         {
-            GameObject hero = m_host.PlayAlone();
-            m_host.Run("key F2");
-            m_host.Run("click Items");
-            m_host.Run("type ember vol");
-            m_host.Run("click Ember Volley");
-            m_host.Run("type");
-            m_host.Run("key F2");
-            Player body = hero.GetComponent<Player>();
-            Attacks attacks = body.GetAttackComponent();
-            m_host.Run("frames 320");
-            Assert.True(body.GetSpecialReady());
-            m_host.Run("key LeftShift");
-            Assert.Same(SystemPlayers.GetHeroPlayerData().GameData.GetPowerupSwappable().GetSpecialAttack(), attacks.GetAttack(attacks.GetCurrAttackId()));
-            Assert.False(body.GetSpecialReady());
+            SystemPlayers.Get.UnassignAll();
+            PlayerData p1 = SystemPlayers.GetPlayer(0);
+            m_host.Panel("Progress", "Open everything for this session (nothing is saved)");
+            try
+            {
+                m_host.Run("open MenuJoin");
+                m_host.Keys("Return", "UpArrow", "UpArrow", "UpArrow", "UpArrow", "LeftArrow", "LeftArrow", "Return");  // joins; a god
+                m_host.Keys("DownArrow", "DownArrow", "DownArrow", "DownArrow", "Return");  // GOLD HERO: its editor
+                for (int page = 0; page < 4; page++) m_host.Keys("DownArrow", "DownArrow", "DownArrow", "Return");  // the looks, the weapon
+                m_host.Keys("RightArrow", "DownArrow", "Return", "Return");  // TRIBAL SHIELD, DONE; the ghost form
+                Assert.Contains("menu: READY", m_host.Run("look"));
+                m_host.Run("play");
+                Player body = p1.GameObject.GetComponent<Player>();
+                m_host.Run("frames 320");
+                Assert.True(body.GetSpecialReady());
+                m_host.Run("key LeftShift");
+                Attacks attacks = body.GetAttackComponent();
+                Powerup spell = p1.GameData.GetPowerupSwappable();
+                Assert.Equal("SpellTribalShield", spell.name);
+                Assert.Same(spell.GetSpecialAttack(), attacks.GetAttack(attacks.GetCurrAttackId()));
+                Assert.False(body.GetSpecialReady());
+            }
+            finally
+            {
+                HeroClasses.Chosen.Remove(0);
+                CrawlFurther.Content.Ghosts.GhostPack.Chosen.Remove(0);
+                if (p1.GameObject != null) SystemPool.Despawn(p1.GameObject);
+                p1.SetDeity(null);
+                SystemPlayers.Get.UnassignAll();
+                m_host.Panel("Progress", "Open everything for this session (nothing is saved)");
+                m_host.Run("open MenuMain");
+            }
         }
     }
 }
