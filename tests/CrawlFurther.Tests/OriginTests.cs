@@ -131,8 +131,13 @@ namespace CrawlFurther.Tests
         [Fact]
         public void TheGoldHerosSpellIsCastWithTheSpecialKey()
         {
+            m_host.Run("open MenuPause");                       // a run left going is quit first (its bodies go)
+            m_host.Keys("DownArrow", "DownArrow", "Return");
+            m_host.Run("open MenuPause");                       // the pause menu opens on RESUME again
+            m_host.Keys("UpArrow", "UpArrow", "Return");
             SystemPlayers.Get.UnassignAll();
             PlayerData p1 = SystemPlayers.GetPlayer(0);
+            Deity god = p1.GetDeity();
             m_host.Panel("Progress", "Open everything for this session (nothing is saved)");
             try
             {
@@ -158,7 +163,7 @@ namespace CrawlFurther.Tests
                 HeroClasses.Chosen.Remove(0);
                 CrawlFurther.Content.Ghosts.GhostPack.Chosen.Remove(0);
                 if (p1.GameObject != null) SystemPool.Despawn(p1.GameObject);
-                p1.SetDeity(null);
+                p1.SetDeity(god);
                 SystemPlayers.Get.UnassignAll();
                 m_host.Panel("Progress", "Open everything for this session (nothing is saved)");
                 m_host.Run("open MenuMain");
