@@ -247,11 +247,12 @@ public class Player : MonoBehaviour, IAttacksOwner
         Play(clip);
     }
 
-    // The special attack: pressed by a human player once charged.
+    // The special attack: a press (its time kept in m_timePressedSpecial) fires once charged, within a
+    // moment of the press.
     private bool HandleAlternateInput()
     {
-        if (!GetSpecialReady() || m_playerData == null || !m_playerData.GetInputDownSpecial()) return false;
-        m_timePressedSpecial = Time.timeSinceLevelLoad;
+        if (m_playerData != null && m_playerData.GetInputDownSpecial()) m_timePressedSpecial = Time.timeSinceLevelLoad;
+        if (!GetSpecialReady() || Time.timeSinceLevelLoad - m_timePressedSpecial > 0.2f) return false;
         return UseSpecial();
     }
 

@@ -51,6 +51,14 @@ namespace CrawlFurther.Tests
                 Assert.Same(Spell("SpellBerserker"), ChaosSpells.First(hero));
                 Assert.Same(Spell("SpellHyperdash"), ChaosSpells.Second(hero));
 
+                // once charged, the ghost button (C on the first keyboard) casts the second spell
+                m_host.Run("frames 400");
+                m_host.Run("key C");
+                m_host.Run("frames 2");
+                Attacks attacks = hero.GameObject.GetComponent<Player>().GetAttackComponent();
+                Assert.Same(Spell("SpellHyperdash").GetSpecialAttack(), attacks.GetAttack(attacks.GetCurrAttackId()));
+                m_host.Run("frames 400");
+
                 // a third spell asks which to drop; the button named after the second one keeps the first
                 Assert.Null(Powerup.Collect(Spell("SpellWickwalk"), hero, false, false));
                 m_host.Run("frames 1");
