@@ -70,6 +70,9 @@ public class SystemLevel : Singleton<SystemLevel>
         m_environment = SystemGame.GetEnvironment();
         foreach (GameObject m in m_monsters) if (m != null) SystemPool.Despawn(m);
         m_monsters.Clear();
+        // Every other body of the last floor goes with it too: only the bodies players hold now stay.
+        foreach (Player p in UnityEngine.Object.FindObjectsOfType<Player>())
+            if (p.GetPlayerData() == null || p.GetPlayerData().GameObject != p.gameObject) SystemPool.Despawn(p.gameObject);
         m_mapGenerator.Generate(m_roomsPerLevel);
         Room start = m_mapGenerator.GetRootRoom();
         m_heroPlayerData = SystemPlayers.GetHeroPlayerData();

@@ -43,7 +43,7 @@ namespace CrawlFurther.Tests
                 Assert.True(look.IndexOf("PLAY") < look.IndexOf("CHAOS"), "CHAOS sits under PLAY");
                 Pick(1);
                 Assert.True(ChaosMode.FromMenu);
-                m_host.Run("play");
+                m_host.PlayAlone(); // no monster's blow cuts the cast short
                 Assert.True(ChaosMode.Active);
                 PlayerData hero = SystemPlayers.GetHeroPlayerData();
                 Powerup.Collect(Spell("SpellBerserker"), hero, false, false);

@@ -71,9 +71,11 @@ namespace CrawlFurther.Tests
             return done();
         }
 
-        // The hero steps up on the body's left and swings at it (her swipe comes out on the swing's 8th frame).
+        // The hero turns right (a tap of the arrow key), steps up on the body's left and swings at it (her swipe
+        // comes out on the swing's 8th frame).
         internal static void Swing(HostFixture host, GameObject body)
         {
+            host.Run("key RightArrow");
             SystemLevel.GetHeroObject().transform.position = body.transform.position + new Vector3(-12f, 0f, 0f);
             host.Run("key Space");
             host.Run("frames 8");
@@ -97,15 +99,18 @@ namespace CrawlFurther.Tests
         public void BelMoraUrchinGrippingInTheSirensBrineTakesNoKnockback()
         {
             GameObject siren = Become(m_host, "Bel'Mora", "Salt Siren");
-            Invulnerable(m_host);
-            try { Assert.True(Until(m_host, () => Named("ModBrine", siren.transform.position, 12f).Count > 0, 600)); }
+            Invulnerable(m_host); // the brine and the monsters' hits neither fell the hero nor cut her swing short
+            try
+            {
+                Assert.True(Until(m_host, () => Named("ModBrine", siren.transform.position, 12f).Count > 0, 600));
+                m_hero.transform.position = siren.transform.position + new Vector3(-12f, 0f, 0f);
+                GameObject urchin = Become(m_host, "Bel'Mora", "Bell Urchin");
+                Assert.True(Until(m_host, () => urchin.GetComponent<UrchinGrip>().Gripping, 30));
+                Swing(m_host, urchin);
+                Assert.True(urchin.GetComponent<Health>().GetHealthCurrent() < urchin.GetComponent<Health>().GetHealthMax());
+                Assert.NotEqual(Player.ePlayerState.Knockback, urchin.GetComponent<Player>().GetState());
+            }
             finally { Invulnerable(m_host); }
-            m_hero.transform.position = siren.transform.position + new Vector3(-12f, 0f, 0f);
-            GameObject urchin = Become(m_host, "Bel'Mora", "Bell Urchin");
-            Assert.True(Until(m_host, () => urchin.GetComponent<UrchinGrip>().Gripping, 30));
-            Swing(m_host, urchin);
-            Assert.True(urchin.GetComponent<Health>().GetHealthCurrent() < urchin.GetComponent<Health>().GetHealthMax());
-            Assert.NotEqual(Player.ePlayerState.Knockback, urchin.GetComponent<Player>().GetState());
         }
 
         [Fact]
@@ -138,8 +143,8 @@ namespace CrawlFurther.Tests
         {
             GameObject a = Become(m_host, "Kaurn", "Rivet Imp");
             Player[] before = Object.FindObjectsOfType<Player>();
-            var shocks = new List<DamageInfo>();
-            Action<DamageInfo> heard = d => { if (d.m_knockbackMultiplier == 0f) shocks.Add(d); };
+            var shocks = new List<DamageInfo>(); // the arc's shocks: a unit's, with no knockback
+            Action<DamageInfo> heard = d => { if (d.m_knockbackMultiplier == 0f && d.m_source?.m_sourceOwner?.GetComponent<KaurnUnit>() != null) shocks.Add(d); };
             GameEvents.HeroDamaged += heard;
             try
             {
@@ -150,8 +155,14 @@ namespace CrawlFurther.Tests
                 m_host.Run("frames 1");
                 m_host.Run("type");
                 m_host.Run("key F2");
-                Assert.True(Until(m_host, () => KaurnConduction.Links.Count > 0 && shocks.Count > 0, 600));
-                Assert.Contains(KaurnConduction.Links, l => l.Has(a.GetComponent<KaurnUnit>()));
+                // While P2's unit arcs to the spawned one, the hero stands on the arc, halfway between them.
+                KaurnUnit unit = a.GetComponent<KaurnUnit>();
+                Assert.True(Until(m_host, () =>
+                {
+                    KaurnConduction.Link arc = KaurnConduction.Links.FirstOrDefault(l => l.Has(unit) && l.Other(unit).unit != null);
+                    if (arc != null) m_hero.transform.position = (arc.a.Feet + arc.b.Feet) / 2f;
+                    return shocks.Count > 0;
+                }, 600));
             }
             finally
             {
@@ -193,12 +204,13 @@ namespace CrawlFurther.Tests
         public void YsveldDeathIceSetsTheHeroSliding()
         {
             GameObject body = Become(m_host, "Ysveld", "Rimeling");
+            m_host.Run("frames 16"); // the ice floor looks at the hero's room every quarter second: it has seen the new run's
             Become(m_host, "Ysveld", null);
             m_hero.transform.position = body.transform.position;
             m_host.Run("frames 2");
             Assert.True(m_hero.GetComponent<YsvSlide>().OnIce);
             m_hero.transform.position += new Vector3(500f, 0f, 0f);
-            m_host.Run("frames 60"); // P2's ghost lands
+            Until(m_host, () => SystemPlayers.GetPlayer(1).GameObject.GetComponent<Player>().GetIsGhost(), 120); // P2's ghost lands
         }
     }
 }

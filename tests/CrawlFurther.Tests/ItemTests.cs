@@ -52,7 +52,7 @@ namespace CrawlFurther.Tests
             PropPurchasable pedestal = null;
             for (int floor = 0; floor < 5 && pedestal == null; floor++)
             {
-                if (floor > 0) m_host.Panel("Run", "Reload this floor");
+                if (floor > 0) m_host.PlayAlone(); // a new floor would bring the monster player's bot back
                 m_host.Panel("Run", "Go to the shop");
                 PropPurchasable[] shop = SystemLevel.GetCurrentRoom().GetComponentsInChildren<PropPurchasable>();
                 Assert.Equal(4, shop.Length);

@@ -55,18 +55,20 @@ namespace CrawlFurther.Tests
             GameObject crab = GodPerkTests.Become(m_host, "Bel'Mora", "Barnacle Crab");
             ModMonster runtime = crab.GetComponent<ModMonster>();
             Health health = crab.GetComponent<Health>();
-            GodPerkTests.Invulnerable(m_host);
-            try { Assert.True(GodPerkTests.Until(m_host, () => runtime.Plates == 1 && !crab.GetComponent<Player>().GetInAttackState(), 600)); }
+            GodPerkTests.Invulnerable(m_host); // the crab's pinches cut none of the hero's swings short
+            try
+            {
+                Assert.True(GodPerkTests.Until(m_host, () => runtime.Plates == 1 && !crab.GetComponent<Player>().GetInAttackState(), 600));
+                GodPerkTests.Swing(m_host, crab);
+                Assert.Equal(0, runtime.Plates);
+                Assert.Equal(health.GetHealthMax(), health.GetHealthCurrent());
+                m_host.Run("frames 5");
+                Assert.Equal(health.GetHealthMax(), health.GetHealthCurrent());
+                m_host.Run("frames 20");
+                GodPerkTests.Swing(m_host, crab);
+                Assert.True(health.GetHealthCurrent() < health.GetHealthMax());
+            }
             finally { GodPerkTests.Invulnerable(m_host); }
-
-            GodPerkTests.Swing(m_host, crab);
-            Assert.Equal(0, runtime.Plates);
-            Assert.Equal(health.GetHealthMax(), health.GetHealthCurrent());
-            m_host.Run("frames 5");
-            Assert.Equal(health.GetHealthMax(), health.GetHealthCurrent());
-            m_host.Run("frames 20");
-            GodPerkTests.Swing(m_host, crab);
-            Assert.True(health.GetHealthCurrent() < health.GetHealthMax());
         }
 
         // Hurt, the Salt Siren heals in the brine her song pours at her feet, with the regen mark shown.
@@ -75,12 +77,15 @@ namespace CrawlFurther.Tests
         {
             GameObject siren = GodPerkTests.Become(m_host, "Bel'Mora", "Salt Siren");
             Health health = siren.GetComponent<Health>();
-            GodPerkTests.Swing(m_host, siren);
-            float hurt = health.GetHealthCurrent();
-            Assert.True(hurt < health.GetHealthMax());
-            Assert.False(Showing("ModIndRegen"));
-            GodPerkTests.Invulnerable(m_host);
-            try { Assert.True(GodPerkTests.Until(m_host, () => health.GetHealthCurrent() > hurt + 0.1f, 600)); }
+            GodPerkTests.Invulnerable(m_host); // the siren's hits cut none of the hero's swing short
+            try
+            {
+                GodPerkTests.Swing(m_host, siren);
+                float hurt = health.GetHealthCurrent();
+                Assert.True(hurt < health.GetHealthMax());
+                Assert.False(Showing("ModIndRegen"));
+                Assert.True(GodPerkTests.Until(m_host, () => health.GetHealthCurrent() > hurt + 0.1f, 600));
+            }
             finally { GodPerkTests.Invulnerable(m_host); }
             Assert.True(Showing("ModIndRegen"));
         }

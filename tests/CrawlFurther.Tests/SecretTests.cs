@@ -51,7 +51,7 @@ namespace CrawlFurther.Tests
             WithHumanMonster(m_host, p3 =>
             {
                 PropMonsterStatue statue = null;
-                for (int i = 0; i < 30 && statue == null; i++)
+                for (int i = 0; i < 60 && statue == null; i++)
                 {
                     m_host.Panel("Run", i % 3 == 2 ? "Reload this floor" : "Next room");
                     statue = SystemLevel.GetCurrentRoom().GetComponentsInChildren<PropMonsterStatue>().FirstOrDefault(s => s.GetComponent<SecretStatueMark>() != null);
