@@ -44,8 +44,8 @@ namespace CrawlFurther.Tests
         }
 
         // Job 21 in a run: with the Leviathan forced (F10), the hero at level 10 goes through the portal room's
-        // portal; the fight is the Leviathan's, in the boss room, and its intro shows its name. The fight stays
-        // open: the next run ends it.
+        // portal; the fight is the Leviathan's, in the boss room, its intro shows its name, and her swing hurts
+        // it. The fight stays open: the next run ends it.
         [Fact]
         public void TheRunsBossFightIsTheForcedLeviathanWithItsIntro()
         {
@@ -61,6 +61,9 @@ namespace CrawlFurther.Tests
                 Assert.True(SystemLevel.GetCurrentRoom().m_bossRoom);
                 Assert.Same(Built("- Challenge THE LEVIATHAN -"), CompatBosses.EncounterBoss);
                 Assert.Contains("menu: - Challenge THE LEVIATHAN -", m_host.Run("look"));
+                Health boss = SystemLevel.GetBossEncounter().GetBoss().GetComponent<Health>();
+                GodPerkTests.Swing(m_host, boss.gameObject); // the hero's blow lands on the boss
+                Assert.True(boss.GetHealthCurrent() < boss.GetHealthMax());
             }
             finally { m_host.Run("key F10"); m_host.Run("key F10"); }
         }
