@@ -712,27 +712,28 @@ public class Player : MonoBehaviour, IAttacksOwner
         m_props.Remove(prop);
     }
 
-    // A player's body at a prop: the prop is offered to the player, and the action key uses it.
+    // A player's body at props: each prop in reach is offered to the player, and the action key uses the
+    // nearest that offers itself.
     private void LateUpdate()
     {
         if (!m_initialised || m_playerData == null || !m_playerData.IsHuman || m_playerData.GameObject != gameObject) return;
         if (m_health != null && !m_health.IsAlive()) return;
         Prop prop = GetPropInReach();
-        if (prop != null && prop.OnPlayerCanAction(m_playerData, false) && SystemInput.InputDown(eInput.Accept, m_playerData.ControllerId))
+        if (prop != null && SystemInput.InputDown(eInput.Accept, m_playerData.ControllerId))
             prop.OnAction(this, false);
     }
 
-    // The current room's prop nearest this body, within reach.
+    // The current room's prop nearest this body, within reach, of those that offer themselves to its player.
     private Prop GetPropInReach()
     {
         Room room = SystemLevel.GetCurrentRoom();
         if (room == null) return null;
         Prop nearest = null;
-        float reach = 20f;
+        float reach = 20f, best = reach;
         foreach (Prop p in room.GetComponentsInChildren<Prop>())
         {
             float d = Vector2.Distance(p.GetActionCenterPoint(), transform.position);
-            if (p.gameObject != gameObject && d <= reach) { nearest = p; reach = d; }
+            if (p.gameObject != gameObject && d <= reach && p.OnPlayerCanAction(m_playerData, false) && d <= best) { nearest = p; best = d; }
         }
         return nearest;
     }

@@ -33,6 +33,12 @@ public class PropTrap : Prop, IAttacksOwner
         return m_trapAttacks;
     }
 
+    // It offers itself to monster players only.
+    public override bool GetCanAction(PlayerData actioner, bool altButton)
+    {
+        return base.GetCanAction(actioner, altButton) && !actioner.IsHero;
+    }
+
     // A monster player fires the trap.
     public override bool OnAction(Player actioner, bool altButton)
     {
