@@ -23,6 +23,7 @@ namespace CrawlFurther.Tests
             host.Join(true, 1);
             host.Run("play");
             PlayerData p3 = SystemPlayers.GetPlayer(2);
+            Assert.True(p3.IsActive, "keyboard 2 joined as P3"); // else the panel would act for P1
             try
             {
                 host.Run("frames 2");
