@@ -55,6 +55,18 @@ namespace CrawlFurther.Tests
             return SystemPlayers.GetPlayer(1).GameObject;
         }
 
+        // The F2 panel's Spawn page: the monster, picked through the list's filter, is set beside the hero.
+        internal static void Spawn(HostFixture host, string monster)
+        {
+            host.Run("key F2");
+            host.Run("click Spawn");
+            host.Run("type " + monster);
+            host.Run("click " + monster);
+            host.Run("frames 1");
+            host.Run("type");
+            host.Run("key F2");
+        }
+
         // The F2 panel's Player page: the hero's invulnerability switched (on, then off again).
         internal static void Invulnerable(HostFixture host)
         {
@@ -148,13 +160,7 @@ namespace CrawlFurther.Tests
             GameEvents.HeroDamaged += heard;
             try
             {
-                m_host.Run("key F2");
-                m_host.Run("click Spawn");
-                m_host.Run("type rivet imp");
-                m_host.Run("click Rivet Imp");
-                m_host.Run("frames 1");
-                m_host.Run("type");
-                m_host.Run("key F2");
+                Spawn(m_host, "Rivet Imp");
                 // While P2's unit arcs to the spawned one, the hero stands on the arc, halfway between them.
                 KaurnUnit unit = a.GetComponent<KaurnUnit>();
                 Assert.True(Until(m_host, () =>

@@ -95,13 +95,7 @@ namespace CrawlFurther.Tests
         public void ADeadMonsterNeitherChasesNorAttacks()
         {
             Player[] before = UnityEngine.Object.FindObjectsOfType<Player>();
-            m_host.Run("key F2");
-            m_host.Run("click Spawn");
-            m_host.Run("type acid grub");
-            m_host.Run("click Acid Grub");
-            m_host.Run("frames 1");
-            m_host.Run("type");
-            m_host.Run("key F2");
+            GodPerkTests.Spawn(m_host, "Acid Grub");
             Player grub = UnityEngine.Object.FindObjectsOfType<Player>().Except(before).Single();
             Health health = grub.GetComponent<Health>();
             for (int i = 0; i < 12 && health.IsAlive(); i++)

@@ -17,7 +17,7 @@ namespace CrawlFurther.Tests
 
         private void Keys(params string[] keys)
         {
-            foreach (string k in keys) { m_host.Run("key " + k); m_host.Run("frames 1"); }
+            m_host.Keys(keys);
         }
 
         [Fact]
