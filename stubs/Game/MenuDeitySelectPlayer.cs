@@ -66,7 +66,7 @@ public class MenuDeitySelectPlayer : MonoBehaviour
         if (m_menuTrials != null && m_menuTrials.gameObject.activeSelf)
         {
             int t = m_menuTrials.GetSelectedId();
-            if (t != m_lastSelectedTrials)
+            if (t != m_lastSelectedTrials || m_selectedItemType == eSelectedItemType.None)
             {
                 m_lastSelectedTrials = t;
                 Deity d = TrialDeity(t);
@@ -82,7 +82,7 @@ public class MenuDeitySelectPlayer : MonoBehaviour
         }
         if (m_menu == null) return;
         int sel = m_menu.GetSelectedId();
-        if (sel == m_lastSelected) return;
+        if (sel == m_lastSelected && m_selectedItemType != eSelectedItemType.None) return; // a cleared panel shows its god again
         m_lastSelected = sel;
         int count = m_menu.GetItemCount();
         if (sel == 0) SetRandomDeity();
@@ -188,6 +188,12 @@ public class MenuDeitySelectPlayer : MonoBehaviour
     public int GetPlayerId()
     {
         return m_playerId;
+    }
+
+    // Whether the god strip reads the player's input (not while another list stands in its place).
+    public bool GetMenuTakesInput()
+    {
+        return m_menu != null && m_menu.GetTakesInput();
     }
 
     // A player's god-select panel: the god strip (Menu) and the trials list, the portrait, the god's

@@ -78,9 +78,8 @@ public class MenuJoinPlayer : MonoBehaviour
         return clip;
     }
 
-    // In Join the first free panel takes the controller that pressed Accept; in Menu, Special opens the
-    // controls page and Back leaves; a chosen god queues DeitySelected, and Back there goes back to the
-    // god select. A panel whose player left shows Join again.
+    // In Join the first free panel takes the controller that pressed Accept. A panel whose player left
+    // shows Join again.
     private void Update()
     {
         if (m_states == null) return;
@@ -99,10 +98,18 @@ public class MenuJoinPlayer : MonoBehaviour
                     return;
                 }
         }
-        else if (state == "Menu" && pd != null)
+    }
+
+    // Each frame of the state machine: in Menu, Special opens the controls page and Back on the god strip
+    // leaves (the panel's other lists take their own Back); a chosen god queues DeitySelected, and Back
+    // there goes back to the god select.
+    private void OnUpdateState(string state)
+    {
+        PlayerData pd = SystemPlayers.GetPlayer(m_playerId);
+        if (state == "Menu" && pd != null)
         {
             if (SystemInput.InputDown(eInput.Special, m_playerId)) m_states.SetState("Options");
-            else if (SystemInput.InputDown(eInput.Back, m_playerId))
+            else if (SystemInput.InputDown(eInput.Back, m_playerId) && m_deitySelect.GetMenuTakesInput())
             {
                 pd.Leave();
                 m_states.SetState("Join");

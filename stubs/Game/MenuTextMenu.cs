@@ -232,9 +232,15 @@ public class MenuTextMenu : MonoBehaviour
         if (item != null) item.OnAction();
     }
 
+    // Whether the list reads its player's input this frame.
+    public bool GetTakesInput()
+    {
+        return m_initialised && m_active && isActiveAndEnabled && Time.frameCount != m_shownFrame;
+    }
+
     private void Update()
     {
-        if (!m_initialised || !m_active || m_items.Count == 0 || Time.frameCount == m_shownFrame) return;
+        if (!GetTakesInput() || m_items.Count == 0) return;
         int cols = Mathf.Max(1, m_columns);
         int sel = Mathf.Max(0, m_selectedItem);
         if (Down(eInput.Up) && sel - cols >= 0) SetSelectedItem(sel - cols);

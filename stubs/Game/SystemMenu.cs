@@ -190,7 +190,8 @@ public class SystemMenu : Singleton<SystemMenu>
         return m_currentMenu;
     }
 
-    // What the shown menus say: every visible text, an item's marked "> " when its menu selects it.
+    // What the shown menus say: every text drawn (its renderer on, not faded out), an item's marked "> " when
+    // its menu selects it.
     public static string[] VisibleMenuTexts()
     {
         List<string> lines = new List<string>();
@@ -200,7 +201,8 @@ public class SystemMenu : Singleton<SystemMenu>
             ? b.transform.position.y.CompareTo(a.transform.position.y) : a.transform.position.x.CompareTo(b.transform.position.x));
         foreach (TextMesh mesh in meshes)
         {
-            if (string.IsNullOrEmpty(mesh.text)) continue;
+            Renderer drawn = mesh.GetComponent<Renderer>();
+            if (string.IsNullOrEmpty(mesh.text) || mesh.color.a <= 0f || (drawn != null && !drawn.isVisible)) continue;
             MenuTextMenuItem item = mesh.GetComponentInParent<MenuTextMenuItem>();
             lines.Add(item == null ? mesh.text : (item.GetSelected() ? "> " : "  ") + mesh.text);
         }

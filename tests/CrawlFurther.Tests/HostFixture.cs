@@ -99,14 +99,7 @@ namespace CrawlFurther.Tests
         // keys set on the keyboards page first).
         public void Join(bool keyboard2, int god, int origin = 0, int form = 0)
         {
-            if (keyboard2 && SystemInput.GetBinding((eController)5) == null)
-            {
-                Run("open MenuKeyboards");
-                for (int i = 0; i < 8; i++) Keys("UpArrow");    // a list keeps its place from an earlier visit
-                Keys("DownArrow", "Return");
-                Keys(Keyboard2);
-                Keys("UpArrow");
-            }
+            if (keyboard2) SetKeyboard2();
             // up, left, right and accept on that keyboard
             string[] k = keyboard2 ? new[] { "Keypad8", "Keypad4", "Keypad6", "KeypadPlus" } : new[] { "UpArrow", "LeftArrow", "RightArrow", "Return" };
             Run("open MenuJoin");
@@ -116,6 +109,17 @@ namespace CrawlFurther.Tests
                 for (int i = 0; i < steps; i++) Keys(k[2]);
                 Keys(k[3]);
             }
+        }
+
+        // Keyboard 2's keys, set on the keyboards page where they are not yet.
+        public void SetKeyboard2()
+        {
+            if (SystemInput.GetBinding((eController)5) != null) return;
+            Run("open MenuKeyboards");
+            for (int i = 0; i < 8; i++) Keys("UpArrow");    // a list keeps its place from an earlier visit
+            Keys("DownArrow", "Return");
+            Keys(Keyboard2);
+            Keys("UpArrow");
         }
 
         // Everything the host and the plug-ins printed since the start.

@@ -58,6 +58,45 @@ namespace CrawlFurther.Tests
             }
         }
 
+        // Keyboard 2's Back (keypad -) on the join menu steps back a page, the player still joined: from the
+        // SILVER SHADE editor's power page to its looks, from the origin step to the god select, from the Trials
+        // list and CrawlAPI's (empty) list to the strip; on the strip it leaves.
+        [Fact]
+        public void BackOnTheGodSelectsPagesStepsBackAndOnTheStripLeaves()
+        {
+            const string open = "Open everything for this session (nothing is saved)";
+            PlayerData p1 = SystemPlayers.GetPlayer(0);
+            System.Func<string, string> look = keys => { m_host.Keys(keys.Split(' ')); return m_host.Run("look"); };
+            m_host.SetKeyboard2();
+            SystemPlayers.Get.UnassignAll();
+            m_host.Panel("Progress", open);
+            m_host.Run("open MenuJoin");
+            try
+            {
+                // joins; a god, the first origin, SILVER SHADE (fourth row), its looks' two pages, POWER
+                look("KeypadPlus Keypad8 Keypad8 Keypad8 Keypad8 Keypad4 Keypad4 Keypad6 KeypadPlus KeypadPlus Keypad2 Keypad2 Keypad2 Keypad6");
+                Assert.Contains("menu: ASCENSION", look("KeypadPlus Keypad2 Keypad2 KeypadPlus Keypad2 Keypad2 KeypadPlus"));
+                Assert.Contains("menu: POWER", look("KeypadMinus"));
+                Assert.Contains("menu: WANDERER", look("KeypadMinus KeypadMinus KeypadMinus"));   // the looks' first page, the forms, the origins
+                Assert.Contains("menu: Gholoth", look("KeypadMinus"));
+                Assert.DoesNotContain("menu:   Custom", look("Keypad4 Keypad2 Keypad2 Keypad2 Keypad6 Keypad6 KeypadPlus"));   // Trials
+                Assert.Contains("menu:   Custom", look("KeypadMinus"));
+                Assert.DoesNotContain("menu:   Custom", look("Keypad2 KeypadPlus"));   // the next row's Custom
+                Assert.Contains("menu: > Custom", look("KeypadMinus"));
+                Assert.True(p1.IsActive);
+                m_host.Keys("KeypadMinus");
+                Assert.False(p1.IsActive);
+            }
+            finally
+            {
+                m_host.Panel("Progress", open);
+                HeroClasses.Chosen.Remove(0);
+                CrawlFurther.Content.Ghosts.GhostPack.Chosen.Remove(0);
+                SystemPlayers.Get.UnassignAll();
+                m_host.Run("open MenuMain");
+            }
+        }
+
         [Fact]
         public void AHeroGivenTheSellswordOriginCarriesItsShieldSpell()
         {

@@ -48,6 +48,16 @@ namespace CrawlFurther.Tests
             Assert.False(p2);
         }
 
+        // The panel fades out after its time and is no longer drawn.
+        [Fact]
+        public void AMonsterPlayersTipPanelLeavesTheScreenOnceFaded()
+        {
+            string shown = null, faded = null;
+            SecretTests.WithHumanMonster(m_host, p3 => { m_host.Run("frames 5"); shown = m_host.Run("look"); m_host.Run("frames 900"); faded = m_host.Run("look"); });
+            Assert.Contains("menu: P3 - ", shown);
+            Assert.DoesNotContain("menu: P3 - ", faded);
+        }
+
         [Fact]
         public void ThePauseTipsGoOnPastTheGamesPagesIntoTheModsTopics()
         {

@@ -2,7 +2,7 @@
 // and other mods put there, and its list of the gods other mods gave it (DeityAPI.customDeities). Confirming Custom
 // opens that list in place of the panel's; the god highlighted there shows on the panel, and confirming it picks it
 // through the panel's own pick (OnSelect): there, with Custom selected, the player takes the god chosen in the list
-// and the join panel hears that the god is selected.
+// and the join panel hears that the god is selected. Back in the list returns to the panel's.
 using HarmonyLib;
 using UnityEngine;
 
@@ -82,6 +82,11 @@ namespace CrawlAPI
             if (m_list == null || !m_list.gameObject.activeSelf)
                 return;
             m_list.SetActive(Time.frameCount > m_openedAt);     // the press that opened the list picks nothing
+            if (m_list.GetActive() && SystemInput.InputDown(eInput.Back, m_panel.GetPlayerId()))
+            {
+                Close();                                        // Back returns to the god select
+                return;
+            }
             int sel = m_list.GetSelectedId();
             if (sel == m_shown || sel < 0 || sel >= DeityAPI.customDeities.Count)
                 return;
