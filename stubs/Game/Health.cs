@@ -12,6 +12,7 @@ public class Health : MonoBehaviour
     private float m_vulnerableDamageMult = 2f;
     private TimedList<string> m_invincibilityList = new TimedList<string>();
     private float m_damageResistanceFinal = 1f;
+    private float m_damageResistanceModifiers = 1f;
     private float m_maxDamagePerHit;
     private ValueModifierStack m_maxHealthModifierQueued;
     private eAllowedDamageSource m_allowedDamageSource = eAllowedDamageSource.Any;
@@ -42,7 +43,21 @@ public class Health : MonoBehaviour
             m_healthCurrent = Mathf.Clamp(m_healthCurrent + (m_healthMaxFinal - before), 0f, m_healthMaxFinal);
             m_maxHealthModifierQueued = null;
         }
+        UpdateDamageResistance();
         m_invincibilityList.Update();
+    }
+
+    // The resistance its player's modifiers and statuses give joins the final one when it changes.
+    private void UpdateDamageResistance()
+    {
+        Player p = GetComponent<Player>();
+        if (p == null || p.GetStatusManager() == null) return;
+        PlayerData pd = p.GetPlayerData();
+        float r = pd != null && pd.GameData != null ? pd.GameData.Modify(PlayerModifier.eType.DamageResistance, 1f) : 1f;
+        r = p.GetStatusManager().Modify(PlayerModifier.eType.DamageResistance, r);
+        if (r <= 0f || r == m_damageResistanceModifiers) return;
+        m_damageResistanceFinal *= r / m_damageResistanceModifiers;
+        m_damageResistanceModifiers = r;
     }
 
     // Whether a hit from this source may land on this body.
@@ -52,6 +67,11 @@ public class Health : MonoBehaviour
         if (m_allowedDamageSource == eAllowedDamageSource.DamagableProp
             && (source == null || source.m_sourceOwner == null || source.m_sourceOwner.GetComponent<Prop>() == null))
             return false;
+        if (source != null && GetComponent<Boss>() != null) // the boss takes the hero side's hits only
+        {
+            Player by = source.m_sourceOwner != null ? source.m_sourceOwner.GetComponent<Player>() : null;
+            return by != null ? by.GetIsHero() : source.m_sourcePlayer != null && source.m_sourcePlayer.IsHero;
+        }
         if (source == null || hitFriendly) return true;
         GameObject owner = source.m_sourceOwner;
         if (owner == gameObject) return false;

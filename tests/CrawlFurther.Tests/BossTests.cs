@@ -26,6 +26,15 @@ namespace CrawlFurther.Tests
             return Traverse.Create(trap).Field("m_attackDamageEffects").GetValue<List<DamageEffectData>>();
         }
 
+        // The hero, at level 10 by the F2 panel, goes through the portal room's portal to the boss fight.
+        private void ThroughThePortal(GameObject hero)
+        {
+            m_host.Panel("Player", "Everyone: skip to level 10");
+            m_host.Panel("Run", "Go to the portal room");
+            m_host.WalkTo(hero, SystemLevel.GetCurrentRoom().GetComponentInChildren<PropPortal>().transform.position);
+            m_host.Run("key Return");
+        }
+
         // Job 3: each F10 steps the forced boss through the built bosses and back to random; a run
         // started while one is forced gets it as its boss.
         [Fact]
@@ -52,11 +61,7 @@ namespace CrawlFurther.Tests
             m_host.Run("key F10");
             try
             {
-                GameObject hero = m_host.PlayAlone();
-                m_host.Panel("Player", "Everyone: skip to level 10");
-                m_host.Panel("Run", "Go to the portal room");
-                m_host.WalkTo(hero, SystemLevel.GetCurrentRoom().GetComponentInChildren<PropPortal>().transform.position);
-                m_host.Run("key Return");
+                ThroughThePortal(m_host.PlayAlone());
                 Assert.True(SystemLevel.GetBossEncounterActive());
                 Assert.True(SystemLevel.GetCurrentRoom().m_bossRoom);
                 Assert.Same(Built("- Challenge THE LEVIATHAN -"), CompatBosses.EncounterBoss);
@@ -66,6 +71,25 @@ namespace CrawlFurther.Tests
                 Assert.True(boss.GetHealthCurrent() < boss.GetHealthMax());
             }
             finally { m_host.Run("key F10"); m_host.Run("key F10"); }
+        }
+
+        // Job 21: the boss takes the hero side's hits only: in Pandemonium's fight (F10 twice), which the hero
+        // (invulnerable) leaves alone for 600 frames, the bot's monster, hostile spawns and its jacks leave it whole.
+        [Fact]
+        public void TheBossKeepsItsHealthWhileTheHeroLeavesItAlone()
+        {
+            m_host.Run("key F10"); m_host.Run("key F10");
+            GodPerkTests.Invulnerable(m_host);
+            try
+            {
+                ThroughThePortal(GodPerkTests.Play(m_host));
+                GodPerkTests.Spawn(m_host, "Rivet Imp");
+                GodPerkTests.Spawn(m_host, "Acid Grub");
+                Health boss = SystemLevel.GetBossEncounter().GetBoss().GetComponent<Health>();
+                m_host.Run("frames 600");
+                Assert.Equal(boss.GetHealthMax(), boss.GetHealthCurrent());
+            }
+            finally { GodPerkTests.Invulnerable(m_host); m_host.Run("key F10"); }
         }
 
         // With none forced, the game's own boss gives way to a built one at BossFactory.Chance.

@@ -29,6 +29,18 @@ namespace CrawlFurther.Tests
             m_host.Run("key Return");
         }
 
+        // What an Iron Snare placed beside the hero takes off her when she steps into it.
+        private float Bite(PlayerData pd)
+        {
+            GameObject snare = TestGame.PlaceObject("IronSnare");
+            Health h = pd.GameObject.GetComponent<Health>();
+            float before = h.GetHealthCurrent();
+            m_host.WalkTo(pd.GameObject, snare.transform.position);
+            m_host.Run("frames 2");
+            Object.Destroy(snare);
+            return before - h.GetHealthCurrent();
+        }
+
         [Fact]
         public void AWardShrineTakesItsPriceOnceAndWardsTheHero()
         {
@@ -44,6 +56,7 @@ namespace CrawlFurther.Tests
 
                 Use(shrine, hero);
                 Assert.Equal(gold - 30f, hero.Gold);
+                Assert.Equal(0.25f, Bite(hero), 3); // the snare's 0.5, halved
             }
             finally { Object.Destroy(shrine); ObjectKit.ClearBuffs(hero); }
         }
@@ -74,6 +87,7 @@ namespace CrawlFurther.Tests
                 Use(altar, hero);
                 Assert.True(ObjectKit.HasBuff(hero, "modobjcurse_dmg"));
                 Assert.True(ObjectKit.HasBuff(hero, "modobjcurse_res"));
+                Assert.Equal(0.65f, Bite(hero), 3); // the snare's 0.5, 1.3 times
 
                 TestGame.NextFloor();
                 m_host.Run("frames 30");
