@@ -26,6 +26,19 @@ public class MenuPause : MonoBehaviour
         return m_playerId;
     }
 
+    // A player paused the run: the game stops under the menu until it closes.
+    public static void Open(int playerId)
+    {
+        if (!SystemMenu.Get.OpenMenu("MenuPause")) return;
+        SystemMenu.Get.GetCurrentMenu().GetComponent<MenuPause>().SetPlayerId(playerId);
+        SystemTime.PauseGame();
+    }
+
+    private void OnDisable()
+    {
+        if (SystemTime.Paused) SystemTime.UnPauseGame();
+    }
+
     private void MsgResume()
     {
         gameObject.SetActive(false);

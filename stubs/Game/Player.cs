@@ -713,12 +713,14 @@ public class Player : MonoBehaviour, IAttacksOwner
     }
 
     // A player's body at props: each prop in reach is offered to the player, and the action key uses the
-    // nearest that offers itself.
+    // nearest that offers itself (the movement keys aim a trap).
     private void LateUpdate()
     {
         if (!m_initialised || m_playerData == null || !m_playerData.IsHuman || m_playerData.GameObject != gameObject) return;
         if (m_health != null && !m_health.IsAlive()) return;
         Prop prop = GetPropInReach();
+        Vector2 move = m_playerData.GetInputMove();
+        if (prop is PropTrap && move != Vector2.zero) ((PropTrap)prop).SetAngle(Mathf.Atan2(move.y, move.x) * Mathf.Rad2Deg); // movement aims a trap
         if (prop != null && SystemInput.InputDown(eInput.Accept, m_playerData.ControllerId))
             prop.OnAction(this, false);
     }

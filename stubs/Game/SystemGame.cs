@@ -90,10 +90,16 @@ public class SystemGame : Singleton<SystemGame>
         if (Singleton<SystemLevel>.HasInstance()) Destroy(SystemLevel.Get.gameObject);
     }
 
-    // The menus asked for a monster challenge: its run starts.
+    // The menus asked for a monster challenge: its run starts. In a run with no menu up, a player's Pause
+    // key opens the pause menu for that player.
     private void Update()
     {
         if (!m_gameActive && Singleton<SystemMenu>.HasInstance() && SystemMenu.GetChallengeMode()) StartChallenge();
+        if (!m_gameActive || SystemTime.Paused || !Singleton<SystemMenu>.HasInstance()) return;
+        GameObject menu = SystemMenu.Get.GetCurrentMenu();
+        if (menu != null && menu.activeSelf) return;
+        foreach (PlayerData pd in SystemPlayers.GetActivePlayers())
+            if (pd.IsHuman && SystemInput.GetShouldPause(pd.Id)) { MenuPause.Open(pd.Id); return; }
     }
 
     // A monster challenge: the challenger plays the monster with its controller against a bot hero,

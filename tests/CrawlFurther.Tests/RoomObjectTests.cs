@@ -1,8 +1,6 @@
-using System.Collections.Generic;
 using CrawlFurther.Items;
 using CrawlFurther.Objects;
 using CrawlFurther.Testing;
-using HarmonyLib;
 using UnityEngine;
 using Xunit;
 
@@ -83,19 +81,21 @@ namespace CrawlFurther.Tests
             finally { Object.Destroy(altar); ObjectKit.ClearBuffs(hero); }
         }
 
-        // A trap bites: the human monster player walks to a placed trap and fires it with the action key.
+        // A trap bites where it is aimed: the human monster player walks to the Chain Winch, aims it up with a
+        // movement key and fires it with the action key: the hook flies up.
         [Fact]
-        public void AMonsterPlayerFiresAPlacedTrapWithTheActionKey()
+        public void AMonsterPlayerAimsAPlacedTrapAndFiresItWithTheActionKey()
         {
             SecretTests.WithHumanMonster(m_host, p3 =>
             {
-                GameObject trap = TestGame.PlaceObject("SteamVent");
+                GodPerkTests.Spawn(m_host, "Chain Winch");  // the F2 panel sets it beside the hero
+                GameObject trap = System.Array.Find(Object.FindObjectsOfType<PropTrap>(), t => t.name.StartsWith("ModObjChainHook")).gameObject;
                 try
                 {
                     m_host.WalkTo(p3.GameObject, trap.transform.position, true);
+                    m_host.Run("key Keypad8");
                     m_host.Action(true);
-                    string bite = Traverse.Create(trap.GetComponent<PropTrap>()).Field("m_attackDamageEffects").GetValue<List<DamageEffectData>>()[0].m_object.name;
-                    Assert.Contains(Object.FindObjectsOfType<DamageEffect>(), d => d.name.StartsWith(bite));
+                    Assert.Contains(Object.FindObjectsOfType<DamageEffect>(), d => d.name.StartsWith("ModObjHook") && d.transform.eulerAngles.z == 90f);
                 }
                 finally { Object.Destroy(trap); }
             });

@@ -48,11 +48,13 @@ namespace CrawlFurther.Tests
             Assert.False(p2);
         }
 
+        // Escape in a run opens the pause menu (the run paused).
         [Fact]
         public void ThePauseTipsGoOnPastTheGamesPagesIntoTheModsTopics()
         {
             m_host.Run("play");
-            m_host.Run("open MenuPause");
+            Keys("Escape");
+            Assert.True(SystemTime.Paused);
             try
             {
                 Keys("DownArrow", "Return");
