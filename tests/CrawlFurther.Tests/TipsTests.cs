@@ -58,11 +58,13 @@ namespace CrawlFurther.Tests
             Assert.DoesNotContain("menu: P3 - ", faded);
         }
 
+        // Escape in a run opens the pause menu (the run paused).
         [Fact]
         public void ThePauseTipsGoOnPastTheGamesPagesIntoTheModsTopics()
         {
             m_host.Run("play");
-            m_host.Run("open MenuPause");
+            Keys("Escape");
+            Assert.True(SystemTime.Paused);
             try
             {
                 Keys("DownArrow", "Return");
