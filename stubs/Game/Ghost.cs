@@ -15,12 +15,13 @@ public class Ghost : MonoBehaviour
         m_delayLeft = m_spawnDelay;
     }
 
+    // The ghost's Special spawns its fodder (its Player reads its Attack).
     private void Update()
     {
         if (m_delayLeft > 0f) m_delayLeft -= Time.deltaTime;
         Player p = GetComponent<Player>();
         PlayerData pd = p != null ? p.GetPlayerData() : null;
-        if (pd != null && pd.GetInputDownAttack()) SpawnFodder();
+        if (pd != null && pd.GameObject == gameObject && pd.GetInputDownSpecial()) SpawnFodder();
     }
 
     public void SkipGhostSpawnDelay()

@@ -168,6 +168,8 @@ public class Player : MonoBehaviour, IAttacksOwner
         {
             ePlayerState next = m_stateNext;
             m_stateNext = ePlayerState.None;
+            // An Attack queued by a special press starts the special.
+            if (next == ePlayerState.Attack && m_playerAttacks != null) m_playerAttacks.SetNextAttackOverride(m_playerAttacks.GetSpecialAttackId());
             SetState(next);
         }
         if (m_hasSpecialAttack && m_specialCharge < m_specialAttackChargeTime) m_specialCharge += Time.deltaTime;
@@ -188,9 +190,12 @@ public class Player : MonoBehaviour, IAttacksOwner
             ePlayerState want = moving ? ePlayerState.Run : ePlayerState.Idle;
             if (want != m_state) SetState(want);
         }
-        // A player's body takes its input (a human's or a bot's) while it lives.
-        if (m_playerData == null || m_isGhost || (m_health != null && m_health.IsDead())) return;
-        if (!GetInAttackState() && m_playerData.GetInputDownAttack()
+        // A player's body takes its input (a human's or a bot's) while it lives. A ghost, once it may act, takes
+        // over the body it floats over with Attack, else attacks with its own body; its Ghost reads its Special.
+        if (m_playerData == null || (m_health != null && m_health.IsDead()) || (m_isGhost && !GetComponent<Ghost>().GetCanAct())) return;
+        Prop body = m_isGhost && m_playerData.GetInputDownAttack() ? m_props.Find(p => p is PropFodder && p.OnPlayerCanAction(m_playerData, false)) : null;
+        if (body != null) body.OnAction(this, false);
+        else if (!GetInAttackState() && m_playerData.GetInputDownAttack()
             && m_playerAttacks != null && m_playerAttacks.CanAttack(false) && !m_statusManager.GetPreventAttack())
             SetState(ePlayerState.Attack);
         HandleAlternateInput();
@@ -723,17 +728,21 @@ public class Player : MonoBehaviour, IAttacksOwner
             prop.OnAction(this, false);
     }
 
-    // The current room's prop nearest this body, within reach, of those that offer themselves to its player.
+    // The current room's props within reach are this body's props; of those that offer themselves to its player,
+    // the nearest.
     private Prop GetPropInReach()
     {
         Room room = SystemLevel.GetCurrentRoom();
+        m_props.Clear();
         if (room == null) return null;
         Prop nearest = null;
         float reach = 20f, best = reach;
         foreach (Prop p in room.GetComponentsInChildren<Prop>())
         {
             float d = Vector2.Distance(p.GetActionCenterPoint(), transform.position);
-            if (p.gameObject != gameObject && d <= reach && p.OnPlayerCanAction(m_playerData, false) && d <= best) { nearest = p; best = d; }
+            if (p.gameObject == gameObject || d > reach) continue;
+            m_props.Add(p);
+            if (p.OnPlayerCanAction(m_playerData, false) && d <= best) { nearest = p; best = d; }
         }
         return nearest;
     }

@@ -243,13 +243,13 @@ public class SystemLevel : Singleton<SystemLevel>
         plrData.Assign(ghost);
     }
 
-    // A ghost spawns a fodder body (it then climbs in).
+    // A ghost spawns a fodder body (it then climbs in), in the room it is in.
     public bool SpawnFodder(Player fromPlayer, Vector2 position)
     {
         PlayerData pd = fromPlayer != null ? fromPlayer.GetPlayerData() : null;
         GameObject prefab = pd != null ? pd.GetFodderPrefab() : null;
         if (prefab == null || !CheckForSpawnSpace(position)) return false;
-        GameObject fodder = SystemPool.Spawn(prefab, position);
+        GameObject fodder = m_currentRoom != null ? m_currentRoom.SpawnInRoom(prefab, position) : SystemPool.Spawn(prefab, position);
         if (fodder == null) return false;
         Player p = fodder.GetComponent<Player>();
         if (p != null) p.InitAsAI(fromPlayer.gameObject);

@@ -67,6 +67,114 @@ namespace CrawlFurther.Tests
             });
         }
 
+        private static int Count(string name)
+        {
+            return Object.FindObjectsOfType<GameObject>().Count(g => g.activeInHierarchy && g.name.StartsWith(name));
+        }
+
+        // Keyboard 2's ghost presses Attack; what its ability spawns shows a third of a second in.
+        private int Attack(string spawned)
+        {
+            m_host.Keys("Keypad5");
+            m_host.Run("frames 20");
+            return Count(spawned);
+        }
+
+        // The test panel's endless ectoplasm, switched back when the test ends (and what it gave spent).
+        private bool m_endless;
+        private void Endless()
+        {
+            Panel("Player");
+            Panel("Endless ectoplasm for ghosts");
+            m_endless = !m_endless;
+        }
+
+        // Keyboard 2's player, joined from the join menu with its monster in the run, becomes a ghost of the form
+        // on the test panel (left open); the bot's body is taken out, so the hero it would hit stays in her room.
+        private void AsGhost(string form, System.Action<PlayerData> body)
+        {
+            SecretTests.WithHumanMonster(m_host, p3 =>
+            {
+                SystemPool.Despawn(SystemPlayers.GetPlayer(1).GameObject);
+                m_host.Run("key F2");
+                m_host.Run("click Become");
+                try
+                {
+                    Panel(form);
+                    Panel("Become a ghost");
+                    m_host.Run("frames 150");
+                    body(p3);
+                }
+                finally
+                {
+                    if (m_endless) Endless();
+                    p3.SpendEctoplasm(p3.Ectoplasm);
+                    GhostPack.Chosen.Remove(p3.Id);
+                    m_host.Run("key F2");
+                }
+            });
+        }
+
+        // A ghost's Attack is its form's ability: a Poltergeist's throws a hex bolt (away from the hero), a
+        // Banshee's wails when it has ectoplasm and only fizzles without.
+        [Fact]
+        public void AGhostsAttackIsItsFormsAbility()
+        {
+            AsGhost("POLTERGEIST", p3 =>
+            {
+                m_host.WalkTo(p3.GameObject, SystemLevel.GetHeroObject().transform.position + new Vector3(80f, 0f), true);
+                int bolts = Count("ModHexBolt");
+                Assert.True(Attack("ModHexBolt") > bolts);
+
+                Panel("BANSHEE");
+                Panel("Become a ghost");
+                m_host.Run("frames 90");
+                int fizzles = Count("ModGhostWailFizzle"), rings = Count("ModGhostWailRing");
+                Assert.True(Attack("ModGhostWailFizzle") > fizzles);
+                Assert.Equal(rings, Count("ModGhostWailRing"));
+                Endless();
+                m_host.Run("frames 300");
+                Assert.True(Attack("ModGhostWailRing") > rings);
+            });
+        }
+
+        // A Banshee ghost's Special spawns its Keener in the room it floats in, and its Attack over the Keener takes
+        // that body over.
+        [Fact]
+        public void AGhostsFodderStandsInItsRoomAndAttackTakesItOver()
+        {
+            AsGhost("BANSHEE", p3 =>
+            {
+                Endless();
+                m_host.Run("frames 40");
+                m_host.Keys("Keypad9");
+                Player keener = SystemLevel.GetCurrentRoom().GetComponentsInChildren<Player>().FirstOrDefault(p => p.name.StartsWith(GhostV11.Keener.name));
+                Assert.NotNull(keener);
+                m_host.Keys("Keypad5");
+                Assert.Same(keener.gameObject, p3.GameObject);
+            });
+        }
+
+        // Keyboard 2's player, become a Brute Blob on the test panel with its special charged, presses its ghost
+        // button (B): the blob starts its special, the bounce that lands its quake.
+        [Fact]
+        public void ABruteBlobsPressStartsItsQuake()
+        {
+            SecretTests.WithHumanMonster(m_host, p3 =>
+            {
+                m_host.Run("key F2");
+                m_host.Run("click Become");
+                Panel("Brute Blob");
+                m_host.Run("key F2");
+                int quakes = Count("ModBruteQuake");
+                m_host.Keys("B");
+                Attacks attacks = p3.GameObject.GetComponent<Player>().GetAttackComponent();
+                Assert.Equal(attacks.GetSpecialAttackId(), attacks.GetCurrAttackId());
+                m_host.Run("frames 30");
+                Assert.True(Count("ModBruteQuake") > quakes);
+            });
+        }
+
         // The gold slot: a gold spectre in a living monster presses its ghost button (keyboard 2: B) and jumps
         // out as a ghost, leaving the monster behind as its thrall.
         [Fact]
@@ -213,12 +321,11 @@ namespace CrawlFurther.Tests
             bool had = GhostPack.Chosen.TryGetValue(hero.Id, out before);
             m_host.Run("key F2");
             m_host.Run("click Become");
-            string auto = m_host.Run("look").Split('\n').First(l => l.StartsWith("button: Auto")).Substring(8).Trim();
             m_host.Run("click P" + (hero.Id + 1) + " hero");
             string said = Panel("BANSHEE");
             int after;
             bool has = GhostPack.Chosen.TryGetValue(hero.Id, out after);
-            m_host.Run("click " + auto);
+            m_host.Run("click Auto");
             m_host.Run("key F2");
 
             Assert.Contains("That player is the hero", said);
