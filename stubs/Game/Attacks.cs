@@ -237,6 +237,13 @@ public class Attacks
     private Vector2 CalculateEffectOffset(DamageEffectData effectData, int effectId, Quaternion faceRotation, bool flipped)
     {
         Vector2 offset = new Vector2(effectData.m_offsetX.GetRandom(), effectData.m_offsetY.GetRandom());
+        // An attack aimed at a target above or below reaches that way (an offset that turns with the face
+        // already does) and takes the effect's offset for aiming up or down.
+        float aim = Mathf.DeltaAngle(0f, faceRotation.eulerAngles.z);
+        bool up = aim > 45f && aim < 135f, down = aim < -45f && aim > -135f;
+        if ((up || down) && !effectData.m_rotateOffsetX) offset = new Vector2(0f, offset.y + (up ? offset.x : -offset.x));
+        if (up) offset += effectData.m_offsetAimUp;
+        if (down) offset += effectData.m_offsetAimDown;
         if (flipped) offset.x = -offset.x;
         if (effectData.m_rotateOffsetX) offset = faceRotation * offset;
         return offset;

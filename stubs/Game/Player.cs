@@ -81,6 +81,7 @@ public class Player : MonoBehaviour, IAttacksOwner
     private Material m_originalMaterial;
     private float m_stunTime;
     private bool m_collide = true;
+    private bool m_inputMultiplied;
     private bool m_initialised;
 
     private void Awake()
@@ -198,6 +199,12 @@ public class Player : MonoBehaviour, IAttacksOwner
 
     public void SetState(ePlayerState state)
     {
+        // An attack that ends gives the body its input back (its clip may have turned it off or scaled it).
+        if (GetInAttackState() && state != ePlayerState.Attack && state != ePlayerState.Special)
+        {
+            AnimInputOn();
+            if (m_inputMultiplied) AnimInputMultiplyStop();
+        }
         m_state = state;
         switch (state)
         {
@@ -629,12 +636,14 @@ public class Player : MonoBehaviour, IAttacksOwner
 
     public void AnimInputMultiplyStop()
     {
+        m_inputMultiplied = false;
         if (m_movement != null) m_movement.ResetSpeedMultiplier();
     }
 
     // The player's move input counts this much (0: stands, free to turn) until AnimInputMultiplyStop.
     public void AnimInputMultiply(float multiplier)
     {
+        m_inputMultiplied = true;
         if (m_movement != null) m_movement.SetSpeedMultiplier(multiplier);
     }
 

@@ -75,6 +75,14 @@ public class Room : MonoBehaviour
         return m_doorsLocked;
     }
 
+    // The fight is over when no monster in the room is left alive: the doors open.
+    private void Update()
+    {
+        if (m_doorsLocked && !Array.Exists(FindObjectsOfType<Player>(), p => !p.GetIsHero() && !p.GetIsGhost()
+            && p.GetComponent<Health>() != null && p.GetComponent<Health>().IsAlive() && IsPointInRoom(p.transform.position)))
+            OpenDoors();
+    }
+
     public void AddUnspawnedEnemy(GameObject prefab)
     {
         if (prefab != null) m_unspawnedEnemies.Add(prefab);

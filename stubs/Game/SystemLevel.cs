@@ -170,6 +170,7 @@ public class SystemLevel : Singleton<SystemLevel>
                 Player p = m.GetComponent<Player>();
                 if (p != null) p.InitAsAI(null);
                 OnMonsterSpawned(m);
+                room.CloseDoors(false); // the room's fight is on
             }
         if (!room.m_isPowerupRoom && !room.m_bossRoom && m_prefabProps != null) room.SpawnProps(m_prefabProps);
         if (room.m_hasEnemies && m_prefabStatues != null && UnityEngine.Random.value < 0.25f) room.SpawnProps(m_prefabStatues);
@@ -206,6 +207,7 @@ public class SystemLevel : Singleton<SystemLevel>
         plrData.Assign(body);
         if (playSpawnEffect) body.SendMessage("MsgPlaySpawnEffect", SendMessageOptions.DontRequireReceiver);
         OnMonsterSpawned(body);
+        if (GetInCurrentRoom(position)) m_currentRoom.CloseDoors(false); // a monster in the hero's room: a fight
         return true;
     }
 

@@ -93,7 +93,7 @@ namespace CrawlFurther.Tests
             host.Run("frames 8");
         }
 
-        private static List<GameObject> Named(string name, Vector2 near, float within)
+        internal static List<GameObject> Named(string name, Vector2 near, float within)
         {
             return Object.FindObjectsOfType<Transform>().Select(t => t.gameObject)
                 .Where(g => g.name == name && ((Vector2)g.transform.position - near).magnitude <= within).ToList();

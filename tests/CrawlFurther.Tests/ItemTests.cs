@@ -70,6 +70,33 @@ namespace CrawlFurther.Tests
             Assert.Contains(Object.FindObjectsOfType<Transform>(), t => t.name.StartsWith(burst));
         }
 
+        // A potion counts down in fights only: Troll Marrow (the F2 panel's Items page) runs its HUD timer while the
+        // next room's monsters are fought behind its locked doors, and stops once the hero has cut them all down.
+        [Fact]
+        public void TrollMarrowsTimerRunsWhileTheRoomsMonstersAreFought()
+        {
+            m_host.PlayAlone();
+            foreach (string c in new[] { "key F2", "click Items", "type Troll Marrow", "click Troll Marrow", "frames 1", "type", "key F2" }) m_host.Run(c);
+            System.Func<int> shown = () => int.Parse(Object.FindObjectsOfType<TextMesh>().Single(t => t.name == "Text" && t.transform.parent.name == "Countdown").text);
+            GodPerkTests.Invulnerable(m_host);
+            try
+            {
+                m_host.Panel("Run", "Next room");
+                m_host.Run("frames 120");
+                Assert.True(shown() < 15);
+                Player[] monsters = SystemLevel.GetCurrentRoom().GetComponentsInChildren<Player>();
+                for (int i = 0; i < 60 && monsters.Any(m => m.GetComponent<Health>().IsAlive()); i++)
+                {
+                    GodPerkTests.Swing(m_host, monsters.First(m => m.GetComponent<Health>().IsAlive()).gameObject);
+                    m_host.Run("frames 12");
+                }
+                int left = shown();
+                m_host.Run("frames 120");
+                Assert.Equal(left, shown());
+            }
+            finally { GodPerkTests.Invulnerable(m_host); }
+        }
+
         [Fact]
         public void MarrowFlaskKillsGrowAPlateThatTakesTheNextBlow()
         {

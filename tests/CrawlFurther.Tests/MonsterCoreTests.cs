@@ -71,7 +71,9 @@ namespace CrawlFurther.Tests
             finally { GodPerkTests.Invulnerable(m_host); }
         }
 
-        // Hurt, the Salt Siren heals in the brine her song pours at her feet, with the regen mark shown.
+        // Hurt, the Salt Siren heals in the brine her song pours at her feet, with the regen mark shown: her health
+        // rises while the brine lies under her (a Bel'Mora tide pool heals none who carry it; one that heals her
+        // whole first, the hero hurts her again).
         [Fact]
         public void TheSaltSirensBrineHealsHerWithTheRegenMarkShown()
         {
@@ -81,13 +83,56 @@ namespace CrawlFurther.Tests
             try
             {
                 GodPerkTests.Swing(m_host, siren);
-                float hurt = health.GetHealthCurrent();
+                float hurt = health.GetHealthCurrent(), last = hurt;
+                bool healed = false;
                 Assert.True(hurt < health.GetHealthMax());
                 Assert.False(Showing("ModIndRegen"));
-                Assert.True(GodPerkTests.Until(m_host, () => health.GetHealthCurrent() > hurt + 0.1f, 600));
+                Assert.True(GodPerkTests.Until(m_host, () =>
+                {
+                    if (health.GetHealthCurrent() >= health.GetHealthMax()) GodPerkTests.Swing(m_host, siren);
+                    healed |= health.GetHealthCurrent() > last && GodPerkTests.Named("ModBrine", siren.transform.position, 12f).Count > 0;
+                    last = health.GetHealthCurrent();
+                    return healed;
+                }, 900));
             }
             finally { GodPerkTests.Invulnerable(m_host); }
             Assert.True(Showing("ModIndRegen"));
+        }
+
+        // The Salt Siren's bolt turns her input off as it flies; once her attack is over she walks after the hero
+        // again.
+        [Fact]
+        public void TheSaltSirenWalksAgainAfterHerBolt()
+        {
+            GameObject siren = GodPerkTests.Become(m_host, "Bel'Mora", "Salt Siren");
+            Player player = siren.GetComponent<Player>();
+            GodPerkTests.Invulnerable(m_host);
+            try
+            {
+                Assert.True(GodPerkTests.Until(m_host, () => player.GetInAttackState(), 600));
+                m_host.Run("frames 30");
+                m_hero.transform.position = siren.transform.position + new Vector3(100f, 0f, 0f);
+                float x = siren.transform.position.x;
+                Assert.True(GodPerkTests.Until(m_host, () => siren.transform.position.x > x + 40f, 300));
+            }
+            finally { GodPerkTests.Invulnerable(m_host); }
+        }
+
+        // A monster below the hero aims its blow up at her, and it lands (the Card King's club reaches far to its
+        // side, and aimed up it reaches up).
+        [Fact]
+        public void AMonsterBelowTheHeroLandsItsBlowUpward()
+        {
+            GameObject king = GodPerkTests.Become(m_host, "Jinx", "Card King");
+            bool struck = false;
+            System.Action<DamageInfo> heard = d => struck |= d.m_source?.m_sourceOwner == king;
+            GameEvents.HeroDamaged += heard;
+            try
+            {
+                king.transform.position = m_hero.transform.position + new Vector3(0f, -30f, 0f);
+                Assert.True(GodPerkTests.Until(m_host, () => struck, 300));
+            }
+            finally { GameEvents.HeroDamaged -= heard; }
         }
 
         // A monster the hero cuts down lies still: it neither chases her nor starts an attack.
