@@ -85,13 +85,19 @@ public class SystemLevel : Singleton<SystemLevel>
         SpawnMonsterPlayers();
     }
 
-    // The hero walked into another room.
+    // The hero walked into another room (a room with its doors locked keeps her in).
     private void Update()
     {
         GameObject hero = GetHeroObject();
         if (hero == null || m_mapGenerator == null) return;
         Vector2 at = hero.transform.position;
         if (m_currentRoom != null && m_currentRoom.IsPointInRoom(at)) return;
+        if (m_currentRoom != null && m_currentRoom.GetDoorsLocked())
+        {
+            Rect r = m_currentRoom.GetRect();
+            hero.transform.position = new Vector3(Mathf.Clamp(at.x, r.xMin, r.xMax - 0.01f), Mathf.Clamp(at.y, r.yMin, r.yMax - 0.01f), hero.transform.position.z);
+            return;
+        }
         Room next = m_mapGenerator.GetRoomAt(at);
         if (next != null) OnEnteredRoom(next);
     }
