@@ -85,13 +85,19 @@ public class SystemLevel : Singleton<SystemLevel>
         SpawnMonsterPlayers();
     }
 
-    // The hero walked into another room.
+    // The hero walked into another room (a room with its doors locked keeps her in).
     private void Update()
     {
         GameObject hero = GetHeroObject();
         if (hero == null || m_mapGenerator == null) return;
         Vector2 at = hero.transform.position;
         if (m_currentRoom != null && m_currentRoom.IsPointInRoom(at)) return;
+        if (m_currentRoom != null && m_currentRoom.GetDoorsLocked())
+        {
+            Rect r = m_currentRoom.GetRect();
+            hero.transform.position = new Vector3(Mathf.Clamp(at.x, r.xMin, r.xMax - 0.01f), Mathf.Clamp(at.y, r.yMin, r.yMax - 0.01f), hero.transform.position.z);
+            return;
+        }
         Room next = m_mapGenerator.GetRoomAt(at);
         if (next != null) OnEnteredRoom(next);
     }
@@ -170,6 +176,7 @@ public class SystemLevel : Singleton<SystemLevel>
                 Player p = m.GetComponent<Player>();
                 if (p != null) p.InitAsAI(null);
                 OnMonsterSpawned(m);
+                room.CloseDoors(false); // the room's fight is on
             }
         if (!room.m_isPowerupRoom && !room.m_bossRoom && m_prefabProps != null) room.SpawnProps(m_prefabProps);
         if (room.m_hasEnemies && m_prefabStatues != null && UnityEngine.Random.value < 0.25f) room.SpawnProps(m_prefabStatues);
@@ -206,6 +213,7 @@ public class SystemLevel : Singleton<SystemLevel>
         plrData.Assign(body);
         if (playSpawnEffect) body.SendMessage("MsgPlaySpawnEffect", SendMessageOptions.DontRequireReceiver);
         OnMonsterSpawned(body);
+        if (GetInCurrentRoom(position)) m_currentRoom.CloseDoors(false); // a monster in the hero's room: a fight
         return true;
     }
 
