@@ -1,10 +1,13 @@
-// Stand-in for the game's GhostPickupManager: holds the ectoplasm pickups ghosts collect.
+// Stand-in for the game's GhostPickupManager: puts out the ectoplasm pickups ghosts collect and holds them.
 using System;
 using UnityEngine;
 
 public class GhostPickupManager : MonoBehaviour
 {
     private Transform m_pickupContainer;
+    private GameObject m_prefabPickup;
+    private float m_spawnInterval = 1f;
+    private float m_spawnTimer;
 
     private void Awake()
     {
@@ -14,6 +17,17 @@ public class GhostPickupManager : MonoBehaviour
             go.transform.parent = transform;
             m_pickupContainer = go.transform;
         }
+    }
+
+    // While a player is a ghost, ectoplasm comes out now and then at a random point in the current room.
+    private void Update()
+    {
+        if (m_prefabPickup == null || !Singleton<SystemLevel>.HasInstance() || SystemLevel.GetCurrentRoom() == null) return;
+        if (!SystemPlayers.GetActivePlayers().Exists(pd => pd.GameObject != null && pd.GameObject.GetComponent<Ghost>() != null)) return;
+        m_spawnTimer -= Time.deltaTime;
+        if (m_spawnTimer > 0f) return;
+        m_spawnTimer = m_spawnInterval;
+        SpawnPickup(m_prefabPickup, SystemLevel.Get.CalcRandomPointInCurrentRoom(16f));
     }
 
     public Pickup[] GetGhostPickups()

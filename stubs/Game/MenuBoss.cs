@@ -1,4 +1,5 @@
 // Stand-in for the game's MenuBoss: the boss intro scene: the boss's portrait and name, then the fight.
+using System;
 using UnityEngine;
 
 public class MenuBoss : MonoBehaviour
@@ -35,10 +36,14 @@ public class MenuBoss : MonoBehaviour
     }
 
     // A boss fight's intro: a new scene of its own with the boss's picture and name, gone once played.
+    // The scene is the game's own boss's of that scene name, its picture drawn from that boss's atlas.
     public static MenuBoss Show(Transform parent, Boss boss)
     {
         MenuBoss intro = Build(parent);
-        exSpriteAnimation anim = boss.GetComponent<exSpriteAnimation>();
+        Boss own = (Singleton<Constants>.HasInstance() ? Array.Find(Constants.Get.m_bosses, b => b != null && b.GetSceneName() == boss.GetSceneName()) : null) ?? boss;
+        exSprite picture = own.GetComponent<exSprite>();
+        if (picture != null) intro.m_bossAnim.GetComponent<exSprite>().SetSprite(picture.atlas, picture.index, false);
+        exSpriteAnimation anim = own.GetComponent<exSpriteAnimation>();
         intro.SetBoss(boss.GetDisplayName(), anim != null ? anim.defaultAnimation : null);
         intro.gameObject.SetActive(true);
         Destroy(intro.gameObject, intro.m_duration);

@@ -133,9 +133,11 @@ public class PlayerData
         m_gameData.ClearPowerups();
     }
 
+    // A kill credited to this player; the hero gains a level for each monster she kills.
     public void OnKilledPlayer(PlayerData other, bool wasHero)
     {
         m_kills++;
+        if (m_isHero && !wasHero) m_gameData.LevelUp();
     }
 
     public int GetKills()

@@ -113,10 +113,9 @@ public class SystemPlayers : Singleton<SystemPlayers>
         foreach (PlayerData pd in m_players) if (pd.IsActive) pd.OnLevelStart();
     }
 
+    // A boss fight ended: every player stays in the run, with the body it holds.
     public void OnEncounterEnded()
     {
-        foreach (PlayerData pd in m_players)
-            if (pd.IsActive && !pd.IsHero && pd.GameObject != null) pd.Unassign();
     }
 
     public void DebugSimulateLevelIncrease()

@@ -44,8 +44,9 @@ namespace CrawlFurther.Tests
         }
 
         // Job 21 in a run: with the Leviathan forced (F10), the hero at level 10 goes through the portal room's
-        // portal; the fight is the Leviathan's, in the boss room, its intro shows its name, and her swing hurts
-        // it. The fight stays open: the next run ends it.
+        // portal; the fight is the Leviathan's, in the boss room, its intro shows its name and the game's hydra
+        // drawn from its atlas, dressed in the Leviathan's art, and her swing hurts it. The fight stays open: the
+        // next run ends it.
         [Fact]
         public void TheRunsBossFightIsTheForcedLeviathanWithItsIntro()
         {
@@ -56,8 +57,11 @@ namespace CrawlFurther.Tests
                 m_host.Panel("Player", "Everyone: skip to level 10");
                 m_host.Panel("Run", "Go to the portal room");
                 m_host.WalkTo(hero, SystemLevel.GetCurrentRoom().GetComponentInChildren<PropPortal>().transform.position);
+                int said = m_host.Log.Length;
                 m_host.Run("key Return");
+                m_host.Run("frames 1");
                 Assert.True(SystemLevel.GetBossEncounterActive());
+                Assert.Contains("Boss scene dressed with BossLeviathanArt: 1 frames, 1 sprites", m_host.Log.Substring(said));
                 Assert.True(SystemLevel.GetCurrentRoom().m_bossRoom);
                 Assert.Same(Built("- Challenge THE LEVIATHAN -"), CompatBosses.EncounterBoss);
                 Assert.Contains("menu: - Challenge THE LEVIATHAN -", m_host.Run("look"));
@@ -66,6 +70,28 @@ namespace CrawlFurther.Tests
                 Assert.True(boss.GetHealthCurrent() < boss.GetHealthMax());
             }
             finally { m_host.Run("key F10"); m_host.Run("key F10"); }
+        }
+
+        // The hero gains a level for each monster she kills: at level 9 the portal waits; once she has felled the
+        // monster player's body she is level 10 and it takes her to the boss fight.
+        [Fact]
+        public void KillsRaiseTheHerosLevelAndAtTenThePortalTakesHer()
+        {
+            GameObject hero = GodPerkTests.Play(m_host);
+            m_host.Run("key F2"); m_host.Run("click Player"); m_host.Run("type 9"); m_host.Run("click Go"); m_host.Run("key F2");
+            m_host.Panel("Run", "Go to the portal room");
+            Vector2 portal = SystemLevel.GetCurrentRoom().GetComponentInChildren<PropPortal>().transform.position;
+            m_host.WalkTo(hero, portal);
+            m_host.Run("key Return");
+            Assert.False(SystemLevel.GetBossEncounterActive());
+            Health foe = SystemPlayers.GetPlayer(1).GameObject.GetComponent<Health>();
+            GodPerkTests.Invulnerable(m_host); // the bot's blows neither fell the hero nor cut her swing short
+            try { for (int i = 0; i < 20 && foe.IsAlive(); i++) GodPerkTests.Swing(m_host, foe.gameObject); }
+            finally { GodPerkTests.Invulnerable(m_host); }
+            Assert.Equal(10, SystemPlayers.GetHeroPlayerData().GameData.Level);
+            m_host.WalkTo(hero, portal);
+            m_host.Run("key Return");
+            Assert.True(SystemLevel.GetBossEncounterActive());
         }
 
         // With none forced, the game's own boss gives way to a built one at BossFactory.Chance.

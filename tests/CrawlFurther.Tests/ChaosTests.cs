@@ -60,12 +60,12 @@ namespace CrawlFurther.Tests
                 m_host.Run("frames 400");
 
                 // a third spell asks which to drop; the button named after the second one keeps the first
-                Assert.Null(Powerup.Collect(Spell("SpellWickwalk"), hero, false, false));
+                Assert.Null(Powerup.Collect(Spell("SpellSpiritBow"), hero, false, false));
                 m_host.Run("frames 1");
                 Assert.Contains("_Drop a spell_", m_host.Run("look"));
                 SystemMenu.Get.SendMessage("MsgPromptOption2");
                 Assert.Same(Spell("SpellBerserker"), ChaosSpells.First(hero));
-                Assert.Same(Spell("SpellWickwalk"), ChaosSpells.Second(hero));
+                Assert.Same(Spell("SpellSpiritBow"), ChaosSpells.Second(hero));
 
                 // a Play pick turns chaos off again, and a new run holds one spell
                 Pick(0);

@@ -55,6 +55,23 @@ namespace CrawlFurther.Tests
             Assert.True(SystemGame.GetGameActive());
         }
 
+        // Keyboard 2's person plays a monster beside the hero and the bot; after the won fight's Continue that
+        // person is still in the run, in the same body.
+        [Fact]
+        public void AContinueKeepsKeyboardTwosPlayerInTheRun()
+        {
+            SecretTests.WithHumanMonster(m_host, p3 =>
+            {
+                GameObject hero = SystemLevel.GetHeroObject(), body = p3.GameObject;
+                Fell(Fight().GetBoss(), hero);
+                m_host.Run("frames 2");
+                m_host.Run("key Return");
+                m_host.Run("frames 400");
+                Assert.True(SystemGame.GetGameActive());
+                Assert.Same(body, p3.GameObject);
+            });
+        }
+
         [Fact]
         public void ALostFightWithNoEarlierWinEndsTheRun()
         {

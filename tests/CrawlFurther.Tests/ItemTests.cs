@@ -70,6 +70,35 @@ namespace CrawlFurther.Tests
             Assert.Contains(Object.FindObjectsOfType<Transform>(), t => t.name.StartsWith(burst));
         }
 
+        // The vault's ITEMS page, walked cell by cell (a row to its end, back, then down), holds one Wickwalk: the mod's.
+        [Fact]
+        public void TheItemsPageListsOneWickwalk()
+        {
+            m_host.Run("open MenuLibrary");
+            m_host.Run("frames 1");
+            try
+            {
+                for (int i = 0; i < 8; i++) m_host.Keys("UpArrow");    // the strip keeps its place from an earlier visit
+                m_host.Keys("DownArrow", "DownArrow", "Return");
+                int wickwalks = 0;
+                for (string row = null, first; (first = Title()) != row; m_host.Keys("DownArrow"))
+                {
+                    row = first;
+                    for (string cell = null; Title() != cell; m_host.Keys("RightArrow"))
+                        if ((cell = Title()) == "WICKWALK") wickwalks++;
+                    for (int i = 0; i < 8; i++) m_host.Keys("LeftArrow");
+                }
+                Assert.Equal(1, wickwalks);
+            }
+            finally { m_host.Keys("Escape"); m_host.Run("open MenuMain"); }
+        }
+
+        // The selected vault entry's name, as the page shows it.
+        private static string Title()
+        {
+            return GameObject.Find("TextTitleAchievement").GetComponent<TextMesh>().text;
+        }
+
         [Fact]
         public void MarrowFlaskKillsGrowAPlateThatTakesTheNextBlow()
         {

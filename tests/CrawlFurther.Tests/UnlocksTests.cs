@@ -58,9 +58,9 @@ namespace CrawlFurther.Tests
             Assert.False(Unlocks.IsUnlocked("TestsSilver"));
         }
 
-        // The crown passes from P1 to the bot, P1's ghost (its god picked) gathers the ectoplasm dropped for it and
-        // evolves its first monster on the evolve screen: both count in the unlock file (test mode off, as it earns
-        // nothing).
+        // The crown passes from P1 to the bot, P1's ghost (its god picked) gathers the ectoplasm the game puts out in
+        // the room and evolves its first monster on the evolve screen: both count in the unlock file (test mode off,
+        // as it earns nothing).
         [Fact]
         public void GatheredEctoplasmAndAnEvolutionCountInTheUnlockFile()
         {
@@ -80,14 +80,19 @@ namespace CrawlFurther.Tests
                 Assert.True(p1.GameObject.GetComponent<Player>().GetIsGhost());
 
                 testMode.Value = false;
-                GameObject wisp = Resources.FindObjectsOfTypeAll<Pickup>().First(p => p.name == "EctoplasmPickup").gameObject;
-                for (int i = 0; i < 5; i++) SystemLevel.GetGhostPickupManager().SpawnPickup(wisp, p1.GameObject.transform.position);
-                m_host.Run("frames 2");
+                float had = p1.Ectoplasm;
+                for (int i = 0; i < 100 && p1.Ectoplasm < had + 5f; i++) // the ghost floats to the ectoplasm as it comes out
+                {
+                    Pickup[] lying = SystemLevel.GetGhostPickupManager().GetGhostPickups();
+                    if (lying.Length == 0) m_host.Run("frames 10");
+                    else m_host.WalkTo(p1.GameObject, lying[0].transform.position);
+                }
+                int gathered = Mathf.RoundToInt(p1.Ectoplasm - had);
                 m_host.Run("open MenuEvolve");
                 foreach (string k in new[] { "Return", "Return" }) { m_host.Run("key " + k); m_host.Run("frames 1"); }
                 m_host.Run("frames 310");
                 string saved = File.ReadAllText(Path.Combine(m_host.Root, "BepInEx/config/CrawlFurther.Unlocks.cfg"));
-                Assert.Contains("Ectoplasm = " + (ectoplasm + 5), saved);
+                Assert.Contains("Ectoplasm = " + (ectoplasm + gathered), saved);
                 Assert.Contains("Evolutions = " + (evolutions + 1), saved);
             }
             finally
