@@ -80,17 +80,19 @@ namespace CrawlFurther.Tests
                 Assert.True(p1.GameObject.GetComponent<Player>().GetIsGhost());
 
                 testMode.Value = false;
-                float had = p1.Ectoplasm;
-                for (int i = 0; i < 100 && p1.Ectoplasm < had + 5f; i++) // the ghost floats to the ectoplasm as it comes out
+                System.Func<float> developed = () => p1.GameData.StatsLife.GetStat(PlayerStats.eStat.EctoplasmDeveloped);
+                float had = developed();
+                for (int i = 0; i < 100 && developed() < had + 5f; i++) // the ghost floats to the ectoplasm as it comes out
                 {
                     Pickup[] lying = SystemLevel.GetGhostPickupManager().GetGhostPickups();
                     if (lying.Length == 0) m_host.Run("frames 10");
                     else m_host.WalkTo(p1.GameObject, lying[0].transform.position);
                 }
-                int gathered = Mathf.RoundToInt(p1.Ectoplasm - had);
                 m_host.Run("open MenuEvolve");
                 foreach (string k in new[] { "Return", "Return" }) { m_host.Run("key " + k); m_host.Run("frames 1"); }
                 m_host.Run("frames 310");
+                int gathered = Mathf.RoundToInt(developed() - had);   // what came out keeps coming while the ghost floats
+                Assert.True(gathered >= 5);
                 string saved = File.ReadAllText(Path.Combine(m_host.Root, "BepInEx/config/CrawlFurther.Unlocks.cfg"));
                 Assert.Contains("Ectoplasm = " + (ectoplasm + gathered), saved);
                 Assert.Contains("Evolutions = " + (evolutions + 1), saved);
