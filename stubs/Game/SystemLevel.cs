@@ -73,7 +73,6 @@ public class SystemLevel : Singleton<SystemLevel>
         // Every other body of the last floor goes with it too: only the bodies players hold now stay.
         foreach (Player p in UnityEngine.Object.FindObjectsOfType<Player>())
             if (p.GetPlayerData() == null || p.GetPlayerData().GameObject != p.gameObject) SystemPool.Despawn(p.gameObject);
-        foreach (DamageEffect d in UnityEngine.Object.FindObjectsOfType<DamageEffect>()) SystemPool.Despawn(d.gameObject); // and its hitboxes
         m_mapGenerator.Generate(m_roomsPerLevel);
         Room start = m_mapGenerator.GetRootRoom();
         m_heroPlayerData = SystemPlayers.GetHeroPlayerData();
