@@ -77,6 +77,7 @@ public class Health : MonoBehaviour
         if (owner == gameObject) return false;
         Player me = GetComponent<Player>();
         Player them = owner != null ? owner.GetComponent<Player>() : null;
+        if (me != null && them == null && owner != null && owner.GetComponent<Boss>() != null) return me.GetIsHero(); // and its blows the hero side only
         if (me == null || them == null) return true;
         return me.GetIsHero() != them.GetIsHero();
     }

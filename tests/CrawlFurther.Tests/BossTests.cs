@@ -102,20 +102,23 @@ namespace CrawlFurther.Tests
         public void KillsRaiseTheHerosLevelAndAtTenThePortalTakesHer()
         {
             GameObject hero = GodPerkTests.Play(m_host);
-            m_host.Run("key F2"); m_host.Run("click Player"); m_host.Run("type 9"); m_host.Run("click Go"); m_host.Run("key F2");
-            m_host.Panel("Run", "Go to the portal room");
-            Vector2 portal = SystemLevel.GetCurrentRoom().GetComponentInChildren<PropPortal>().transform.position;
-            m_host.WalkTo(hero, portal);
-            m_host.Run("key Return");
-            Assert.False(SystemLevel.GetBossEncounterActive());
-            Health foe = SystemPlayers.GetPlayer(1).GameObject.GetComponent<Health>();
             GodPerkTests.Invulnerable(m_host); // the bot's blows neither fell the hero nor cut her swing short
-            try { for (int i = 0; i < 20 && foe.IsAlive(); i++) GodPerkTests.Swing(m_host, foe.gameObject); }
+            try
+            {
+                m_host.Run("key F2"); m_host.Run("click Player"); m_host.Run("type 9"); m_host.Run("click Go"); m_host.Run("key F2");
+                m_host.Panel("Run", "Go to the portal room");
+                Vector2 portal = SystemLevel.GetCurrentRoom().GetComponentInChildren<PropPortal>().transform.position;
+                m_host.WalkTo(hero, portal);
+                m_host.Run("key Return");
+                Assert.False(SystemLevel.GetBossEncounterActive());
+                Health foe = SystemPlayers.GetPlayer(1).GameObject.GetComponent<Health>();
+                for (int i = 0; i < 20 && foe.IsAlive(); i++) GodPerkTests.Swing(m_host, foe.gameObject);
+                Assert.Equal(10, SystemPlayers.GetHeroPlayerData().GameData.Level);
+                m_host.WalkTo(hero, portal);
+                m_host.Run("key Return");
+                Assert.True(SystemLevel.GetBossEncounterActive());
+            }
             finally { GodPerkTests.Invulnerable(m_host); }
-            Assert.Equal(10, SystemPlayers.GetHeroPlayerData().GameData.Level);
-            m_host.WalkTo(hero, portal);
-            m_host.Run("key Return");
-            Assert.True(SystemLevel.GetBossEncounterActive());
         }
 
         // With none forced, the game's own boss gives way to a built one at BossFactory.Chance.
