@@ -73,6 +73,8 @@ public class SystemLevel : Singleton<SystemLevel>
         // Every other body of the last floor goes with it too: only the bodies players hold now stay.
         foreach (Player p in UnityEngine.Object.FindObjectsOfType<Player>())
             if (p.GetPlayerData() == null || p.GetPlayerData().GameObject != p.gameObject) SystemPool.Despawn(p.gameObject);
+        foreach (DamageEffect d in UnityEngine.Object.FindObjectsOfType<DamageEffect>()) // and the hitboxes still flying
+            if (d.GetSource() != null) SystemPool.Despawn(d.gameObject);
         m_mapGenerator.Generate(m_roomsPerLevel);
         Room start = m_mapGenerator.GetRootRoom();
         m_heroPlayerData = SystemPlayers.GetHeroPlayerData();

@@ -63,15 +63,10 @@ namespace CrawlFurther.Tests
             SecretTests.WithHumanMonster(m_host, p3 =>
             {
                 GameObject hero = SystemLevel.GetHeroObject(), body = p3.GameObject;
-                GodPerkTests.Invulnerable(m_host); // the bot's monster does not take the crown meanwhile
-                try
-                {
-                    Fell(Fight().GetBoss(), hero);
-                    m_host.Run("frames 2");
-                    m_host.Run("key Return");
-                    m_host.Run("frames 400");
-                }
-                finally { GodPerkTests.Invulnerable(m_host); }
+                Fell(Fight().GetBoss(), hero);
+                m_host.Run("frames 2");
+                m_host.Run("key Return");
+                m_host.Run("frames 400");
                 Assert.True(SystemGame.GetGameActive());
                 Assert.Same(body, p3.GameObject);
             });

@@ -24,6 +24,7 @@ namespace CrawlFurther.Tests
             host.Run("play");
             PlayerData p3 = SystemPlayers.GetPlayer(2);
             Assert.True(p3.IsActive, "keyboard 2 joined as P3"); // else the panel would act for P1
+            GodPerkTests.Invulnerable(host); // the bot's monster does not fell the hero and take the crown meanwhile
             try
             {
                 host.Run("frames 2");
@@ -31,6 +32,7 @@ namespace CrawlFurther.Tests
             }
             finally
             {
+                GodPerkTests.Invulnerable(host);
                 if (p3.GameObject != null) UnityEngine.Object.Destroy(p3.GameObject);
                 SystemPlayers.Get.UnassignPlayer(2);
                 SystemLevel.Get.StopAllCoroutines(); // a ghost still due for a P3 that died must not land on the next test's P3
