@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using BepInEx.Configuration;
 using CrawlFurther.Gods;
 using CrawlFurther.UI;
@@ -92,9 +93,9 @@ namespace CrawlFurther.Tests
                 foreach (string k in new[] { "Return", "Return" }) { m_host.Run("key " + k); m_host.Run("frames 1"); }
                 m_host.Run("frames 310");
                 int gathered = Mathf.RoundToInt(developed() - had);   // what came out keeps coming while the ghost floats
-                Assert.True(gathered >= 5);
                 string saved = File.ReadAllText(Path.Combine(m_host.Root, "BepInEx/config/CrawlFurther.Unlocks.cfg"));
-                Assert.Contains("Ectoplasm = " + (ectoplasm + gathered), saved);
+                // the file is written every five seconds: what the ghost gathered since may not be in it yet
+                Assert.InRange(int.Parse(Regex.Match(saved, @"\bEctoplasm = (\d+)").Groups[1].Value), ectoplasm + 5, ectoplasm + gathered);
                 Assert.Contains("Evolutions = " + (evolutions + 1), saved);
             }
             finally
