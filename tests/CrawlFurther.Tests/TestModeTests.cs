@@ -59,6 +59,27 @@ namespace CrawlFurther.Tests
             Assert.Contains("The hero holds Moonglaive", weapon);
         }
 
+        // The View page's freeze, pressed while the bot's monster swings at the hero beside it: that swing ends and
+        // no other starts.
+        [Fact]
+        public void FreezingTheBotsMidSwingStopsItsSwings()
+        {
+            m_host.Run("play");
+            Player bot = SystemPlayers.GetActivePlayers().First(p => p.IsBot).GameObject.GetComponent<Player>();
+            GameObject hero = SystemLevel.GetHeroObject();
+            GodPerkTests.Invulnerable(m_host); // the bot's blows don't fell the hero
+            bool swings = GodPerkTests.Until(m_host, () => bot.GetState() == Player.ePlayerState.Attack
+                && Vector2.Distance(bot.transform.position, hero.transform.position) < 30f, 600);
+            m_host.Panel("View", "Freeze monster AI and bots");
+            bool ends = GodPerkTests.Until(m_host, () => bot.GetState() != Player.ePlayerState.Attack, 120);
+            bool again = GodPerkTests.Until(m_host, () => bot.GetState() == Player.ePlayerState.Attack, 180);
+            m_host.Panel("View", "Freeze monster AI and bots");
+            GodPerkTests.Invulnerable(m_host);
+
+            Assert.True(swings && ends);
+            Assert.False(again);
+        }
+
         [Fact]
         public void TabBackQuoteOpensTheGamesDebugMenuWithTheModsLabels()
         {
