@@ -207,7 +207,10 @@ public class Attacks
         GameObject fx = SystemPool.Spawn(effectData.m_object, new Vector3(at.x, at.y, ownerObject.transform.position.z), rot);
         if (fx == null) return null;
         if (effectData.m_attach) fx.transform.parent = ownerObject.transform;
-        fx.transform.localScale = new Vector3(effectData.m_scaleX.GetRandom() * (flipped ? -1f : 1f), effectData.m_scaleY.GetRandom(), 1f);
+        // An effect that keeps its rotation is turned to the face; any other is mirrored when the body is flipped.
+        Effect e = fx.GetComponent<Effect>();
+        bool mirror = flipped && (e == null || !e.GetFreeRotate());
+        fx.transform.localScale = new Vector3(effectData.m_scaleX.GetRandom() * (mirror ? -1f : 1f), effectData.m_scaleY.GetRandom(), 1f);
         Player p = ownerObject.GetComponent<Player>();
         DamageSource source = new DamageSource(fx, ownerObject, p != null ? p.GetAttackSpawnerPlayer() : null,
             m_currAttackId, effectId, p != null ? p.GetDamageModifierStack(true) : null, false);
@@ -244,8 +247,9 @@ public class Attacks
         if ((up || down) && !effectData.m_rotateOffsetX) offset = new Vector2(0f, offset.y + (up ? offset.x : -offset.x));
         if (up) offset += effectData.m_offsetAimUp;
         if (down) offset += effectData.m_offsetAimDown;
-        if (flipped) offset.x = -offset.x;
-        if (effectData.m_rotateOffsetX) offset = faceRotation * offset;
+        // An offset that turns with the face turns its x that way; any other is mirrored when the body is flipped.
+        if (effectData.m_rotateOffsetX) offset = new Vector2(0f, offset.y) + (Vector2)(faceRotation * new Vector3(offset.x, 0f, 0f));
+        else if (flipped) offset.x = -offset.x;
         return offset;
     }
 }

@@ -81,6 +81,11 @@ public class Effect : MonoBehaviour
         m_source = source;
     }
 
+    public bool GetFreeRotate()
+    {
+        return m_freeRotate;
+    }
+
     public Quaternion GetOriginalRotation()
     {
         return m_originalRotation;

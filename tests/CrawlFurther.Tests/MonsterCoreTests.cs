@@ -135,6 +135,67 @@ namespace CrawlFurther.Tests
             finally { GameEvents.HeroDamaged -= heard; }
         }
 
+        // A run where keyboard 2's monster player (P3) becomes the god's monster on the F2 panel and fights the hero,
+        // who can be hurt meanwhile; the bot's body stands aside.
+        private void Fight(string god, string monster, System.Action<GameObject> fight)
+        {
+            SecretTests.WithHumanMonster(m_host, p3 =>
+            {
+                GodPerkTests.Become(m_host, god, monster);
+                GameObject bot = SystemPlayers.GetPlayer(1).GameObject;
+                bot.SetActive(false);
+                GodPerkTests.Invulnerable(m_host);
+                try { fight(p3.GameObject); }
+                finally { GodPerkTests.Invulnerable(m_host); bot.SetActive(true); }
+            });
+        }
+
+        // The monster, having last walked one way, stands 20 above the hero (where a bot stops), aims down and
+        // attacks: whether its blow lands on her.
+        private bool StrikesDown(GameObject body, string walked)
+        {
+            bool struck = false;
+            System.Action<DamageInfo> heard = d => struck |= d.m_source?.m_sourceOwner == body;
+            GameEvents.HeroDamaged += heard;
+            try
+            {
+                m_host.Run("frames 90"); // its last blow's cooldown runs out
+                m_host.Run("key " + walked);
+                body.transform.position = SystemLevel.GetHeroObject().transform.position + new Vector3(0f, 20f, 0f);
+                m_host.Run("key Keypad2 Keypad5");
+                return GodPerkTests.Until(m_host, () => struck, 120);
+            }
+            finally { GameEvents.HeroDamaged -= heard; }
+        }
+
+        // A blow comes out on the side it faces: keyboard 2's Hollow King above the hero cleaves down onto her
+        // whichever way it last walked, and the hero's Gravehook (the F2 panel's Items page) swung left jabs it on
+        // her left.
+        [Fact]
+        public void ABlowComesOutOnTheSideItFaces()
+        {
+            Fight("Umbrael", "The Hollow King", king =>
+            {
+                Assert.True(StrikesDown(king, "Keypad4"));
+                Assert.True(StrikesDown(king, "Keypad6"));
+                foreach (string c in new[] { "key F2", "click Items", "key Tab", "type gravehook", "click Gravehook", "frames 1", "type", "key Tab", "key F2" })
+                    m_host.Run(c);
+                Health health = king.GetComponent<Health>();
+                m_host.Run("key LeftArrow");
+                king.transform.position = SystemLevel.GetHeroObject().transform.position + new Vector3(-16f, 0f, 0f);
+                m_host.Run("key Space");
+                Assert.True(GodPerkTests.Until(m_host, () => health.GetHealthCurrent() < health.GetHealthMax(), 30));
+            });
+        }
+
+        // A blow aimed down reaches as far as one aimed to the side: keyboard 2's Nutcracker, a tall monster whose
+        // sabre leaves from its chest, lands it on the hero below.
+        [Fact]
+        public void ABlowAimedDownReachesAsFarAsOneToTheSide()
+        {
+            Fight("Jinx", "Nutcracker", nut => Assert.True(StrikesDown(nut, "Keypad4")));
+        }
+
         // A monster the hero cuts down lies still: it neither chases her nor starts an attack.
         [Fact]
         public void ADeadMonsterNeitherChasesNorAttacks()
