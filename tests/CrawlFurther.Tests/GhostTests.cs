@@ -129,6 +129,7 @@ namespace CrawlFurther.Tests
                 Panel("BANSHEE");
                 Panel("Become a ghost");
                 m_host.Run("frames 90");
+                p3.SpendEctoplasm(p3.Ectoplasm); // what it gathered as a ghost (the game puts it out): it wails with none
                 int fizzles = Count("ModGhostWailFizzle"), rings = Count("ModGhostWailRing");
                 Assert.True(Attack("ModGhostWailFizzle") > fizzles);
                 Assert.Equal(rings, Count("ModGhostWailRing"));
