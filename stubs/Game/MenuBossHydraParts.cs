@@ -21,13 +21,24 @@ public class MenuBossHydraParts : MonoBehaviour
         for (int i = 0; i < shown; i++) if (m_parts[i] != null && !m_parts[i].activeSelf) m_parts[i].SetActive(true);
     }
 
-    public static MenuBossHydraParts Build(Transform parent)
+    // A head for each of the hydra's parts, drawn from that part's sprite and animation.
+    public static MenuBossHydraParts Build(Transform parent, Boss boss)
     {
         GameObject root = SystemMenu.NewObject(parent, "HydraParts");
         MenuBossHydraParts hydra = root.AddComponent<MenuBossHydraParts>();
-        hydra.m_parts = new GameObject[3];
-        for (int i = 0; i < 3; i++)
-            hydra.m_parts[i] = SystemMenu.NewSprite(root.transform, "Head" + (i + 1), "AtlasMenuMain", 0, new Vector3(-20f + 20f * i, 10f, 0f)).gameObject;
+        PropTrap[] parts = boss.GetComponentsInChildren<PropTrap>(true);
+        hydra.m_parts = new GameObject[parts.Length];
+        for (int i = 0; i < parts.Length; i++)
+        {
+            exSprite drawn = parts[i].GetComponent<exSprite>();
+            exSprite head = SystemMenu.NewSprite(root.transform, "Head" + (i + 1), null, 0, new Vector3(-20f + 20f * i, 10f, 0f));
+            head.SetSprite(drawn.atlas, drawn.index, false);
+            exSpriteAnimClip clip = parts[i].GetComponent<exSpriteAnimation>().defaultAnimation;
+            exSpriteAnimation anim = head.gameObject.AddComponent<exSpriteAnimation>();
+            anim.AddAnimation(clip);
+            anim.defaultAnimation = clip;
+            hydra.m_parts[i] = head.gameObject;
+        }
         return hydra;
     }
 }

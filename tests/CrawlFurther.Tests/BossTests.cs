@@ -54,8 +54,8 @@ namespace CrawlFurther.Tests
 
         // Job 21 in a run: with the Leviathan forced (F10), the hero at level 10 goes through the portal room's
         // portal; the fight is the Leviathan's, in the boss room, its intro shows its name and the game's hydra
-        // drawn from its atlas, dressed in the Leviathan's art, and her swing hurts it. The fight stays open: the
-        // next run ends it.
+        // drawn from its atlas with the hydra's three heads, all dressed in the Leviathan's art, and her swing hurts
+        // it. The fight stays open: the next run ends it.
         [Fact]
         public void TheRunsBossFightIsTheForcedLeviathanWithItsIntro()
         {
@@ -66,7 +66,11 @@ namespace CrawlFurther.Tests
                 ThroughThePortal(m_host.PlayAlone());
                 m_host.Run("frames 1");
                 Assert.True(SystemLevel.GetBossEncounterActive());
-                Assert.Contains("Boss scene dressed with BossLeviathanArt: 1 frames, 1 sprites", m_host.Log.Substring(said));
+                Assert.Contains("Boss scene dressed with BossLeviathanArt: 4 frames, 4 sprites", m_host.Log.Substring(said));
+                exAtlas art = BossFactory.ArtOf[Built("- Challenge THE LEVIATHAN -")].atlas;
+                exSpriteAnimation[] heads = Object.FindObjectsOfType<MenuBossHydraParts>().Single().GetComponentsInChildren<exSpriteAnimation>(true);
+                Assert.Equal(3, heads.Length);
+                Assert.All(heads, h => { Assert.Same(art, h.GetComponent<exSprite>().atlas); Assert.Same(art, h.defaultAnimation.frameInfos[0].atlas); });
                 Assert.True(SystemLevel.GetCurrentRoom().m_bossRoom);
                 Assert.Same(Built("- Challenge THE LEVIATHAN -"), CompatBosses.EncounterBoss);
                 Assert.Contains("menu: - Challenge THE LEVIATHAN -", m_host.Run("look"));
