@@ -10,19 +10,22 @@ public class MapGenerator : MonoBehaviour
     private SpawnGroup[] m_purchasableGroups = new SpawnGroup[0];
     private GameObject m_prefabMonsterStatue;
     private GameObject m_prefabPortal;
+    private GameObject m_prefabStairs;
 
     // What the rooms are furnished with: the shop's pedestal and the groups it is stocked from, the
-    // statue a statue group's monster stands in, and the portal to the boss.
-    public void Setup(GameObject purchasable, SpawnGroup[] purchasableGroups, GameObject monsterStatue, GameObject portal)
+    // statue a statue group's monster stands in, the portal to the boss and the stairs down.
+    public void Setup(GameObject purchasable, SpawnGroup[] purchasableGroups, GameObject monsterStatue, GameObject portal, GameObject stairs)
     {
         m_prefabPurchasable = purchasable;
         m_purchasableGroups = purchasableGroups;
         m_prefabMonsterStatue = monsterStatue;
         m_prefabPortal = portal;
+        m_prefabStairs = stairs;
     }
 
     // Lays out a floor: a row of rooms joined by doors, the last one the portal room (its portal leads
-    // to the boss room, apart from the rest), and a shop beside the first room.
+    // to the boss room, apart from the rest; the stairs down to the next floor stand beside it, out of
+    // the portal's reach), and a shop beside the first room.
     public void Generate(int roomCount)
     {
         foreach (Room r in m_rooms) if (r != null) UnityEngine.Object.Destroy(r.gameObject);
@@ -36,8 +39,8 @@ public class MapGenerator : MonoBehaviour
         }
         Room portalRoom = m_rooms[roomCount - 1];
         Vector3 at = portalRoom.transform.position + new Vector3(0f, 40f, 0f);
-        if (m_prefabPortal != null && portalRoom.SpawnInRoom(m_prefabPortal, at) != null)
-            portalRoom.AddPropRect(new Rect(at.x - 16f, at.y - 16f, 32f, 32f));
+        Place(portalRoom, m_prefabPortal, at);
+        portalRoom.m_hasStairs = Place(portalRoom, m_prefabStairs, at + new Vector3(80f, 0f, 0f));
         AddRoom("RoomBoss", roomCount - 1, 3).m_bossRoom = true;
         Room shop = AddRoom("RoomShop", 0, -1);
         shop.m_isPowerupRoom = true;
@@ -54,6 +57,14 @@ public class MapGenerator : MonoBehaviour
         room.m_prefabMonsterStatue = m_prefabMonsterStatue;
         m_rooms.Add(room);
         return room;
+    }
+
+    // A prop of the floor's plan stands here in the room (no room prop is put over it); whether it does.
+    private static bool Place(Room room, GameObject prefab, Vector3 at)
+    {
+        if (prefab == null || room.SpawnInRoom(prefab, at) == null) return false;
+        room.AddPropRect(new Rect(at.x - 16f, at.y - 16f, 32f, 32f));
+        return true;
     }
 
     private static void Join(Room a, Room b)
