@@ -68,6 +68,7 @@ public class SystemLevel : Singleton<SystemLevel>
     {
         m_level = level;
         m_environment = SystemGame.GetEnvironment();
+        StopAllCoroutines(); // the last floor's ghosts and crowns still due go with it: the floor's start gives each its body
         foreach (GameObject m in m_monsters) if (m != null) SystemPool.Despawn(m);
         m_monsters.Clear();
         // Every other body of the last floor goes with it too: only the bodies players hold now stay.
