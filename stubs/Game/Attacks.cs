@@ -132,9 +132,8 @@ public class Attacks
     {
         if (GetAttacking() || (m_attacks.Count == 0 && m_specialAttack == null)) return false;
         if (ignoreCooldown) return true;
-        int next = PickNext();
         float end;
-        return !m_cooldownEnds.TryGetValue(next, out end) || Time.time >= end;
+        return !m_cooldownEnds.TryGetValue(m_lastAttackId, out end) || Time.time >= end;
     }
 
     private int PickNext()
