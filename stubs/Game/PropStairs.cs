@@ -1,6 +1,5 @@
 // Stand-in for the game's stairs down: they stand in a room of each floor, and the hero who uses them
 // goes down to the run's next floor.
-using System;
 using UnityEngine;
 
 public class PropStairs : Prop

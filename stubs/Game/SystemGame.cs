@@ -62,7 +62,6 @@ public class SystemGame : Singleton<SystemGame>
     public void OnStartGame()
     {
         if (!Singleton<SystemLevel>.HasInstance() && m_prefabLevel != null) Instantiate(m_prefabLevel);
-        else if (Singleton<SystemLevel>.HasInstance()) SystemLevel.Get.StopAllCoroutines(); // the last run's ghosts and crowns still due go with it
         m_level = 0;
         m_gameActive = true;
         m_nextBoss = CalcNextBoss();
