@@ -87,7 +87,7 @@ public class BossEncounter : MonoBehaviour
         yield return SaveAndQuit(false);
     }
 
-    // The game ends: the encounter is over and every player's game completes.
+    // The game ends: the encounter is over, every player's game completes, and the run ends to the main menu.
     private Coroutine SaveAndQuit(bool won)
     {
         m_won = won;
@@ -97,7 +97,8 @@ public class BossEncounter : MonoBehaviour
     private IEnumerator CoroutineSaveAndQuit(bool won)
     {
         EndEncounter();
-        if (Singleton<SystemGame>.HasInstance()) SystemGame.Get.OnGameComplete(won);
+        if (Singleton<SystemGame>.HasInstance()) { SystemGame.Get.OnGameComplete(won); SystemGame.Get.QuitGame(); }
+        if (Singleton<SystemMenu>.HasInstance()) SystemMenu.Instance.OpenMenu("MenuMain");
         yield break;
     }
 

@@ -101,6 +101,7 @@ namespace CrawlFurther.Tests
             m_host.Run("frames 2");
             Assert.True(enc.GetWon());
             Assert.False(SystemGame.GetGameActive());
+            Assert.Contains("VAULT", m_host.Run("look")); // the main menu
         }
     }
 }
