@@ -239,11 +239,13 @@ public class Player : MonoBehaviour, IAttacksOwner
         return m_state;
     }
 
-    // An AI starts the attack its AI has chosen; a player the next one in order.
+    // An AI starts the attack its AI has chosen, turned to the hero where the attack says so; a player the next
+    // one in order.
     private void StartAttack()
     {
         if (m_playerAttacks == null) return;
         int id = m_playerAI != null && m_playerAI.enabled ? m_playerAI.GetCurrentAttackId() : -1;
+        if (id >= 0 && m_playerAI.GetFacePlayer() && m_movement != null) m_movement.SetDirection(m_playerAI.GetFaceDirection());
         if (!m_playerAttacks.StartAttack(id)) m_state = ePlayerState.Idle;
     }
 

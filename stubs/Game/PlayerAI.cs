@@ -73,6 +73,12 @@ public class PlayerAI : MonoBehaviour
         return m_currentAttack != null ? m_currentAttack.m_attackId : -1;
     }
 
+    // Whether the attack chosen turns the body to the hero as it starts.
+    public bool GetFacePlayer()
+    {
+        return m_currentAttack != null && m_currentAttack.m_facePlayer;
+    }
+
     public float GetMoveRatio()
     {
         return m_moveRatio;
