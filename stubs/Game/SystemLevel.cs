@@ -276,7 +276,7 @@ public class SystemLevel : Singleton<SystemLevel>
 
     // A body fell. A player's kill is credited, a dead monster player becomes a ghost, and the
     // hero's death goes to the boss encounter when one is on, else the crown passes to the player
-    // the kill is credited to.
+    // the kill is credited to, else (nobody credited, as for a room monster's blow) the run is lost.
     public void OnPlayerKilled(Player killed, DamageInfo damage)
     {
         if (killed == null) return;
@@ -293,6 +293,7 @@ public class SystemLevel : Singleton<SystemLevel>
         {
             if (m_bossEncounter != null && m_bossEncounter.GetActive()) m_bossEncounter.OnHeroKilled(killed, damage);
             else if (credit != null && credit != pd && credit.IsActive) StartCoroutine(PassCrown(pd, credit));
+            else StartCoroutine(LoseRun());
             return;
         }
         SpawnGhost(pd, killed.transform.position, 1f);
@@ -315,6 +316,16 @@ public class SystemLevel : Singleton<SystemLevel>
         }
         SpawnHeroBody(killer, at);
         if (fallen.IsActive) SpawnGhost(fallen, corpse != null ? (Vector2)corpse.transform.position : at, 0f);
+    }
+
+    // A moment after the hero fell with nobody to take the crown, the players' games complete as lost
+    // and the run ends to the main menu, as the pause menu's Quit ends it.
+    private IEnumerator LoseRun()
+    {
+        yield return new WaitForSeconds(1.5f);
+        SystemGame.Get.OnGameComplete(false);
+        SystemGame.Get.QuitGame();
+        SystemMenu.Instance.OpenMenu("MenuMain");
     }
 
     // ---- debug ----

@@ -35,5 +35,28 @@ namespace CrawlFurther.Tests
             }
             finally { GodPerkTests.Invulnerable(m_host); }
         }
+
+        // The hero alone, taken to the next room (the panel's Next room), steps up level with one of its monsters, on its
+        // left, and stands there till she falls to them with nobody credited: the run is lost and the main menu shows;
+        // Play then starts a new run on the first floor with a hero standing.
+        [Fact]
+        public void AHeroFelledByARoomMonsterLosesTheRunToTheMainMenuAndPlayStartsAnew()
+        {
+            Health life = m_host.PlayAlone().GetComponent<Health>();
+            m_host.Panel("Run", "Next room");
+            GameObject foe = SystemLevel.Get.GetMonsters()[0];
+            Assert.True(GodPerkTests.Until(m_host, () =>
+            {
+                // a step a frame while she lives (after, the arrow keys would move the main menu's cursor)
+                Vector2 d = foe.transform.position - life.transform.position - new Vector3(16f, 0f, 0f);
+                string key = Mathf.Abs(d.x) > Mathf.Abs(d.y) ? (d.x > 0f ? "RightArrow" : "LeftArrow") : d.y > 0f ? "UpArrow" : "DownArrow";
+                if (life.IsAlive() && d.magnitude >= 4f) m_host.Run("key " + key);
+                return m_host.Run("look").Contains("menu: > PLAY");
+            }, 1800));
+            Assert.Null(SystemLevel.GetHeroObject());
+            m_host.Run("play");
+            Assert.Equal(1, SystemGame.GetLevel());
+            Assert.True(SystemLevel.GetHeroObject().GetComponent<Health>().IsAlive());
+        }
     }
 }
