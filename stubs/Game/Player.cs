@@ -426,12 +426,9 @@ public class Player : MonoBehaviour, IAttacksOwner
         return m_sprite != null && m_sprite.isHFlipped;
     }
 
-    // The node stands out from the body at the height of a blow aimed to the side; a blow aimed up or down
-    // leaves from the body's own height, so it reaches that way as far as one aimed to the side.
     public Vector2 GetAttackSpawnNode()
     {
-        float aim = Mathf.Abs(Mathf.DeltaAngle(0f, GetFaceAngle()));
-        return (Vector2)transform.position + (aim > 45f && aim < 135f ? new Vector2(m_attackSpawnNode.x, 0f) : m_attackSpawnNode);
+        return (Vector2)transform.position + m_attackSpawnNode;
     }
 
     public GameObject GetGameObject()

@@ -188,12 +188,25 @@ namespace CrawlFurther.Tests
             });
         }
 
-        // A blow aimed down reaches as far as one aimed to the side: keyboard 2's Nutcracker, a tall monster whose
-        // sabre leaves from its chest, lands it on the hero below.
+        // The attack node keeps its height whatever the aim: keyboard 2's Salt Siren, hurt, having last walked down,
+        // sings at the hero below her, and she heals in the brine her song pours at her feet.
         [Fact]
-        public void ABlowAimedDownReachesAsFarAsOneToTheSide()
+        public void TheSirenSingingDownHealsInTheBrineAtHerFeet()
         {
-            Fight("Jinx", "Nutcracker", nut => Assert.True(StrikesDown(nut, "Keypad4")));
+            Fight("Bel'Mora", "Salt Siren", siren =>
+            {
+                Health health = siren.GetComponent<Health>();
+                Assert.True(GodPerkTests.Until(m_host, () => siren.GetComponent<Player>().GetSpecialReady(), 600));
+                GodPerkTests.Swing(m_host, siren);
+                float hurt = health.GetHealthCurrent();
+                Assert.True(hurt < health.GetHealthMax());
+                m_host.Run("frames 60"); // her stagger passes
+                m_host.Run("key Keypad2");
+                siren.transform.position = SystemLevel.GetHeroObject().transform.position + new Vector3(0f, 20f, 0f);
+                m_host.Run("key Keypad2 Keypad9");
+                Assert.True(GodPerkTests.Until(m_host, () => GodPerkTests.Named("ModBrine", siren.transform.position, 12f).Count > 0
+                    && Showing("ModIndRegen") && health.GetHealthCurrent() > hurt, 120));
+            });
         }
 
         // A monster the hero cuts down lies still: it neither chases her nor starts an attack.
