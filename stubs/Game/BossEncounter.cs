@@ -1,5 +1,6 @@
 // Stand-in for the game's BossEncounter: the end-of-game boss fight: the hero goes through the
-// portal, fights the boss, and the game ends (SaveAndQuit) when one side falls.
+// portal and fights the boss; the game ends (SaveAndQuit) when the boss falls or the hero falls on
+// the last of the game's boss tries; a try lost before that takes her home to the portal.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -78,7 +79,21 @@ public class BossEncounter : MonoBehaviour
             anim.Play(death.name);
             yield return new WaitForSeconds(death.length);
         }
-        yield return StartCoroutine(CoroutineHeroKilledFinalSequence(hero, damage));
+        if (SystemPlayers.GetTotalBossAttempts() < SystemMenu.GetBossAttemptsAllowed()) yield return StartCoroutine(CoroutineTryLost(hero));
+        else yield return StartCoroutine(CoroutineHeroKilledFinalSequence(hero, damage));
+    }
+
+    // A try lost while the game's tries last: a moment later the fight ends and the fallen hero's player
+    // stands again as the hero, whole, in the room the fight was entered from (by the portal, for the next try).
+    private IEnumerator CoroutineTryLost(Player hero)
+    {
+        yield return new WaitForSeconds(1f);
+        EndEncounter();
+        PlayerData pd = hero != null ? hero.GetPlayerData() : SystemLevel.GetHeroPlayerData();
+        if (m_teleportRoom != null && m_teleportRoom != SystemLevel.GetCurrentRoom()) SystemLevel.Get.OnTeleportToRoom(m_teleportRoom);
+        if (pd == null) yield break;
+        if (pd.GameObject != null) SystemPool.Despawn(pd.GameObject);
+        SystemLevel.Get.SpawnHeroBody(pd, m_portal != null ? (Vector2)m_portal.transform.position + m_playerExitPortalOffset : m_teleportPosition);
     }
 
     private IEnumerator CoroutineHeroKilledFinalSequence(Player hero, DamageInfo damage)

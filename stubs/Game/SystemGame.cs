@@ -58,12 +58,14 @@ public class SystemGame : Singleton<SystemGame>
         return m_nextBoss;
     }
 
-    // A new game: the boss chosen; its first floor follows (NextLevel).
+    // A new game: the boss chosen, the boss tries counted anew; its first floor follows (NextLevel).
     public void OnStartGame()
     {
         if (!Singleton<SystemLevel>.HasInstance() && m_prefabLevel != null) Instantiate(m_prefabLevel);
         m_level = 0;
         m_gameActive = true;
+        if (Singleton<SystemPlayers>.HasInstance()) SystemPlayers.Get.OnStartGame();
+        if (Singleton<SystemMenu>.HasInstance()) SystemMenu.Get.OnStartGame();
         m_nextBoss = CalcNextBoss();
         BossEncounter fight = SystemLevel.GetBossEncounter();
         if (fight != null && fight.GetActive()) { fight.StopAllCoroutines(); fight.EndEncounter(); } // a fight left open ends

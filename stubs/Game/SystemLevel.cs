@@ -127,7 +127,7 @@ public class SystemLevel : Singleton<SystemLevel>
     }
 
     // A hero body for the player, made from its own game data: its weapon and its powerups.
-    private void SpawnHeroBody(PlayerData hero, Vector2 position)
+    public void SpawnHeroBody(PlayerData hero, Vector2 position)
     {
         GameObject body = SystemPool.Spawn(m_prefabHero, position);
         Player p = body.GetComponent<Player>();

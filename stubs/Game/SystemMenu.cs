@@ -10,7 +10,8 @@ public class SystemMenu : Singleton<SystemMenu>
     private bool m_attractMode;
     private Player m_challengeModeMonster;
     private eController m_challengeModeController = eController.None;
-    private int m_bossAttemptsAllowed = 3;
+    private const int BossAttemptsPerGame = 3;
+    private int m_bossAttemptsAllowed = BossAttemptsPerGame;
     private GameObject m_currentMenu;
     private Action m_promptAction1;
     private Action m_promptAction2;
@@ -159,6 +160,12 @@ public class SystemMenu : Singleton<SystemMenu>
     public static void SetBossAttemptsAllowed(int attempts)
     {
         Instance.m_bossAttemptsAllowed = attempts;
+    }
+
+    // A new game has the game's boss tries again (tries added during a game last that game).
+    public void OnStartGame()
+    {
+        m_bossAttemptsAllowed = BossAttemptsPerGame;
     }
 
     // The title intro at the game's start: the main menu opens once it has played for that long.

@@ -72,6 +72,12 @@ public class SystemPlayers : Singleton<SystemPlayers>
         m_totalBossAttempts++;
     }
 
+    // A new game: no boss tried yet.
+    public void OnStartGame()
+    {
+        m_totalBossAttempts = 0;
+    }
+
     // A player joins a slot with a controller.
     public PlayerData AssignPlayer(int slot, eController controller)
     {

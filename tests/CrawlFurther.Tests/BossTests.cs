@@ -27,12 +27,12 @@ namespace CrawlFurther.Tests
         }
 
         // The hero, at level 10 by the F2 panel, goes through the portal room's portal to the boss fight.
-        private void ThroughThePortal(GameObject hero)
+        internal static void ThroughThePortal(HostFixture host, GameObject hero)
         {
-            m_host.Panel("Player", "Everyone: skip to level 10");
-            m_host.Panel("Run", "Go to the portal room");
-            m_host.WalkTo(hero, SystemLevel.GetCurrentRoom().GetComponentInChildren<PropPortal>().transform.position);
-            m_host.Run("key Return");
+            host.Panel("Player", "Everyone: skip to level 10");
+            host.Panel("Run", "Go to the portal room");
+            host.WalkTo(hero, SystemLevel.GetCurrentRoom().GetComponentInChildren<PropPortal>().transform.position);
+            host.Run("key Return");
         }
 
         // Job 3: each F10 steps the forced boss through the built bosses and back to random; a run
@@ -63,7 +63,7 @@ namespace CrawlFurther.Tests
             try
             {
                 int said = m_host.Log.Length;
-                ThroughThePortal(m_host.PlayAlone());
+                ThroughThePortal(m_host, m_host.PlayAlone());
                 m_host.Run("frames 1");
                 Assert.True(SystemLevel.GetBossEncounterActive());
                 Assert.Contains("Boss scene dressed with BossLeviathanArt: 4 frames, 4 sprites", m_host.Log.Substring(said));
@@ -90,7 +90,7 @@ namespace CrawlFurther.Tests
             GodPerkTests.Invulnerable(m_host);
             try
             {
-                ThroughThePortal(GodPerkTests.Play(m_host));
+                ThroughThePortal(m_host, GodPerkTests.Play(m_host));
                 GodPerkTests.Spawn(m_host, "Rivet Imp");
                 GodPerkTests.Spawn(m_host, "Acid Grub");
                 Health boss = SystemLevel.GetBossEncounter().GetBoss().GetComponent<Health>();

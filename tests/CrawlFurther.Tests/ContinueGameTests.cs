@@ -1,6 +1,8 @@
 using System;
+using BepInEx.Configuration;
 using CrawlFurther.Compat;
 using CrawlFurther.Game;
+using CrawlFurther.UI;
 using UnityEngine;
 using Xunit;
 
@@ -72,36 +74,98 @@ namespace CrawlFurther.Tests
             });
         }
 
+        // A try lost while the game's tries last takes the hero home beside the portal, alive, with the boss gone and
+        // the run on, and the portal takes her to the next try; the third lost try ends the run to the main menu.
         [Fact]
-        public void ALostFightWithNoEarlierWinEndsTheRun()
+        public void ALostTryGoesHomeToThePortalAndTheLastTryEndsTheRun()
         {
             GameObject hero = m_host.PlayAlone();
-            Fell(hero, Fight().GetBoss());
+            for (int tries = 1; tries < 3; tries++)
+            {
+                BossTests.ThroughThePortal(m_host, hero);
+                GameObject boss = SystemLevel.GetBossEncounter().GetBoss();
+                Fell(hero, boss);
+                m_host.Run("frames 200");
+                hero = SystemLevel.GetHeroObject();
+                Assert.True(hero.GetComponent<Health>().IsAlive());
+                Assert.True(SystemLevel.GetCurrentRoom().m_isPortalRoom);
+                Assert.False(SystemLevel.GetBossEncounterActive());
+                Assert.True(boss == null);
+                Assert.True(SystemGame.GetGameActive());
+            }
+            BossTests.ThroughThePortal(m_host, hero);
+            Fell(hero, SystemLevel.GetBossEncounter().GetBoss());
             m_host.Run("frames 200");
-            Assert.DoesNotContain("Keep playing?", m_host.Run("look"));
+            string look = m_host.Run("look");
+            Assert.DoesNotContain("Keep playing?", look);
+            Assert.Contains("VAULT", look); // the main menu
             Assert.False(SystemGame.GetGameActive());
         }
 
-        // After a win and a continue, a lost fight offers to play on again; ending there keeps the win.
-        [Fact]
-        public void ALostFightAfterAWinOffersToPlayOnAndEndingKeepsTheWin()
+        private static ConfigEntry<bool> TestMode
+        {
+            get { return Further.Config("CrawlMod.Debug.cfg").Bind("Testing", "TestMode", false, ""); }
+        }
+
+        // The panel takes the hero to the portal at level 10; test mode stays as asked from there. She wins, Continue walks
+        // her back, and the portal takes her to tries that she loses until they are used up: the mod offers to play on.
+        private BossEncounter WinThenLoseTheTries(bool testMode)
         {
             GameObject hero = m_host.PlayAlone();
-            BossEncounter enc = Fight();
+            BossTests.ThroughThePortal(m_host, hero);
+            TestMode.Value = testMode;
+            BossEncounter enc = SystemLevel.GetBossEncounter();
             Fell(enc.GetBoss(), hero);
             m_host.Run("frames 2");
             m_host.Run("key Return");
             m_host.Run("frames 400");
-
-            Fell(hero, Fight().GetBoss());
-            m_host.Run("frames 200");
+            for (int left = SystemMenu.GetBossAttemptsAllowed() - SystemPlayers.GetTotalBossAttempts(); left > 0; left--)
+            {
+                hero = SystemLevel.GetHeroObject();
+                m_host.WalkTo(hero, SystemLevel.GetCurrentRoom().GetComponentInChildren<PropPortal>().transform.position);
+                m_host.Action();
+                Fell(hero, enc.GetBoss());
+                m_host.Run("frames 200");
+            }
+            Assert.Equal(SystemMenu.GetBossAttemptsAllowed(), SystemPlayers.GetTotalBossAttempts());
             Assert.Contains("keeps the win", m_host.Run("look"));
-            m_host.Run("key DownArrow");
-            m_host.Run("key Return");
-            m_host.Run("frames 2");
-            Assert.True(enc.GetWon());
-            Assert.False(SystemGame.GetGameActive());
-            Assert.Contains("VAULT", m_host.Run("look")); // the main menu
+            return enc;
+        }
+
+        // After a win and a continue, the last lost try offers to play on again; ending there (test mode off) keeps the
+        // win, counted once in the unlock file.
+        [Fact]
+        public void ALostFightAfterAWinOffersToPlayOnAndEndingKeepsTheWinOnce()
+        {
+            int wins = Unlocks.Get("HeroWins");
+            try
+            {
+                BossEncounter enc = WinThenLoseTheTries(false);
+                m_host.Run("key DownArrow");
+                m_host.Run("key Return");
+                m_host.Run("frames 2");
+                Assert.True(enc.GetWon());
+                Assert.False(SystemGame.GetGameActive());
+                Assert.Contains("VAULT", m_host.Run("look")); // the main menu
+                Assert.Equal(wins + 1, Unlocks.Get("HeroWins"));
+            }
+            finally { TestMode.Value = true; }
+        }
+
+        // Continue there takes the hero home alive with two more tries, and the run goes on to another fight.
+        [Fact]
+        public void AContinueAfterTheLastLostTryTakesTheHeroHomeAndTheRunGoesOn()
+        {
+            WinThenLoseTheTries(true);
+            int continued = -1;
+            Action<int> heard = n => continued = n;
+            GameEvents.GameContinued += heard;
+            try { m_host.Run("key Return"); m_host.Run("frames 200"); }
+            finally { GameEvents.GameContinued -= heard; }
+            Assert.Equal(2, continued);
+            Assert.True(SystemLevel.GetHeroObject().GetComponent<Health>().IsAlive());
+            Assert.True(SystemGame.GetGameActive());
+            Assert.True(Fight().GetActive());
         }
     }
 }

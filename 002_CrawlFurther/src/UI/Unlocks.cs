@@ -43,7 +43,8 @@ namespace CrawlFurther.UI
         {
             try
             {
-                if (won && __instance != null && __instance.IsHuman && __instance.IsHero && !UnlockHooks.Excluded())
+                if (won && __instance != null && __instance.IsHuman && __instance.IsHero && !UnlockHooks.Excluded()
+                    && !CrawlFurther.Game.ContinueGame.WinCounted(__instance))
                     Unlocks.Count("HeroWins", 1);
                 Unlocks.Save();   // flush in case the process ends hard right after
             }
