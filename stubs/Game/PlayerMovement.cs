@@ -74,7 +74,13 @@ public class PlayerMovement : MonoBehaviour
             m_velocity += m_pushVelocity;
         }
         m_animTagVelocity = m_velocity.magnitude;
+        Vector3 was = transform.position;
         transform.position += (Vector3)(m_velocity * Time.deltaTime);
+        // The walls of a room with its doors locked keep the bodies in it inside (a knockback no longer carries a monster
+        // out of its fight); a ghost floats through.
+        Room room = SystemLevel.GetCurrentRoom();
+        if (room != null && room.GetDoorsLocked() && (p == null || !p.GetIsGhost()) && room.IsPointInRoom(was))
+            transform.position = room.ClampInRoom(transform.position);
     }
 
     public void AddImpulse(Vector2 impulse)

@@ -32,6 +32,13 @@ public class Room : MonoBehaviour
         return GetRect().Contains(point);
     }
 
+    // The nearest point to this one within the room's walls.
+    public Vector3 ClampInRoom(Vector3 point)
+    {
+        Rect r = GetRect();
+        return new Vector3(Mathf.Clamp(point.x, r.xMin, r.xMax - 0.01f), Mathf.Clamp(point.y, r.yMin, r.yMax - 0.01f), point.z);
+    }
+
     // The whole room is on screen (not partly scrolled in).
     public bool IsFullyInRoom()
     {

@@ -97,8 +97,7 @@ public class SystemLevel : Singleton<SystemLevel>
         if (m_currentRoom != null && m_currentRoom.IsPointInRoom(at)) return;
         if (m_currentRoom != null && m_currentRoom.GetDoorsLocked())
         {
-            Rect r = m_currentRoom.GetRect();
-            hero.transform.position = new Vector3(Mathf.Clamp(at.x, r.xMin, r.xMax - 0.01f), Mathf.Clamp(at.y, r.yMin, r.yMax - 0.01f), hero.transform.position.z);
+            hero.transform.position = m_currentRoom.ClampInRoom(hero.transform.position);
             return;
         }
         Room next = m_mapGenerator.GetRoomAt(at);
