@@ -92,7 +92,7 @@ public class BossEncounter : MonoBehaviour
         PlayerData pd = hero != null ? hero.GetPlayerData() : SystemLevel.GetHeroPlayerData();
         if (m_teleportRoom != null && m_teleportRoom != SystemLevel.GetCurrentRoom()) SystemLevel.Get.OnTeleportToRoom(m_teleportRoom);
         if (pd == null) yield break;
-        if (pd.GameObject != null) SystemPool.Despawn(pd.GameObject);
+        SystemPool.Despawn(pd.GameObject);
         SystemLevel.Get.SpawnHeroBody(pd, m_portal != null ? (Vector2)m_portal.transform.position + m_playerExitPortalOffset : m_teleportPosition);
     }
 

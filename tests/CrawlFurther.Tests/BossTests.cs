@@ -31,8 +31,14 @@ namespace CrawlFurther.Tests
         {
             host.Panel("Player", "Everyone: skip to level 10");
             host.Panel("Run", "Go to the portal room");
+            IntoThePortal(host, hero);
+        }
+
+        // The hero, in the portal room, walks to its portal and uses it with Accept.
+        internal static void IntoThePortal(HostFixture host, GameObject hero)
+        {
             host.WalkTo(hero, SystemLevel.GetCurrentRoom().GetComponentInChildren<PropPortal>().transform.position);
-            host.Run("key Return");
+            host.Action();
         }
 
         // Job 3: each F10 steps the forced boss through the built bosses and back to random; a run

@@ -122,8 +122,7 @@ namespace CrawlFurther.Tests
             for (int left = SystemMenu.GetBossAttemptsAllowed() - SystemPlayers.GetTotalBossAttempts(); left > 0; left--)
             {
                 hero = SystemLevel.GetHeroObject();
-                m_host.WalkTo(hero, SystemLevel.GetCurrentRoom().GetComponentInChildren<PropPortal>().transform.position);
-                m_host.Action();
+                BossTests.IntoThePortal(m_host, hero);
                 Fell(hero, enc.GetBoss());
                 m_host.Run("frames 200");
             }
