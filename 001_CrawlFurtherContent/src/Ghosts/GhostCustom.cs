@@ -175,7 +175,13 @@ namespace CrawlFurther.Content.Ghosts
         {
             try
             {
-                if (s_cfg == null) Load();
+                if (s_cfg == null)
+                {
+                    var was = (int[,,])s_look.Clone();
+                    Load();
+                    if (s_cfg == null) Array.Copy(was, s_look, was.Length);
+                    else for (int p = 0; p < PartCount; p++) s_look[pid, (int)tier, p] = was[pid, (int)tier, p];
+                }
                 var e = s_entries[pid, (int)tier];
                 if (e != null) e.Value = LookString(Look(pid, tier));
             }
