@@ -79,6 +79,8 @@ namespace CrawlFurther.Content.Ghosts
 
         private int m_applied;
 
+        private float m_baseMax;
+
         private void Update()
         {
             // Does nothing for one body or none, and nothing when the current count has already
@@ -86,7 +88,8 @@ namespace CrawlFurther.Content.Ghosts
             if (bodies <= 1 || m_applied == bodies) return;
             Health h = GetComponent<Health>();
             if (h == null || !h.IsAlive()) return;
-            float baseMax = R.Get<float>(h, "m_healthMaxFinal");
+            if (m_baseMax <= 0f) m_baseMax = R.Get<float>(h, "m_healthMaxFinal");
+            float baseMax = m_baseMax;
             if (baseMax <= 0f) return;
             // Sets both the maximum and the current health, so the body starts at full scaled
             // health. A max of 10 with 3 bodies gives 30 and 30.
@@ -104,6 +107,7 @@ namespace CrawlFurther.Content.Ghosts
             // the indicator off.
             bodies = 0;
             m_applied = 0;
+            m_baseMax = 0f;
         }
     }
 }
