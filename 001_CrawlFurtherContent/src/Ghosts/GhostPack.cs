@@ -658,6 +658,8 @@ namespace CrawlFurther.Content.Ghosts
             {
                 // A half-built prefab must never be handed to a player
                 Plugin.Log.LogError("Ghost form " + form + " (" + ghost.name + ") build failed: " + e);
+                UnityEngine.Object.Destroy(cached);
+                return null;
             }
             s_formPrefabs[key] = cached;
             return cached;
