@@ -277,7 +277,7 @@ namespace CrawlFurther.Content.Ghosts
                     at.z + (Mathf.Sin(angle) > 0f ? 0.6f : -0.6f));
                 // face the artwork the way it is moving, east or west
                 o.transform.localScale = new Vector3(
-                    Mathf.Sin(angle + Mathf.PI / 2f) < 0f ? -1f : 1f, 1f, 1f);
+                    Mathf.Sin(angle) > 0f ? -1f : 1f, 1f, 1f);
             }
         }
 
