@@ -19,6 +19,10 @@ namespace CrawlFurther.Content.Gods.BelMora
             GameObject o = FxFactory.Clone("BloodSplashGenericRandom", name);
             if (o == null || s == null || !s.Has("Play"))
             {
+                if (o != null)
+                {
+                    UnityEngine.Object.Destroy(o);
+                }
                 return null;
             }
             FxFactory.StripChildren(o);
