@@ -285,6 +285,7 @@ namespace CrawlFurther.Content.Gods.BelMora
 				GameObject atk = damage.m_source.m_sourceOwner;
 				var b = atk != null ? atk.GetComponent<BelBehaviour>() : null;
 				if (b == null || !b.Alive) return true;
+				if (!__instance.CanDamage(damage.m_source, hitFriendly)) return true;
 				damage.m_amount *= b.HitOnHeroScale(damage);
 				b.OnHitHero(damage);
 				return true;
