@@ -151,6 +151,7 @@ namespace CrawlFurther.Content.Gods
         private static readonly Dictionary<GameObject, GameObject> s_echo = new Dictionary<GameObject, GameObject>();
         private static readonly Dictionary<Player, float> s_lastEcho = new Dictionary<Player, float>();
         private static readonly Dictionary<PlayerData, int> s_buffs = new Dictionary<PlayerData, int>();
+        private static readonly Dictionary<KeyValuePair<PlayerData, PlayerModifier.eType>, int> s_buffLatest = new Dictionary<KeyValuePair<PlayerData, PlayerModifier.eType>, int>();
 
         public static void Warn(string what, System.Exception e)
         {
@@ -266,7 +267,9 @@ namespace CrawlFurther.Content.Gods
             string src = "modidolwild" + (int)t;
             int n;
             s_buffs.TryGetValue(pd, out n);
-            s_buffs[pd] = n + 1;
+            s_buffs[pd] = ++n;
+            var key = new KeyValuePair<PlayerData, PlayerModifier.eType>(pd, t);
+            s_buffLatest[key] = n;
             pd.GameData.RemoveModifiers(src);
             pd.GameData.AddBaseModifier(src, new PlayerModifier
             {
@@ -278,7 +281,12 @@ namespace CrawlFurther.Content.Gods
             if (aura && JinxFx.SurgeAura != null && p != null)
                 fx = ModAttach.Spawn(JinxFx.SurgeAura, p.gameObject, Vector2.zero, 0.01f, true);
             yield return new WaitForSeconds(time);
-            pd.GameData.RemoveModifiers(src);
+            int latest;
+            if (s_buffLatest.TryGetValue(key, out latest) && latest == n)
+            {
+                s_buffLatest.Remove(key);
+                pd.GameData.RemoveModifiers(src);
+            }
             if (fx != null)
                 fx.Despawn();
         }
