@@ -32,6 +32,7 @@ namespace CrawlFurther.Content.Gods.Jinx
             if (!Alive) return;
             bool still = Body.GetState() == global::Player.ePlayerState.Idle;
             m_still = still ? m_still + Time.deltaTime : 0f;
+            if (Body.GetState() == global::Player.ePlayerState.Running && m_winds > 0) SetWinds(0);
             if (m_winds < MaxWinds && m_still >= WindTime)
             {
                 m_still = 0f;
