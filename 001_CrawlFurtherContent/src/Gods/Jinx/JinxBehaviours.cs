@@ -259,8 +259,8 @@ namespace CrawlFurther.Content.Gods.Jinx
                 var spots = new[] {
                     ModUtil.SafePoint(c, c + new Vector2(-Ring, 4f), 6f),
                     ModUtil.SafePoint(c, c + new Vector2(Ring, 4f), 6f) };
-                foreach (var spot in spots)
-                    FxFactory.SpawnOwned(JinxFx.JackSpawner, spot, Own);
+                for (int i = 0; i < MaxJacks - jacks; i++)
+                    FxFactory.SpawnOwned(JinxFx.JackSpawner, spots[i], Own);
                 StartCoroutine(StringJacks(spots));
             }
         }
