@@ -15,6 +15,7 @@ public class JinxMonster : MonsterBehaviour
     exSprite    m_sprite;
     PlayerData  m_surgeData;
     GameObject  m_surgeFx;
+    int         m_surgeId;
 
     protected override void Awake()
     {
@@ -56,12 +57,13 @@ public class JinxMonster : MonsterBehaviour
         if (pd == null) yield break;
         EndSurge();
         m_surgeData = pd;
+        int id = ++m_surgeId;
         pd.GameData.AddBaseModifier(SurgeModifier,
             new PlayerModifier { m_modify = PlayerModifier.eType.DamageAll, m_type = ValueModifier.eModifierType.Scale, m_value = 1.5f });
         if (m_sprite != null) m_sprite.color = new Color(1f, 0.7f, 0.7f, m_sprite.color.a);
         if (JinxFx.SurgeAura != null) m_surgeFx = ModAttach.Spawn(JinxFx.SurgeAura, gameObject, Vector2.zero, 0.01f, true);
         yield return new WaitForSeconds(t);
-        EndSurge();
+        if (id == m_surgeId) EndSurge();
     }
 
     void EndSurge()
@@ -79,7 +81,7 @@ public class JinxMonster : MonsterBehaviour
         var hero = Monster.HeroPos;
         Vector2 c = Quaternion.Euler(0, 0, Random.Range(0f, 360f)) * Vector2.right * Random.Range(22f, 34f);
         if (JinxFx.PopPuff != null || JinxFx.ConfettiPop != null)
-            SystemPool.Spawn(JinxFx.PopPuff ?? JinxFx.WildCard ?? JinxFx.ConfettiPop, transform.position);
+            SystemPool.Spawn(JinxFx.PopPuff ?? JinxFx.ConfettiPop, transform.position);
         ModUtil.Teleport(gameObject, ModUtil.SafePoint(hero, hero + c, 6f));
         Monster.FaceHero();
     }
