@@ -51,12 +51,20 @@ namespace CrawlFurther.Content.Gods.Kaurn
         public void KrnDrink()
         {
             int eaten = 0;
-            foreach (var node in Registered<KrnNode>.Snapshot())
+            Vector2 me = Me;
+            var rods = new List<KrnNode>();
+            foreach (var candidate in Registered<KrnNode>.Snapshot())
+            {
+                if (candidate == null || !candidate.gameObject.activeInHierarchy) continue;
+                if (!candidate.IsRod) continue;
+                if (((Vector2)candidate.transform.position - me).sqrMagnitude > DrinkReach * DrinkReach) continue;
+                rods.Add(candidate);
+            }
+            rods.Sort((a, b) => ((Vector2)a.transform.position - me).sqrMagnitude
+                .CompareTo(((Vector2)b.transform.position - me).sqrMagnitude));
+            foreach (var node in rods)
             {
                 if (eaten >= MaxDrink) break;
-                if (node == null || !node.gameObject.activeInHierarchy) continue;
-                if (!node.IsRod) continue;
-                if (((Vector2)node.transform.position - Me).sqrMagnitude > DrinkReach * DrinkReach) continue;
                 Vector2 at = node.transform.position;
                 if (KaurnFx.Drain != null) SystemPool.Spawn(KaurnFx.Drain, at);
                 if (KaurnFx.RodDark != null) SystemPool.Spawn(KaurnFx.RodDark, at);
