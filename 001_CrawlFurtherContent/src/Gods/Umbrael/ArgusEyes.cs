@@ -36,7 +36,7 @@ public class ArgusEyes : UmbraelBehaviour
             Flourish(CatchClip);                              // the eye answers
             if (UmbraelFx.ArgusCatch != null) SystemPool.Spawn(UmbraelFx.ArgusCatch, Me);
         }
-        if (m_caught.Count > 16)
+        if (m_caught.Count > 0)
             m_caught.RemoveWhere(g => g == null || !g.activeInHierarchy);
     }
 
