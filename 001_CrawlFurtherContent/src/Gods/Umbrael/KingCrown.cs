@@ -16,6 +16,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
 
         private GameObject m_shade;
         private bool m_court;
+        private GameObject m_crown;
 
         protected override void OnEnable()
         {
@@ -27,6 +28,8 @@ namespace CrawlFurther.Content.Gods.Umbrael
         {
             base.OnDisable();
             if (m_shade != null && m_shade.activeInHierarchy && !SystemMain.GetDeloadInProgress()) SystemPool.Despawn(m_shade);
+            if (m_crown != null && m_crown.activeInHierarchy && !SystemMain.GetDeloadInProgress()) SystemPool.Despawn(m_crown);
+            m_crown = null;
             m_shade = null;
         }
 
@@ -44,6 +47,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             SetStance(BareIdle, BareRun);
             NextBasic(1);
             GameObject crown = UmbraelFx.Crown != null ? SystemPool.Spawn(UmbraelFx.Crown, from) : null;
+            m_crown = crown;
             for (float t = 0f; t < Flight; t += Time.deltaTime)
             {
                 if (crown != null)
@@ -54,6 +58,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
                 yield return null;
             }
             if (crown != null && crown.activeInHierarchy) SystemPool.Despawn(crown);
+            m_crown = null;
             if (UmbraelFx.CrownShade != null)
             {
                 m_shade = SystemPool.Spawn(UmbraelFx.CrownShade, land);
