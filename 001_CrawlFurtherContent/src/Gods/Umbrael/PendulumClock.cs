@@ -109,7 +109,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
                 m_slowing = false;
             }
             foreach (ParticleMotion pm in m_held)
-                if (pm != null && pm.gameObject.activeInHierarchy) pm.enabled = true;
+                if (pm != null) pm.enabled = true;
             m_held.Clear();
         }
     }
