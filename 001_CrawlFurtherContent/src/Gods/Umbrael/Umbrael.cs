@@ -195,6 +195,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
         public void ModUmbRejoin()
         {
             if (m_rushing || m_pale == null) return;
+            if (m_strike != null) { StopCoroutine(m_strike); m_strike = null; }
             if (m_swing != null) { StopCoroutine(m_swing); m_swing = null; }
             StartCoroutine(RushHome());
         }
@@ -236,11 +237,21 @@ namespace CrawlFurther.Content.Gods.Umbrael
         private readonly List<Vector2> m_path = new List<Vector2>();
         private float m_start;
         private bool  m_surging;
+        private readonly List<GameObject> m_ghosts = new List<GameObject>();
 
         protected override void OnEnable()
         {
             base.OnEnable();
             m_surging = false;
+        }
+
+        protected override void OnDisable()
+        {
+            base.OnDisable();
+            bool live = !SystemMain.GetDeloadInProgress();
+            foreach (GameObject g in m_ghosts)
+                if (g != null && g.activeInHierarchy && live) SystemPool.Despawn(g);
+            m_ghosts.Clear();
         }
 
         public void ModUmbSurgeStart()
@@ -274,6 +285,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
 
             DamageSource src = Own;
             GameObject ghost = UmbraelFx.SwarmGhost != null ? SystemPool.Spawn(UmbraelFx.SwarmGhost, path[0]) : null;
+            if (ghost != null) m_ghosts.Add(ghost);
             int bites = 0;
             for (float t = 0f; t <= length; t += Time.deltaTime)
             {
@@ -285,6 +297,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
                 { FxFactory.SpawnOwned(UmbraelFx.GhostBite, p, src, 0f); bites++; }
                 yield return null;
             }
+            if (ghost != null) m_ghosts.Remove(ghost);
             if (ghost != null && ghost.activeInHierarchy) SystemPool.Despawn(ghost);
         }
     }
