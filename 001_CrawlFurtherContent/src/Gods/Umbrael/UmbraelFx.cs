@@ -724,6 +724,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             foreach (GameObject h in new[] { LurkerBite, LurkerAmbush,
                 CoilBite, WyrmBite, WyrmGlassBite })
             {
+                if (h == null) continue;
                 // Handles both echoes of a bite: the one FindEcho returns and the stored full one.
                 // A bite with no full entry yields null, and nulls are skipped.
                 foreach (GameObject e in new[] { FxKit.FindEcho(h),
