@@ -36,6 +36,7 @@ namespace CrawlFurther.Content.Gods.Umbrael {
 		public void ModUmbEclipse() {
 			// Stopping by name first means a repeat restarts the eclipse rather than running two.
 			StopCoroutine("Eclipse");
+			DropCorona();
 			StartCoroutine("Eclipse");
 		}
 		IEnumerator Eclipse() {
