@@ -29,7 +29,8 @@ namespace CrawlFurther.Content.Gods.Vhorrul
         {
             var sheetRef = SpriteSheets.Get(sheet);
             var go = FxFactory.Clone("BloodSplashGenericRandom", name);
-            if (go == null || sheetRef == null || !sheetRef.Has("Play")) return null;
+            if (go == null) return null;
+            if (sheetRef == null || !sheetRef.Has("Play")) { UnityEngine.Object.Destroy(go); return null; }
             FxFactory.StripChildren(go);
             var clipA = new ClipBuilder(sheetRef, "Play", name + "A").Once().Build();
             var clipB = sheetRef.Has("Play2") ? new ClipBuilder(sheetRef, "Play2", name + "B").Once().Build() : null;
