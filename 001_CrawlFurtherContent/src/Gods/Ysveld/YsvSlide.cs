@@ -102,9 +102,9 @@ namespace CrawlFurther.Content.Gods.Ysveld
 
             if (m_curlLeft > 0f)
             {
-                m_curlLeft -= Time.deltaTime;
                 Vector2 here = transform.position;
-                if (!alive || m_curlLeft <= 0f || !m_on) { EndCurl(false); return; }
+                if (!alive || m_curlLeft <= Time.deltaTime || !m_on) { EndCurl(false); return; }
+                m_curlLeft -= Time.deltaTime;
                 if (!ModUtil.Clear(here, here + m_curl.normalized * 8f)) { EndCurl(true); return; } // blocked ahead: the curl ends against a wall
                 if (MonsterAhead(here)) { EndCurl(false); return; }
                 m_trail -= Time.deltaTime;
