@@ -100,6 +100,11 @@ namespace CrawlFurther.Content.Gods.Zhekra
                 }
                 yield return null;
             }
+            if (larva == null || !larva.Alive)
+            {
+                Done(larva);
+                yield break;
+            }
             Vector2 at = larva.Pos;
             Done(larva);
             larva.SendMessage("MsgDespawn", SendMessageOptions.DontRequireReceiver);
