@@ -206,8 +206,8 @@ namespace CrawlFurther.Content.Gods.Zhekra {
           var s = Me;
           var ahead = s + dir * step;
           if (!ModUtil.Clear(s, ahead + dir * 8f)) {
-            var left = new Vector2(-dir.x, dir.y);
-            var right = new Vector2( dir.x,-dir.y);
+            var left = new Vector2(-dir.y, dir.x);
+            var right = new Vector2( dir.y,-dir.x);
             dir = ModUtil.Clear(s, s + left * 10f) ? left
                 : ModUtil.Clear(s, s + right * 10f) ? right : -dir;
             ahead = s + dir * step;
