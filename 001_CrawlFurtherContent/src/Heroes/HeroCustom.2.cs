@@ -670,7 +670,7 @@ namespace CrawlFurther.Content.Heroes
                 }
                 m[f[0]] = col;
             }
-            m["trim"] = mk[2]; m["shadow"] = mk[3];
+            m["trim"] = mk[2]; if (!m.ContainsKey("shadow")) m["shadow"] = mk[3];
             m["hair"] = Block(s_hairShades, Array.IndexOf(s_hairIds, c.Id(PartHair)), 3)[0];
             var swl = new List<ColorSwap>();
             foreach (var kv in m)
