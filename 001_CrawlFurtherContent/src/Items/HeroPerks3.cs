@@ -666,7 +666,15 @@ namespace CrawlFurther.Content.Items
             for (int i = 0; i < 3; i++)
             {
                 GameObject f = m_flies[i];
-                if (f == null || !f.activeInHierarchy) { m_flies[0] = null; return; }
+                if (f == null || !f.activeInHierarchy)
+                {
+                    for (int j = 0; j < 3; j++)
+                    {
+                        if (m_flies[j] != null && m_flies[j].activeInHierarchy) SystemPool.Despawn(m_flies[j]);
+                        m_flies[j] = null;
+                    }
+                    return;
+                }
                 float a = m_orbit + i * 2.094f;
                 Vector2 at = me + new Vector2(Mathf.Cos(a) * 17f, 8f + Mathf.Sin(a) * 7f);
                 f.transform.position = new Vector3(Mathf.Round(at.x), Mathf.Round(at.y), f.transform.position.z);
