@@ -23,6 +23,7 @@ namespace CrawlFurther.Content.Items {
         private Vector3 m_lastPos;
         private GameObject m_shell;  // live barnacle loop
         private bool m_wasSpecial;   // raised special on the hourglass
+        private int m_boons;         // live joker stat boons
 
         private static readonly FieldInfo s_state =
             AccessTools.Field(typeof(Player), "m_state");
@@ -32,13 +33,13 @@ namespace CrawlFurther.Content.Items {
         private void OnDisable() { ClearBoon(); Shell(false); }
 
         private void Shell(bool on) {
-            if (m_shell != null && !m_shell.activeInHierarchy) m_shell = null; // pool slot stolen
+            if (m_shell != null && !m_shell.activeSelf) m_shell = null; // pool slot stolen
             if (on && m_shell == null && ItemPack2.BarnacleLoop != null) {
                 Vector3 fpos = transform.position + new Vector3(0f, -0.5f, 0f);
                 m_shell = SystemPool.Spawn(ItemPack2.BarnacleLoop, fpos);
                 if (m_shell != null) m_shell.transform.parent = transform;
             } else if (!on && m_shell != null) {
-                if (m_shell.activeInHierarchy) SystemPool.Despawn(m_shell);
+                if (m_shell.activeSelf) SystemPool.Despawn(m_shell);
                 m_shell = null;
             }
         }
@@ -46,6 +47,7 @@ namespace CrawlFurther.Content.Items {
         private void ClearBoon() {
             PlayerGameData gd = Data == null ? null : Data.GameData;
             if (gd != null) gd.RemoveModifiers("modjokerswild");
+            m_boons = 0;
         }
 
         private PlayerData Data => m_player != null ? m_player.GetPlayerData() : null;
@@ -174,10 +176,14 @@ namespace CrawlFurther.Content.Items {
                             m_modify = t, m_type = ValueModifier.eModifierType.Multiply,
                             m_value = suit == 1 ? 1.50f : 1.30f
                         });
+                        m_boons++;
                         if (suit == 1) ModInd.Might(gameObject, true, 4f); else ModInd.Haste(gameObject, true, 4f);
                         yield return new WaitForSeconds(4f);
-                        gd.RemoveModifiers("modjokerswild");
-                        if (suit == 1) ModInd.Might(gameObject, false); else ModInd.Haste(gameObject, false);
+                        if (--m_boons <= 0) {
+                            m_boons = 0;
+                            gd.RemoveModifiers("modjokerswild");
+                            if (suit == 1) ModInd.Might(gameObject, false); else ModInd.Haste(gameObject, false);
+                        }
                     }
                     break;
             }
