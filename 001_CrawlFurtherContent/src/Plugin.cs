@@ -126,7 +126,7 @@ namespace CrawlFurther.Content
             if (note)
             {
                 // This timer is only counted down here, so it advances only while OnGUI runs.
-                s_noteTime -= Time.unscaledDeltaTime;
+                if (Event.current.type == EventType.Repaint) s_noteTime -= Time.unscaledDeltaTime;
                 GUI.color = new Color(0.8f, 0.9f, 1f, Mathf.Clamp01(s_noteTime));
                 y = Line("(Crawl: Further) " + s_note, y, w);
             }
