@@ -348,7 +348,7 @@ namespace CrawlFurther.Content.Secrets {
       foreach (float dir in new[] { -28f, -14f, 0.01f, 14f, 28f })
         spread.Add(Kit.AddEffect(p, GoldFx.Quill, false, false, 12f, 21f, dir));
       AttackData a2 = Kit.Attack(decree,
-        Kit.Shot(sh, "Quills", "ModGoldTreasurerQuills2", 3, null, 0.03f, quills.ToArray()).Speed(1.15f).Build(),
+        Kit.Shot(sh, "Quills", "ModGoldTreasurerQuills2", 3, null, 0.03f, spread.ToArray()).Speed(1.15f).Build(),
         0.45f, 40f, 110f, 40f);
       // the middle quill of the final volley is a finisher that marks
       int entryFatal = Kit.AddEffect(p, FxKit.Finisher(GoldFx.Quill, "ModGoldQuillEntry",
