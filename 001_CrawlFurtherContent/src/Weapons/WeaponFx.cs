@@ -288,8 +288,26 @@ namespace CrawlFurther.Content.Weapons
         static void Pierce(GameObject go) {
             DamageEffect de = go != null ? go.GetComponent<DamageEffect>() : null;
             if (de == null || de.m_contactData == null) return;
-            foreach (ContactData cd in de.m_contactData)
-                if (cd != null) cd.m_destroyOnHit = (cd.m_layerMask.value & (1 << LayerWall)) != 0;
+            List<ContactData> walls = new List<ContactData>();
+            foreach (ContactData cd in de.m_contactData) {
+                if (cd == null) continue;
+                int m = cd.m_layerMask.value;
+                bool wall = (m & (1 << LayerWall)) != 0;
+                if (wall && (m & (1 << LayerMonster)) != 0) {
+                    // a contact on both layers is split: walls move to a contact of their own
+                    cd.m_layerMask = (LayerMask)(m & ~(1 << LayerWall));
+                    walls.Add(new ContactData {
+                        m_layerMask = (LayerMask)(1 << LayerWall),
+                        m_destroyOnHit = true, m_spawnOnHit = cd.m_spawnOnHit,
+                        m_spawnDirection = cd.m_spawnDirection,
+                        m_knockbackDirection = cd.m_knockbackDirection,
+                        m_spawnAtMiddle = cd.m_spawnAtMiddle, m_hitCorpses = cd.m_hitCorpses,
+                        m_hitFriendly = cd.m_hitFriendly });
+                    wall = false;
+                }
+                cd.m_destroyOnHit = wall;
+            }
+            de.m_contactData.AddRange(walls);
         }
 
         // a visual with both optional effect flags switched on
