@@ -47,7 +47,7 @@ public class WpnGlaiveFx : MonoBehaviour
         {
             float spd = Mathf.Lerp(OutSpeed, 30f, m_t / OutTime);
             Vector2 step = m_dir * spd * dt;
-            if (!ModUtil.Clear(p, p + m_dir * 6f))
+            if (!ModUtil.Clear(p, p + m_dir * Mathf.Max(6f, step.magnitude)))
             {
                 WpnUtil.Spawn(WeaponFx.ImpWall("Moonglaive"), p + m_dir * 5f, null, 0f);
                 m_phase = 2; m_t = 0f;
