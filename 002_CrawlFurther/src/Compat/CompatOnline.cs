@@ -341,9 +341,9 @@ namespace CrawlFurther.Compat
                     Type p = s_asm.GetType("CrawlOnline.Plugin", false);
                     FieldInfo f = p != null ? p.GetField("CfgOverlayKey", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static) : null;
                     ConfigEntry<KeyCode> e = f != null ? f.GetValue(null) as ConfigEntry<KeyCode> : null;
-                    return e != null ? (int)e.Value : 282;     // KeyCode.F8
+                    return e != null ? (int)e.Value : (int)KeyCode.F8;
                 }
-                catch { return 282; }
+                catch { return (int)KeyCode.F8; }
             }
         }
 
