@@ -229,7 +229,7 @@ namespace CrawlFurther.Diagnostics
                     {
                         // Keyed by texture, first frame and field rather than by clip name.
                         var tag = clip.frameInfos.Count == 0
-                            ? "empty" : atlasTex.GetInstanceID() + ":" + clip.frameInfos[0].index + ":" + f;
+                            ? "empty:" + pic + ":" + f : atlasTex.GetInstanceID() + ":" + clip.frameInfos[0].index + ":" + f;
                         if (frameOwner.TryGetValue(tag, out other) && other != pic)
                             Bad(pic + ": " + f + " first frame is the same picture as " + other + "'s");
                         else frameOwner[tag] = pic;
