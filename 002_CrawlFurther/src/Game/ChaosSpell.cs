@@ -427,7 +427,7 @@ namespace CrawlFurther.Game
             // one named after the second spell puts the new spell in the slot. The slot is fetched
             // again when the button runs because the state may have changed since the prompt
             // opened.
-            Action replace = () => Safe(() => { Replace(pd, prefab); });
+            Action replace = () => Safe(() => { Slot s = Get(pd, false); if (s != null) EndCast(pd, s); Replace(pd, prefab); });
             Action thisOne = () => Safe(() => { Slot s = Get(pd, true); EndCast(pd, s); Put(pd, s, prefab); });
             Singleton<SystemMenu>.Get.ShowPrompt(PickTitle, string.Format(PickText, Name(prefab)),
                 Name(f), replace, Name(o), thisOne, pd.Id);
@@ -446,8 +446,8 @@ namespace CrawlFurther.Game
             PlayerData pd = Owner(gd);
             Slot s;
             if (pd == null || !s_slots.TryGetValue(pd.Id, out s)) return;
-            // Only the prefab and instance fields are traded back here. Charge and special attack
-            // are left to the game's rebuild.
+            // The prefab, instance and charge are traded back here. The special attack is left to
+            // the game's rebuild.
             if (s.swapped)
             {
                 // Mid-cast: the two spells trade back before the game rebuilds the instances.
@@ -458,6 +458,13 @@ namespace CrawlFurther.Game
                 R.Set(gd, "m_powerupSwappable", s.inst);
                 s.prefab = prefab;
                 s.inst = inst;
+                Player body = Body(pd);
+                if (body != null)
+                {
+                    float c = R.Get<float>(body, "m_specialCharge");
+                    R.Set(body, "m_specialCharge", s.charge);
+                    s.charge = c;
+                }
             }
             // The Slot's instance is despawned before the rebuild, and AfterInstantiate spawns a
             // fresh one afterwards.
