@@ -21,6 +21,7 @@ namespace CrawlFurther.Gods
         MenuTextMenu[] m_lists = new MenuTextMenu[2];
         readonly bool[] m_listActive = new bool[2], m_listEnabled = new bool[2];
         bool m_portraitWasActive = true;
+        bool m_enablePending;
         int m_focus;
         int m_openFrame;
         string m_oldName;
@@ -88,7 +89,7 @@ namespace CrawlFurther.Gods
             {
                 var l = m_lists[i];
                 m_listActive[i] = l && l.gameObject.activeSelf;
-                m_listEnabled[i] = l && l.enabled;
+                if (!m_enablePending) m_listEnabled[i] = l && l.enabled;
                 // Deactivate now: MenuTextMenu.Update resets its colours every
                 // frame even when disabled, so it flashed for a frame on open.
                 if (l)
@@ -179,7 +180,7 @@ namespace CrawlFurther.Gods
                 // Enable later: enabling in the SAME frame as SetActive(true)
                 // hands the lists an activation frame, and Update zeroes their
                 // alpha while they still hold menu focus.
-                if (isActiveAndEnabled) StartCoroutine(EnableListsLater());
+                if (isActiveAndEnabled) { m_enablePending = true; StartCoroutine(EnableListsLater()); }
                 else RestoreListsEnabled();
             }
             finally
@@ -205,6 +206,7 @@ namespace CrawlFurther.Gods
 
         void RestoreListsEnabled()
         {
+            m_enablePending = false;
             for (int i = 0; i < 2; i++)
                 if (m_lists[i]) m_lists[i].enabled = m_listEnabled[i];
         }
