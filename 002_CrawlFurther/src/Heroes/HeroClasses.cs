@@ -20,6 +20,7 @@ namespace CrawlFurther.Heroes
         public static readonly Dictionary<int, int> Chosen = new Dictionary<int, int>();
         private static readonly Dictionary<string, exSpriteAnimClip> s_portraits = new Dictionary<string, exSpriteAnimClip>();
         private static readonly Dictionary<string, UnityEngine.Object> s_cache = new Dictionary<string, UnityEngine.Object>();
+        private static readonly Dictionary<PlayerGameData, int> s_goldGiven = new Dictionary<PlayerGameData, int>();
 
         /// <summary>
         /// Adds an origin once per id. Free origins go before the first tiered one,
@@ -182,7 +183,14 @@ namespace CrawlFurther.Heroes
                         gd.SetWeaponData(data);
                     }
                 }
-                if (def.gold != 0) gd.DebugIncrementLifeStat(PlayerStats.eStat.Gold, def.gold);
+                int given;
+                s_goldGiven.TryGetValue(gd, out given);
+                if (gd.StatsGame.GetStat(PlayerStats.eStat.Gold) < given) given = 0;   // a new game cleared the stats
+                if (def.gold != given)
+                {
+                    gd.DebugIncrementLifeStat(PlayerStats.eStat.Gold, def.gold - given);
+                    s_goldGiven[gd] = def.gold;
+                }
             }
             foreach (var m in def.modifiers) gd.AddBaseModifier(MOD_SOURCE, m);
             foreach (string spellName in def.powerups)
