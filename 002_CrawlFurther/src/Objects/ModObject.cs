@@ -128,6 +128,7 @@ namespace CrawlFurther.Objects
         {
             m_spent = false;
             m_uses = 0;
+            NextOf("Use", "Idle");
             Play(Has(state) ? state : "Idle");
         }
 
