@@ -224,9 +224,10 @@ namespace CrawlFurther.Testing
             }
             m_page = Mathf.Clamp(m_page, 0, sections.Count - 1);
 
+            int page = m_page;
             GUILayout.BeginHorizontal();
             for (int i = 0; i < sections.Count; i++)
-                if (GUILayout.Button(sections[i].Name, i == m_page ? m_lit : m_button)) m_page = i;
+                if (GUILayout.Button(sections[i].Name, i == m_page ? m_lit : m_button)) page = i;
             GUILayout.FlexibleSpace();
             if (GUILayout.Button("Close (" + TestMode.PanelKey + ")", m_button)) Queue("Close", Close);
             GUILayout.EndHorizontal();
@@ -256,6 +257,7 @@ namespace CrawlFurther.Testing
             }
 
             GUILayout.EndHorizontal();
+            m_page = page;
             GUI.DragWindow(new Rect(0f, 0f, 10000f, 28f));
         }
 
