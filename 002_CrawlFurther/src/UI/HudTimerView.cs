@@ -116,7 +116,7 @@ namespace CrawlFurther.UI
             for (int i = 0; i < Players; ++i)
             {
                 var p = m_panels[i];
-                if (p != null && p.gp != gps[i])
+                if (p != null && !ReferenceEquals(p.gp, gps[i]))
                 {
                     if (p.root != null) Object.Destroy(p.root);
                     p = m_panels[i] = null;
@@ -198,7 +198,7 @@ namespace CrawlFurther.UI
                 return;
             }
 
-            if (p.root == null && !Build(p))
+            if ((p.root == null || (m_nameRef == null && p.items.Count < list.Count)) && !Build(p))
                 return;
 
             while (p.items.Count < list.Count)
@@ -285,7 +285,7 @@ namespace CrawlFurther.UI
         {
             float iconW = it.icon.enabled ? it.iconR.bounds.size.x : 0f;
             if (it.icon.enabled)
-                it.icon.transform.position = new Vector3(x + iconW * 0.5f, y, z);
+                it.icon.transform.position = new Vector3(x, y, z);
 
             float tx = x + iconW + (iconW > 0f ? it.textR.bounds.size.y * 0.15f : 0f);
             it.text.transform.position = new Vector3(tx, y, z);
@@ -337,7 +337,7 @@ namespace CrawlFurther.UI
 
         static void Show(Item it, bool on)
         {
-            if (it.root.activeSelf != on)
+            if (it.root != null && it.root.activeSelf != on)
                 it.root.SetActive(on);
         }
 
@@ -350,6 +350,8 @@ namespace CrawlFurther.UI
                 m_iconRef = Util.R.Get<exSprite>(p.gp, "m_portrait");
             if (m_nameRef == null || m_nameRef.font == null)
                 return false;
+            if (p.root != null)
+                return true;
 
             p.root = new GameObject("CrawlFurther.HudTimers");
             p.root.layer = p.gp.gameObject.layer;
