@@ -1154,7 +1154,7 @@ namespace CrawlFurther.UI
             found = 0; total = 0;
             foreach (var e in lib.m_weapons)
             {
-                if (!s_mod.Contains(e)) { total++; if (e.IsFound(string.Empty)) found++; }
+                if (!s_mod.Contains(e)) { total++; if (e.IsFound(userUid)) found++; }
             }
             s_fRatioW.SetValue(stats, (float)found / (float)total);
 
@@ -1162,7 +1162,7 @@ namespace CrawlFurther.UI
             int done = 0; total = 0;
             foreach (var m in lib.m_monsters)
             {
-                if (!s_mod.Contains(m)) { total++; if (m.GetHighScore(string.Empty) >= m.m_targetScore) done++; }
+                if (!s_mod.Contains(m)) { total++; if (m.GetHighScore(userUid) >= m.m_targetScore) done++; }
             }
             s_fCountC.SetValue(stats, done);
             s_fRatioC.SetValue(stats, (float)done / (float)total);
