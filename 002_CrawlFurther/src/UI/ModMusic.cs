@@ -409,13 +409,14 @@ namespace CrawlFurther.UI
 
             // Egy PlayMusic-on belul mindegyik hivas ugyanazt kapja, kulonben a crossfade
             // minden ilyenkor elinditott egy jat uj hangot.
-            if (cue == s_lastRequest && s_lastChoice != null)
+            if (cue == s_lastRequest && s_lastChoice != null && Floor() == s_lastFloor)
             {
                 return s_lastChoice;
             }
 
             s_lastRequest = cue;
             s_lastChoice = cue;
+            s_lastFloor = Floor();
 
             if (s_clips.Count > 0 && Eligible(cue) && UnityEngine.Random.value < UiSettings.CustomMusicChance)
             {
@@ -447,6 +448,7 @@ namespace CrawlFurther.UI
         private static AudioCue s_lastRequest;
         private static AudioCue s_lastChoice;
         private static AudioClip s_lastTrack;
+        private static int s_lastFloor = int.MinValue;
         private static AudioCue s_pinned;
         private static int s_pinnedFloor = int.MinValue;
 
