@@ -61,15 +61,15 @@ namespace CrawlFurther.UI
         private static void Load()
         {
             if (s_loaded) return;
-            s_loaded = true;
             try
             {
-                if (!System.IO.File.Exists(PathOf)) return;
+                if (!System.IO.File.Exists(PathOf)) { s_loaded = true; return; }
                 foreach (string line in System.IO.File.ReadAllLines(PathOf))
                 {
                     string t = line.Trim();
                     if (t.Length > 0 && !t.StartsWith("#")) s_found.Add(t);
                 }
+                s_loaded = true;
             }
             catch (Exception e) { FurtherCore.Log.LogWarning("Secrets: could not read " + FILE + ": " + e.Message); }
         }
@@ -92,7 +92,7 @@ namespace CrawlFurther.UI
             if (string.IsNullOrEmpty(id) || TestMode.Active) return;
             Load();
             if (!s_found.Add(id)) return;
-            Save();
+            if (s_loaded) Save();
             SecretDef e = Find(id);
             FurtherCore.Log.LogInfo("Secret found: " + id + (e != null ? " (" + e.name + ")" : " (not registered)"));
             try
