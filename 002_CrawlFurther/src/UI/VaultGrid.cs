@@ -591,7 +591,7 @@ namespace CrawlFurther.UI
                 text = R.Get<string>(desc, "m_originalText") ?? string.Empty;
             }
 
-            if (text.Length == 0) return;
+            if (text.Length == 0) { desc.gameObject.SetActive(false); return; }
             desc.gameObject.SetActive(true);
 
             float lineH = TextFit.LineHeight(desc.GetComponent<TextMesh>());
