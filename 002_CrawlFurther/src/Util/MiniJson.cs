@@ -120,7 +120,13 @@ namespace CrawlFurther.Util
             if (v is bool) { sb.Append((bool)v ? "true" : "false"); return; }
             if (v is float) { sb.Append(((float)v).ToString("R", CultureInfo.InvariantCulture)); return; }
             if (v is double) { sb.Append(((double)v).ToString("R", CultureInfo.InvariantCulture)); return; }
-            if (v is IConvertible) { sb.Append(Convert.ToString(v, CultureInfo.InvariantCulture)); return; }
+            if (v is IConvertible)
+            {
+                TypeCode tc = ((IConvertible)v).GetTypeCode();
+                if (tc >= TypeCode.SByte && tc <= TypeCode.Decimal) sb.Append(Convert.ToString(v, CultureInfo.InvariantCulture));
+                else Quote(sb, Convert.ToString(v, CultureInfo.InvariantCulture));
+                return;
+            }
 
             var dict = v as System.Collections.IDictionary;
             if (dict != null)
