@@ -69,6 +69,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
 
       // Ordinary hero arrows loosed at the pane itself.
       Vector2 c = Pos + new Vector2(0f, GlassTop * 0.5f);
+      m_turned.RemoveWhere(m => m == null || !m.gameObject.activeInHierarchy);
       HeroShots.Near(c, GlassTop, m_near);
       for (int i = 0; i < m_near.Count; i++)
       {

@@ -93,6 +93,7 @@ namespace CrawlFurther.Content.Gods.Umbrael {
 				Flash();
 			}
 			// Hero shots near the middle of the glass are gathered into the reused m_near list.
+			m_turned.RemoveWhere(m => m == null || !m.gameObject.activeInHierarchy);
 			HeroShots.Near(Pos + new Vector2(0f, 9f), GlassTop, m_near);
 			foreach (ParticleMotion m in m_near) {
 				if (m_turned.Contains(m) || !OnGlass(m.transform.position)) {
