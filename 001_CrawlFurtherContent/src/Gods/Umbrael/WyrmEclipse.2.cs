@@ -25,7 +25,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
       m_corona = null;
     }
 
-    public void ModUmbEclipse() { StopCoroutine("Eclipse"); StartCoroutine("Eclipse"); }
+    public void ModUmbEclipse() { StopCoroutine("Eclipse"); DropCorona(); StartCoroutine("Eclipse"); }
 
     private IEnumerator Eclipse()
     {
