@@ -230,12 +230,14 @@ namespace CrawlFurther.Content.Ghosts
     {
         public int bodies;
         private int m_applied;
+        private float m_baseMax;
         private void Update()
         {
             if (bodies <= 1 || m_applied == bodies) return;
             Health hp = GetComponent<Health>();
             if (hp == null || !hp.IsAlive()) return;
-            float baseMax = R.Get<float>(hp, "m_healthMaxFinal");
+            if (m_baseMax <= 0f) m_baseMax = R.Get<float>(hp, "m_healthMaxFinal");
+            float baseMax = m_baseMax;
             if (baseMax <= 0f) return;
             R.Set(hp, "m_healthMaxFinal", baseMax * bodies);
             R.Set(hp, "m_healthCurrent", baseMax * bodies);
@@ -247,6 +249,7 @@ namespace CrawlFurther.Content.Ghosts
             if (m_applied > 0) ModInd.Set(gameObject, GhostV11.HoardInd, false, 0f);
             bodies = 0;
             m_applied = 0;
+            m_baseMax = 0f;
         }
     }
 
