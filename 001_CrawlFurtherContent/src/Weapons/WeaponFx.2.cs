@@ -74,7 +74,7 @@ namespace CrawlFurther.Content.Weapons
                 Mathf.Cos(m_heading * Mathf.Deg2Rad),
                 Mathf.Sin(m_heading * Mathf.Deg2Rad));
 
-            if (!ModUtil.Clear(pos, pos + dir * 5f))
+            if (!ModUtil.Clear(pos, pos + dir * Mathf.Max(5f, m_speed * Time.deltaTime)))
             {
                 WpnUtil.Spawn(WeaponFx.ImpWall("Grudgestone"), pos + dir * 4f, null);
                 SystemPool.Despawn(gameObject);
