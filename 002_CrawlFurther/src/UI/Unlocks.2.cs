@@ -205,11 +205,10 @@ namespace CrawlFurther.UI
         public static void Load()
         {
             if (s_loaded) return;
-            s_loaded = true;
 
             try
             {
-                if (!File.Exists(Path)) return;
+                if (!File.Exists(Path)) { s_loaded = true; return; }
 
                 foreach (var line in File.ReadAllLines(Path))
                 {
@@ -234,6 +233,7 @@ namespace CrawlFurther.UI
                         s_counts[key] = Math.Max(0, n);
                     }
                 }
+                s_loaded = true;
             }
             catch (Exception e)
             {
@@ -244,7 +244,7 @@ namespace CrawlFurther.UI
         // Written only when something was counted.
         public static void Save()
         {
-            if (!s_dirty) return;
+            if (!s_dirty || !s_loaded) return;
 
             try
             {
