@@ -5,7 +5,7 @@ using UnityEngine;
 namespace CrawlFurther.Content.Gods.Jinx
 {
     /// <summary>
-    /// A blow that has not moved (v2.3.a #3): still for a beat, Jack wears two sand-ring
+    /// A blow that has not moved: still for a beat, Jack wears two sand-ring
     /// indicators (up to three); his next punch is stronger for each ring, and swings.
     /// Movement quenches them. The windup is legible before it lands.
     /// </summary>

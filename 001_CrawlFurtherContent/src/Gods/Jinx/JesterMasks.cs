@@ -5,7 +5,7 @@ using UnityEngine;
 namespace CrawlFurther.Content.Gods.Jinx
 {
     /// <summary>
-    /// Comedy and Tragedy (v1.2): two sprite masks, sprite-only (the player's hitbox
+    /// Comedy and Tragedy: two sprite masks, sprite-only (the player's hitbox
     /// does not follow). Comedy (default) moves faster; Tragedy takes less and
     /// uses the other basic attack. TURN: swap with a theatrical flip.
     /// </summary>

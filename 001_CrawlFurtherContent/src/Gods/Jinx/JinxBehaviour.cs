@@ -81,7 +81,7 @@ namespace CrawlFurther.Content.Gods.Jinx
             return d.sqrMagnitude < 0.01f ? 0f : Mathf.Atan2(d.y, d.x) * Mathf.Rad2Deg;
         }
 
-        /// <summary>The player is mid-swing — the only legal arm-change window (v1.2).</summary>
+        /// <summary>The player is mid-swing — the only legal arm-change window.</summary>
         protected bool InAttack { get { return Body != null && Body.GetInAttackState(); } }
 
         /// <summary>
@@ -97,7 +97,7 @@ namespace CrawlFurther.Content.Gods.Jinx
             return Mathf.Abs(Mathf.DeltaAngle(Mathf.Atan2(toMe.y, toMe.x) * Mathf.Rad2Deg, p.GetFaceAngle())) <= degrees;
         }
 
-        // ---------- stance (the time-standing mask, composed as data — v2.1) ----------
+        // ---------- stance (the time-standing mask, composed as data) ----------
 
         protected void Ensure(exSpriteAnimClip clip)
         {
@@ -126,7 +126,7 @@ namespace CrawlFurther.Content.Gods.Jinx
                 Anim.Play(run.name);
         }
 
-        // ---------- timed hold (v1.2 proof pass) ----------
+        // ---------- timed hold ----------
 
         /// <summary>
         /// Freeze in play for a beat: the game's own stun plus a held pose.
@@ -142,7 +142,7 @@ namespace CrawlFurther.Content.Gods.Jinx
             }
         }
 
-        /// <summary>A one-shot theatrical beat (v1.2): idle and run only, never a held move.</summary>
+        /// <summary>A one-shot theatrical beat: idle and run only, never a held move.</summary>
         protected void Flourish(exSpriteAnimClip clip)
         {
             if (Body == null || clip == null || !Alive) return;
@@ -151,7 +151,7 @@ namespace CrawlFurther.Content.Gods.Jinx
                 Body.StartStatusAnimation(clip);
         }
 
-        // ---------- arm change as accounting (v1.2) ----------
+        // ---------- arm change as accounting ----------
 
         protected void NextBasic(int index)
         {
@@ -179,11 +179,11 @@ namespace CrawlFurther.Content.Gods.Jinx
         protected void SpeedScale(float k)
         {
             if (Move == null) return;
-            if (Mathf.Abs(k - 1f) < 0.001f) Move.ResetSpeedMultiplier(); // return to the component's own base (v2.3.a)
+            if (Mathf.Abs(k - 1f) < 0.001f) Move.ResetSpeedMultiplier(); // return to the component's own base
             else Move.SetSpeedMultiplier(k);
         }
 
-        /// <summary>Override the stick with a direction (v2.3.a); null releases the override.</summary>
+        /// <summary>Override the stick with a direction; null releases the override.</summary>
         protected void Steer(System.Nullable<Vector2> input)
         {
             if (Move == null) return;

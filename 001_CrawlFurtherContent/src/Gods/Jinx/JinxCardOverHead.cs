@@ -4,7 +4,7 @@ using UnityEngine;
 namespace CrawlFurther.Content.Gods.Jinx
 {
     /// <summary>
-    /// The living card (v2.3.h): the playing card rides over the head of the
+    /// The living card: the playing card rides over the head of the
     /// nearest Jinx, pixel-snapped and just in front of the body.
     /// </summary>
     public class JinxCardOverHead : MonoBehaviour

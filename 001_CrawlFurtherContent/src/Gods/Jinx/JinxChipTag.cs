@@ -2,6 +2,6 @@ using UnityEngine;
 
 namespace CrawlFurther.Content.Gods.Jinx
 {
-    /// <summary>Tags my chip so the pixel chain leaves it pure (v2.3.c).</summary>
+    /// <summary>Tags my chip so the pixel chain leaves it pure.</summary>
     public class JinxChipTag : MonoBehaviour { }
 }
