@@ -28,7 +28,7 @@ namespace CrawlFurther.Content
             });
             Diagnostics.SelfTest.AddSection(900, "custom heroes", delegate { Heroes.HeroCustom.SelfCheck(Bad); });
             Diagnostics.SelfTest.AddSection(1000, "custom ghosts", delegate { Ghosts.GhostCustom.SelfCheck(Bad); });
-            Diagnostics.SelfTest.AddSection(1100, "ghost forms", delegate { Ghosts.GhostV11.SelfCheck(Bad); });
+            Diagnostics.SelfTest.AddSection(1100, "ghost forms", delegate { Ghosts.GhostFodder.SelfCheck(Bad); });
             Diagnostics.SelfTest.AddSection(1500, "silver uniques", delegate {
                 Content.Secrets.SilverPack.SelfCheck(Bad);
                 Content.Secrets.MonsterSecrets.SelfCheck(Bad);

@@ -61,7 +61,7 @@ namespace CrawlFurther.Content
             Monsters.MonsterEvents.AttackSpawned += Items.HeroItemHooks.EffectSpawned;
             Gods.ImpactThemes.Register();
 
-            Unlocks.EctoRefunding = () => Ghosts.GhostV11.Refunding;
+            Unlocks.EctoRefunding = () => Ghosts.GhostFodder.Refunding;
             CrawlFurther.Heroes.HeroClasses.CustomHeroes = new Heroes.CustomHeroSlots();
             CrawlFurther.Gods.SlotGods.AddEntries = Content.Gods.GodSlots.AddItems;
             CrawlFurther.Gods.SlotGods.HideExtras = Content.Gods.GodSlots.HideExtras;

@@ -113,7 +113,7 @@ namespace CrawlFurther.Content
             MonsterEvents.AttackSpawned += HeroItemHooks.EffectSpawned;
 
             ImpactThemes.Register();
-            Unlocks.EctoRefunding = () => Content.Ghosts.GhostV11.Refunding;
+            Unlocks.EctoRefunding = () => Content.Ghosts.GhostFodder.Refunding;
             HeroClasses.CustomHeroes = new CustomHeroSlots();
             SlotGods.AddEntries = GodSlots.AddItems;
             SlotGods.HideExtras = GodSlots.HideExtras;

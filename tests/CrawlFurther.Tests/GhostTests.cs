@@ -44,7 +44,7 @@ namespace CrawlFurther.Tests
                     Assert.Same(GhostPack.PlainBlob(p3), p3.GetFodderPrefab());
                     Assert.Contains("The POLTERGEIST ghost cannot pick Gel Blob", Panel("Gel Blob"));
                     Assert.Contains("P3 is a BANSHEE ghost", Panel("BANSHEE"));
-                    Assert.Same(GhostV11.Keener.gameObject, p3.GetFodderPrefab());
+                    Assert.Same(GhostFodder.Keener.gameObject, p3.GetFodderPrefab());
                     Assert.Contains("SILVER SHADE is still locked", Panel("SILVER SHADE"));
                     Assert.Equal(GhostForm.Banshee, GhostPack.FormOf(p3));
 
@@ -149,7 +149,7 @@ namespace CrawlFurther.Tests
                 Endless();
                 m_host.Run("frames 40");
                 m_host.Keys("Keypad9");
-                Player keener = SystemLevel.GetCurrentRoom().GetComponentsInChildren<Player>().FirstOrDefault(p => p.name.StartsWith(GhostV11.Keener.name));
+                Player keener = SystemLevel.GetCurrentRoom().GetComponentsInChildren<Player>().FirstOrDefault(p => p.name.StartsWith(GhostFodder.Keener.name));
                 Assert.NotNull(keener);
                 m_host.Keys("Keypad5");
                 Assert.Same(keener.gameObject, p3.GameObject);

@@ -131,7 +131,7 @@ namespace CrawlFurther.Content.Ghosts
         {
             // -1 means the prefix could not read the stats. Refunds do not
             // count.
-            if (__state < 0f || GhostV11.Refunding) { return; }
+            if (__state < 0f || GhostFodder.Refunding) { return; }
             try
             {
                 PlayerData pd = SystemPlayers.GetPlayer(

@@ -63,12 +63,12 @@ namespace CrawlFurther.Content.Ghosts
             if (pd == null) return;
             if (pd.Ectoplasm < 3f || !pd.SpendEctoplasm(3f))
             {
-                if (GhostV11.WailFizzle != null)
-                    SystemPool.Spawn(GhostV11.WailFizzle, Pos + new Vector2(8f, 14f));
+                if (GhostFodder.WailFizzle != null)
+                    SystemPool.Spawn(GhostFodder.WailFizzle, Pos + new Vector2(8f, 14f));
                 return;
             }
-            if (GhostV11.WailRing != null)
-                SystemPool.Spawn(GhostV11.WailRing, Pos + new Vector2(0f, 12f));
+            if (GhostFodder.WailRing != null)
+                SystemPool.Spawn(GhostFodder.WailRing, Pos + new Vector2(0f, 12f));
             GameObject hero = ModUtil.Hero();
             if (hero == null) return;
             if (((Vector2)hero.transform.position - (Pos + new Vector2(0f, 6f))).magnitude > 40f) return;
@@ -84,8 +84,8 @@ namespace CrawlFurther.Content.Ghosts
             KindlerFuse fuse = KindlerFuse.Nearest(pd, Pos, 140f);
             if (fuse == null)
             {
-                if (GhostV11.IgniteFizzle != null)
-                    SystemPool.Spawn(GhostV11.IgniteFizzle, Pos + new Vector2(10f, 12f));
+                if (GhostFodder.IgniteFizzle != null)
+                    SystemPool.Spawn(GhostFodder.IgniteFizzle, Pos + new Vector2(10f, 12f));
                 return;
             }
             fuse.Detonate(pd);
@@ -96,9 +96,9 @@ namespace CrawlFurther.Content.Ghosts
         {
             KindlerFuse want = ghost && !OverBody() ? KindlerFuse.Nearest(Pd, Pos, 140f) : null;
             if (want == m_lit) return;
-            if (m_lit != null) ModInd.Set(m_lit.gameObject, GhostV11.FuseSpark, false, 0f);
+            if (m_lit != null) ModInd.Set(m_lit.gameObject, GhostFodder.FuseSpark, false, 0f);
             m_lit = want;
-            if (m_lit != null) ModInd.Set(m_lit.gameObject, GhostV11.FuseSpark, true, 0f);
+            if (m_lit != null) ModInd.Set(m_lit.gameObject, GhostFodder.FuseSpark, true, 0f);
         }
 
         /// <summary>True when a usable fodder prop is in reach of the player.</summary>
@@ -123,18 +123,18 @@ namespace CrawlFurther.Content.Ghosts
             foreach (ModMonster m in FindObjectsOfType<ModMonster>())
             {
                 Player fp = m.GetComponent<Player>();
-                if (!GhostV11.Owns(fp, pd, "ModFodGargling")) continue;
+                if (!GhostFodder.Owns(fp, pd, "ModFodGargling")) continue;
                 if (!SystemLevel.GetInCurrentRoom(fp.transform.position)) continue;
                 Vector2 at = (Vector2)fp.transform.position + new Vector2(0f, 11f);
-                if (GhostV11.RouseDust != null) SystemPool.Spawn(GhostV11.RouseDust, at);
-                if (hero == null || GhostV11.Stone == null) continue;
+                if (GhostFodder.RouseDust != null) SystemPool.Spawn(GhostFodder.RouseDust, at);
+                if (hero == null || GhostFodder.Stone == null) continue;
                 Vector2 to = (Vector2)hero.transform.position + new Vector2(0f, 6f) - at;
-                FxFactory.SpawnOwned(GhostV11.Stone, at, new DamageSource(null,
+                FxFactory.SpawnOwned(GhostFodder.Stone, at, new DamageSource(null,
                     fp.gameObject, pd), Mathf.Atan2(to.y, to.x) * Mathf.Rad2Deg);
                 n++;
             }
-            if (n == 0 && GhostV11.RouseDust != null)
-                SystemPool.Spawn(GhostV11.RouseDust, Pos + new Vector2(10f, 12f));
+            if (n == 0 && GhostFodder.RouseDust != null)
+                SystemPool.Spawn(GhostFodder.RouseDust, Pos + new Vector2(10f, 12f));
         }
         /// <summary>The ambient effects (Miser's hoard aura; Kindler's spark).</summary>
         private void Update()
@@ -156,9 +156,9 @@ namespace CrawlFurther.Content.Ghosts
         }
         private void ShowHoard(bool on)
         {
-            if (on && m_hoardAura == null && GhostV11.HoardAura != null)
+            if (on && m_hoardAura == null && GhostFodder.HoardAura != null)
             {
-                m_hoardAura = SystemPool.Spawn(GhostV11.HoardAura, transform.position);
+                m_hoardAura = SystemPool.Spawn(GhostFodder.HoardAura, transform.position);
                 if (m_hoardAura != null)
                 {
                     m_hoardAura.transform.parent = transform;
@@ -195,7 +195,7 @@ namespace CrawlFurther.Content.Ghosts
             foreach (KindlerFuse f in s_live)
             {
                 Player gp = f != null ? f.GetComponent<Player>() : null;
-                if (!GhostV11.Owns(gp, owner, "ModFodFusebelly")) continue;
+                if (!GhostFodder.Owns(gp, owner, "ModFodFusebelly")) continue;
                 Vector2 ds = (Vector2)gp.transform.position - from;
                 float s = ds.sqrMagnitude;
                 if (s < bs) { bs = s; best = f; }
@@ -210,8 +210,8 @@ namespace CrawlFurther.Content.Ghosts
         }
         public void Detonate(PlayerData owner)
         {
-            if (GhostV11.FuseBlast != null)
-                FxFactory.SpawnOwned(GhostV11.FuseBlast, transform.position, new DamageSource(null, gameObject, owner), 0f);
+            if (GhostFodder.FuseBlast != null)
+                FxFactory.SpawnOwned(GhostFodder.FuseBlast, transform.position, new DamageSource(null, gameObject, owner), 0f);
             Die();
         }
         private void Die()
@@ -242,11 +242,11 @@ namespace CrawlFurther.Content.Ghosts
             R.Set(hp, "m_healthMaxFinal", baseMax * bodies);
             R.Set(hp, "m_healthCurrent", baseMax * bodies);
             m_applied = bodies;
-            ModInd.Set(gameObject, GhostV11.HoardInd, true, 0f);
+            ModInd.Set(gameObject, GhostFodder.HoardInd, true, 0f);
         }
         private void OnDisable()
         {
-            if (m_applied > 0) ModInd.Set(gameObject, GhostV11.HoardInd, false, 0f);
+            if (m_applied > 0) ModInd.Set(gameObject, GhostFodder.HoardInd, false, 0f);
             bodies = 0;
             m_applied = 0;
             m_baseMax = 0f;
@@ -336,7 +336,7 @@ namespace CrawlFurther.Content.Ghosts
             }
             if (!SystemLevel.GetInCurrentRoom(m_pos))
             {
-                GhostV11.Refund(m_owner, SystemBalance.EctoplasmFodderCost);
+                GhostFodder.Refund(m_owner, SystemBalance.EctoplasmFodderCost);
                 Sink();
                 return;
             }
@@ -352,9 +352,9 @@ namespace CrawlFurther.Content.Ghosts
             if (m_t > 10f || (hero != null && m_state == 1 && ((Vector2)hero.transform.position - m_pos).magnitude < 52f))
             {
                 Player gp = op;
-                if (gp == null || GhostV11.SpawnOwnFodder(gp, m_pos,
-                    GhostV11.Revenant != null ? GhostV11.Revenant.gameObject : null) == null)
-                    GhostV11.Refund(m_owner, SystemBalance.EctoplasmFodderCost);
+                if (gp == null || GhostFodder.SpawnOwnFodder(gp, m_pos,
+                    GhostFodder.Revenant != null ? GhostFodder.Revenant.gameObject : null) == null)
+                    GhostFodder.Refund(m_owner, SystemBalance.EctoplasmFodderCost);
                 Sink();
             }
         }

@@ -29,7 +29,7 @@ public class GhostFormFx : MonoBehaviour
         form = f;
         fuses = GhostPack.FusesGels(m_player != null ? m_player.GetPlayerData() : null);
         if (m_aura != null) { SystemPool.Despawn(m_aura); m_aura = null; }
-        GameObject fx = f == GhostForm.Gleaner ? GhostPack.GleanerAura : GhostV11.AuraFor(f);
+        GameObject fx = f == GhostForm.Gleaner ? GhostPack.GleanerAura : GhostFodder.AuraFor(f);
         if (fx != null)
         {
             m_aura = SystemPool.Spawn(fx, transform.position);
@@ -58,7 +58,7 @@ public class GhostFormFx : MonoBehaviour
             if (m_fuseCooldown <= 0f && FusePressed() && ModUtil.IsGhost(m_player))
             {
                 m_fuseCooldown = 0.3f;
-                try { if (!GhostPack.TryMerge(m_player)) GhostV11.Flash(m_player); }
+                try { if (!GhostPack.TryMerge(m_player)) GhostFodder.Flash(m_player); }
                 catch (Exception e) { Plugin.Log.LogError("Gel fuse failed: " + e); }
             }
         }
@@ -168,14 +168,14 @@ internal static class Patch_GhostSpawnFodder
             var form = GhostPack.FormOf(player.GetPlayerData());
             if (form == GhostForm.Sexton || form == GhostForm.Miser)
             {
-                __result = form == GhostForm.Sexton ? GhostV11.DigGrave(player) : GhostV11.SpendHoard(player);
+                __result = form == GhostForm.Sexton ? GhostFodder.DigGrave(player) : GhostFodder.SpendHoard(player);
                 return false;
             }
             var pd = player.GetPlayerData();
             int bodies = GhostBlobs.BodiesOf(pd);
             if (bodies > 1 && pd.GetFodderAvailable() < bodies)
             {
-                GhostV11.Flash(player);
+                GhostFodder.Flash(player);
                 __result = false;
                 return false;
             }

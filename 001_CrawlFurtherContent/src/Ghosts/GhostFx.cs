@@ -125,11 +125,11 @@ namespace CrawlFurther.Content.Ghosts
             // attempt to spend and sees the fizzle effect instead.
             if (pd.Ectoplasm < 3f || !pd.SpendEctoplasm(3f))
             {
-                if (GhostV11.WailFizzle != null)
-                    SystemPool.Spawn(GhostV11.WailFizzle, Pos + new Vector2(8f, 14f));
+                if (GhostFodder.WailFizzle != null)
+                    SystemPool.Spawn(GhostFodder.WailFizzle, Pos + new Vector2(8f, 14f));
                 return;
             }
-            if (GhostV11.WailRing != null) SystemPool.Spawn(GhostV11.WailRing, Pos + new Vector2(0f, 12f));
+            if (GhostFodder.WailRing != null) SystemPool.Spawn(GhostFodder.WailRing, Pos + new Vector2(0f, 12f));
             GameObject hero = ModUtil.Hero();
             // The range is measured from a point 6 above the ghost. For example, a ghost at (0,0)
             // and a hero at (30,30) are 38.4 apart, which is under 40, so the hero is slowed.
@@ -147,8 +147,8 @@ namespace CrawlFurther.Content.Ghosts
             KindlerFuse fuse = KindlerFuse.Nearest(pd, Pos, 140f);
             if (fuse == null)
             {
-                if (GhostV11.IgniteFizzle != null)
-                    SystemPool.Spawn(GhostV11.IgniteFizzle, Pos + new Vector2(10f, 12f));
+                if (GhostFodder.IgniteFizzle != null)
+                    SystemPool.Spawn(GhostFodder.IgniteFizzle, Pos + new Vector2(10f, 12f));
                 return;
             }
             fuse.Detonate(pd);
@@ -164,9 +164,9 @@ namespace CrawlFurther.Content.Ghosts
             // Changes the indicator only when the nearest fuse changes. This clears the old fuse's
             // spark before marking the new one, so at most one fuse is lit.
             if (best == m_lit) return;
-            if (m_lit != null) ModInd.Set(m_lit.gameObject, GhostV11.FuseSpark, false, 0f);
+            if (m_lit != null) ModInd.Set(m_lit.gameObject, GhostFodder.FuseSpark, false, 0f);
             m_lit = best;
-            if (m_lit != null) ModInd.Set(m_lit.gameObject, GhostV11.FuseSpark, true, 0f);
+            if (m_lit != null) ModInd.Set(m_lit.gameObject, GhostFodder.FuseSpark, true, 0f);
         }
 
         // A fuse you have possessed is just a body, not something to detonate.
@@ -197,21 +197,21 @@ namespace CrawlFurther.Content.Ghosts
                 Player corpse = live[i].GetComponent<Player>();
                 // Skips bodies that are not this player's ModFodGargling corpses and bodies
                 // outside the current room.
-                if (!GhostV11.Owns(corpse, pd, "ModFodGargling")) continue;
+                if (!GhostFodder.Owns(corpse, pd, "ModFodGargling")) continue;
                 if (!SystemLevel.GetInCurrentRoom(corpse.transform.position)) continue;
                 Vector2 at = (Vector2)corpse.transform.position + new Vector2(0f, 11f);
-                if (GhostV11.RouseDust != null) SystemPool.Spawn(GhostV11.RouseDust, at);
-                if (hero == null || GhostV11.Stone == null) continue;
+                if (GhostFodder.RouseDust != null) SystemPool.Spawn(GhostFodder.RouseDust, at);
+                if (hero == null || GhostFodder.Stone == null) continue;
                 // Aims from the throw point, 11 above the corpse, at a point 6 above the hero. A
                 // corpse at (0,0) and a hero at (20,5) give d=(20,0) and an angle of 0 degrees.
                 Vector2 d = (Vector2)hero.transform.position + new Vector2(0f, 6f) - at;
                 float ang = Mathf.Atan2(d.y, d.x) * Mathf.Rad2Deg;
-                FxFactory.SpawnOwned(GhostV11.Stone, at, new DamageSource(null, corpse.gameObject, pd), ang);
+                FxFactory.SpawnOwned(GhostFodder.Stone, at, new DamageSource(null, corpse.gameObject, pd), ang);
                 n++;
             }
             // If no stone was thrown, a single dust puff appears beside the ghost as a fizzle.
-            if (n == 0 && GhostV11.RouseDust != null)
-                SystemPool.Spawn(GhostV11.RouseDust, Pos + new Vector2(10f, 12f));
+            if (n == 0 && GhostFodder.RouseDust != null)
+                SystemPool.Spawn(GhostFodder.RouseDust, Pos + new Vector2(10f, 12f));
         }
 
         private void Update()
@@ -240,9 +240,9 @@ namespace CrawlFurther.Content.Ghosts
         {
             // Spawns the aura only once. Because it is parented to the player, it follows the
             // player and stays centred on them.
-            if (on && m_hoardAura == null && GhostV11.HoardAura != null)
+            if (on && m_hoardAura == null && GhostFodder.HoardAura != null)
             {
-                m_hoardAura = SystemPool.Spawn(GhostV11.HoardAura, transform.position);
+                m_hoardAura = SystemPool.Spawn(GhostFodder.HoardAura, transform.position);
                 if (m_hoardAura != null)
                 {
                     m_hoardAura.transform.parent = transform;

@@ -29,7 +29,7 @@ namespace CrawlFurther.Content.Ghosts
         /// <summary>
         /// Compares squared distances, so range 140 is compared as 19600. A fuse 100 away (10000)
         /// is chosen over one 120 away (14400). A fuse exactly at the range is excluded. Only
-        /// bodies that GhostV11.Owns accepts for this owner count.
+        /// bodies that GhostFodder.Owns accepts for this owner count.
         /// </summary>
         public static KindlerFuse Nearest(PlayerData owner, Vector2 from, float range)
         {
@@ -38,7 +38,7 @@ namespace CrawlFurther.Content.Ghosts
             foreach (KindlerFuse f in s_live)
             {
                 Player body = f != null ? f.GetComponent<Player>() : null;
-                if (!GhostV11.Owns(body, owner, "ModFodFusebelly")) continue;
+                if (!GhostFodder.Owns(body, owner, "ModFodFusebelly")) continue;
                 float d = ((Vector2)body.transform.position - from).sqrMagnitude;
                 if (d < b) { b = d; best = f; }
             }
@@ -55,8 +55,8 @@ namespace CrawlFurther.Content.Ghosts
 
         public void Detonate(PlayerData owner)
         {
-            if (GhostV11.FuseBlast != null)
-                FxFactory.SpawnOwned(GhostV11.FuseBlast, transform.position,
+            if (GhostFodder.FuseBlast != null)
+                FxFactory.SpawnOwned(GhostFodder.FuseBlast, transform.position,
                     new DamageSource(null, gameObject, owner));
             Die();
         }
@@ -96,13 +96,13 @@ namespace CrawlFurther.Content.Ghosts
             R.Set(h, "m_healthMaxFinal", baseMax * bodies);
             R.Set(h, "m_healthCurrent", baseMax * bodies);
             m_applied = bodies;
-            ModInd.Set(gameObject, GhostV11.HoardInd, true, 0f);
+            ModInd.Set(gameObject, GhostFodder.HoardInd, true, 0f);
         }
 
         private void OnDisable()
         {
             if (m_applied > 0)
-                ModInd.Set(gameObject, GhostV11.HoardInd, false, 0f);
+                ModInd.Set(gameObject, GhostFodder.HoardInd, false, 0f);
             // Resets both counts, so when the object is enabled again it starts unscaled and with
             // the indicator off.
             bodies = 0;

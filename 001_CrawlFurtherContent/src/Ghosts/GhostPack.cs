@@ -537,7 +537,7 @@ namespace CrawlFurther.Content.Ghosts
             Strike.KeepAllScales();
             RegisterBlobs();
             Plugin.Log.LogInfo("Ghost forms ready: " + byId.Count + " blob monsters");
-            try { GhostV11.Register(); }
+            try { GhostFodder.Register(); }
             catch (Exception e) { Plugin.Log.LogError("Ghost forms (Banshee to Miser) failed: " + e); }
             GhostCustom.Load();
         }
@@ -648,10 +648,10 @@ namespace CrawlFurther.Content.Ghosts
                 switch (form)
                 {
                     case GhostForm.Poltergeist: ArmPoltergeist(p, fsh, atlas, sofs); break;
-                    case GhostForm.Banshee: GhostV11.ArmAbility(p, fsh, atlas, sofs, "Wail", 3, 5f); break;
-                    case GhostForm.Kindler: GhostV11.ArmAbility(p, fsh, atlas, sofs, "Ignite", 3, 1.5f); break;
-                    case GhostForm.Mason: GhostV11.ArmAbility(p, fsh, atlas, sofs, "Rouse", 3, 4f); break;
-                    case GhostForm.Hexer: GhostV11.ArmHexer(p, fsh, atlas, sofs); break;
+                    case GhostForm.Banshee: GhostFodder.ArmAbility(p, fsh, atlas, sofs, "Wail", 3, 5f); break;
+                    case GhostForm.Kindler: GhostFodder.ArmAbility(p, fsh, atlas, sofs, "Ignite", 3, 1.5f); break;
+                    case GhostForm.Mason: GhostFodder.ArmAbility(p, fsh, atlas, sofs, "Rouse", 3, 4f); break;
+                    case GhostForm.Hexer: GhostFodder.ArmHexer(p, fsh, atlas, sofs); break;
                 }
             }
             catch (Exception e)
@@ -725,7 +725,7 @@ namespace CrawlFurther.Content.Ghosts
         /// chosen for the player.</summary>
         public static GameObject FodderFor(PlayerData pd, GameObject vanilla)
         {
-            return GhostV11.FodderFor(FormOf(pd)) ?? GhostBlobs.PrefabOf(pd, vanilla);
+            return GhostFodder.FodderFor(FormOf(pd)) ?? GhostBlobs.PrefabOf(pd, vanilla);
         }
 
         /// <summary>The game's own fodder for a player, the large one where the deity

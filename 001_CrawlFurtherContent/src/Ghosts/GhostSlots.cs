@@ -43,21 +43,21 @@ namespace CrawlFurther.Content.Ghosts
         public static void BuildFx()
         {
             Orb = Loop("ModGhostSilverOrb", "FxSilverOrb", "Idle", 12, 18);
-            OrbCollect = GhostV11.CenteredFx("ModGhostSilverOrbCollect", "FxSilverOrb", "Collect", 12, 18);
+            OrbCollect = GhostFodder.CenteredFx("ModGhostSilverOrbCollect", "FxSilverOrb", "Collect", 12, 18);
             Tally = Loop("ModGhostOrbTally", "FxSoulWisp", "Orbit", 12, 8);
             TallyFull = Loop("ModGhostOrbTallyFull", "FxSoulWisp", "Bright", 12, 8);
             Halo = Loop("ModGhostSilverHalo", "FxSilverHalo", "Halo", 22, 37);
-            Inhabit = GhostV11.CenteredFx("ModGhostSilverInhabit", "FxSilverInhabit", "Play", 36, 87);
+            Inhabit = GhostFodder.CenteredFx("ModGhostSilverInhabit", "FxSilverInhabit", "Play", 36, 87);
             ReadyMark = ModStatus.Indicator("ModIndSilverReady", "FxSilverMark", "Loop",
                 1f, OverlayAt.Feet, false);
-            AscendSpark = GhostV11.CenteredFx("ModGhostAscendSpark", "FxAscendSpark", "Play", 14, 12);
+            AscendSpark = GhostFodder.CenteredFx("ModGhostAscendSpark", "FxAscendSpark", "Play", 14, 12);
             AscendAura = ModStatus.Indicator("ModIndAscended", "FxAscendAura", "Loop",
                 -2f, OverlayAt.Head, false);
 
             // gold
-            ThrallJump = GhostV11.CenteredFx("ModGhostThrallJump", "FxThrallJump", "Play", 17, 30);
-            ThrallLocked = GhostV11.CenteredFx("ModGhostThrallLocked", "FxThrallLocked", "Play", 12, 20);
-            ThrallBurst = GhostV11.CenteredFx("ModGhostThrallBurst", "FxThrallBurst", "Play", 20, 24);
+            ThrallJump = GhostFodder.CenteredFx("ModGhostThrallJump", "FxThrallJump", "Play", 17, 30);
+            ThrallLocked = GhostFodder.CenteredFx("ModGhostThrallLocked", "FxThrallLocked", "Play", 12, 20);
+            ThrallBurst = GhostFodder.CenteredFx("ModGhostThrallBurst", "FxThrallBurst", "Play", 20, 24);
             Mark = ModStatus.Indicator("ModIndThrallMark", "FxThrallMark", "Loop",
                 1f, OverlayAt.Feet, false);
             Sigil = ModStatus.Indicator("ModIndThrallSigil", "FxThrallSigil", "Loop",

@@ -94,7 +94,7 @@ namespace CrawlFurther.Content.Ghosts
             // is paid back.
             if (!SystemLevel.GetInCurrentRoom(m_pos))
             {
-                GhostV11.Refund(m_owner, SystemBalance.EctoplasmFodderCost);
+                GhostFodder.Refund(m_owner, SystemBalance.EctoplasmFodderCost);
                 Sink();
                 return;
             }
@@ -116,9 +116,9 @@ namespace CrawlFurther.Content.Ghosts
             // A missing owner body or a failed spawn refunds the cost. Either way the grave sinks
             // next, so each grave raises or refunds only once.
             if (op2 == null
-                || GhostV11.SpawnOwnFodder(op2, m_pos,
-                        GhostV11.Revenant != null ? GhostV11.Revenant.gameObject : null) == null)
-                GhostV11.Refund(m_owner, SystemBalance.EctoplasmFodderCost);
+                || GhostFodder.SpawnOwnFodder(op2, m_pos,
+                        GhostFodder.Revenant != null ? GhostFodder.Revenant.gameObject : null) == null)
+                GhostFodder.Refund(m_owner, SystemBalance.EctoplasmFodderCost);
             Sink();
         }
 

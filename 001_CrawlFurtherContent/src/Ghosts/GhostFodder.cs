@@ -13,7 +13,7 @@ using UnityEngine;
 namespace CrawlFurther.Content.Ghosts
 {
     /// <summary>
-    /// Ghost v1.1: the fodder each form spawns, their effects and attacks, and the
+    /// The fodder each ghost form spawns, their effects and attacks, and the
     /// ghost abilities built on them.
     /// 
     /// 1. Keener shrieks: a shot that slows who it hits.
@@ -24,7 +24,7 @@ namespace CrawlFurther.Content.Ghosts
     /// 6. Mimic bites and spits a coin fan.
     /// 7. The Sexton digs graves, the Miser spends its bodies on one Mimic, the Hexer throws pins.
     /// </summary>
-    public static class GhostV11
+    public static class GhostFodder
     {
         // ---------------------------------------------------------------- forms
         public const float WailCost = 3f;
