@@ -278,8 +278,8 @@ namespace CrawlFurther.Content.Weapons
             Arc = Vis("ModWpnArc", "FxWpnArcbolt", "Arc", false, 0f, exPlane.Anchor.MiddleLeft);
             Spark = Vis("ModWpnSpark", "FxWpnArcbolt", "Spark");
 
-            Build2();
-            BuildV08();
+            BuildSecondSet();
+            BuildImpacts();
             Plugin.Log.LogInfo("Weapon FX templates built");
         }
 
@@ -318,7 +318,7 @@ namespace CrawlFurther.Content.Weapons
         }
 
         // ---- the second set of weapons ----
-        static void Build2() {
+        static void BuildSecondSet() {
             Status chill = FxFactory.GetStatus("StatusLavaSteveGoo");
             Status dizzy = FxFactory.GetStatus("StatusDizzy");
 
@@ -443,7 +443,7 @@ namespace CrawlFurther.Content.Weapons
             KunaiPop = Vis("ModWpnKunaiPop", "FxWpnKunai", "Pop");
         }
 
-        // the hit puff for a weapon (registered by weapon id in BuildV08)
+        // the hit puff for a weapon (registered by weapon id in BuildImpacts)
         public static GameObject ImpHit(string id)
         { GameObject g; return ImpactHit.TryGetValue(id, out g) ? g : null; }
         public static GameObject ImpWall(string id)
@@ -529,7 +529,7 @@ namespace CrawlFurther.Content.Weapons
         }
 
         // ---- the impact pass, the wall puffs and the stack markers ----
-        static void BuildV08() {
+        static void BuildImpacts() {
             foreach (string id in ImpactIds) { string nmI = "FxWpn" + id + "Impact";
                 SpriteSheet sh = SpriteSheets.Get(nmI);
                 if (sh == null) { Plugin.Log.LogWarning("Weapon impact: missing sheet " + nmI); continue; }
