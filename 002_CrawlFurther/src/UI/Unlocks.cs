@@ -1,342 +1,315 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Text;
 using BepInEx;
-using CrawlFurther.Art;
 using CrawlFurther.Gods;
-using CrawlFurther.Testing;
-using HarmonyLib;
 using UnityEngine;
 
 namespace CrawlFurther.UI
 {
-    public class UnlockDef
+    // The unlock challenges. Each one opens when its counter reaches its
+    // target, and an open challenge still shows its progress.
+    //
+    // PROGRESS IS SEPARATE FROM THE SAVE. It lives in
+    // BepInEx/config/CrawlFurther.Unlocks.cfg, next to the mod's own
+    // settings. Editing that file edits the progress; deleting it starts
+    // over.
+    public static class Unlocks
     {
-        public string id, title, text, stat, slot;
-        public int target;
-        public SlotTier tier;
-    }
+        public const string StatHeroKills  = "HeroKills";
+        public const string StatWins       = "HeroWins";
+        public const string StatEvolutions = "Evolutions";
+        public const string StatFinals     = "FinalForms";
+        public const string StatEcto       = "Ectoplasm";
+        public const string StatHeroSlain  = "HeroesSlain";
 
-    // counters come from hooks on the game's own events: kills through PlayerData.OnKilledPlayer,
-    // hero wins through OnGameComplete, ectoplasm through the change of the earned totals around
-    // OnEctoplasmCollected, evolutions through PlayerMonsterData.Evolve(int). Every hook does nothing
-    // in the training grounds, challenge mode, hero battles and test runs.
-    [HarmonyPatch(typeof(PlayerData), "OnKilledPlayer")]
-    static class Patch_UnlockKills
-    {
-        static void Prefix(PlayerData __instance, PlayerData other)
+        public static Func<bool> EctoRefunding;
+
+        public static readonly List<UnlockDef> All = new List<UnlockDef>();
+
+        private static readonly Dictionary<string, int> s_counts = new Dictionary<string, int>();
+
+        // Distinct keys by stat. A key counts once, the first time it is
+        // seen, not every time.
+        private static readonly Dictionary<string, HashSet<string>> s_sets = new Dictionary<string, HashSet<string>>();
+
+        // Fractional amounts are held here and only the whole part is
+        // counted.
+        private static readonly Dictionary<string, float> s_fraction = new Dictionary<string, float>();
+
+        // Challenges completed by a count, waiting to be shown.
+        public static readonly Queue<UnlockDef> Announce = new Queue<UnlockDef>();
+
+        private static bool s_loaded;
+        private static bool s_dirty;
+        private static float s_lastSave;
+        private static bool? s_unlockAll;
+
+        public const string FILE = "CrawlFurther.Unlocks.cfg";
+
+        private static string Path => System.IO.Path.Combine(Paths.ConfigPath, FILE);
+
+        // Adds a challenge, or replaces the one with the same id.
+        public static void Add(UnlockDef def)
         {
-            try
+            if (def == null || string.IsNullOrEmpty(def.id)) return;
+
+            for (int i = 0; i < All.Count; i++)
+                if (All[i].id == def.id)
+                {
+                    All[i] = def;
+                    return;
+                }
+
+            All.Add(def);
+        }
+
+        // CrawlMod.Debug.cfg's UnlockAll. For testing without earning
+        // anything; progress is still kept.
+        public static bool UnlockAll
+        {
+            get
             {
-                if (__instance == null || other == null || !__instance.IsHuman || UnlockHooks.Excluded()) return;
-                if (__instance.IsHero && !other.IsHero) Unlocks.Count("HeroKills", 1);
-                else if (!__instance.IsHero && other.IsHero) Unlocks.Count("HeroesSlain", 1);
+                if (!s_unlockAll.HasValue)
+                {
+                    try
+                    {
+                        var cfg = Further.Config("CrawlMod.Debug.cfg");
+                        s_unlockAll = cfg.Bind("Unlocks", "UnlockAll", false,
+                            "Open everything the unlock challenges lock (the silver and gold slots) without doing them. For testing; progress is kept.").Value;
+                    }
+                    catch { s_unlockAll = false; }
+                }
+                return s_unlockAll.Value;
             }
-            catch (Exception e) { UnlockHooks.Warn("kills", e); }
-        }
-    }
-
-    [HarmonyPatch(typeof(PlayerData), "OnGameComplete")]
-    static class Patch_UnlockWins
-    {
-        // runs before the game's own OnGameComplete
-        static void Prefix(PlayerData __instance, bool won)
-        {
-            try
-            {
-                if (won && __instance != null && __instance.IsHuman && __instance.IsHero && !UnlockHooks.Excluded()
-                    && !CrawlFurther.Game.ContinueGame.WinCounted(__instance))
-                    Unlocks.Count("HeroWins", 1);
-                Unlocks.Save();   // flush in case the process ends hard right after
-            }
-            catch (Exception e) { UnlockHooks.Warn("wins", e); }
-        }
-    }
-
-    [HarmonyPatch(typeof(PlayerGameData), "OnEctoplasmCollected")]
-    static class Patch_UnlockEcto
-    {
-        static float Earned(PlayerGameData gd)
-        {
-            var s = gd.StatsGame;
-            return s.GetStat(PlayerStats.eStat.EctoplasmDeveloped) + s.GetStat(PlayerStats.eStat.EctoplasmGift);
         }
 
-        static void Prefix(PlayerGameData __instance, out float __state)
+        // The menu's test toggle: TestCheats.UnlockAll.
+        internal static bool OpenForTest
+            => Testing.TestCheats.UnlockAll && Testing.TestMode.Active;
+
+        public static bool IsUnlocked(string id)
         {
-            __state = -1f;
-            try { __state = Earned(__instance); } catch { }
+            var def = Find(id);
+            if (def == null) return false;
+            if (UnlockAll) return true;
+            if (OpenForTest) return true;
+
+            if (Compat.CompatOnline.SessionUnlockAll) return true;
+
+            return Get(def.stat) >= def.target;
         }
 
-        static void Postfix(PlayerGameData __instance, float __state)
+        // "<text>  (3 / 25)", for the tile and a locked catalogue.
+        public static string ProgressText(string id)
         {
-            try
-            {
-                if (__state < 0f || (Unlocks.EctoRefunding != null && Unlocks.EctoRefunding()) || UnlockHooks.Excluded()) return;
-                var pd = SystemPlayers.GetPlayer(Util.R.Get<int>(__instance, "m_ownerPlayerId"));
-                if (pd == null || !pd.IsHuman) return;
-                Unlocks.CountFraction("Ectoplasm", Earned(__instance) - __state);
-            }
-            catch (Exception e) { UnlockHooks.Warn("ectoplasm", e); }
-        }
-    }
-
-    [HarmonyPatch(typeof(PlayerMonsterData), "Evolve", typeof(int))]
-    static class Patch_UnlockEvolve
-    {
-        static void Postfix(PlayerMonsterData __instance, bool __result)
-        {
-            try
-            {
-                if (!__result || UnlockHooks.Excluded()) return;
-                var owner = UnlockHooks.OwnerOf(__instance);
-                if (owner == null || !owner.IsHuman) return;        // only the human player's monsters count
-                Unlocks.Count("Evolutions", 1);
-                var pre = __instance.GetPrefab();
-                var pl = pre != null ? pre.GetComponent<Player>() : null;
-                if (pl != null && UnlockHooks.IsFinal(pl)) Unlocks.CountDistinct("FinalForms", pre.name);
-            }
-            catch (Exception e) { UnlockHooks.Warn("evolve", e); }
-        }
-    }
-
-    public static class UnlockHooks
-    {
-        // the training grounds, challenge mode, hero battles and test runs earn nothing
-        public static bool Excluded()
-        {
-            try
-            {
-                if (TestMode.Active) return true;
-                if (SystemTutorial.GetActive()) return true;
-                if (Singleton<SystemMenu>.HasInstance() && SystemMenu.GetChallengeMode()) return true;
-                if (Singleton<SystemLevel>.HasInstance() && SystemLevel.GetHeroBattleActive()) return true;
-            }
-            catch { }
-            return false;
+            var def = Find(id);
+            if (def == null) return "";
+            return def.text + "  (" + Math.Min(Get(def.stat), def.target) + " / " + def.target + ")";
         }
 
-        static readonly HashSet<string> s_warned = new HashSet<string>();
-        public static void Warn(string what, Exception e) { if (s_warned.Add(what)) FurtherCore.Log.LogWarning("Unlock hook (" + what + "): " + e.Message); }
-
-        public static PlayerData OwnerOf(PlayerMonsterData md)
+        // "3 / 25".
+        public static string ProgressShort(string id)
         {
-            var all = SystemPlayers.GetPlayers();
-            if (all == null) return null;
-            foreach (var pd in all)
-            {
-                if (pd == null || pd.GameData == null) continue;
-                var mons = pd.GameData.GetMonsterData();
-                if (mons == null) continue;
-                foreach (var m in mons) if (m == md) return pd;
-            }
-            return null;
+            var def = Find(id);
+            return def == null ? "" : Math.Min(Get(def.stat), def.target) + " / " + def.target;
         }
 
-        public static bool IsFinal(Player p)
+        // One challenge opens one tier of a list: the list's name followed
+        // by Silver or Gold.
+        public static string IdFor(string list, SlotTier tier)
         {
-            var to = p.GetEvolveTo();
-            if (to == null || to.Length == 0) return true;
-            foreach (var n in to) if (n != null && !n.GetIsEvolveCircular(p.gameObject)) return false;
+            if (tier == SlotTier.None) return null;
+            return list + (tier == SlotTier.Silver ? "Silver" : "Gold");
+        }
+
+        // ------------------------------------------------------------------
+        // Counting
+        // ------------------------------------------------------------------
+
+        public static void Count(string stat, int n = 1)
+        {
+            if (string.IsNullOrEmpty(stat) || n == 0) return;
+
+            Load();
+
+            // Must exist before the first count, because a count here can
+            // complete a challenge and ask for its message.
+            UnlockToast.Ensure();
+
+            int before = Get(stat);
+            s_counts[stat] = before + n;
+            s_dirty = true;
+
+            foreach (var def in All)
+                if (def.stat == stat && before < def.target && before + n >= def.target)
+                {
+                    Announce.Enqueue(def);
+                    FurtherCore.Log.LogInfo("Unlocked: " + def.slot + " (" + def.text + ")");
+                    Save();
+                }
+        }
+
+        // For amounts that arrive in fractions; each whole unit is counted
+        // once the fractions add up to it.
+        public static void CountFraction(string stat, float amount)
+        {
+            if (amount <= 0f) return;
+
+            s_fraction.TryGetValue(stat, out var held);
+            held += amount;
+
+            int whole = (int)Math.Floor(held + 0.0001f);
+            s_fraction[stat] = held - whole;
+
+            if (whole > 0) Count(stat, whole);
+        }
+
+        // False if key is empty or has been counted already.
+        public static bool CountDistinct(string stat, string key)
+        {
+            if (string.IsNullOrEmpty(key)) return false;
+
+            Load();
+
+            if (!s_sets.TryGetValue(stat, out var set))
+                s_sets[stat] = set = new HashSet<string>();
+
+            if (!set.Add(key)) return false;
+
+            Count(stat, 1);
             return true;
         }
 
-        // every final form reachable from the starting monsters of the non-trial gods
-        public static List<Player> AllFinals()
+        public static int Get(string stat)
         {
-            var seen = new HashSet<Player>();
-            var finals = new List<Player>();
-            var stack = new Stack<Player>();
-            foreach (var d in SystemDeity.GetDeities())
-            {
-                if (d == null || d.GetIsTrial()) continue;
-                foreach (var s in d.GetStartingMonsters())
-                    if (s != null && s.GetComponent<Player>() != null) stack.Push(s.GetComponent<Player>());
-            }
-            while (stack.Count > 0)
-            {
-                var p = stack.Pop();
-                if (p == null || !seen.Add(p)) continue;
-                if (IsFinal(p)) { finals.Add(p); continue; }
-                foreach (var n in p.GetEvolveTo()) if (n != null) stack.Push(n);
-            }
-            return finals;
+            Load();
+            return s_counts.TryGetValue(stat, out int n) ? n : 0;
         }
 
-        public static void SelfCheck(Action<string> bad)
+        public static UnlockDef Find(string id)
         {
-            Unlocks.SelfCheck(bad);
-            int finals = -1;
-            foreach (var d in Unlocks.All)
-                if (d.stat == "FinalForms" && (finals < 0 ? finals = AllFinals().Count : finals) < d.target * 3 / 2)
-                    bad("Unlocks: only " + finals + " final forms exist for a " + d.target + "-form challenge");
-            UnlockToast.Ensure();
-        }
-    }
-
-    // announcement banner on the menu camera: a sliding gold or silver plate from the UnlockBanner
-    // sheet, the unlock's slot and text in the game's own fonts (taken off already-built menu text)
-    public class UnlockToast : MonoBehaviour
-    {
-        const float Hold = 3.6f, Slide = 0.18f, TextRoom = 112f, LookEvery = 0.25f;
-        static UnlockToast s_inst;
-        GameObject m_root;
-        exSpriteAnimation m_anim;
-        TextMesh m_text, m_sub;
-        Camera m_cam;
-        UnlockDef m_cur;
-        float m_t, m_nextLook;
-        int m_fails;
-
-        public static void Ensure()
-        {
-            if (s_inst != null) return;
-            var go = new GameObject("CrawlFurther.Unlocks");
-            DontDestroyOnLoad(go);
-            s_inst = go.AddComponent<UnlockToast>();
-            Unlocks.Load();
-        }
-
-        void Update()
-        {
-            Unlocks.Tick();
-            if (m_cur == null)
-            {
-                if (Unlocks.Announce.Count == 0 || Time.unscaledTime < m_nextLook) return;
-                m_nextLook = Time.unscaledTime + LookEvery;
-                var cam = MenuCamera();
-                if (cam == null) return;
-                var def = Unlocks.Announce.Peek();
-                m_t = 0f;
-                if (!Build(cam, def))
-                {
-                    // try again in a moment, but never wedge the queue behind one that keeps failing
-                    if (++m_fails >= 3) { Unlocks.Announce.Dequeue(); m_fails = 0; }
-                    return;
-                }
-                m_fails = 0;
-                m_cur = Unlocks.Announce.Dequeue();
-            }
-            if (m_root == null || m_cam == null || !m_cam.isActiveAndEnabled)
-            {
-                Requeue(m_cur);
-                Hide();
-                return;
-            }
-            m_t += Time.unscaledDeltaTime;
-            float k = m_t < Slide ? m_t / Slide
-                    : m_t > Hold - Slide ? Mathf.Max(0f, (Hold - m_t) / Slide) : 1f;
-            Place(k);
-            if (m_t >= Hold) Hide();
-        }
-
-        void OnApplicationQuit() { Unlocks.Save(); }
-
-        // the menu went away under the banner: put it back at the front of the queue
-        static void Requeue(UnlockDef c)
-        {
-            if (c == null) return;
-            var pend = Unlocks.Announce.ToArray();
-            Unlocks.Announce.Clear();
-            Unlocks.Announce.Enqueue(c);
-            foreach (var d in pend) if (d != c) Unlocks.Announce.Enqueue(d);
-        }
-
-        // the menu camera only
-        static Camera MenuCamera()
-        {
-            foreach (var c in Camera.allCameras)
-                if (c != null && c.isActiveAndEnabled && c.orthographic && c.name == "CameraMenu") return c;
+            foreach (var def in All)
+                if (def.id == id) return def;
             return null;
         }
 
-        // any already-built TextMesh by font name (any with a font otherwise)
-        static TextMesh FindFont(string want)
-        {
-            TextMesh any = null;
-            foreach (var t in FindObjectsOfType<TextMesh>())
-            {
-                if (t.font == null) continue;
-                if (t.font.name.Contains(want)) return t;
-                if (any == null) any = t;
-            }
-            return any;
-        }
+        // ------------------------------------------------------------------
+        // Persistence
+        // ------------------------------------------------------------------
 
-        // both lines copy the game's own text: font object, size, scale and material
-        TextMesh MakeText(TextMesh src, string name, float y, Color col)
+        // A challenge that was defined later still opens with whatever was
+        // earned before it existed, because nothing here is keyed to a
+        // challenge: only counters and the keys that were seen.
+        public static void Load()
         {
-            var go = new GameObject(name);
-            go.layer = m_root.layer;
-            go.transform.SetParent(m_root.transform, false);
-            go.transform.localPosition = new Vector3(0f, y, -0.5f);
-            var tm = go.AddComponent<TextMesh>();
-            tm.font = src.font;
-            tm.fontSize = src.fontSize;
-            tm.characterSize = src.characterSize;
-            tm.anchor = TextAnchor.MiddleCenter;
-            tm.alignment = TextAlignment.Center;
-            tm.color = col;
-            go.GetComponent<MeshRenderer>().sharedMaterial = src.GetComponent<MeshRenderer>().sharedMaterial;
-            return tm;
-        }
+            if (s_loaded) return;
 
-        bool Build(Camera cam, UnlockDef c)
-        {
             try
             {
-                Hide();
-                m_cam = cam;
-                var def = c;
-                var sheet = SpriteSheets.Get("UnlockBanner");
-                if (sheet == null) return false;
-                string flavor = def.tier == SlotTier.Gold ? "Gold" : "Silver";
-                m_root = new GameObject("ModUnlockBanner");
-                m_root.layer = cam.gameObject.layer;
-                m_root.transform.SetParent(cam.transform, false);
-                m_root.AddComponent<MeshFilter>();
-                m_root.AddComponent<MeshRenderer>();
-                var spr = m_root.AddComponent<exSprite>();
-                spr.anchor = exPlane.Anchor.MID_CENTER;
-                var clip = new ClipBuilder(sheet, flavor, "ModUnlockBanner" + flavor).Loop().Build();
-                spr.SetSprite(sheet.atlas, clip.frameInfos[0].index, false);
-                m_root.GetComponent<Renderer>().sharedMaterial = sheet.atlas.material;
-                m_anim = m_root.AddComponent<exSpriteAnimation>();
-                m_anim.Play(clip);
+                if (!File.Exists(Path)) { s_loaded = true; return; }
 
-                var font = FindFont("CrawlMedium");
-                var sub = FindFont("CrawlTextBodyThin") ?? font;
-                if (font != null)
+                foreach (var line in File.ReadAllLines(Path))
                 {
-                    var k = def.tier == SlotTier.Gold ? new Color(1f, 0.91f, 0.55f) : new Color(0.92f, 0.95f, 1f);
-                    m_text = MakeText(font, "Title", 4.2f, k);
-                    m_text.text = def.slot + " UNLOCKED";
-                    m_sub = MakeText(sub, "Sub", -4.8f, new Color(0.83f, 0.75f, 0.61f));
-                    m_sub.text = def.text;
-                    SlotArt.ShrinkToWidth(m_text, TextRoom);
-                    SlotArt.ShrinkToWidth(m_sub, TextRoom);
+                    string t = line.Trim();
+                    if (t.Length == 0 || t[0] == '#' || t[0] == '[') continue;
+
+                    int eq = t.IndexOf('=');
+                    if (eq <= 0) continue;
+
+                    string key = t.Substring(0, eq).Trim();
+                    string val = t.Substring(eq + 1).Trim();
+
+                    if (key.StartsWith("Seen.", StringComparison.Ordinal))
+                    {
+                        var set = new HashSet<string>();
+                        foreach (var s in val.Split(','))
+                            if (s.Trim().Length > 0) set.Add(s.Trim());
+                        s_sets[key.Substring(5)] = set;
+                    }
+                    else if (int.TryParse(val, out int n))
+                    {
+                        s_counts[key] = Math.Max(0, n);
+                    }
                 }
-                Place(0f);
-                return true;
+                s_loaded = true;
             }
-            catch (Exception e) { FurtherCore.Log.LogWarning("Unlock banner: " + e.Message); Hide(); return false; }
+            catch (Exception e)
+            {
+                FurtherCore.Log.LogWarning("Unlocks: could not read " + FILE + ": " + e.Message);
+            }
         }
 
-        void Place(float k)
+        // Written only when something was counted.
+        public static void Save()
         {
-            if (m_root == null || m_cam == null) return;
-            float hy = m_cam.orthographicSize;
-            m_root.transform.localPosition = new Vector3(0f, hy - 16f + (1f - k) * 30f, m_cam.nearClipPlane + 2f);
-            m_root.transform.localScale = new Vector3(1f, Mathf.Max(0.05f, k), 1f);
+            if (!s_dirty || !s_loaded) return;
+
+            try
+            {
+                var sb = new StringBuilder();
+                sb.AppendLine("# Progress toward the unlock challenges. Written by the mod.");
+                sb.AppendLine("# Editing a number changes your progress; delete the file to start over.");
+
+                foreach (var def in All)
+                    sb.AppendLine("# " + def.slot + ": " + def.text + " (" + def.stat + " >= " + def.target + ")");
+
+                sb.AppendLine("[Counters]");
+                var stats = new List<string>(s_counts.Keys);
+                stats.Sort(StringComparer.Ordinal);
+                foreach (var k in stats) sb.AppendLine(k + " = " + s_counts[k]);
+
+                var seen = new List<string>(s_sets.Keys);
+                seen.Sort(StringComparer.Ordinal);
+                foreach (var k in seen)
+                {
+                    var names = new List<string>(s_sets[k]);
+                    names.Sort(StringComparer.Ordinal);
+                    sb.AppendLine("Seen." + k + " = " + string.Join(",", names.ToArray()));
+                }
+
+                File.WriteAllText(Path, sb.ToString());
+                s_dirty = false;
+                s_lastSave = Time.realtimeSinceStartup;
+            }
+            catch (Exception e)
+            {
+                FurtherCore.Log.LogWarning("Unlocks: could not write " + FILE + ": " + e.Message);
+            }
         }
 
-        void Hide()
+        // Called every frame; writes pending progress at most every five
+        // seconds.
+        public static void Tick()
         {
-            if (m_root != null) Destroy(m_root);
-            m_root = null;
-            m_anim = null;
-            m_text = null;
-            m_sub = null;
-            m_cur = null;
+            if (s_dirty && Time.realtimeSinceStartup - s_lastSave > 5f) Save();
+        }
+
+        // Reports duplicate ids, bad targets, missing counters, texts that
+        // are empty or too long, and characters from the banned set.
+        public static void SelfCheck(Action<string> bad)
+        {
+            var ids = new HashSet<string>();
+
+            foreach (var def in All)
+            {
+                if (!ids.Add(def.id))           bad("Unlocks: duplicate challenge " + def.id);
+                if (def.target <= 0)            bad("Unlocks: " + def.id + " target " + def.target);
+                if (string.IsNullOrEmpty(def.stat)) bad("Unlocks: " + def.id + " has no counter");
+
+                // At most forty characters.
+                if (string.IsNullOrEmpty(def.text) || def.text.Length > 40)
+                    bad("Unlocks: " + def.id + " text length " + (def.text ?? "").Length);
+
+                string all = def.text + def.title + def.slot;
+                for (int i = 0; i < all.Length; i++)
+                {
+                    char c = all[i];
+                    if ("%{|}~[]#".IndexOf(c) >= 0)
+                        bad("Unlocks: " + def.id + " uses '" + c + "'");
+                }
+            }
         }
     }
 }
