@@ -58,6 +58,19 @@ namespace CrawlFurther.Tests
             Assert.Null(BossFactory.Forced);
         }
 
+        // Job 3: F10's note stays up the four seconds it is promised: three seconds (180 frames) on, it still shows.
+        [Fact]
+        public void TheF10NoteStaysUpFourSeconds()
+        {
+            m_host.Run("key F10");
+            try
+            {
+                m_host.Run("frames 180");
+                Assert.Contains("Next boss: - Challenge THE LEVIATHAN -", m_host.Run("look"));
+            }
+            finally { m_host.Run("key F10"); m_host.Run("key F10"); }
+        }
+
         // Job 21 in a run: with the Leviathan forced (F10), the hero at level 10 goes through the portal room's
         // portal; the fight is the Leviathan's, in the boss room, its intro shows its name and the game's hydra
         // drawn from its atlas with the hydra's three heads, all dressed in the Leviathan's art, and her swing hurts
