@@ -83,6 +83,26 @@ namespace CrawlFurther.Tests
             finally { Back(); Object.Destroy(other); }
         }
 
+        // A Heartseeker bolt pierces the first monster in its path and hits a second one behind it.
+        [Fact]
+        public void HeartseekerBoltPiercesThroughAFoeToHitTheOneBehind()
+        {
+            Player hero = Hold("Heartseeker");
+            GameObject near = Foe(hero), far = Foe(hero);
+            try
+            {
+                near.transform.position = hero.transform.position + new Vector3(30f, 0f, 0f);
+                far.transform.position = hero.transform.position + new Vector3(60f, 0f, 0f);
+                Health first = near.GetComponent<Health>(), second = far.GetComponent<Health>();
+                float firstHp = first.GetHealthCurrent(), secondHp = second.GetHealthCurrent();
+                m_host.Run("key Space");
+                m_host.Run("frames 60");
+                Assert.True(first.GetHealthCurrent() < firstHp);
+                Assert.True(second.GetHealthCurrent() < secondHp);
+            }
+            finally { Back(); Object.Destroy(near); Object.Destroy(far); }
+        }
+
         [Fact]
         public void ALandedHitClearsReaperStacksAndOnlyACharactersHitBecomesTheGrudge()
         {
