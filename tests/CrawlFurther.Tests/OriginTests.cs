@@ -133,6 +133,25 @@ namespace CrawlFurther.Tests
             finally { HeroClasses.Chosen.Remove(bot.Id); bot.SetDeity(god); bot.GameData.SetWeaponData(before); }
         }
 
+        // The GAMBLER's starting gold, picked for the bot on the F2 panel, is given once however often its god
+        // is set again, and anew in a new game.
+        [Fact]
+        public void TheGamblersStartingGoldIsGivenOnceAGame()
+        {
+            m_host.Run("play");
+            PlayerData bot = Bot();
+            System.Func<float> gold = () => bot.GameData.StatsGame.GetStat(PlayerStats.eStat.Gold);
+            try
+            {
+                m_host.Panel("Become", "GAMBLER");
+                m_host.Panel("Run", bot.GetDeity().GetName());   // its god set again
+                Assert.Equal(15f, gold());
+                m_host.Run("play");
+                Assert.Equal(15f, gold());
+            }
+            finally { HeroClasses.Chosen.Remove(bot.Id); bot.GameData.RemovePowerupPrefab(HeroClasses.FindPrefab<Powerup>("ArtifactLuckyClaw")); }
+        }
+
         // The kill credit handover: a hero killed by a player's own effect (an echo that carries no player)
         // is credited to the player behind it, who takes the crown a moment later in a hero body made from
         // its own game data: the weapon and clothes' colours of the origin picked for it.
