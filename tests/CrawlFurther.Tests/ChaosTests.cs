@@ -67,6 +67,13 @@ namespace CrawlFurther.Tests
                 Assert.Same(Spell("SpellBerserker"), ChaosSpells.First(hero));
                 Assert.Same(Spell("SpellSpiritBow"), ChaosSpells.Second(hero));
 
+                // a level-up while the second spell is cast trades the charges back too: the first, never cast, stays full
+                m_host.Run("key C");
+                m_host.Run("frames 2");
+                m_host.Panel("Player", "Everyone: +1 level and evolve");
+                m_host.Run("frames 30");
+                Assert.Equal(1f, ChaosSpells.Ratio(hero, false));
+
                 // a Play pick turns chaos off again, and a new run holds one spell
                 Pick(0);
                 Assert.False(ChaosMode.FromMenu);
