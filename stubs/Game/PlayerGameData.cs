@@ -202,15 +202,21 @@ public class PlayerGameData
         return inst;
     }
 
-    // Rebuilds the powerup instances on the player's body.
+    // Rebuilds the powerup instances on the player's body: the old instances go, but not through
+    // ClearPowerups, the clear that forgets what the player held (a level-up keeps every spell).
     public void InstantiatePowerups(GameObject playerObject, bool isHero, bool isAlive, bool inhabiting)
     {
-        ClearPowerups();
+        DespawnPowerups();
         if (playerObject == null || !isHero || !isAlive) return;
         foreach (Powerup prefab in m_powerupPrefabs) InstantiatePowerup(prefab, playerObject);
     }
 
     public void ClearPowerups()
+    {
+        DespawnPowerups();
+    }
+
+    private void DespawnPowerups()
     {
         foreach (Powerup p in m_powerups) if (p != null) SystemPool.Despawn(p.gameObject);
         m_powerups.Clear();

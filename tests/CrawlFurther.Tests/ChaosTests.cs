@@ -73,6 +73,7 @@ namespace CrawlFurther.Tests
                 m_host.Panel("Player", "Everyone: +1 level and evolve");
                 m_host.Run("frames 30");
                 Assert.Equal(1f, ChaosSpells.Ratio(hero, false));
+                Assert.Same(Spell("SpellSpiritBow"), ChaosSpells.Second(hero));
 
                 // a Play pick turns chaos off again, and a new run holds one spell
                 Pick(0);
