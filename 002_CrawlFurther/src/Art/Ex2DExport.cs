@@ -116,15 +116,15 @@ namespace CrawlFurther.Art
                 int cellW = 1, cellH = 1;
                 foreach (exAtlas.Element e in els) { cellW = Mathf.Max(cellW, e.originalWidth); cellH = Mathf.Max(cellH, e.originalHeight); }
 
-                int cols = Mathf.Min(UnityEngine.SystemInfo.maxTextureSize, 8192);
+                int maxSize = Mathf.Min(UnityEngine.SystemInfo.maxTextureSize, 8192);
                 // square-ish grid
-                int gridCols = Mathf.Clamp(Mathf.CeilToInt(Mathf.Sqrt(els.Length * (float)cellH / cellW)), 1, Mathf.Max(1, cols / cellW));
+                int gridCols = Mathf.Clamp(Mathf.CeilToInt(Mathf.Sqrt(els.Length * (float)cellH / cellW)), 1, Mathf.Max(1, maxSize / cellW));
                 int rows = (els.Length + gridCols - 1) / gridCols;
 
                 var json = new Dictionary<string, object>();
                 json["source"] = atlas.name;
 
-                if (gridCols * cellW > cols || rows * cellH > cols)
+                if (gridCols * cellW > maxSize || rows * cellH > maxSize)
                 {
                     // Too many elements for one grid - write the atlas as it is with an
                     // explicit element list.
