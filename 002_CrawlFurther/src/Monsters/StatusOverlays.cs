@@ -142,13 +142,13 @@ namespace CrawlFurther.Monsters
                 }
             if (slot < 0)
                 return;
-            float feetY, w;
-            Measure(out feetY, out w);
-            GameObject prefab = (w >= 22f || feetY >= 34f) && d.big != null
+            float top, w;
+            Measure(out top, out w);
+            GameObject prefab = (w >= 22f || top >= 34f) && d.big != null
                 ? d.big : d.small;
             float y = d.at == OverlayAt.Above
-                ? (d.liftOverHead ? Mathf.Max(d.offsetY, feetY + 1f) : d.offsetY)
-                : feetY + d.offsetY;
+                ? (d.liftOverHead ? Mathf.Max(d.offsetY, top + 1f) : d.offsetY)
+                : top + d.offsetY;
             GameObject go = SystemPool.Spawn(prefab, Pos(y, 0f));
             if (go == null)
                 return;
