@@ -30,9 +30,9 @@ namespace CrawlFurther.Monsters
             if ((((Vector2)hero.transform.position) - at).sqrMagnitude > 11f * 11f) return;
             m_done = true;
             DamageSource src = FxFactory.SourceOf(gameObject);
-            GameObject src0 = src == null ? null : src.m_sourceOwner;
+            GameObject owner = src == null ? null : src.m_sourceOwner;
             // Without an owner, the pull aims at the hook's own position.
-            Vector2 toward = src0 == null ? at : (Vector2)src0.transform.position;
+            Vector2 toward = owner == null ? at : (Vector2)owner.transform.position;
             ModUtil.Pull(hero, toward, strength);
             SystemPool.Despawn(gameObject);
         }
