@@ -97,12 +97,12 @@ namespace CrawlFurther.Monsters
             // 0.01 so the divisions below never divide by zero.
             float wx = Mathf.Max(0.01f, Mathf.Abs(ls.x)), wy = Mathf.Max(0.01f, Mathf.Abs(ls.y));
             float curW = b.size.x * wx, curH = b.size.y * wy;
-            Vector2 base_;
-            if (!s_authored.TryGetValue(t, out base_)) { base_ = new Vector2(curW, curH); s_authored[t] = base_; }
+            Vector2 authored;
+            if (!s_authored.TryGetValue(t, out authored)) { authored = new Vector2(curW, curH); s_authored[t] = authored; }
             bool ground = t.layer == LayerDamageBase;
             Vector2 band = ground ? Ground[Mathf.Clamp(tier, 0, 3)] : Body[Mathf.Clamp(tier, 0, 3)];
-            if (!ground && base_.x >= base_.y * 2f) band.y = Thrust[Mathf.Clamp(tier, 0, 3)];
-            if (Visible(t)) band = Vector2.Min(band, base_ * ArtGrowth);
+            if (!ground && authored.x >= authored.y * 2f) band.y = Thrust[Mathf.Clamp(tier, 0, 3)];
+            if (Visible(t)) band = Vector2.Min(band, authored * ArtGrowth);
             Vector2 prev;
             if (s_done.TryGetValue(t, out prev)) band = Vector2.Max(band, prev);
             // For example, a visible Body strike at tier 2 authored at 10 by 8 has its band (24,
