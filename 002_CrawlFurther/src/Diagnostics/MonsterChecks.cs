@@ -306,23 +306,23 @@ namespace CrawlFurther.Diagnostics
                     for (int i = 0; i < list.Count && i < 64; i++)
                     {
                         var from = list[i];
-                        var links_ = from.GetEvolveTo() ?? new Player[0];
-                        for (int s = 0; s < links_.Length; s++)
+                        var evolveTo = from.GetEvolveTo() ?? new Player[0];
+                        for (int s = 0; s < evolveTo.Length; s++)
                         {
-                            var to = links_[s];
+                            var to = evolveTo[s];
                             if (to == null) continue;
 
                             // The evolution target must fit the menu's hand for its side, at the
                             // height of the monster it evolves from.
-                            var toSpr_ = to.GetComponent<exSprite>();
-                            var toSh_  = toSpr_ != null ? SpriteSheets.ByAtlas(toSpr_.atlas) : null;
+                            var toSpr = to.GetComponent<exSprite>();
+                            var toSh  = toSpr != null ? SpriteSheets.ByAtlas(toSpr.atlas) : null;
                             float handH = EvolveHands.ArtHeight(from.GetComponent<exSprite>());
                             int hx, hy, hw, hh;
-                            if (toSh_ != null && MonsterFactory.Bounds(toSh_, toSpr_.index, out hx, out hy, out hw, out hh))
+                            if (toSh != null && MonsterFactory.Bounds(toSh, toSpr.index, out hx, out hy, out hw, out hh))
                             {
                                 float hs, hhi;
                                 Vector2 hlo;
-                                if (!EvolveHands.Fit(toSh_.manifest.cellW, hx, hy, hw, hh,
+                                if (!EvolveHands.Fit(toSh.manifest.cellW, hx, hy, hw, hh,
                                          s == 0 ? -16f : 16.9f, handH, out hs, out hlo, out hhi))
                                     Bad(god + ": " + Name(to) + " does not fit the evolve menu's " +
                                         (s == 0 ? "left" : "right") + " hand");
