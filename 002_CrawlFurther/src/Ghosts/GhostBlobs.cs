@@ -126,19 +126,19 @@ namespace CrawlFurther.Ghosts
         // whatever else suits their shape, open or still locked.
         public static List<GhostBlobDef> ChoicesFor(GhostFormDef form)
         {
-            List<GhostBlobDef> out_ = new List<GhostBlobDef>();
+            List<GhostBlobDef> choices = new List<GhostBlobDef>();
             if (Regular != null)
             {
-                out_.Add(Regular);
+                choices.Add(Regular);
             }
             foreach (GhostBlobDef d in All)
             {
                 if (d != Regular && Fits(d, form))
                 {
-                    out_.Add(d);
+                    choices.Add(d);
                 }
             }
-            return out_;
+            return choices;
         }
 
         // What a form that's not chosen yet is: its own blob when it's open
