@@ -277,7 +277,7 @@ namespace CrawlFurther.UI
                 int offset = Util.R.Get<int>(menu, "m_scrollOffset");
                 int scroll = Mathf.Clamp(offset + rows, 0, Mathf.Max(0, rowsTotal - max));
                 int selId = Mathf.Max(0, menu.GetSelectedId());
-                int _col = selId % cols;
+                int col = selId % cols;
                 int band = scroll + (perPage > 2 ? 1 : 0);
                 int curRow = Mathf.Clamp(selId / cols + (scroll - offset), band, scroll + perPage - (perPage > 2 ? 2 : 1));
                 if (scroll == offset && selId / cols == curRow) return;
@@ -285,7 +285,7 @@ namespace CrawlFurther.UI
                 if (s_updatePositions == null)
                     s_updatePositions = AccessTools.Method(typeof(MenuTextMenu), "UpdateItemPositions");
                 s_updatePositions.Invoke(menu, null);
-                int target = Mathf.Min(items.Count - 1, curRow * cols + _col);
+                int target = Mathf.Min(items.Count - 1, curRow * cols + col);
                 menu.SetSelectedItem(target);
             }
             catch (Exception e) { FurtherCore.Log.LogWarning("Vault scroll: " + e.Message); }
