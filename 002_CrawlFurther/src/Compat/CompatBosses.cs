@@ -175,8 +175,8 @@ namespace CrawlFurther.Compat
                 foreach (object pb in bosses)
                 {
                     ++n;
-                    object info2 = Prop(pb, "Info");
-                    string tmpl = info2 != null ? Field(info2, "TemplateName") as string : null;
+                    object bossInfo = Prop(pb, "Info");
+                    string tmpl = bossInfo != null ? Field(bossInfo, "TemplateName") as string : null;
                     object ready = Prop(pb, "Ready");
                     object failure = Prop(pb, "Failure");
                     note("  kit boss " + (tmpl ?? "?") + ": " + (Equals(ready, true) ? "built" : "not built" + (failure != null ? " (" + failure + ")" : ""))
