@@ -167,12 +167,12 @@ namespace CrawlFurther.Compat
                 bad("MenuDeitySelectPlayer.SetTrialsDeity / SetDeity not found");
             MethodInfo upd = AccessTools.Method(typeof(MenuDeitySelectPlayer), "Update");
             Patches p = upd != null ? HarmonyLib.Harmony.GetPatchInfo(upd) : null;
-            bool overrid = false;
+            bool patched = false;
             if (p != null)
                 foreach (Patch pre in p.Prefixes)
                     if (pre.PatchMethod.DeclaringType == typeof(Patch_CrawlApiDeityUpdate))
-                        overrid = true;
-            if (!overrid)
+                        patched = true;
+            if (!patched)
                 bad("the god select Update prefix for CrawlAPI is not in");
             note("  check by hand: the Custom entry is the last pip and shows \"Custom\"; Trials and the god before it read right;");
             note("  confirming Custom opens CrawlAPI's list and picking a god there starts with it");
