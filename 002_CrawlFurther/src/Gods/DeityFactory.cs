@@ -85,9 +85,9 @@ namespace CrawlFurther.Gods
          R.Set(d, "m_startingWeapon", null);
 
          // Modifiers: the def's own, else those of the deity named in copyModifiersFrom, else none.
-         Deity comp2 = def.copyModifiersFrom != null ? SystemDeity.GetDeity(def.copyModifiersFrom) : null;
-         R.Set(d, "m_modifiers", def.modifiers ?? (comp2 != null
-             ? R.Get<PlayerModifier[]>(comp2, "m_modifiers")
+         Deity modifiersFrom = def.copyModifiersFrom != null ? SystemDeity.GetDeity(def.copyModifiersFrom) : null;
+         R.Set(d, "m_modifiers", def.modifiers ?? (modifiersFrom != null
+             ? R.Get<PlayerModifier[]>(modifiersFrom, "m_modifiers")
              : new PlayerModifier[0]));
 
          // Opening units: mod-built first, else vanilla.
