@@ -97,11 +97,11 @@ namespace CrawlFurther.Items
             w.m_combos = new List<Combo> { baseCombo };
 
             // Idle and run share one empty event map: they keep no attack or magic events.
-            var heroServed = new Dictionary<string, int>();
+            var noAttackEvents = new Dictionary<string, int>();
             exSpriteAnimClip idle = HeroClip(baseCombo.m_animationIdle ?? baseWeapon.m_animationIdle,
-                "ModW_" + def.id + "_idle", 1f, heroServed, def.heroFrames);
+                "ModW_" + def.id + "_idle", 1f, noAttackEvents, def.heroFrames);
             exSpriteAnimClip run = HeroClip(baseCombo.m_animationRun ?? baseWeapon.m_animationRun,
-                "ModW_" + def.id + "_run", 1f, heroServed, def.heroFrames);
+                "ModW_" + def.id + "_run", 1f, noAttackEvents, def.heroFrames);
             if (idle != null) { w.m_animationIdle = idle; w.m_animationIdleMagic = idle; baseCombo.m_animationIdle = idle; }
             if (run != null) { w.m_animationRun = run; w.m_animationRunMagic = run; baseCombo.m_animationRun = run; }
 
