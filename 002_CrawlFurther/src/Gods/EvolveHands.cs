@@ -77,26 +77,26 @@ namespace CrawlFurther.Gods
          else lx = Mathf.Max(lx, Centre + Gap - hx);
 
          float cx = 0f;                     // visible art columns stay on the screen...
-         bool h;
+         bool fits;
          if (rightSide)
          {
             if (right > rx) cx = Mathf.Floor(rx - right);
             if (left + cx < lx) cx = Mathf.Ceil(lx - left);
             over = Mathf.Max(0f, right + cx - rx);
-            h = left + cx >= lx - 0.001f && over <= cross + 0.001f;
+            fits = left + cx >= lx - 0.001f && over <= cross + 0.001f;
          }
          else
          {
             if (left < lx) cx = Mathf.Ceil(lx - left);
             if (right + cx > rx) cx = Mathf.Floor(rx - right);
             over = Mathf.Max(0f, lx - (left + cx));
-            h = right + cx <= rx + 0.001f && over <= cross + 0.001f;
+            fits = right + cx <= rx + 0.001f && over <= cross + 0.001f;
          }
          float drop = Mathf.Max(0f, Mathf.Ceil(bottom - TopLimit));
-         h = h && drop <= MaxDrop;
+         fits = fits && drop <= MaxDrop;
 
          off = new Vector2(cx - (half - cellW * 0.5f) * k, -k - drop);
-         return h;
+         return fits;
       }
 
       public static bool Fit(int cellW, int bx, int by, int bw, int bh, float hx,
