@@ -266,18 +266,18 @@ namespace CrawlFurther.Heroes
             return null;
         }
 
-        private static Plan GetPlan(Ramp r, string id, ColorSwap[] os, string wkey)
+        private static Plan GetPlan(Ramp r, string id, ColorSwap[] originSwaps, string wkey)
         {
             ColorSwap[] weaponSwaps = null;
             if (wkey != null) WeaponTables.TryGetValue(wkey, out weaponSwaps);
-            if ((os == null || os.Length == 0) && (weaponSwaps == null || weaponSwaps.Length == 0)) return null;
+            if ((originSwaps == null || originSwaps.Length == 0) && (weaponSwaps == null || weaponSwaps.Length == 0)) return null;
             string planKey = id + "|" + wkey;
             Plan plan;
             if (r.plans.TryGetValue(planKey, out plan)) return plan;
 
             var swaps = new List<ColorSwap>();
             if (weaponSwaps != null) swaps.AddRange(weaponSwaps);
-            if (os != null) swaps.AddRange(os);
+            if (originSwaps != null) swaps.AddRange(originSwaps);
 
             var at = new Dictionary<int, int>();
             var idx = new List<int>();
