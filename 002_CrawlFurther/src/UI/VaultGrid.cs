@@ -266,10 +266,10 @@ namespace CrawlFurther.UI
 
             MenuTextMenu picker = R.Get<MenuTextMenu>(lib, "m_menuItems");
             MenuTextMenu grid = R.Get<MenuTextMenu>(lib, "m_menuItemsMonster");
-            MenuTextMenu crawl = R.Get<MenuTextMenu>(lib, "m_menuItemsAchievements");
+            MenuTextMenu achievements = R.Get<MenuTextMenu>(lib, "m_menuItemsAchievements");
             picker.Clear();
             grid.Clear();
-            crawl.Clear();
+            achievements.Clear();
             Cells.Clear();
 
             if (drv != null) drv.GridMode = true;
