@@ -679,17 +679,17 @@ namespace CrawlFurther.UI
                 s.root.transform.localScale = new Vector3(m_scale.x * fit, m_scale.y * fit, 1f);
             }
 
-            float halfH = s.w0 * fit / view.x;
+            float panelW = s.w0 * fit / view.x;
             float panelH = s.h0 * fit / view.y;
-            cx = Mathf.Clamp(cx, lo + halfH * 0.5f, hi - halfH * 0.5f);
-            if (hi - lo < halfH) cx = (lo + hi) * 0.5f;
+            cx = Mathf.Clamp(cx, lo + panelW * 0.5f, hi - panelW * 0.5f);
+            if (hi - lo < panelW) cx = (lo + hi) * 0.5f;
 
             float edge = m_hudBottom
                 ? m_hudEdge + Margin + panelH
                 : m_hudEdge - Margin;
             s.root.transform.position = new Vector3(origin.x + cx * view.x, origin.y + edge * view.y, z);
 
-            float over = heroVp.x > cx - halfH * 0.5f - 0.01f && heroVp.x < cx + halfH * 0.5f + 0.01f &&
+            float over = heroVp.x > cx - panelW * 0.5f - 0.01f && heroVp.x < cx + panelW * 0.5f + 0.01f &&
                          heroVp.y > edge - panelH - CompactLineHeight && heroVp.y < edge + 0.04f
                 ? 0.30f
                 : 1f;
