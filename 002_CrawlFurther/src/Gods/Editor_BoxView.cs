@@ -1,5 +1,4 @@
 using UnityEngine;
-using Boxes = CrawlFurther.Gods.SlotArt;
 using CrawlFurther.UI;
 
 namespace CrawlFurther.Gods
@@ -81,7 +80,7 @@ namespace CrawlFurther.Gods
             if (m_clip != null) m_clip.RemovePlane(img);
             img.gameObject.SetActive(true);
             img.offset = Vector2.zero;
-            Boxes.Play(img, c);
+            SlotArt.Play(img, c);
             if (m_clip != null) m_clip.AddPlane(img);
         }
 
@@ -90,11 +89,11 @@ namespace CrawlFurther.Gods
         {
             if (c == null) { if (m_frame != null) m_frame.gameObject.SetActive(false); return; }
             if (m_frame == null)
-                m_frame = Boxes.Sprite("Frame", root.transform, new Vector3(0f, 0f, -2f), c,
-                                       exPlane.Anchor.MidCenter);
+                m_frame = SlotArt.Sprite("Frame", root.transform, new Vector3(0f, 0f, -2f), c,
+                                         exPlane.Anchor.MidCenter);
             m_frame.gameObject.SetActive(true);
             m_frame.scale = new Vector2(1.11f, 1.09f);
-            Boxes.Play(m_frame, c);
+            SlotArt.Play(m_frame, c);
         }
 
         // a mark on a sprite of its own, in front of the frame
@@ -106,11 +105,11 @@ namespace CrawlFurther.Gods
                 return;
             }
             if (m_mark == null)
-                m_mark = Boxes.Sprite("Mark", root.transform, new Vector3(0f, 0f, -2.5f), c,
-                                      exPlane.Anchor.MidCenter);
+                m_mark = SlotArt.Sprite("Mark", root.transform, new Vector3(0f, 0f, -2.5f), c,
+                                        exPlane.Anchor.MidCenter);
             m_mark.gameObject.SetActive(true);
             m_mark.scale = new Vector2(1.11f, 1.09f);
-            Boxes.Play(m_mark, c);
+            SlotArt.Play(m_mark, c);
         }
 
         // the background's world bounds, empty when there is none
