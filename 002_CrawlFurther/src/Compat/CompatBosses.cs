@@ -6,7 +6,7 @@ using BepInEx;
 using BepInEx.Bootstrap;
 using HarmonyLib;
 using UnityEngine;
-using BC = BepInEx.Configuration;
+using BepInEx.Configuration;
 using CrawlFurther.Monsters;
 
 namespace CrawlFurther.Compat
@@ -289,7 +289,7 @@ namespace CrawlFurther.Compat
         }
         private static string Entry(object entry)
         {
-            BC.ConfigEntryBase conf = entry as BC.ConfigEntryBase;
+            ConfigEntryBase conf = entry as ConfigEntryBase;
             return conf != null && conf.BoxedValue != null ? conf.BoxedValue.ToString() : "-";
         }
     }
