@@ -357,9 +357,9 @@ namespace CrawlFurther.Diagnostics
 
                             // The evolution target must be drawn from its own sheet and must not
                             // show the same picture as the monster it evolves from.
-                            var resSpr  = ((Component)to).GetComponent<exSprite>();
-                            var resMr   = ((Component)to).GetComponent<Renderer>();
-                            var fromSpr = ((Component)from).GetComponent<exSprite>();
+                            var resSpr  = to.GetComponent<exSprite>();
+                            var resMr   = to.GetComponent<Renderer>();
+                            var fromSpr = from.GetComponent<exSprite>();
                             if (resSpr == null || resMr == null || resMr.sharedMaterial == null ||
                                 resMr.sharedMaterial.mainTexture != resSpr.atlas.texture)
                                 Bad(god + ": the evolve hand for " + Name(to) +
@@ -398,7 +398,7 @@ namespace CrawlFurther.Diagnostics
         static void Expect(string god, Player from, Player to, string when,
                            exSprite spr, exClipping clip, Renderer mr)
         {
-            var toSpr = ((Component)to).GetComponent<exSprite>();
+            var toSpr = to.GetComponent<exSprite>();
             var mat = mr.sharedMaterial;
 
             if (toSpr == null || spr.atlas != toSpr.atlas)
