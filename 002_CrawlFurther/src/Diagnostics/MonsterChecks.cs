@@ -416,8 +416,7 @@ namespace CrawlFurther.Diagnostics
             }
 
             // The button material must be one the clip made, or it gets no clip rect.
-            bool found = clip.clipMaterialList.Contains(mat);
-            if (!found)
+            if (!clip.clipMaterialList.Contains(mat))
                 Bad(god + ": " + Name(from) + " -> " + Name(to) + " " + when + ": button material gets no clip rect (blank picture)");
         }
     }
