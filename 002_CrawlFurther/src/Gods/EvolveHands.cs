@@ -104,7 +104,7 @@ namespace CrawlFurther.Gods
       {
          // The current art's height, in sixteenths, is the floor for the first three passes.
          float cur = currentHeight >= bh ? 1f
-             : Mathf.Ceil(currentHeight / bh * (float)Step) / Step;  // currentHeight 0: floor level
+             : Mathf.Ceil(currentHeight / bh * Step) / Step;  // currentHeight 0: floor level
          float floorStep = Mathf.Max(Mathf.Ceil(Step * KMin) / Step, cur);
 
          // Passes in priority order: no overhang, a small overhang, any overhang at the floor
