@@ -92,7 +92,7 @@ namespace CrawlFurther.Monsters
             Dictionary<UnityEngine.Object, UnityEngine.Object> shared, BossArt art = null, int depth = 0)
         {
             var go = MonsterFactory.ClonePrefab(prefab, newName);
-            shared[(UnityEngine.Object)prefab] = go;   // references to the original get remapped to the clone
+            shared[prefab] = go;   // references to the original get remapped to the clone
             Reskin(go, key, paint, atlases, shared, art, depth);
             return go;
         }
