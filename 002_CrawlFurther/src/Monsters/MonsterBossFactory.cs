@@ -63,8 +63,7 @@ namespace CrawlFurther.Monsters
                         rotated = src.rotated };   // frames the sheet does not redraw stay vanilla
                 }
                 var art = new BossArt { sheet = sheet, vanillaName = vanilla.name, has = new bool[count] };
-                var elementsObj = (List<object>)m["elements"];
-                foreach (List<object> e in elementsObj)
+                foreach (List<object> e in (List<object>)m["elements"])
                 {
                     int id = Convert.ToInt32(e[0]);
                     if (id < 0 || id >= count) continue;
