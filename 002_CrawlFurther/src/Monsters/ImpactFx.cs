@@ -157,8 +157,8 @@ namespace CrawlFurther.Monsters
             exSprite spr = prefab.GetComponent<exSprite>();
             if (spr != null)
             {
-                ((exPlane)spr).anchor = exPlane.Anchor.MidCenter;
-                ((exPlane)spr).offset = Vector2.zero;
+                spr.anchor = exPlane.Anchor.MidCenter;
+                spr.offset = Vector2.zero;
                 spr.color = Color.white;
             }
 
