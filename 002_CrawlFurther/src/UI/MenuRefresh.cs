@@ -78,7 +78,7 @@ namespace CrawlFurther.UI
             Transform build = transform.Find("BuildNumber");
             if (build != null && Branding.HasVersionLine)
             {
-                m_footer = (GameObject)Object.Instantiate(build.gameObject,
+                m_footer = Object.Instantiate(build.gameObject,
                     build.parent);
                 m_footer.name = "ModVersion";
                 MenuBuildNumber mbn = m_footer.GetComponent<MenuBuildNumber>();

@@ -418,7 +418,7 @@ namespace CrawlFurther.UI
 
         static TextMesh CloneText(TextMesh src, Transform parent, string name)
         {
-            var g = (GameObject)UnityEngine.Object.Instantiate(src.gameObject, parent, false);
+            var g = UnityEngine.Object.Instantiate(src.gameObject, parent, false);
             g.name = name;
             return g.GetComponent<TextMesh>();
         }
@@ -432,7 +432,7 @@ namespace CrawlFurther.UI
         // and one text per body line.
         static GameObject BuildPage(Transform container, Transform proto, Page pg, int index)
         {
-            var page = (GameObject)UnityEngine.Object.Instantiate(proto.gameObject, container, false);
+            var page = UnityEngine.Object.Instantiate(proto.gameObject, container, false);
             page.name = "ModTip" + index;
             // the copy sits at the origin, at the template's depth
             float z = proto.localPosition.z;
@@ -447,7 +447,7 @@ namespace CrawlFurther.UI
             Place(p.tab.transform, Mathf.Round(xMin + 21.5f), TabY);
             if (tabW > TabW)
             {
-                var t2 = (GameObject)UnityEngine.Object.Instantiate(p.tab, page.transform, false);
+                var t2 = UnityEngine.Object.Instantiate(p.tab, page.transform, false);
                 t2.name = "Tab2";
                 Place(t2.transform, Mathf.Round(xMin + tabW - 21.5f), TabY);
             }
