@@ -132,8 +132,7 @@ namespace CrawlFurther.Gods
             s.GetComponent<Renderer>().enabled = true;
             exSpriteAnimation an = s.GetComponent<exSpriteAnimation>() ?? s.gameObject.AddComponent<exSpriteAnimation>();
             exSpriteAnimState cur = an.GetCurrentAnimation();
-            bool sameClip = cur != null && cur.clip == clip && an.IsPlaying();
-            if (sameClip) return;
+            if (cur != null && cur.clip == clip && an.IsPlaying()) return;
             s.SetSprite(clip.frameInfos[0].atlas, clip.frameInfos[0].index);
             s.GetComponent<Renderer>().sharedMaterial = clip.frameInfos[0].atlas.material;
             an.Play(clip);

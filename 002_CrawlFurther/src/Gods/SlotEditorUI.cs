@@ -118,8 +118,7 @@ namespace CrawlFurther.Gods
             m_rowsRoot.transform.SetParent(m_root.transform, false);
 
             m_corners.Clear();
-            var cA = SlotArt.Anim(tier);
-            var cl = SlotArt.Clip("EdCorner", cA, true);
+            var cl = SlotArt.Clip("EdCorner", SlotArt.Anim(tier), true);
             float xo = 21.5f, yt = -39f, yb = -108.5f;
             foreach (var c in new[] { new Vector3(-xo, yt), new Vector3(xo, yt), new Vector3(-xo, yb), new Vector3(xo, yb) })
             {
