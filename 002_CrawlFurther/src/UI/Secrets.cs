@@ -233,11 +233,10 @@ namespace CrawlFurther.UI
                     if (y < minY) minY = y; if (y > maxY) maxY = y;
                 }
                 if (maxX < 0) return null;
-                Texture2D t = new Texture2D(W, H, TextureFormat.RGBA32, false);
-                t.filterMode = FilterMode.Point;
-                t.wrapMode = TextureWrapMode.Clamp;
-                t.name = OnlineNames.ComposedTexture(sh.id, frame.ToString(), "silhouette");
-                Texture2D image = t;
+                Texture2D image = new Texture2D(W, H, TextureFormat.RGBA32, false);
+                image.filterMode = FilterMode.Point;
+                image.wrapMode = TextureWrapMode.Clamp;
+                image.name = OnlineNames.ComposedTexture(sh.id, frame.ToString(), "silhouette");
                 image.SetPixels32(dst);
                 image.Apply(false);
                 SpriteSheets.Keep(image);
@@ -255,9 +254,8 @@ namespace CrawlFurther.UI
                 Material mat = new Material(SpriteSheets.TemplateMaterial);
                 mat.name = OnlineNames.Material(name);
                 mat.mainTexture = image;
-                Material material = mat;
-                a.material = material;
-                SpriteSheets.Keep(a); SpriteSheets.Keep(material);
+                a.material = mat;
+                SpriteSheets.Keep(a); SpriteSheets.Keep(mat);
                 exSpriteAnimClip clip = ScriptableObject.CreateInstance<exSpriteAnimClip>();
                 clip.name = name; clip.wrapMode = WrapMode.Loop;
                 clip.frameInfos = new List<exSpriteAnimClip.FrameInfo> {
