@@ -280,13 +280,12 @@ namespace CrawlFurther.UI
             return tm;
         }
 
-        bool Build(Camera cam, UnlockDef c)
+        bool Build(Camera cam, UnlockDef def)
         {
             try
             {
                 Hide();
                 m_cam = cam;
-                var def = c;
                 var sheet = SpriteSheets.Get("UnlockBanner");
                 if (sheet == null) return false;
                 string flavor = def.tier == SlotTier.Gold ? "Gold" : "Silver";
