@@ -82,7 +82,7 @@ namespace CrawlFurther.Ghosts
                 List<KeyCode> keys = new List<KeyCode>();
                 foreach (KeyCode k in Enum.GetValues(typeof(KeyCode)))
                 {
-                    if ((int)k > 0 && (int)k < 323 && k != KeyCode.Escape
+                    if ((int)k > 0 && (int)k < GhostControls.KeyLimit && k != KeyCode.Escape
                         && !keys.Contains(k))
                     {
                         keys.Add(k);
