@@ -23,8 +23,8 @@ namespace CrawlFurther.Gods
         {
             try
             {
-                PanelText.Fit(___m_text, 4);
-                PanelText.Fit(___m_textFlavour, 4);
+                PanelText.Fit(___m_text, PanelText.DefaultMaxLines);
+                PanelText.Fit(___m_textFlavour, PanelText.DefaultMaxLines);
             }
             catch (System.Exception e) { FurtherCore.Log.LogWarning("Panel text fit: " + e.Message); }
         }
