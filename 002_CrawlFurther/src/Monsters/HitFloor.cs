@@ -114,7 +114,7 @@ namespace CrawlFurther.Monsters
             float fwd = ground ? 0f : (nw - curW) * 0.25f / wx;
             // fwd is divided by wx to convert back to local units. Depth is raised to at least 230
             // local units.
-            b.size = new Vector3(nw / wx, nh / wy, Mathf.Max(b.size.z, 230f));
+            b.size = new Vector3(nw / wx, nh / wy, Mathf.Max(b.size.z, Strike.BoxDepth));
             b.center = new Vector3(b.center.x + fwd, b.center.y, b.center.z);
             return true;
         }
