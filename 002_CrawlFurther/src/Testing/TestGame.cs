@@ -516,7 +516,7 @@ namespace CrawlFurther.Testing
             // All players are unassigned before the challenge starts.
             Singleton<SystemPlayers>.Get.UnassignAll();
             // The pad flag chooses between controller values 0 and 4.
-            SystemMenu.StartChallengeMode(player, pad ? (eController)0 : (eController)4);
+            SystemMenu.StartChallengeMode(player, pad ? eController.Pad1 : eController.Keyboard);
         }
 
         // every vault monster that has a challenge
