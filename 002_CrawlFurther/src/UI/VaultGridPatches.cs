@@ -29,7 +29,7 @@ namespace CrawlFurther.UI
             if (cat != null)
                 { __result = LibraryEntries.EntriesOf(cat); return false; }
             // the achievements category is emptied when it is not to be shown
-            if (digit == 4 && !VaultGrid.ShowAchievements())
+            if (digit == VaultGrid.Achievements && !VaultGrid.ShowAchievements())
                 { __result = new List<SystemLibrary.LibraryEntry>(); return false; }
             return true;
         }
@@ -158,7 +158,7 @@ namespace CrawlFurther.UI
                 exSprite gem = ___m_portrait.GetComponent<exSprite>();
                 if (gem != null)
                     ModMark.Follow(gem, GemCorner.Art, () => s_show);
-                if (VaultGrid.CellsMark(cat) || cat == 4) return; // the rows mark themselves: cells and achievements
+                if (VaultGrid.CellsMark(cat) || cat == VaultGrid.Achievements) return; // the rows mark themselves: cells and achievements
                 List<SystemLibrary.LibraryEntry> list = VaultGrid.Entries(__instance, cat);
                 if (___m_selectedItem >= 0 && list != null && ___m_selectedItem < list.Count)
                 {
@@ -196,7 +196,7 @@ namespace CrawlFurther.UI
         {
             exSpriteAnimation proto = Util.R.Get<exSpriteAnimation>(m_lib, "m_spriteStamp");
             if (proto == null) return;
-            for (int digit = 5; VaultGrid.CategoryOf(digit) != null; digit++)
+            for (int digit = VaultGrid.FirstMod; VaultGrid.CategoryOf(digit) != null; digit++)
             {
                 VaultCategory cat = VaultGrid.CategoryOf(digit);
                 if (m_stamps.ContainsKey(cat) || string.IsNullOrEmpty(cat.stamp)) continue;
