@@ -164,7 +164,7 @@ namespace CrawlFurther.UI
             {
                 if (s_category == null) s_category = AccessTools.Field(
                     typeof(MenuLibrary), "m_category");
-                if (Convert.ToInt32(s_category.GetValue(__instance)) != 0)
+                if (Convert.ToInt32(s_category.GetValue(__instance)) != VaultGrid.Monsters)
                     return;
                 List<SystemLibrary.LibraryEntryMonster> monsters
                     = SystemLibrary.GetMonsters();
@@ -221,7 +221,7 @@ namespace CrawlFurther.UI
                     typeof(MenuLibrary), "m_selectedCategory");
                 int selected = ___m_menuCategories != null
                     ? Mathf.Max(0, ___m_menuCategories.GetSelectedId()) : -1;
-                __state = selected == 0 && (force || !Convert.ToInt32(
+                __state = selected == VaultGrid.Monsters && (force || !Convert.ToInt32(
                     s_selected.GetValue(__instance)).Equals(selected));
             }
             catch (Exception e) { FurtherCore.Log.LogWarning(
