@@ -165,7 +165,7 @@ namespace CrawlFurther.UI
             s.lines = p.lines;
             s.compact = p.compact;
             s.room = p.room;
-            s.show = p.compact ? CompactShowTime : 7f + 1f * Mathf.Max(0, s.lines - 2);
+            s.show = p.compact ? CompactShowTime : MonsterTips.ShowTime + MonsterTips.ShowPerLine * Mathf.Max(0, s.lines - 2);
             s.colour = p.colour;
             s.t = 0f;
             s.active = true;
@@ -565,9 +565,9 @@ namespace CrawlFurther.UI
 
         private static float AlphaAt(float t, float show)
         {
-            if (t < 0.15f) return t / 0.15f;
+            if (t < MonsterTips.FadeInTime) return t / MonsterTips.FadeInTime;
             if (t < show) return 1f;
-            return Mathf.Clamp01(1f - (t - show) / 1f);
+            return Mathf.Clamp01(1f - (t - show) / MonsterTips.FadeTime);
         }
 
         private static bool Paused()
@@ -595,7 +595,7 @@ namespace CrawlFurther.UI
                     if (s.wait > 3f) { Next(s); continue; }
                 }
                 else if (!paused) s.t += dt;
-                if (s.t >= s.show + 1f) { Next(s); if (!s.active) continue; }
+                if (s.t >= s.show + MonsterTips.FadeTime) { Next(s); if (!s.active) continue; }
                 any = true;
                 kick |= s.dirty;
             }
@@ -924,7 +924,7 @@ namespace CrawlFurther.UI
             public string drawnBody;
             public float recheckAt;
             public float alpha = -1f;
-            public float show = 7f;
+            public float show = MonsterTips.ShowTime;
             public float fit = -1f;
             public float dim = 1f;
             public int lines = 2;
