@@ -158,7 +158,7 @@ namespace CrawlFurther.UI
                     m_description = info.name + "\n" + info.desc,
                     m_portraitOffset = PortraitOffset(prefab),
                     m_startFound = false,
-                    m_targetScore = 9999,
+                    m_targetScore = Challenges.NoGoal,
                 };
                 if (Add(list, dict, e, users))
                 {
@@ -388,7 +388,7 @@ namespace CrawlFurther.UI
                 if (m == null || !s_mod.Contains(m) || m.m_prefab == null) continue;
 
                 int goal = Challenges.GoalOf(m.m_prefab.GetComponent<Player>(), played.Contains(m.m_prefab));
-                m.m_targetScore = goal > 0 ? goal : 9999;
+                m.m_targetScore = goal > 0 ? goal : Challenges.NoGoal;
                 if (goal > 0) s_challenge.Add(m);
             }
         }
@@ -501,14 +501,14 @@ namespace CrawlFurther.UI
                 if (HasChallenge(e))
                 {
                     withChallenge++;
-                    if (e.m_targetScore < 1 || e.m_targetScore > 30)
+                    if (e.m_targetScore < 1 || e.m_targetScore > Challenges.MaxGoal)
                         bad(name + ": challenge goal " + e.m_targetScore + " is out of range");
                     int c; tally.TryGetValue(e.m_targetScore, out c); tally[e.m_targetScore] = c + 1;
                 }
                 else
                 {
                     without++;
-                    if (e.m_targetScore != 9999) bad(name + ": no challenge, but its goal is " + e.m_targetScore);
+                    if (e.m_targetScore != Challenges.NoGoal) bad(name + ": no challenge, but its goal is " + e.m_targetScore);
                 }
             }
 
