@@ -65,7 +65,7 @@ namespace CrawlFurther.UI
                 if (ch == '<') { inTag = true; continue; }
                 if (inTag) { if (ch == '>') inTag = false; continue; }
                 // a no-break space counts as the space it stands for
-                char c = ch == '~' ? ' ' : ch;
+                char c = ch == NoBreak ? ' ' : ch;
                 w += (c < 32 || c >= 127) ? 4 : table[c - 32];
             }
             return w;
