@@ -202,23 +202,23 @@ namespace CrawlFurther.Content.Gods.BelMora
             var a = Kit.Attacks(p); var anchor = a[0]; var spec = Kit.Special(p); var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
             int headStrike = Kit.AddEffect(p, BelMoraFx.AnchorSlam, true, true, 11f, 5f, 0f);
-            int drum = Kit.AddEffect(p, BelMoraFx.AnchorQuake, false, false, 13f, 0.01f, 0f);
-            int rodShot = Kit.AddEffect(p, BelMoraFx.Hook, false, false, 12f, 16f, 0f);
-            int rodDrop = Kit.AddEffect(p, BelMoraFx.Brine, false, false, 16f, 0.01f, 0f);
+            int quake = Kit.AddEffect(p, BelMoraFx.AnchorQuake, false, false, 13f, 0.01f, 0f);
+            int hookShot = Kit.AddEffect(p, BelMoraFx.Hook, false, false, 12f, 16f, 0f);
+            int brine = Kit.AddEffect(p, BelMoraFx.Brine, false, false, 16f, 0.01f, 0f);
             // All three anchor clips share the Anchor animation, strike with headStrike on frame 3
-            // and add the drum quake on frame 4. They differ in clip name, voice (null on the
+            // and add the quake on frame 4. They differ in clip name, voice (null on the
             // second), speed (1, 1.1 and 0.85) and the number after headStrike (40, 50 and 100).
             var anchorClip = Kit.Melee(sh, "Anchor", "ModDiverAnchor", voice, 3f, headStrike, 40f)
-                .Ev(4, "AnimAttack", drum)
+                .Ev(4, "AnimAttack", quake)
                 .Build();
             var dragClip = Kit.Melee(sh, "Anchor", "ModDiverAnchor2", null, 3f, headStrike, 50f)
-                .Speed(1.1f).Ev(4, "AnimAttack", drum).Build();
-            // The drop also leaves brine: rodDrop is the Brine effect, fired on frame 4 after the
+                .Speed(1.1f).Ev(4, "AnimAttack", quake).Build();
+            // The drop also leaves brine: brine is the Brine effect, fired on frame 4 after the
             // quake with the extra 0.1 argument.
             var dropClip = Kit.Melee(sh, "Anchor", "ModDiverAnchorDrop", voice, 3f, headStrike, 100f).Speed(0.85f)
-                .Ev(4, "AnimAttack", drum).Ev(4, "AnimAttack", rodDrop, 0.1f).Build();
-            // The special casts the hook through Kit.Shot with rodShot as its only shot.
-            var castClip = Kit.Shot(sh, "Hook", "ModDiverHook", 2, voice, effects: rodShot).Build();
+                .Ev(4, "AnimAttack", quake).Ev(4, "AnimAttack", brine, 0.1f).Build();
+            // The special casts the hook through Kit.Shot with hookShot as its only shot.
+            var castClip = Kit.Shot(sh, "Hook", "ModDiverHook", 2, voice, effects: hookShot).Build();
             a.Clear();
             // Two quick swings share 0.4 in the third argument, and the drop takes 1.9. Most of
             // the middle and final kits below repeat this short, short, long shape.
@@ -236,7 +236,7 @@ namespace CrawlFurther.Content.Gods.BelMora
         {
             var a = Kit.Attacks(p); var stab = a[0]; var spec = Kit.Special(p); var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
-            int egg = Kit.AddEffect(p, BelMoraFx.StiltStab, true, true, 12f, 3f, 0f);
+            int stabHit = Kit.AddEffect(p, BelMoraFx.StiltStab, true, true, 12f, 3f, 0f);
             var eggs = new List<int>();
             // Three eggs spawn from the owner's transform at the fixed pairs (14, 0.01), (-12, 4)
             // and (2, -9).
@@ -245,12 +245,12 @@ namespace CrawlFurther.Content.Gods.BelMora
             // the walk's extra stabs spawn on the AnimEvent, not at cast
             int walkShotA = Kit.AddEffect(p, BelMoraFx.StiltStab, false, false, 26f, 3f, 0f);
             int walkShotB = Kit.AddEffect(p, BelMoraFx.StiltStab, false, false, 40f, 3f, 0f);
-            var stabClip = Kit.Melee(sh, "Stab", "ModSpinewalkerStab", voice, 2f, egg, 40f).Build();
-            var stab2Clip = Kit.Melee(sh, "Stab", "ModSpinewalkerStab2", null, 2f, egg, 50f)
+            var stabClip = Kit.Melee(sh, "Stab", "ModSpinewalkerStab", voice, 2f, stabHit, 40f).Build();
+            var stab2Clip = Kit.Melee(sh, "Stab", "ModSpinewalkerStab2", null, 2f, stabHit, 50f)
                 .Speed(1.15f).Build();
             // The walk keeps the main stab on frame 2 and adds walkShotA (26) and walkShotB (40)
             // on the same frame, delayed 0.1 and 0.2, so the three stabs land one after another.
-            var walkClip = Kit.Melee(sh, "Stab", "ModSpinewalkerWalk", voice, 2f, egg, 70f).Speed(0.85f)
+            var walkClip = Kit.Melee(sh, "Stab", "ModSpinewalkerWalk", voice, 2f, stabHit, 70f).Speed(0.85f)
                 .Ev(2, "AnimAttack", walkShotA, 0.1f).Ev(2, "AnimAttack", walkShotB, 0.2f)
                 .Build();
             var sow = Still(sh, "Sow", "ModSpinewalkerSow");
@@ -344,13 +344,13 @@ namespace CrawlFurther.Content.Gods.BelMora
             var a = Kit.Attacks(p); var crush = a[0]; var spec = Kit.Special(p); var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
             int cut = Kit.AddEffect(p, BelMoraFx.HermitCrush, true, true, 15f, 4f, 0f);
-            // wake is the Peal effect. Only the peal crush fires it, on frame 3, at the same frame
+            // peal is the Peal effect. Only the peal crush fires it, on frame 3, at the same frame
             // as its cut.
-            int wake = Kit.AddEffect(p, BelMoraFx.Peal, false, false, 20f, 0.01f, 0f);
+            int peal = Kit.AddEffect(p, BelMoraFx.Peal, false, false, 20f, 0.01f, 0f);
             var crushClip = Kit.Melee(sh, "Crush", "ModHermitCrush", voice, 3f, cut, 40f).Build();
             var crush2Clip = Kit.Melee(sh, "Crush", "ModHermitCrush2", null, 3f, cut, 50f).Speed(1.1f).Build();
             var pealClip = Kit.Melee(sh, "Crush", "ModHermitPealCrush", voice, 3f, cut, 60f).Speed(0.85f)
-                              .Ev(3, "AnimAttack", wake).Build();
+                              .Ev(3, "AnimAttack", peal).Build();
             // BelShellOn on frame 2 and BelShellOff on frame 7 bracket the shell. Unlike the
             // crab's shell, no invincibility events are raised here.
             var shell = Still(sh, "Shell", "ModHermitShell").Ev(2, "BelShellOn")
@@ -374,23 +374,23 @@ namespace CrawlFurther.Content.Gods.BelMora
             int mark = Strike.Mark(p);
             int jab = Kit.AddEffect(p, BelMoraFx.BoxerJab, true, true, 12f, 9f, 0f);
             int sting = Kit.AddEffect(p, BelMoraFx.BoxerSting, true, true, 12f, 9f, 0f);
-            // swim is the BoxerStingFx effect, fired beside each hit on the same frames that the
+            // stingFx is the BoxerStingFx effect, fired beside each hit on the same frames that the
             // hits use.
-            int swim = Kit.AddEffect(p, BelMoraFx.BoxerStingFx, true, false, 13f, 9f, 0f);
+            int stingFx = Kit.AddEffect(p, BelMoraFx.BoxerStingFx, true, false, 13f, 9f, 0f);
             // the jabs hop back from the strike - a BelHopBack chained at the end of each one
-            var jabClip = Kit.Melee(sh, "Jab", "ModBoxerJab", voice, 2f, jab, 40f, 4f, jab, 20f).Ev(2, "AnimAttack", swim).Ev(4, "AnimAttack", swim).Ev(-1, "BelHopBack");
-            var jab2Clip = Kit.Melee(sh, "Jab", "ModBoxerJab2", null, 2f, jab, 40f, 4f, jab, 20f).Speed(1.15f).Ev(2, "AnimAttack", swim).Ev(4, "AnimAttack", swim).Ev(-1, "BelHopBack");
+            var jabClip = Kit.Melee(sh, "Jab", "ModBoxerJab", voice, 2f, jab, 40f, 4f, jab, 20f).Ev(2, "AnimAttack", stingFx).Ev(4, "AnimAttack", stingFx).Ev(-1, "BelHopBack");
+            var jab2Clip = Kit.Melee(sh, "Jab", "ModBoxerJab2", null, 2f, jab, 40f, 4f, jab, 20f).Speed(1.15f).Ev(2, "AnimAttack", stingFx).Ev(4, "AnimAttack", stingFx).Ev(-1, "BelHopBack");
             // The flurry passes four hits, jab on frames 2, 4 and 9 and sting on frame 11, with
-            // Repeat(2), and fires swim on each of those frames. The jab builders stay unbuilt
+            // Repeat(2), and fires stingFx on each of those frames. The jab builders stay unbuilt
             // until a.Add below.
             var flurry = Kit.Melee(sh, "Jab", "ModBoxerFlurry", voice, 2f, jab, 40f, 4f, jab, 20f,
-                9f, jab, 40f, 11f, sting, 70f).Repeat(2).Ev(2, "AnimAttack", swim).Ev(4, "AnimAttack", swim).Ev(9, "AnimAttack", swim).Ev(11, "AnimAttack", swim).Ev(-1, "BelHopBack");
+                9f, jab, 40f, 11f, sting, 70f).Repeat(2).Ev(2, "AnimAttack", stingFx).Ev(4, "AnimAttack", stingFx).Ev(9, "AnimAttack", stingFx).Ev(11, "AnimAttack", stingFx).Ev(-1, "BelHopBack");
             // The hop-in moves 300 between frames 1 and 2. It then stings three times, on frames
-            // 3, 5 and 7, with swim beside each, and ends with BelHopBack before AnimRun.
+            // 3, 5 and 7, with stingFx beside each, and ends with BelHopBack before AnimRun.
             var hop = new ClipBuilder(sh, "HopIn", "ModBoxerHopIn").Once()
                 .EvF(0, "AnimInputMultiplyFreeFace", 0f).Ev(1, "AnimInputMultiplyStop").Ev(1, "AnimInputOff")
                 .EvF(1, "AnimMove", 300f).Ev(2, "AnimMoveStop").EvO(1, "AnimSound", voice);
-            foreach (int f in new[] { 3, 5, 7 }) hop.Ev(f, "AnimAttack", sting).Ev(f, "AnimAttack", swim);
+            foreach (int f in new[] { 3, 5, 7 }) hop.Ev(f, "AnimAttack", sting).Ev(f, "AnimAttack", stingFx);
             hop.Ev(-1, "BelHopBack").Ev(-1, "AnimRun");
             a.Clear();
             a.Add(Kit.Attack(jabs, jabClip.Build(), 0.35f, 8f, 26f));
@@ -487,42 +487,42 @@ namespace CrawlFurther.Content.Gods.BelMora
             CrownRegrowth.ArmFling = new exSpriteAnimClip[6];
             // full captures the five-arm fling so it can become the special after the loop.
             exSpriteAnimClip full = null;
-            for (int plates = 5; plates >= 2; plates--)
+            for (int arms = 5; arms >= 2; arms--)
             {
                 // The five-arm sheet animations take no suffix (Lash, Fling), while 4, 3 and 2
                 // append the number (Lash4). Clip names always carry it, as in ModCrownLash5.
-                string sfx = plates == 5 ? "" : plates.ToString();
+                string sfx = arms == 5 ? "" : arms.ToString();
                 var shots = new List<int>();
-                for (int i = 0; i < plates; i++)
+                for (int i = 0; i < arms; i++)
                 {
                     // The thorns spread evenly from -24 to 24. Five arms give -24, -12, 0, 12 and
                     // 24; four give -24, -8, 8 and 24; three give -24, 0 and 24; two give -24 and
                     // 24.
-                    float spread = plates == 1 ? 0.01f : -24f + 48f * i / (plates - 1);
+                    float spread = arms == 1 ? 0.01f : -24f + 48f * i / (arms - 1);
                     // Any spread within 0.01 of zero becomes 0.01, so the middle thorn for five or
                     // three arms is passed as 0.01.
                     shots.Add(Kit.AddEffect(p, BelMoraFx.ThornShot, false, false, 10f, 1f,
                                              Mathf.Abs(spread) < 0.01f ? 0.01f : spread));
                 }
-                var lashClip = Kit.Melee(sh, "Lash" + sfx, "ModCrownLash" + plates, voice, 2f, lashFx, 30f)
+                var lashClip = Kit.Melee(sh, "Lash" + sfx, "ModCrownLash" + arms, voice, 2f, lashFx, 30f)
                                  .Build();
                 // Each arm count adds its own lash, so the list ends up with four lashes in the
                 // order 5, 4, 3, 2.
                 a.Add(Kit.Attack(lash, lashClip, 1.5f, 10f, 26f));
 
-                var fling = new ClipBuilder(sh, "Fling" + sfx, "ModCrownFling" + plates).Once()
+                var fling = new ClipBuilder(sh, "Fling" + sfx, "ModCrownFling" + arms).Once()
                     .EvF(0, "AnimInputMultiplyFreeFace", 0f).Ev(2, "AnimInputMultiplyStop")
                     .Ev(2, "AnimInputOff");
                 // Thorns fire on frame 3, each 0.02 after the one before it. Five arms therefore
                 // span delays 0 to 0.08.
                 for (int i = 0; i < shots.Count; i++) fling.Ev(3, "AnimAttack", shots[i], i * 0.02f);
                 var flingClip = fling.EvO(3, "AnimSound", voice).Ev(-1, "AnimRun").Build();
-                if (plates == 5) full = flingClip;
-                CrownRegrowth.ArmFling[plates] = flingClip;
-                if (plates < 5)
+                if (arms == 5) full = flingClip;
+                CrownRegrowth.ArmFling[arms] = flingClip;
+                if (arms < 5)
                 {
-                    CrownRegrowth.ArmIdle[plates] = Looped(sh, "Idle" + sfx, "ModCrownIdle" + plates);
-                    CrownRegrowth.ArmRun[plates] = Looped(sh, "Run" + sfx, "ModCrownRun" + plates);
+                    CrownRegrowth.ArmIdle[arms] = Looped(sh, "Idle" + sfx, "ModCrownIdle" + arms);
+                    CrownRegrowth.ArmRun[arms] = Looped(sh, "Run" + sfx, "ModCrownRun" + arms);
                 }
             }
             // The special is always the five-arm fling. The lower-arm flings reach CrownRegrowth
@@ -536,22 +536,22 @@ namespace CrawlFurther.Content.Gods.BelMora
         {
             var a = Kit.Attacks(p); var spew = a[0]; var spec = Kit.Special(p); var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
-            var clouds = new List<int>();
-            // Three clouds at -16, 0.01 and 16 make up the spray fan.
-            foreach (float rad in new[] { -16f, 0.01f, 16f })
-                clouds.Add(Kit.AddEffect(p, BelMoraFx.BroodSpine, false, false, 13f, 12f, rad));
-            var clouds4 = new List<int>();
-            foreach (float rad in new[] { -34f, -17f, 0.01f, 17f, 34f })
-                clouds4.Add(Kit.AddEffect(p, BelMoraFx.BroodSpine, false, false, 13f, 12f, rad));
+            var spines = new List<int>();
+            // Three spines at -16, 0.01 and 16 make up the spray fan.
+            foreach (float ang in new[] { -16f, 0.01f, 16f })
+                spines.Add(Kit.AddEffect(p, BelMoraFx.BroodSpine, false, false, 13f, 12f, ang));
+            var spines5 = new List<int>();
+            foreach (float ang in new[] { -34f, -17f, 0.01f, 17f, 34f })
+                spines5.Add(Kit.AddEffect(p, BelMoraFx.BroodSpine, false, false, 13f, 12f, ang));
             // the bomb bursts into a ring of spines
             int brood = Kit.AddEffect(p, FxKit.Finisher(BelMoraFx.BroodSpine, "ModBroodSpineBomb",
                                       1.6f, 1.2f, leaves: FxKit.Emitter("ModBroodSpineRing", BelMoraFx.BroodSpine, 8),
                                       speedMult: 0.7f),
                                       false, false, 13f, 12f, 0f);
-            // Both sprays pass all three clouds in list order with the 0.02 argument. The second
+            // Both sprays pass all three spines in list order with the 0.02 argument. The second
             // plays at 1.15 speed with no voice.
-            var sprayClip = Kit.Shot(sh, "Spray", "ModBroodSpray", 3, voice, 0.02f, clouds.ToArray()).Build();
-            var spray2Clip = Kit.Shot(sh, "Spray", "ModBroodSpray2", 3, null, 0.02f, clouds.ToArray()).Speed(1.15f).Build();
+            var sprayClip = Kit.Shot(sh, "Spray", "ModBroodSpray", 3, voice, 0.02f, spines.ToArray()).Build();
+            var spray2Clip = Kit.Shot(sh, "Spray", "ModBroodSpray2", 3, null, 0.02f, spines.ToArray()).Speed(1.15f).Build();
             var bombClip = Kit.Shot(sh, "Spray", "ModBroodBomb", 3, voice, effects: brood).Speed(0.85f).Build();
             // The clutch raises BelClutch on frame 4 and otherwise only stands still and plays the
             // voice.
@@ -566,11 +566,11 @@ namespace CrawlFurther.Content.Gods.BelMora
             Strike.Feet(p, mark, 12f);
             // As with the spine eggs, the egg pulse clips are loaded only when FxBelBroodEgg
             // exists.
-            var gg = SpriteSheets.Get("FxBelBroodEgg");
-            if (gg != null)
+            var eggSheet = SpriteSheets.Get("FxBelBroodEgg");
+            if (eggSheet != null)
             {
-                BroodEggFx.SlowClip = Looped(gg, "PulseSlow", "ModBelEggSlow");
-                BroodEggFx.FastClip = Looped(gg, "PulseFast", "ModBelEggFast");
+                BroodEggFx.SlowClip = Looped(eggSheet, "PulseSlow", "ModBelEggSlow");
+                BroodEggFx.FastClip = Looped(eggSheet, "PulseFast", "ModBelEggFast");
             }
         }
 
@@ -578,18 +578,18 @@ namespace CrawlFurther.Content.Gods.BelMora
         {
             var a = Kit.Attacks(p); var thrust = a[0]; var spec = Kit.Special(p); var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
-            int wick = Kit.AddEffect(p, BelMoraFx.TridentThrust, true, true, 15f, 10f, 0f);
-            // wick is the only effect in the pack scaled through Kit.Scale, here by 1.3.
-            Kit.Scale(p, wick, 1.3f);
+            int thrustHit = Kit.AddEffect(p, BelMoraFx.TridentThrust, true, true, 15f, 10f, 0f);
+            // thrustHit is the only effect in the pack scaled through Kit.Scale, here by 1.3.
+            Kit.Scale(p, thrustHit, 1.3f);
             int shard = Kit.AddEffect(p, BelMoraFx.CoralShard, false, false, 22f, 12f, 0f);
             int crash = Kit.AddEffect(p, BelMoraFx.Wave, false, false, 18f, 4f, 0f);
             // Both thrusts add the coral shard (22, 12) on frame 3. The wave finisher puts the
             // crash wave on that frame instead.
-            var thrustClip = Kit.Melee(sh, "Thrust", "ModMatriarchThrust", voice, 3f, wick, 30f).Ev(3, "AnimAttack", shard)
+            var thrustClip = Kit.Melee(sh, "Thrust", "ModMatriarchThrust", voice, 3f, thrustHit, 30f).Ev(3, "AnimAttack", shard)
                 .Build();
-            var thrust2Clip = Kit.Melee(sh, "Thrust", "ModMatriarchThrust2", null, 3f, wick, 40f).Speed(1.1f).Ev(3, "AnimAttack", shard)
+            var thrust2Clip = Kit.Melee(sh, "Thrust", "ModMatriarchThrust2", null, 3f, thrustHit, 40f).Speed(1.1f).Ev(3, "AnimAttack", shard)
                                 .Build();
-            var wideClip = Kit.Melee(sh, "Thrust", "ModMatriarchWave", voice, 3f, wick, 50f).Speed(0.85f)
+            var wideClip = Kit.Melee(sh, "Thrust", "ModMatriarchWave", voice, 3f, thrustHit, 50f).Speed(0.85f)
                              .Ev(3, "AnimAttack", crash).Build();
             // The plant raises BelLanes on frame 3 with the voice.
             var plant = Still(sh, "Plant", "ModMatriarchPlant").Ev(3, "BelLanes")
@@ -610,18 +610,18 @@ namespace CrawlFurther.Content.Gods.BelMora
         {
             var a = Kit.Attacks(p); var lash = a[0]; var spec = Kit.Special(p); var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
-            int wick = Kit.AddEffect(p, BelMoraFx.JellyLash, true, true, 13f, 7f, 0f);
-            int wickL = Kit.AddEffect(p, BelMoraFx.JellyLash, true, true, 13f, 7f, -28f);
+            int lashHit = Kit.AddEffect(p, BelMoraFx.JellyLash, true, true, 13f, 7f, 0f);
+            int lashHitL = Kit.AddEffect(p, BelMoraFx.JellyLash, true, true, 13f, 7f, -28f);
             // The side lashes sit at -28 and 28 around the centre lash, and only the bloom fires
             // them.
-            int wickR = Kit.AddEffect(p, BelMoraFx.JellyLash, true, true, 13f, 7f, 28f);
+            int lashHitR = Kit.AddEffect(p, BelMoraFx.JellyLash, true, true, 13f, 7f, 28f);
             // All three lash clips raise BelLashOut on frame 3, the frame of their main hit.
-            var lashClip = Kit.Melee(sh, "Lash", "ModJellyLash", voice, 3f, wick, 30f).Ev(3, "BelLashOut")
+            var lashClip = Kit.Melee(sh, "Lash", "ModJellyLash", voice, 3f, lashHit, 30f).Ev(3, "BelLashOut")
                 .Build();
-            var lash2Clip = Kit.Melee(sh, "Lash", "ModJellyLash2", null, 3f, wick, 40f).Speed(1.1f).Ev(3, "BelLashOut")
+            var lash2Clip = Kit.Melee(sh, "Lash", "ModJellyLash2", null, 3f, lashHit, 40f).Speed(1.1f).Ev(3, "BelLashOut")
                               .Build();
-            var bloomClip = Kit.Melee(sh, "Lash", "ModJellyBloom", voice, 3f, wick, 30f).Speed(0.85f)
-                               .Ev(3, "AnimAttack", wickL).Ev(3, "AnimAttack", wickR).Ev(3, "BelLashOut")
+            var bloomClip = Kit.Melee(sh, "Lash", "ModJellyBloom", voice, 3f, lashHit, 30f).Speed(0.85f)
+                               .Ev(3, "AnimAttack", lashHitL).Ev(3, "AnimAttack", lashHitR).Ev(3, "BelLashOut")
                                .Build();
             // the jet pulses three times
             var jet = Still(sh, "Jet", "ModJellyJet").Ev(1, "BelJet").Ev(5, "BelJet").Ev(9, "BelJet")
@@ -642,15 +642,15 @@ namespace CrawlFurther.Content.Gods.BelMora
             var a = Kit.Attacks(p); var scoop = a[0]; var spec = Kit.Special(p); var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
             int bite = Kit.AddEffect(p, BelMoraFx.GulperScoop, true, true, 14f, 5f, 0f);
-            // mouthShut is a Brine effect at 22. The lunge fires it on frame 4, 0.05 after its
+            // brine is a Brine effect at 22. The lunge fires it on frame 4, 0.05 after its
             // second bite.
-            int mouthShut = Kit.AddEffect(p, BelMoraFx.Brine, false, false, 22f, 0.01f, 0f);
+            int brine = Kit.AddEffect(p, BelMoraFx.Brine, false, false, 22f, 0.01f, 0f);
             var scoopClip = Kit.Melee(sh, "Scoop", "ModGulperScoop", voice, 3f, bite, 40f).Build();
             var scoop2Clip = Kit.Melee(sh, "Scoop", "ModGulperScoop2", null, 3f, bite, 50f)
                                .Speed(1.1f).Build();
             // the lunge leaves brine where the jaw closes
             var lungeClip = Kit.Melee(sh, "Scoop", "ModGulperLunge", voice, 2f, bite, 130f, 4f, bite, 40f)
-                              .Speed(0.9f).Ev(4, "AnimAttack", mouthShut, 0.05f);
+                              .Speed(0.9f).Ev(4, "AnimAttack", brine, 0.05f);
             // The unhinge frees facing until frame 3, then raises BelGulp on frame 4 with the
             // voice.
             var unhinge = new ClipBuilder(sh, "Unhinge", "ModGulperUnhinge").Once()
@@ -806,7 +806,7 @@ namespace CrawlFurther.Content.Gods.BelMora
             var a = Kit.Attacks(p); var blow = a[0]; var spec = Kit.Special(p); var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
             int punch = Kit.AddEffect(p, BelMoraFx.ChampionUpper, true, true, 12f, 10f, 0f);
-            int cast = Kit.AddEffect(p, BelMoraFx.Haymaker, true, true, 16f, 8f, 0f);
+            int haymaker = Kit.AddEffect(p, BelMoraFx.Haymaker, true, true, 16f, 8f, 0f);
             var upperClip = Kit.Melee(sh, "Uppercut", "ModChampionUppercut", voice, 3f, punch, 40f).Build();
             var upper2Clip = Kit.Melee(sh, "Uppercut", "ModChampionUppercut2", null, 3f, punch, 50f).Speed(1.15f).Build();
             // the rush ends in a knockout uppercut that dizzies
@@ -817,9 +817,9 @@ namespace CrawlFurther.Content.Gods.BelMora
             // Repeat(2) and 1.2 speed.
             var rushClip = Kit.Melee(sh, "Uppercut", "ModChampionRush", voice, 3f, punch, 50f,
                 10f, knockout, 90f).Repeat(2).Speed(1.2f).Build();
-            // The haymaker steps forward 120 on frame 5 as the cast hit lands, and stops on frame
+            // The haymaker steps forward 120 on frame 5 as its hit lands, and stops on frame
             // 6.
-            var hay = Still(sh, "Haymaker", "ModChampionHaymaker").EvF(5, "AnimMove", 120f).Ev(5, "AnimAttack", cast)
+            var hay = Still(sh, "Haymaker", "ModChampionHaymaker").EvF(5, "AnimMove", 120f).Ev(5, "AnimAttack", haymaker)
                 .EvO(5, "AnimSound", voice).Ev(6, "AnimMoveStop").Ev(-1, "AnimRun");
             a.Clear();
             a.Add(Kit.Attack(blow, upperClip, 0.35f, 8f, 26f));
