@@ -116,7 +116,7 @@ namespace CrawlFurther.Content.Gods.BelMora
             foreach (BelTidePool q in Registered<BelTidePool>.All)
             {
                 if (q == null || !q.Live || !SystemLevel.GetInCurrentRoom(q.Pos)) continue;
-                if ((q.Pos - p).sqrMagnitude < 56f * 56f) return false;
+                if ((q.Pos - p).sqrMagnitude < MinBetween * MinBetween) return false;
             }
             return Floor(p);
         }
