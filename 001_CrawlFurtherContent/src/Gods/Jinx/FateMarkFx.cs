@@ -93,7 +93,7 @@ namespace CrawlFurther.Content.Gods.Jinx
         {
             GameObject thrower = src != null ? src.m_sourceOwner : null;
             if (thrower == null) return;
-            Vector2 sealPos = thrower.transform.position;
+            Vector2 throwerPos = thrower.transform.position;
             Player[] players = Object.FindObjectsOfType<Player>();
             for (int i = 0; i < players.Length; i++)
             {
@@ -102,7 +102,7 @@ namespace CrawlFurther.Content.Gods.Jinx
                 Health ph = p.GetComponent<Health>();
                 if (ph == null || !ph.IsAlive()) continue;
                 bool caster = p.gameObject == thrower;
-                if (!caster && ((Vector2)p.transform.position - sealPos).sqrMagnitude > 60f * 60f) continue;
+                if (!caster && ((Vector2)p.transform.position - throwerPos).sqrMagnitude > 60f * 60f) continue;
                 ph.Heal(caster ? 1f : 0.5f);
                 ModInd.Heal(p.gameObject);
             }

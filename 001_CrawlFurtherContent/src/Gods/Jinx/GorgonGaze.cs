@@ -21,9 +21,9 @@ namespace CrawlFurther.Content.Gods.Jinx
             if (!Alive || hero == null || !HeroAimsAtMe(LookDegrees, 82f)) return;
 
             Vector2 rel = (Vector2)hero.transform.position - Me;
-            Vector2 fx = Face;
-            float ahead = Vector2.Dot(rel, fx);
-            float cross = Mathf.Abs(rel.x * fx.y - rel.y * fx.x);
+            Vector2 fwd = Face;
+            float ahead = Vector2.Dot(rel, fwd);
+            float cross = Mathf.Abs(rel.x * fwd.y - rel.y * fwd.x);
             if (ahead < -4f || ahead > BeamLength + 6f || cross > BeamHalfWidth) return;
 
             StartCoroutine(Stone(hero));
@@ -32,13 +32,13 @@ namespace CrawlFurther.Content.Gods.Jinx
         private IEnumerator Stone(GameObject hero)
         {
             exSprite spr = hero.GetComponent<exSprite>();
-            Player hp = hero.GetComponent<Player>();
+            Player heroPlayer = hero.GetComponent<Player>();
             Color was = spr != null ? spr.color : Color.white;
             if (spr != null) spr.color = new Color(0.62f, 0.64f, 0.6f, was.a);
 
             yield return new WaitForSeconds(StoneTime - 0.5f);
-            if (hp != null && hero.activeInHierarchy && ModStatus.Root != null)
-                hp.AddStatus(ModStatus.Root, Own, "jinxstone");
+            if (heroPlayer != null && hero.activeInHierarchy && ModStatus.Root != null)
+                heroPlayer.AddStatus(ModStatus.Root, Own, "jinxstone");
 
             yield return new WaitForSeconds(0.5f);
             if (spr != null) spr.color = new Color(was.r, was.g, was.b, spr.color.a);

@@ -18,12 +18,12 @@ namespace CrawlFurther.Content.Gods.Jinx
         public void Bind()
         {
             m_owner = null;
-            Vector2 hori = (Vector2)transform.position - new Vector2(0f, 18f); // the owner's spot below the card
+            Vector2 ownerSpot = (Vector2)transform.position - new Vector2(0f, 18f); // the owner's spot below the card
             float best = 6.25f; // within 2.5 units
             foreach (ModMonster m in Object.FindObjectsOfType<ModMonster>())
             {
                 if (m == null || !(m.Traits is JinxTraits)) continue;
-                float d = ((Vector2)m.transform.position - hori).sqrMagnitude;
+                float d = ((Vector2)m.transform.position - ownerSpot).sqrMagnitude;
                 if (d < best) { best = d; m_owner = m.gameObject; }
             }
             LateUpdate(); // placed before it can show

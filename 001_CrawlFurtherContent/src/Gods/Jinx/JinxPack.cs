@@ -304,7 +304,7 @@ namespace CrawlFurther.Content.Gods.Jinx
             // One effect, crack, serves all three whip clips. topR and topL are the same whip
             // turned -30 and 30 degrees.
             int crack = Kit.AddEffect(p, JinxFx.Whip, true, true, 20f, 12f);
-            int wide = Kit.AddEffect(p, JinxFx.Hoop, false, false, 11f, 15f);
+            int hoopShot = Kit.AddEffect(p, JinxFx.Hoop, false, false, 11f, 15f);
             int topR = Kit.AddEffect(p, JinxFx.Whip, true, true, 20f, 12f, -30f);
             int topL = Kit.AddEffect(p, JinxFx.Whip, true, true, 20f, 12f, 30f);
             exSpriteAnimClip whip = Kit.Melee(sh, "Whip", "ModRingmasterWhip", snd, 3, crack, 20f).Build();
@@ -317,7 +317,7 @@ namespace CrawlFurther.Content.Gods.Jinx
                 .Ev(4, "AnimAttack", crack).Ev(5, "AnimAttack", topL).Build();
             // The hoop special is built with Kit.Shot rather than Special, so it adds ModWildCard
             // itself. It does not get Special's AnimInputOff and AnimMoveStop events.
-            exSpriteAnimClip hoop = Kit.Shot(sh, "Hoop", "ModRingmasterHoop", 4, snd, 0f, wide)
+            exSpriteAnimClip hoop = Kit.Shot(sh, "Hoop", "ModRingmasterHoop", 4, snd, 0f, hoopShot)
                 .Ev(0, "ModWildCard").Build();
 
             list.Clear();
@@ -355,14 +355,14 @@ namespace CrawlFurther.Content.Gods.Jinx
                 .Ev(4, "AnimAttack", lines[1]).Build();
             // Like the Ringmaster hoop, this special is built from Kit.Shot and adds ModWildCard
             // on frame 0 by hand.
-            exSpriteAnimClip center = Kit.Shot(sh, "Strings", "ModMarionetteStrings", 3, snd, 0.05f, lines.ToArray())
+            exSpriteAnimClip strings = Kit.Shot(sh, "Strings", "ModMarionetteStrings", 3, snd, 0.05f, lines.ToArray())
                 .Ev(0, "ModWildCard").Ev(7, "ModJinxMirror").Build();
 
             list.Clear();
             list.Add(Kit.Attack(melee, lash, 0.35f, 10f, 24f));
             list.Add(Kit.Attack(melee, lash2, 0.35f, 10f, 26f));
             list.Add(Kit.Attack(melee, yank, 1.8f, 12f, 90f));
-            Kit.SetSpecial(p, Kit.Attack(special, center, 0f, 40f, 120f, 20f), 6.5f);
+            Kit.SetSpecial(p, Kit.Attack(special, strings, 0f, 40f, 120f, 20f), 6.5f);
             Kit.Order(p, Attacks.eAttackOrderType.AlternateAngle, 0.55f);
             Strike.Feet(p, mark, 14f);
             MarionetteMirror.MirrorIdle = Looped(sh, "MirrorIdle", "ModMarionetteMirrorIdle");
@@ -539,9 +539,9 @@ namespace CrawlFurther.Content.Gods.Jinx
             int bite = Kit.AddEffect(p, JinxFx.RouletteBite, true, true, 22f, 19f);
             exSpriteAnimClip chew = Kit.Melee(sh, "Bite", "ModJinxRouletteBite", snd, 3, bite, 30f).Build();
             exSpriteAnimClip chew2 = Kit.Melee(sh, "Bite", "ModJinxRouletteBite2", null, 3, bite, 40f).Speed(1.1f).Build();
-            int ground = Kit.AddEffect(p, FxKit.Finisher(JinxFx.RouletteBite, "ModJinxRouletteBiteSpin", 1f, 1.1f,
+            int spinBite = Kit.AddEffect(p, FxKit.Finisher(JinxFx.RouletteBite, "ModJinxRouletteBiteSpin", 1f, 1.1f,
                 FxFactory.GetStatus("StatusDizzy"), 1f, null, 1f, null, 18f), true, true, 22f, 19f);
-            exSpriteAnimClip coil = Kit.Melee(sh, "Bite", "ModJinxRouletteCoil", snd, 2, bite, 110f, 4, ground, 40f)
+            exSpriteAnimClip coil = Kit.Melee(sh, "Bite", "ModJinxRouletteCoil", snd, 2, bite, 110f, 4, spinBite, 40f)
                 .Speed(0.9f).Build();
             exSpriteAnimClip spin = Special(sh, "Spin", "ModJinxRouletteSpin").Ev(1, "ModJinxBets").EvO(1, "AnimSound", snd)
                 .Ev(8, "ModJinxBallDrop").Ev(-1, "AnimRun").Build();
@@ -614,14 +614,14 @@ namespace CrawlFurther.Content.Gods.Jinx
                 .EvF(0, "AnimInputMultiplyFreeFace", 0f, 0f).Ev(2, "AnimInputMultiplyStop").Ev(2, "AnimInputOff")
                 .EvF(3, "AnimMoveStick", 30f, 0f).Ev(3, "AnimAttack", club).Ev(4, "AnimMoveStop").Ev(-1, "AnimRun").Build();
             // the crown flush smashes the table three times
-            int jackpot = Kit.AddEffect(p, JinxFx.ClubSlam, false, false, 46f, 0.01f);
+            int club2 = Kit.AddEffect(p, JinxFx.ClubSlam, false, false, 46f, 0.01f);
             // The three ClubSlam effects differ only in their first number, stepping 26, 46 and
             // 66. The flush fires them on frame 3 with extra values 0, 0.12 and 0.24.
-            int jackpot2 = Kit.AddEffect(p, JinxFx.ClubSlam, false, false, 66f, 0.01f);
+            int club3 = Kit.AddEffect(p, JinxFx.ClubSlam, false, false, 66f, 0.01f);
             exSpriteAnimClip flush = new ClipBuilder(sh, "Smash", "ModJinxKingFlush").Once().Speed(0.85f)
                 .EvF(0, "AnimInputMultiplyFreeFace", 0f, 0f).Ev(2, "AnimInputMultiplyStop").Ev(2, "AnimInputOff")
-                .EvF(3, "AnimMoveStick", 30f, 0f).Ev(3, "AnimAttack", club).Ev(3, "AnimAttack", jackpot, 0.12f)
-                .Ev(3, "AnimAttack", jackpot2, 0.24f).EvO(3, "AnimSound", snd).Ev(4, "AnimMoveStop").Ev(-1, "AnimRun").Build();
+                .EvF(3, "AnimMoveStick", 30f, 0f).Ev(3, "AnimAttack", club).Ev(3, "AnimAttack", club2, 0.12f)
+                .Ev(3, "AnimAttack", club3, 0.24f).EvO(3, "AnimSound", snd).Ev(4, "AnimMoveStop").Ev(-1, "AnimRun").Build();
             exSpriteAnimClip court = Special(sh, "Court", "ModJinxKingCourt").Ev(3, "ModJinxHoldCourt").EvO(3, "AnimSound", snd)
                 .Ev(-1, "AnimRun").Build();
 
@@ -692,7 +692,7 @@ namespace CrawlFurther.Content.Gods.Jinx
             Kit.AddEffect(p, JinxFx.Chip, false, false, 17f, 20f, -14f);
             Kit.AddEffect(p, JinxFx.Chip, false, false, 17f, 20f, 14f);
             exSpriteAnimClip flick = Kit.Shot(sh, "Flick", "ModJinxRollerFlick", 2, snd, 0f, chip).Build();
-            exSpriteAnimClip third = Kit.Shot(sh, "Flick", "ModJinxRollerFlick2", 2, null, 0f, chip).Speed(1.15f).Build();
+            exSpriteAnimClip flick2 = Kit.Shot(sh, "Flick", "ModJinxRollerFlick2", 2, null, 0f, chip).Speed(1.15f).Build();
             // The finisher's emitter argument names a ChipSpray source with the count 6. No other
             // finisher in this file passes an emitter.
             int jackpot = Kit.AddEffect(p, FxKit.Finisher(JinxFx.Chip, "ModJinxChipJackpot", 1.6f, 1.2f, null, 1f,
@@ -704,7 +704,7 @@ namespace CrawlFurther.Content.Gods.Jinx
 
             list.Clear();
             list.Add(Kit.Attack(shot, flick, 0.35f, 40f, 110f, 30f));
-            list.Add(Kit.Attack(shot, third, 0.35f, 40f, 110f, 30f));
+            list.Add(Kit.Attack(shot, flick2, 0.35f, 40f, 110f, 30f));
             list.Add(Kit.Attack(shot, burst, 1.8f, 35f, 100f, 30f));
             Kit.SetSpecial(p, Kit.Attack(special, allIn, 0f, 20f, 90f, 0f), 7f);
             Kit.Order(p, Attacks.eAttackOrderType.AlternateAngle, 0.55f);
@@ -889,16 +889,16 @@ namespace CrawlFurther.Content.Gods.Jinx
             AttackData melee = list[0], special = Kit.Special(p);
             var snd = Kit.Voice(p);
             int mark = Strike.Mark(p);
-            int w1 = Kit.AddEffect(p, JinxFx.JuggleBall, false, false, 12f, 1f, -16f);
-            int w2 = Kit.AddEffect(p, JinxFx.JuggleBall, false, false, 12f, 1f, 0.01f);
-            int w3 = Kit.AddEffect(p, JinxFx.JuggleBall, false, false, 12f, 1f, 16f);
+            int ball1 = Kit.AddEffect(p, JinxFx.JuggleBall, false, false, 12f, 1f, -16f);
+            int ball2 = Kit.AddEffect(p, JinxFx.JuggleBall, false, false, 12f, 1f, 0.01f);
+            int ball3 = Kit.AddEffect(p, JinxFx.JuggleBall, false, false, 12f, 1f, 16f);
             int bash = Kit.AddEffect(p, JinxFx.MarotteBash, true, true, 18f, 7f);
             // Three juggle balls at -16, 0.01 and 16 degrees are thrown on frames 3, 4 and 5, one
             // per frame, after input is switched off on frame 3.
             exSpriteAnimClip juggle = new ClipBuilder(sh, "Juggle", "ModJesterJuggle").Once()
                 .EvF(0, "AnimInputMultiplyFreeFace", 0f, 0f).Ev(3, "AnimInputMultiplyStop").Ev(3, "AnimInputOff")
-                .Ev(3, "AnimAttack", w1).EvO(3, "AnimSound", snd)
-                .Ev(4, "AnimAttack", w2).Ev(5, "AnimAttack", w3).Ev(-1, "AnimRun").Build();
+                .Ev(3, "AnimAttack", ball1).EvO(3, "AnimSound", snd)
+                .Ev(4, "AnimAttack", ball2).Ev(5, "AnimAttack", ball3).Ev(-1, "AnimRun").Build();
             exSpriteAnimClip bashAnim = Kit.Melee(sh, "Bash", "ModJesterBash", snd, 3, bash, 30f).Build();
             // Shared by Flip and FlipBack, so both fire ModJinxTurnMask on frame 7. They go
             // through Special, which adds ModWildCard.

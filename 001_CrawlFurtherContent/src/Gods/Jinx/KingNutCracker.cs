@@ -89,9 +89,9 @@ namespace CrawlFurther.Content.Gods.Jinx
                 {
                     m_grabbed = hero;
                     c = hero.transform.position;
-                    var hp = hero.GetComponent<Player>();
-                    if (ModStatus.Root != null && hp != null)
-                        hp.AddStatus(ModStatus.Root, Own, "jinxcrack");
+                    var heroPlayer = hero.GetComponent<Player>();
+                    if (ModStatus.Root != null && heroPlayer != null)
+                        heroPlayer.AddStatus(ModStatus.Root, Own, "jinxcrack");
                 }
             }
             FxFactory.SpawnOwned(JinxFx.Crunch, c, Own);
