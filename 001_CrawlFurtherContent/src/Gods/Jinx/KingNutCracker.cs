@@ -49,7 +49,7 @@ namespace CrawlFurther.Content.Gods.Jinx
                 m_wound = 0f;                                   // the key turns back
             }
             m_wound += Time.deltaTime;
-            bool slow = m_wound >= RunDown - 1.5f;   // the 6.5s tell
+            bool slow = m_wound >= RunDown - SlowTell;   // the 6.5s tell
             if (slow != m_slow)
             {
                 m_slow = slow;
