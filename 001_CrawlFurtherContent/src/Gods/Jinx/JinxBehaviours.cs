@@ -7,15 +7,10 @@ using CrawlFurther.Util;
 
 namespace CrawlFurther.Content.Gods.Jinx
 {
-    // ================================================================ STAGE 1
-
     /// <summary>
     /// Jinx loads a die face (1-6). A 1 rolls up through the faces to 6, and that 6 shows
     /// a second time. The loaded face scales his next slam, then clears.
     /// </summary>
-    /// <remarks>
-    /// <para><b>Specs:</b> STONECHIPPER 1B (JinxSpecs.txt).</para>
-    /// </remarks>
     public class LoadedDieFace : JinxBehaviour
     {
         public const float PerPip = 0.15f;
@@ -29,7 +24,7 @@ namespace CrawlFurther.Content.Gods.Jinx
             if (JinxFx.Loaded != null) ModInd.Count(gameObject, JinxFx.Loaded, Alive ? m_face : 0);
         }
 
-        /// <summary>Spec: Jinx rolls the die face (clip: Load).</summary>
+        /// <summary>Jinx rolls the die face (clip: Load).</summary>
         public void ModJinxLoad()
         {
             if (!Alive) return;
@@ -45,7 +40,7 @@ namespace CrawlFurther.Content.Gods.Jinx
             Show();
         }
 
-        /// <summary>Spec: a loaded face socks you (called by Jinx's strike).</summary>
+        /// <summary>A loaded face socks you (called by Jinx's strike).</summary>
         public void ModJinxLoadedSlam()
         {
             if (m_face <= 0 || JinxFx.Imprint == null || !Alive) return;
@@ -62,9 +57,6 @@ namespace CrawlFurther.Content.Gods.Jinx
     /// Jinx holds court for 3s: he edges toward the hero, every hero hit is blocked,
     /// and a blocked hit fires a riposte at the hero.
     /// </summary>
-    /// <remarks>
-    /// <para><b>Specs:</b> STONECHIPPER 1C (JinxSpecs.txt).</para>
-    /// </remarks>
     public class KingCourt : JinxBehaviour
     {
         public const float GuardTime = 3f;
@@ -80,7 +72,7 @@ namespace CrawlFurther.Content.Gods.Jinx
 
         protected override void OnEnable() { base.OnEnable(); m_until = 0f; }
 
-        /// <summary>Spec: Jinx holds his court on his next move (clip: Court).</summary>
+        /// <summary>Jinx holds his court on his next move (clip: Court).</summary>
         public void ModJinxHoldCourt()
         {
             if (!Alive) return;
@@ -120,15 +112,10 @@ namespace CrawlFurther.Content.Gods.Jinx
         }
     }
 
-    // ================================================================ STAGE 2
-
     /// <summary>
     /// A missed court hoop earns an encore: Jinx throws another hoop at the hero,
     /// up to two encores.
     /// </summary>
-    /// <remarks>
-    /// <para><b>Specs:</b> MIDBOSS 1B (JinxSpecs.txt).</para>
-    /// </remarks>
     public class RingmasterEncore : JinxBehaviour
     {
         public const int MaxEncores = 2;   // the court hoop plus two
@@ -148,7 +135,7 @@ namespace CrawlFurther.Content.Gods.Jinx
             fx.Bind(this, encore);
         }
 
-        /// <summary>Spec: a missed hoop means Jinx throws another, and a third.</summary>
+        /// <summary>A missed hoop means Jinx throws another, and a third.</summary>
         public void HoopMissed(int encore)
         {
             if (!Alive || encore >= MaxEncores || JinxFx.HoopEncore == null
@@ -169,16 +156,11 @@ namespace CrawlFurther.Content.Gods.Jinx
         }
     }
 
-    // ================================================================ STAGE 3
-
     /// <summary>
     /// Curtain call: up to three nearby creatures (no humans, no bosses) are pulled into a
     /// ring around the hero and strung for 6s, with a bead string drawn from Jinx to each.
     /// With nothing to pull, he summons two jacks and strings those.
     /// </summary>
-    /// <remarks>
-    /// <para><b>Specs:</b> MIDBOSS 2A (JinxSpecs.txt).</para>
-    /// </remarks>
     public class PuppeteerStrings : JinxBehaviour
     {
         public const float HoldTime = 6f;
@@ -187,7 +169,7 @@ namespace CrawlFurther.Content.Gods.Jinx
         public const int MaxHauled = 3;
         public const int MaxJacks = 2;        // a room's string jacks
 
-        public const int Beads = 7;           // per-die string length (spec)
+        public const int Beads = 7;           // per-die string length
 
         readonly List<JinxStrung> m_held = new List<JinxStrung>();
         readonly List<GameObject> m_beads = new List<GameObject>();
@@ -206,7 +188,7 @@ namespace CrawlFurther.Content.Gods.Jinx
         }
 
         /// <summary>
-        /// Spec: pull nearby creatures into a ring around the hero and string them.
+        /// Pull nearby creatures into a ring around the hero and string them.
         /// </summary>
         public void ModJinxCurtainCall()
         {
@@ -345,7 +327,7 @@ namespace CrawlFurther.Content.Gods.Jinx
 
         protected override void OnEnable() { base.OnEnable(); m_until = 0f; }
 
-        /// <summary>Spec: Jinx starts mirroring the hero.</summary>
+        /// <summary>Jinx starts mirroring the hero.</summary>
         public void ModJinxMirror()
         {
             if (!Alive) return;

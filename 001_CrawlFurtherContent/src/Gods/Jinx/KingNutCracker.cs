@@ -5,16 +5,11 @@ using CrawlFurther.Util;
 
 namespace CrawlFurther.Content.Gods.Jinx
 {
-    // ================================================================ STAGE 4
-
     /// <summary>
     /// A wind-up key runs for 8s. Past 6.5s he shows a slow tell; at 8s (outside an
     /// attack) he holds a 1.5s rewind during which hero hits deal 1.5x, then the key
     /// starts over.
     /// </summary>
-    /// <remarks>
-    /// <para><b>Specs:</b> STONECHIPPER 4 (JinxSpecs.txt).</para>
-    /// </remarks>
     public class NutKey : JinxBehaviour
     {
         public const float RunDown = 8f;
@@ -66,8 +61,6 @@ namespace CrawlFurther.Content.Gods.Jinx
         public override float HeroHitScale(DamageInfo d)
             => m_rewindUntil > Time.time ? RewindDamage : 1f;
 
-        // ============================================================ LEVER #2
-
         /// <summary>
         /// A crunch in front of Jinx: a hero in reach is grabbed (rooted) and the crunch
         /// lands on him, otherwise it lands ahead.
@@ -108,15 +101,10 @@ namespace CrawlFurther.Content.Gods.Jinx
         }
     }
 
-    // ================================================================ STAGE 5
-
     /// <summary>
     /// Jinx leads eye orbs at the hero, and prophesies a spot near him: a ghost shows
     /// there and fans omen orbs, then Jinx blinks to the spot and fans eye orbs from it.
     /// </summary>
-    /// <remarks>
-    /// <para><b>Specs:</b> MIDBOSS 5 (JinxSpecs.txt).</para>
-    /// </remarks>
     public class OracleProphecy : JinxBehaviour
     {
         public const float Foresight = 1.0f;
@@ -156,7 +144,7 @@ namespace CrawlFurther.Content.Gods.Jinx
             FxFactory.SpawnOwned(JinxFx.EyeOrb, from, Own, AngleTo(from, aim));
         }
 
-        /// <summary>Spec: Jinx picks a spot near the hero; a ghost appears there and fans omen orbs.</summary>
+        /// <summary>Jinx picks a spot near the hero; a ghost appears there and fans omen orbs.</summary>
         public void ModJinxProphecy()
         {
             if (!Alive) return;
@@ -188,7 +176,7 @@ namespace CrawlFurther.Content.Gods.Jinx
                 FxFactory.SpawnOwned(JinxFx.OmenOrb, from, null, aim + i * FanStep);
         }
 
-        /// <summary>Spec: Jinx blinks to the prophesied spot, facing the hero.</summary>
+        /// <summary>Jinx blinks to the prophesied spot, facing the hero.</summary>
         public void ModJinxProphecyBlink()
         {
             if (!Alive || !m_prophecy) return;
@@ -216,9 +204,6 @@ namespace CrawlFurther.Content.Gods.Jinx
     /// Hero hits on Jinx go through his behaviours (block, scale, react), and a creature
     /// his strings hold takes 0.7x damage from the hero.
     /// </summary>
-    /// <remarks>
-    /// <para><b>Specs:</b> POGS 4 (JinxSpecs.txt).</para>
-    /// </remarks>
     [HarmonyPatch(typeof(Health), "Damage", new System.Type[] { typeof(DamageInfo), typeof(bool) })]
     internal static class Patch_JinxHeroHits
     {
