@@ -129,14 +129,14 @@ namespace CrawlFurther.Content.Gods.Kaurn
          GameObject hero = ModUtil.Hero();
          if (hero == null)
             return;
-         Vector2 hp = hero.transform.position;
+         Vector2 heroPos = hero.transform.position;
 
          List<End> ends = new List<End>();
          foreach (KaurnUnit u in Registered<KaurnUnit>.All)
          {
             if (u == null || !u.Alive)
                continue;
-            if ((u.FeetPos - hp).sqrMagnitude >= ActiveRadius * ActiveRadius)
+            if ((u.FeetPos - heroPos).sqrMagnitude >= ActiveRadius * ActiveRadius)
                continue;
             ends.Add(new End { c = u, h = u.height, unit = u, range = u.linkRange });
          }
@@ -144,7 +144,7 @@ namespace CrawlFurther.Content.Gods.Kaurn
          {
             if (node == null || !node.gameObject.activeInHierarchy || !node.Conducts)
                continue;
-            if (((Vector2)node.transform.position - hp).sqrMagnitude >= ActiveRadius * ActiveRadius)
+            if (((Vector2)node.transform.position - heroPos).sqrMagnitude >= ActiveRadius * ActiveRadius)
                continue;
             ends.Add(new End { c = node, h = node.height, node = node, range = Range });
          }
@@ -165,7 +165,7 @@ namespace CrawlFurther.Content.Gods.Kaurn
             Player pl = ps[k];
             if (pl == null || pl.gameObject == hero || pl.GetComponent<KaurnUnit>() != null)
                continue;
-            if (((Vector2)pl.transform.position - hp).sqrMagnitude >= ActiveRadius * ActiveRadius)
+            if (((Vector2)pl.transform.position - heroPos).sqrMagnitude >= ActiveRadius * ActiveRadius)
                continue;
             if (ModUtil.IsGhost(pl))
                continue;
@@ -176,7 +176,7 @@ namespace CrawlFurther.Content.Gods.Kaurn
          }
 
          if (ends.Count > MaxNodes)
-            ends.Sort((x, y) => (x.Feet - hp).sqrMagnitude.CompareTo((y.Feet - hp).sqrMagnitude));
+            ends.Sort((x, y) => (x.Feet - heroPos).sqrMagnitude.CompareTo((y.Feet - heroPos).sqrMagnitude));
          int n = Mathf.Min(ends.Count, MaxNodes);
 
          List<KeyValuePair<float, Link>> cand = new List<KeyValuePair<float, Link>>();
@@ -208,8 +208,8 @@ namespace CrawlFurther.Content.Gods.Kaurn
          {
             if (ends[i].other != null)
                continue;
-            float d = (ends[i].Feet - hp).sqrMagnitude;
-            if (d > Range * Range || d <= 16f || !ModUtil.Clear(ends[i].Feet, hp))
+            float d = (ends[i].Feet - heroPos).sqrMagnitude;
+            if (d > Range * Range || d <= 16f || !ModUtil.Clear(ends[i].Feet, heroPos))
                continue;
             near.Add(new KeyValuePair<float, End>(d, ends[i]));
          }

@@ -221,7 +221,7 @@ public static class KaurnPack
         int rb = CrawlFurther.Monsters.Kit.AddEffect(p, KaurnFx.RushBig, true, true, 0f, 7f, 0f, float.NaN, DamageEffectData.eSpawnPoint.Self, null);
         // Every basic attack in this pack carries a KrnCharge event, and every special carries
         // KrnDischarge or, in the big rush, KrnSpendSparks.
-        var onceMove = CrawlFurther.Monsters.Kit.Shot(sh, "Zap", "ModKrnBeetleZap", 3, v, 0f, zap).Ev(3, "KrnCharge").Build();
+        var shot = CrawlFurther.Monsters.Kit.Shot(sh, "Zap", "ModKrnBeetleZap", 3, v, 0f, zap).Ev(3, "KrnCharge").Build();
         // One builder makes both rush clips. The anim name picks the sheet animation and clip name
         // ("ModKrnBeetleRush" or "ModKrnBeetleRushBig"), hit picks the effect index, and spend
         // picks the event fired alongside the attack. Input is switched off and AnimMove is
@@ -230,7 +230,7 @@ public static class KaurnPack
             .EvF(0, "AnimInputMultiplyFreeFace", 0f).Ev(1, "AnimInputMultiplyStop").Ev(1, "AnimInputOff").EvF(1, "AnimMove", 170f).Ev(1, "AnimAttack", hit, 0f).Ev(1, spend).EvO(1, "AnimSound", v)
             .Ev(6, "AnimMoveStop").Ev(-1, "AnimRun").Build();
         attacks.Clear();
-        attacks.Add(CrawlFurther.Monsters.Kit.Attack(a0, onceMove, 1.4f, 28f, 70f, 22f));
+        attacks.Add(CrawlFurther.Monsters.Kit.Attack(a0, shot, 1.4f, 28f, 70f, 22f));
         CrawlFurther.Monsters.Kit.SetSpecial(p, CrawlFurther.Monsters.Kit.Attack(special, rush("Rush", rh, "KrnDischarge"), 0, 12f, 58f, 0f), 5.5f);
         CrawlFurther.Monsters.Kit.Order(p, Attacks.eAttackOrderType.PriorityList, -1f);
         CrawlFurther.Monsters.Strike.Feet(p, mark, 9f);
@@ -700,21 +700,21 @@ public static class KaurnPack
         var v = CrawlFurther.Monsters.Kit.Voice(p);
         var mark = CrawlFurther.Monsters.Strike.Mark(p);
         int bite = CrawlFurther.Monsters.Kit.AddEffect(p, KaurnFx.WargBite, true, true, 22f, 14f, 0f, float.NaN, DamageEffectData.eSpawnPoint.Self, null);
-        // crackle is the same WargBite template as bite, with a first value of 26 instead of 22.
-        int crackle = CrawlFurther.Monsters.Kit.AddEffect(p, KaurnFx.WargBite, true, true, 26f, 14f, 0f, float.NaN, DamageEffectData.eSpawnPoint.Self, null);
+        // bite2 is the same WargBite template as bite, with a first value of 26 instead of 22.
+        int bite2 = CrawlFurther.Monsters.Kit.AddEffect(p, KaurnFx.WargBite, true, true, 26f, 14f, 0f, float.NaN, DamageEffectData.eSpawnPoint.Self, null);
         int ring = CrawlFurther.Monsters.Kit.AddEffect(p, KaurnFx.PolarRing, false, false, 0f, 0f, 0f, float.NaN, DamageEffectData.eSpawnPoint.Face, null);
-        // Two bites per clip, (2, bite, 40) and (5, crackle, 70). The charge event fires with the
+        // Two bites per clip, (2, bite, 40) and (5, bite2, 70). The charge event fires with the
         // second.
-        var melee = CrawlFurther.Monsters.Kit.Melee(sh, "Bites", "ModKrnWargBites", v, 2, bite, 40, 5, crackle, 70).Ev(5, "KrnCharge").Build();
-        var melee2 = CrawlFurther.Monsters.Kit.Melee(sh, "Bites", "ModKrnWargBites2", null, 2, bite, 50, 5, crackle, 80).Speed(1.1f).Ev(5, "KrnCharge").Build();
+        var melee = CrawlFurther.Monsters.Kit.Melee(sh, "Bites", "ModKrnWargBites", v, 2, bite, 40, 5, bite2, 70).Ev(5, "KrnCharge").Build();
+        var melee2 = CrawlFurther.Monsters.Kit.Melee(sh, "Bites", "ModKrnWargBites2", null, 2, bite, 50, 5, bite2, 80).Speed(1.1f).Ev(5, "KrnCharge").Build();
         // The shock finisher attaches the StatusDizzy status to a WargBite-based template.
         int shock = CrawlFurther.Monsters.Kit.AddEffect(p, CrawlFurther.Monsters.FxKit.Finisher(KaurnFx.WargBite, "ModKrnWargShock"
             , 1f, 1.1f, CrawlFurther.Monsters.FxFactory.GetStatus("StatusDizzy")), true, true, 26f, 14f, 0f, float.NaN, DamageEffectData.eSpawnPoint.Self, null);
         int crackleWhite = CrawlFurther.Monsters.Kit.AddEffect(p, KaurnFx.CrackleWhite, false, false, 26f, 14f, 0f, float.NaN, DamageEffectData.eSpawnPoint.Self, null);
-        // Three hits read as (2, bite, 110), (4, crackle, 60) and (6, shock, 60). A white crackle
+        // Three hits read as (2, bite, 110), (4, bite2, 60) and (6, shock, 60). A white crackle
         // visual is added at 6, and the charge fires at 5.
         var hunt = CrawlFurther.Monsters.Kit.Melee(sh, "Bites", "ModKrnWargHunt", v,
-            new float[] { 2, bite, 110, 4, crackle, 60, 6, shock, 60 }).Speed(0.9f).Ev(6, "AnimAttack", crackleWhite, 0f).Ev(5, "KrnCharge").Build();
+            new float[] { 2, bite, 110, 4, bite2, 60, 6, shock, 60 }).Speed(0.9f).Ev(6, "AnimAttack", crackleWhite, 0f).Ev(5, "KrnCharge").Build();
         // The polarity ring and KrnMagnetize fire together at 3.
         var special2 = Special(sh, "Magnetize", "ModKrnWargMagnetize")
             .Ev(3, "AnimAttack", ring, 0f).Ev(3, "KrnMagnetize").Ev(3, "KrnDischarge").EvO(3, "AnimSound", v).Ev(-1, "AnimRun").Build();

@@ -147,13 +147,13 @@ namespace CrawlFurther.Content.Gods.Kaurn
 
         /// <summary>The hero reaches the iron: a clang, a root, and a shock
         /// for each of its links.</summary>
-        private void Clamp(Component iron, Vector2 hp)
+        private void Clamp(Component iron, Vector2 heroPos)
         {
             GameObject h = m_hero;
             Stop();
 
             if ((Object)KaurnFx.Clamp != null)
-                SystemPool.Spawn(KaurnFx.Clamp, (Vector3)hp);
+                SystemPool.Spawn(KaurnFx.Clamp, (Vector3)heroPos);
 
             Player p = h.GetComponent<Player>();
             if (p != null && ModStatus.Root != null)
@@ -167,7 +167,7 @@ namespace CrawlFurther.Content.Gods.Kaurn
                     continue;
 
                 KaurnConduction.End far = l.Other(iron);
-                Vector2 d = hp - far.Feet;
+                Vector2 d = heroPos - far.Feet;
                 hh.Damage(new DamageInfo(ArcHit, 0f, 0f,
                     d.sqrMagnitude > 0.01f ? d.normalized : Vector2.right, m_src));
             }

@@ -116,12 +116,12 @@ namespace CrawlFurther.Content.Gods.Kaurn
         public const float HangHeight = 14f;
 
         private float m_t;
-        private ParticleMotion m_m;
+        private ParticleMotion m_motion;
 
         public void Reset()
         {
             m_t = 0f;
-            m_m = GetComponent<ParticleMotion>();
+            m_motion = GetComponent<ParticleMotion>();
         }
 
         private void OnEnable()
@@ -147,14 +147,14 @@ namespace CrawlFurther.Content.Gods.Kaurn
                 return;
             }
 
-            if (m_t > HomeTime || m_m == null)
+            if (m_t > HomeTime || m_motion == null)
                 return;
 
             GameObject h = CrawlFurther.Util.ModUtil.Hero();
             if (h == null)
                 return;
 
-            Vector2 cur = m_m.GetDirection();
+            Vector2 cur = m_motion.GetDirection();
             if (cur.sqrMagnitude < 0.01f)
                 return;
 
@@ -162,7 +162,7 @@ namespace CrawlFurther.Content.Gods.Kaurn
             float to = KaurnFx.Angle(transform.position, KaurnFx.HeroChest(h));
             float a = Mathf.MoveTowardsAngle(from, to, Turn * UnityEngine.Time.deltaTime) * Mathf.Deg2Rad;
 
-            m_m.SetDirection(new Vector2(Mathf.Cos(a), Mathf.Sin(a)));
+            m_motion.SetDirection(new Vector2(Mathf.Cos(a), Mathf.Sin(a)));
             transform.rotation = Quaternion.Euler(0f, 0f, a * Mathf.Rad2Deg);
         }
     }

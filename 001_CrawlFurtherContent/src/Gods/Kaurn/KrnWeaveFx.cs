@@ -17,21 +17,21 @@ namespace CrawlFurther.Content.Gods.Kaurn
         private float m_t;
         private float m_last;
         private float m_sign = 1f;
-        private ParticleMotion m_m;
+        private ParticleMotion m_motion;
 
         public void Reset()
         {
             m_t = 0f;
             m_last = 0f;
             m_sign = s_flip++ % 2 == 0 ? 1f : -1f;
-            m_m = GetComponent<ParticleMotion>();
+            m_motion = GetComponent<ParticleMotion>();
         }
 
         private void Update()
         {
             m_t += Time.deltaTime;
 
-            Vector2 dir = m_m != null ? m_m.GetDirection() : Vector2.right;
+            Vector2 dir = m_motion != null ? m_motion.GetDirection() : Vector2.right;
             if (dir.sqrMagnitude < 0.01f)
                 return;
 
