@@ -370,7 +370,7 @@ namespace CrawlFurther.Content.Gods.Kaurn
                 {
                     best = dd;
                     targ = u;
-                    th = u.height + (u.FeetPos.y - ((Component)u).transform.position.y);
+                    th = u.height + (u.FeetPos.y - u.transform.position.y);
                 }
             }
 

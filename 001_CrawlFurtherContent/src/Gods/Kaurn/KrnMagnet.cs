@@ -152,7 +152,7 @@ namespace CrawlFurther.Content.Gods.Kaurn
             GameObject h = m_hero;
             Stop();
 
-            if ((Object)KaurnFx.Clamp != null)
+            if (KaurnFx.Clamp != null)
                 SystemPool.Spawn(KaurnFx.Clamp, (Vector3)heroPos);
 
             Player p = h.GetComponent<Player>();
