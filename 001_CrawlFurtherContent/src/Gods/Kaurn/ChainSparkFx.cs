@@ -50,7 +50,7 @@ namespace CrawlFurther.Content.Gods.Kaurn
             Vector2 step = (Chest(next) - from).normalized;
             Vector2 at2 = from + step * 10f;
             GameObject go = FxFactory.SpawnOwned(KaurnFx.HeroChainSpark, at2,
-                FxFactory.SourceOf(gameObject), Mathf.Atan2(step.y, step.x) * 57.29578f);
+                FxFactory.SourceOf(gameObject), Mathf.Atan2(step.y, step.x) * Mathf.Rad2Deg);
             ChainSparkFx hop = go != null ? go.GetComponent<ChainSparkFx>() : null;
             if (hop != null) { hop.jumps = jumps - 1; hop.struck = new List<GameObject>(struck); }
             // The new spark ignores every collider of the players already struck.

@@ -118,7 +118,7 @@ namespace CrawlFurther.Content.Gods.Kaurn
 
                     float s;
                     if (!hit && hero != null && !l.ToHero
-                        && KaurnFx.SegDist(hero.transform.position, l.a.Feet, l.b.Feet, out s) < 6f
+                        && KaurnFx.SegDist(hero.transform.position, l.a.Feet, l.b.Feet, out s) < Touch
                         && s > 0.1f && s < 0.9f)
                     {
                         hit = true;

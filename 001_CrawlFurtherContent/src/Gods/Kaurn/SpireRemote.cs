@@ -43,7 +43,7 @@ namespace CrawlFurther.Content.Gods.Kaurn
             foreach (var n in Registered<KrnNode>.Snapshot())
             {
                 if (n == null || !n.gameObject.activeInHierarchy || !Post(n)) continue;
-                if ((n.Top - hc).sqrMagnitude > 100f * 100f) continue;
+                if ((n.Top - hc).sqrMagnitude > Reach * Reach) continue;
                 if (!ModUtil.Clear(n.Top, hc)) continue;
                 near.Add(n);
             }

@@ -96,7 +96,7 @@ namespace CrawlFurther.Content.Gods.Kaurn
                 start = Unit;
             else
             {
-                float best = 60f * 60f;
+                float best = Board * Board;
                 foreach (KeyValuePair<Component, KaurnConduction.End> kv in feet)
                 {
                     float d = (kv.Value.Feet - Me).sqrMagnitude;
