@@ -19,11 +19,11 @@ namespace CrawlFurther.Content.Gods.Ossivar
             if (!From(d, OssivarFx.CrowPeck) || !HeroBleeding
                     || Time.time - m_lastSplinter < 0.4f) return;
             m_lastSplinter = Time.time;
-            Vector2 hp = HeroPos;
-            if (OssivarFx.Splinter != null) SystemPool.Spawn(OssivarFx.Splinter, hp);
-            Vector2 back = Me - hp;
+            Vector2 heroPos = HeroPos;
+            if (OssivarFx.Splinter != null) SystemPool.Spawn(OssivarFx.Splinter, heroPos);
+            Vector2 back = Me - heroPos;
             back = back.sqrMagnitude > 0.01f ? back.normalized : -Face;
-            OssFloor.DropPile(hp, hp + back * 10f + Random.insideUnitCircle * 3f, Own);
+            OssFloor.DropPile(heroPos, heroPos + back * 10f + Random.insideUnitCircle * 3f, Own);
         }
 
         public void OssCaw()

@@ -34,11 +34,11 @@ namespace CrawlFurther.Content.Gods.Ossivar
             m_trail -= Time.deltaTime;
             if (m_trail > 0f || OssivarFx.Scent == null) return;
             m_trail = TrailEvery;
-            Vector2 hp = HeroPos;
-            Vector2 gap = Me - hp;
+            Vector2 heroPos = HeroPos;
+            Vector2 gap = Me - heroPos;
             if (gap.sqrMagnitude > TrailRange * TrailRange) return;
             for (int i = 0; i < 2; i++)
-                SystemPool.Spawn(OssivarFx.Scent, hp + gap * Random.Range(0.15f, 0.9f)
+                SystemPool.Spawn(OssivarFx.Scent, heroPos + gap * Random.Range(0.15f, 0.9f)
                         + (Vector2)Random.insideUnitCircle * 2f);
         }
     }

@@ -64,10 +64,10 @@ namespace CrawlFurther.Content.Gods.Ossivar {
             }
             Vector2 pos = transform.position;
             GameObject hero = ModUtil.Hero();
-            Vector2 hp = hero != null ? (Vector2)hero.transform.position
+            Vector2 heroPos = hero != null ? (Vector2)hero.transform.position
                 : new Vector2(9999f, 9999f);
             if (!m_rolling) {
-                if (Time.time >= m_next && (hp - pos).sqrMagnitude < 10f * 10f) {
+                if (Time.time >= m_next && (heroPos - pos).sqrMagnitude < 10f * 10f) {
                     m_next = Time.time + ChatterEvery;
                     m_owner.HurtHero(ChatterDamage, 0f, null);
                 }
@@ -84,7 +84,7 @@ namespace CrawlFurther.Content.Gods.Ossivar {
             }
             Vector2 to = pos + d / dist * Mathf.Min(dist, RollSpeed * Time.deltaTime);
             transform.position = new Vector3(to.x, to.y, transform.position.z);
-            if (!m_bit && (hp - to).sqrMagnitude < 7f * 7f) {
+            if (!m_bit && (heroPos - to).sqrMagnitude < 7f * 7f) {
                 m_bit = true;
                 m_owner.HurtHero(RollDamage, ChatterDamage, null);
             }

@@ -76,7 +76,7 @@ namespace CrawlFurther.Content.Gods.Ossivar
             // and plays the voice. Frame 6 raises ModDropBones. Frame 7 stops invincibility. The
             // final frame index -1 returns to AnimRun. The heal and the bone drop both sit inside
             // the frame 1 to 7 invincible window, and the stop event must stay after the start.
-            var tonk = new ClipBuilder(sh, "Collapse", "ModOssRattleCollapse").Once()
+            var collapse = new ClipBuilder(sh, "Collapse", "ModOssRattleCollapse").Once()
                 .Ev(0, "AnimInputOff").Ev(0, "AnimMoveStop").Ev(0, "OssSkullSnap")
                 .Ev(1, "AnimStartInvincibility").Ev(4, "ModCollapseHeal")
                 .EvO(4, "AnimSound", voice).Ev(6, "ModDropBones")
@@ -91,7 +91,7 @@ namespace CrawlFurther.Content.Gods.Ossivar
             // reuse horrify as their base but pass different numbers.
             atks.Add(Kit.Attack(horrify, lob, 1.6f, 24f, 62f, 18f));
             atks.Add(Kit.Attack(horrify, swing, 0.9f, 6f, 16f, 0f));
-            Kit.SetSpecial(p, Kit.Attack(self, tonk, 0f, 0f, 40f, 0f), 5.5f);
+            Kit.SetSpecial(p, Kit.Attack(self, collapse, 0f, 0f, 40f, 0f), 5.5f);
             Kit.Order(p, Attacks.eAttackOrderType.Single);
             // The mark is taken near the top and passed back here with a per-monster value. Across
             // the roster that value runs from 4 (the rat) to 18 (Tombwright and Mammoth).
@@ -498,8 +498,8 @@ namespace CrawlFurther.Content.Gods.Ossivar
             var face = Kit.AddEffect(p, OssivarFx.MalletSmash, true, true, 19f, 5f);
             var bash = Kit.Melee(sh, "Mallet", "ModOssTombMallet", voice, 3f, face, 30f)
                           .Ev(3, "OssMalletKnock").Build();
-            var strokeSlow = Kit.Melee(sh, "Mallet", "ModOssTombMallet2", null, 3f, face, 40f)
-                                .Speed(1.1f).Ev(3, "OssMalletKnock").Build();
+            var bash2 = Kit.Melee(sh, "Mallet", "ModOssTombMallet2", null, 3f, face, 40f)
+                           .Speed(1.1f).Ev(3, "OssMalletKnock").Build();
             // The wedge wraps SpikeBurst with 0.7 in place of the 1.1 used by the other finishers.
             // It is added with false, false and 0.01 as its second float.
             var wedge = Kit.AddEffect(p, FxKit.Finisher(OssivarFx.SpikeBurst, "ModOssuarySpikeBurstChisel",
@@ -518,7 +518,7 @@ namespace CrawlFurther.Content.Gods.Ossivar
                 .Ev(4, "OssRaiseStones").EvO(4, "AnimSound", voice).Ev(-1, "AnimRun").Build();
             atks.Clear();
             atks.Add(Kit.Attack(smash, bash, 0.45f, 10f, 26f));
-            atks.Add(Kit.Attack(smash, strokeSlow, 0.45f, 10f, 28f));
+            atks.Add(Kit.Attack(smash, bash2, 0.45f, 10f, 28f));
             atks.Add(Kit.Attack(smash, star, 2f, 10f, 40f));
             Kit.SetSpecial(p, Kit.Attack(chisel, gather, 0f, 20f, 100f, 0f), 7f);
             Kit.Order(p, Attacks.eAttackOrderType.NoRepeat, 0.6f);
@@ -1093,7 +1093,7 @@ namespace CrawlFurther.Content.Gods.Ossivar
             DeityFactory.Register(God);
             // The existing portrait delegate is captured before being replaced, so the new lambda
             // can fall back to it. Each Register call wraps one more layer.
-            var canParade = SlotGods.PortraitFor;
+            var prev = SlotGods.PortraitFor;
             SlotGods.PortraitFor = (tier, perk) =>
             {
                 // Only a follower-tier slot whose perk name equals "Ossivar" gets the idol clip. A
@@ -1101,7 +1101,7 @@ namespace CrawlFurther.Content.Gods.Ossivar
                 if (tier == SlotTier.Follower && perk != null && perk.GetName() == God.name)
                     return SlotArt.Clip("DeityOssIdol", "Idle", true);
                 // Without an earlier delegate, any non-matching slot gets null.
-                return canParade == null ? null : canParade(tier, perk);
+                return prev == null ? null : prev(tier, perk);
             };
             // Strike.KeepAllScales runs last, after all kits have called Strike.Feet and
             // LeaveBones has called Strike.DeathAtFeet during the builds.
