@@ -1096,9 +1096,9 @@ namespace CrawlFurther.Content.Gods.Ossivar
             var prev = SlotGods.PortraitFor;
             SlotGods.PortraitFor = (tier, perk) =>
             {
-                // Only a follower-tier slot whose perk name equals "Ossivar" gets the idol clip. A
+                // Only a gold-tier slot whose perk name equals "Ossivar" gets the idol clip. A
                 // null perk skips the name check and falls through to the earlier delegate.
-                if (tier == SlotTier.Follower && perk != null && perk.GetName() == God.name)
+                if (tier == SlotTier.Gold && perk != null && perk.GetName() == God.name)
                     return SlotArt.Clip("DeityOssIdol", "Idle", true);
                 // Without an earlier delegate, any non-matching slot gets null.
                 return prev == null ? null : prev(tier, perk);
