@@ -67,7 +67,7 @@ namespace CrawlFurther.Content.Gods.Ossivar {
             Vector2 heroPos = hero != null ? (Vector2)hero.transform.position
                 : new Vector2(9999f, 9999f);
             if (!m_rolling) {
-                if (Time.time >= m_next && (heroPos - pos).sqrMagnitude < 10f * 10f) {
+                if (Time.time >= m_next && (heroPos - pos).sqrMagnitude < ChatterRange * ChatterRange) {
                     m_next = Time.time + ChatterEvery;
                     m_owner.HurtHero(ChatterDamage, 0f, null);
                 }

@@ -47,7 +47,7 @@ namespace CrawlFurther.Content.Gods.Ossivar
             if (traits.pilesToCrows)
             {
                 SaintFlock flock = GetComponent<SaintFlock>();
-                return flock != null && flock.Crows < 4;
+                return flock != null && flock.Crows < SaintFlock.MaxCrows;
             }
 
             return Monster.Plates < PlateCap(pile);
