@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace CrawlFurther.Content.Gods.Ossivar
 {
-    // L4. Over Barghest: while it is at the hero's back (the eye flare
+    // Over Barghest: while it is at the hero's back (the eye flare
     // tells him), a bite cuts deeper and slows him. The hero's own
     // facing is the test.
     public class BarghestHamstring : OssBehaviour

@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace CrawlFurther.Content.Gods.Ossivar
 {
-    // L4. Over Bearer. The whirl walks at the hero and hits up to three
+    // Over Bearer. The whirl walks at the hero and hits up to three
     // times, every half second, the ring growing as it goes. A player
     // lets go with back, a bot when the hero is ahead at fling range;
     // ending without a fling leaves it dizzy.

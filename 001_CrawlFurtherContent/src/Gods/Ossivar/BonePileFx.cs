@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace CrawlFurther.Content.Gods.Ossivar
 {
-    // L4. A bone pile on the floor: it can be filled with marrow (veins
+    // A bone pile on the floor: it can be filled with marrow (veins
     // shown in front of it), hopped toward a point unless locked, or
     // consumed.
     public class BonePileFx : Registered<BonePileFx>

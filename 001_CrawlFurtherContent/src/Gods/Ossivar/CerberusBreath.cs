@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace CrawlFurther.Content.Gods.Ossivar
 {
-    // L4. Over Cerberus: a three-part gas cone at the mouth, hitbox and
+    // Over Cerberus: a three-part gas cone at the mouth, hitbox and
     // art together, that narrows over the sweep. Animation events open
     // the outer parts, then the middle one, and end it.
     public class CerberusBreath : OssBehaviour

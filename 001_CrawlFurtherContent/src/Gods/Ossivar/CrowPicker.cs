@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace CrawlFurther.Content.Gods.Ossivar
 {
-    // L4. Over Crow: a peck that lands on a bleeding hero drops a pile
+    // Over Crow: a peck that lands on a bleeding hero drops a pile
     // just behind him, toward the crow; a caw hops every unlocked pile
     // within range toward the nearest living kin.
     public class CrowPicker : OssBehaviour

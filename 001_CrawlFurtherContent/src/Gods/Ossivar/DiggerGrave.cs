@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace CrawlFurther.Content.Gods.Ossivar
 {
-    // L4. Over Digger: a second spade hit within two seconds buries the
+    // Over Digger: a second spade hit within two seconds buries the
     // hero; unearthing throws two piles out around the digger, at
     // random angles about 140 degrees apart, twelve to thirty away.
     public class DiggerGrave : OssBehaviour

@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace CrawlFurther.Content.Gods.Ossivar
 {
-    // L4. Over Grim: once per life a killing blow leaves him just alive
+    // Over Grim: once per life a killing blow leaves him just alive
     // instead. He goes down, invincible, inside a ring for three
     // seconds; a hero standing over him meanwhile finishes him, else he
     // gets back up with his health raised to RiseHealth.

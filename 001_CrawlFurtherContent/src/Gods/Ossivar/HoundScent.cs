@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace CrawlFurther.Content.Gods.Ossivar
 {
-    // L4. Over Hound: while the hero is bleeding it runs faster and
+    // Over Hound: while the hero is bleeding it runs faster and
     // drops scent between him and itself.
     public class HoundScent : OssBehaviour
     {

@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace CrawlFurther.Content.Gods.Ossivar
 {
-    // L4. Over Mammoth. Every footfall puts dust at its feet; a footfall
+    // Over Mammoth. Every footfall puts dust at its feet; a footfall
     // within fourteen of the hero hurts him a little, at most once a
     // second. The cross quake runs four arms out a segment at a time,
     // cracking the ground until a wall stops an arm, then spikes come up

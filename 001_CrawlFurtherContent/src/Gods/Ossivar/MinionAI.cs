@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace CrawlFurther.Content.Gods.Ossivar
 {
-    // L4. Tunes a minion's PlayerAI by reflection: chase start and stop
+    // Tunes a minion's PlayerAI by reflection: chase start and stop
     // radii, chase speed, and every attack's radius and cooldown.
     // Damage is untouched.
     public static class MinionAI
