@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace CrawlFurther.Content.Gods.Sylvene
 {
-    // Visual for pulled wisps (M3). Speeds toward its target and
+    // Visual for pulled wisps. Speeds toward its target and
     // despawns on arrival or when the target is gone.
     public class WispFx : MonoBehaviour
     {

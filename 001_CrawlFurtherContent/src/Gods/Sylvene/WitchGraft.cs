@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace CrawlFurther.Content.Gods.Sylvene
 {
-    // M2. Grafts up to three living kin within range, nearest first,
+    // Grafts up to three living kin within range, nearest first,
     // and then itself.
     public class WitchGraft : SylveneBehaviour
     {

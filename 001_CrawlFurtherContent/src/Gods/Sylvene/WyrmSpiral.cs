@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace CrawlFurther.Content.Gods.Sylvene
 {
-    // M2 G2. Modifier over Wyrmwood: six volleys of two opposed thorns,
+    // Modifier over Wyrmwood: six volleys of two opposed thorns,
     // the spiral turning by thirty degrees each volley.
     public class WyrmSpiral : SylveneBehaviour
     {
