@@ -311,15 +311,15 @@ namespace CrawlFurther.Content.Gods.Sylvene
         {
             var atts = Kit.Attacks(p); var basic = atts[0]; var special = Kit.Special(p);
             var snd = Kit.Voice(p); var mark = Strike.Mark(p);
-            int bright = Kit.AddEffect(p, SylveneFx.StranglerBite, true, true, 20f, 6f);
+            int biteHit = Kit.AddEffect(p, SylveneFx.StranglerBite, true, true, 20f, 6f);
             // The constrict effect has the same values as the bite and differs only in the
             // SylveneFx source.
-            int brobust = Kit.AddEffect(p, SylveneFx.Constrict, true, true, 20f, 6f);
-            var bite = Kit.Melee(sh, "Bite", "ModSylStranglerBite", snd, 3, bright, 30f).Build();
-            var bite2 = Kit.Melee(sh, "Bite", "ModSylStranglerBite2", null, 3, bright, 40f).Speed(1.15f).Build();
+            int constrictHit = Kit.AddEffect(p, SylveneFx.Constrict, true, true, 20f, 6f);
+            var bite = Kit.Melee(sh, "Bite", "ModSylStranglerBite", snd, 3, biteHit, 30f).Build();
+            var bite2 = Kit.Melee(sh, "Bite", "ModSylStranglerBite2", null, 3, biteHit, 40f).Speed(1.15f).Build();
             // The constrict is the slow heavy option: 75 at 0.85 speed, with the 1.6 cooldown
             // below.
-            var constrict = Kit.Melee(sh, "Bite", "ModSylStranglerConstrict", snd, 3, brobust, 75f).Speed(0.85f).Build();
+            var constrict = Kit.Melee(sh, "Bite", "ModSylStranglerConstrict", snd, 3, constrictHit, 75f).Speed(0.85f).Build();
             // The lasso catches on frame 3 and slings on frame 7; both clips
             // are handed to StranglerSling.
             var lasso = Special(sh, "Lasso", "ModSylStranglerLasso").EvF(0, "AnimInputMultiplyFreeFace", 0f, 0f)
@@ -635,16 +635,15 @@ namespace CrawlFurther.Content.Gods.Sylvene
             var first = Kit.Attack(basic, clap1, 0.45f, 45, 110, 40);
             var second = Kit.Attack(basic, clap2, 0.45f, 40, 100, 40);
             var third = Kit.Attack(basic, gust1, 2.2f, 20, 70, 30);
-            // Despite its name, third_ is the special: it is passed to SetSpecial, not added to
-            // atts.
-            var third_ = Kit.Attack(special, storm1, 0, 0, 52, 0f);
+            // specialAtk is the special: it is passed to SetSpecial, not added to atts.
+            var specialAtk = Kit.Attack(special, storm1, 0, 0, 52, 0f);
             // cue is null whenever wings is, so the four assignments below then store null into
             // m_sound.
             var cue = (UnityEngine.Object)wings != null ? wings.GetComponent<AudioCue>() : null;
             first.m_sound = cue; second.m_sound = cue;
-            third.m_sound = cue; third_.m_sound = cue;
+            third.m_sound = cue; specialAtk.m_sound = cue;
             atts.Add(first); atts.Add(second); atts.Add(third);
-            Kit.SetSpecial(p, third_, 7f);
+            Kit.SetSpecial(p, specialAtk, 7f);
             Kit.Order(p, Attacks.eAttackOrderType.RandomNoBlock, 0.65f); Strike.Feet(p, mark, 24);
         }
         // Sower (ex Gall Wasp).
