@@ -886,11 +886,11 @@ namespace CrawlFurther.Content.Gods.Sylvene
             // The current handler is captured so the new one can pass on every case it does not
             // claim.
             var prev = SlotGods.PortraitFor;
-            // Returns the idol only for Lesser-tier perks that are s_deity itself or whose m_name,
+            // Returns the idol only for Gold-tier perks that are s_deity itself or whose m_name,
             // read through R.Get, equals "Sylvene". Any other tier or perk goes to the earlier
             // handler, or gives null when there is none.
             SlotGods.PortraitFor = (tier, perk) =>
-                tier == SlotTier.Lesser && (object)perk != null &&
+                tier == SlotTier.Gold && (object)perk != null &&
                     ((object)perk == s_deity || R.Get<string>(perk, "m_name") == God.name)
                     ? s_idol : (prev == null ? null : prev(tier, perk));
         }
