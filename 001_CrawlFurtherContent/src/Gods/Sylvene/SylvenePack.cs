@@ -137,13 +137,13 @@ namespace CrawlFurther.Content.Gods.Sylvene
         /// Queen's blur clips) therefore leave their target field null on sheets without them.
         /// </summary>
         private static exSpriteAnimClip Looped(SpriteSheet sh, string anim, string clip)
-        { return sh.Has(anim) ? new ClipBuilder(sh, anim, clip).Loop().Build() : (exSpriteAnimClip)null; }
+        { return sh.Has(anim) ? new ClipBuilder(sh, anim, clip).Loop().Build() : null; }
         /// <summary>
         /// One-shot twin of Looped, with the same null result for a missing animation. It makes the
         /// Puffball squash, RotMother feed and Lily plant clips.
         /// </summary>
         private static exSpriteAnimClip Once(SpriteSheet sh, string anim, string clip)
-        { return sh.Has(anim) ? new ClipBuilder(sh, anim, clip).Once().Build() : (exSpriteAnimClip)null; }
+        { return sh.Has(anim) ? new ClipBuilder(sh, anim, clip).Once().Build() : null; }
 
         // Sporeling: a spore puff and a seed-scattering special.
         private static void SporelingKit(Player p, SpriteSheet sh)
@@ -851,14 +851,14 @@ namespace CrawlFurther.Content.Gods.Sylvene
             // The Sprout is built before the roster because RotMotherKit passes
             // SylveneFx.SproutSpawner to AddEffect. A null build leaves that field as it was.
             var sprout = MonsterFactory.Build(Sprout);
-            if ((UnityEngine.Object)sprout != null)
+            if (sprout != null)
                 SylveneFx.SproutSpawner = FxKit.MinionSpawner("ModSproutSpawner", sprout.gameObject,
                     "FxSylSproutBurst", "Play", 0.5f);
             // The Shambler's traits are registered before its build, as the roster's are, and
             // carry a 4.0 lifetime ending in ShamblerBurst.
             MonsterTraits.Register(Shambler.PrefabName, new MonsterTraits { lifetime = 4.0f, expireFx = SylveneFx.ShamblerBurst });
             var shambler = MonsterFactory.Build(Shambler);
-            if ((UnityEngine.Object)shambler != null)
+            if (shambler != null)
                 SylveneFx.ShamblerSpawner = FxKit.MinionSpawner("ModSylShamblerSpawner", shambler.gameObject,
                     "FxSylSproutBurst", "Play", 0.5f);
             // The build results are discarded here, unlike for the minions.
