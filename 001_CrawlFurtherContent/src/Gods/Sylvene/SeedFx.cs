@@ -70,7 +70,7 @@ public class SeedFx : Registered<SeedFx> {
         if (!Ripe) { return; }
 
         var hero = ModUtil.Hero();
-        float trigger = Orchard.HeroDusted ? Mathf.Max(triggerRadius, 40f) : triggerRadius;
+        float trigger = Orchard.HeroDusted ? Mathf.Max(triggerRadius, Orchard.DustedRadius) : triggerRadius;
         if (hero != null && ((Vector2)hero.transform.position - Pos).sqrMagnitude < trigger * trigger) { Burst(); }
     }
 

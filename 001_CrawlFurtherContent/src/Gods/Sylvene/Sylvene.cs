@@ -131,7 +131,7 @@ namespace CrawlFurther.Content.Gods.Sylvene
         public static void PodBurst(Vector2 at)
         {
             GameObject hero = ModUtil.Hero();
-            if (hero == null || ((Vector2)hero.transform.position - at).sqrMagnitude > 26f * 26f)
+            if (hero == null || ((Vector2)hero.transform.position - at).sqrMagnitude > OnHero * OnHero)
             {
                 return;
             }
