@@ -39,7 +39,7 @@ namespace CrawlFurther.Content.Gods.Ossivar
             if (gap.sqrMagnitude > TrailRange * TrailRange) return;
             for (int i = 0; i < 2; i++)
                 SystemPool.Spawn(OssivarFx.Scent, heroPos + gap * Random.Range(0.15f, 0.9f)
-                        + (Vector2)Random.insideUnitCircle * 2f);
+                        + Random.insideUnitCircle * 2f);
         }
     }
 }
