@@ -145,7 +145,7 @@ namespace CrawlFurther.Content.Gods.Zhekra
             {
                 if (p == null || p.gameObject == gameObject || p.gameObject == hero) continue;
                 if (ModUtil.IsGhost(p)) continue;
-                if (((Vector2)p.transform.position - Pos).sqrMagnitude > 110f * 110f)
+                if (((Vector2)p.transform.position - Pos).sqrMagnitude > FrenzyRadius * FrenzyRadius)
                     continue;
                 Health h = p.GetComponent<Health>();
                 if (h == null || !h.IsAlive() || ZhekraFx.Frenzy == null)
