@@ -515,8 +515,8 @@ public static class ZhekraPack
         foreach (float angle in new[] { -30f, -15f, 0.01f, 15f, 30f })
             fan.Add(Kit.AddEffect(p, ZhekraFx.GlueSpeck, attach: false, destroyOnAnimEnd: false, offsetX: 16, offsetY: 13, angle: angle));
         // Each volley fires the single speck effect three times, with a stagger of 0.06.
-        var glury = Kit.Shot(sh, "Specks", "ModZhkNasuteSpecks", release: 2, voice, stagger: 0.06f, speck, speck, speck).Build();
-        var glury2 = Kit.Shot(sh, "Specks", "ModZhkNasuteSpecks2", release: 2, null, stagger: 0.06f, speck, speck, speck).Speed(1.15f).Build();
+        var specks = Kit.Shot(sh, "Specks", "ModZhkNasuteSpecks", release: 2, voice, stagger: 0.06f, speck, speck, speck).Build();
+        var specks2 = Kit.Shot(sh, "Specks", "ModZhkNasuteSpecks2", release: 2, null, stagger: 0.06f, speck, speck, speck).Speed(1.15f).Build();
         // The bomb is built by FxKit.Finisher from GlueSpeck under its own name, and passes
         // ZhekraFx.GlueField with 0.6 among its arguments. It is then registered like the plain
         // speck, at offset (16, 13).
@@ -528,8 +528,8 @@ public static class ZhekraPack
             .Ev(4, "ModZhkShoreUp").EvO(4, "AnimSound", voice).Ev(-1, "AnimRun").Build();
 
         atts.Clear();
-        atts.Add(Kit.Attack(melee, glury, cooldown: 0.4f, rangeInner: 20, rangeOuter: 65, rangeRetreat: 15));
-        atts.Add(Kit.Attack(melee, glury2, cooldown: 0.4f, rangeInner: 20, rangeOuter: 65, rangeRetreat: 15));
+        atts.Add(Kit.Attack(melee, specks, cooldown: 0.4f, rangeInner: 20, rangeOuter: 65, rangeRetreat: 15));
+        atts.Add(Kit.Attack(melee, specks2, cooldown: 0.4f, rangeInner: 20, rangeOuter: 65, rangeRetreat: 15));
         atts.Add(Kit.Attack(melee, bombard, cooldown: 1.8f, rangeInner: 20, rangeOuter: 60, rangeRetreat: 15));
         Kit.SetSpecial(p, Kit.Attack(burst, shore, cooldown: 0f, rangeInner: 0, rangeOuter: 120, rangeRetreat: 20), charge: 6.5f);
         Kit.Order(p, Attacks.eAttackOrderType.BeingDmgAnotherBeingOneEnemyOnly, comboReset: 0.6f);
