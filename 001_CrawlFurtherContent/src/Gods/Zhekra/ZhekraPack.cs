@@ -225,8 +225,8 @@ public static class ZhekraPack
         var voice = Kit.Voice(p);
         int mark = Mark(p);
 
-        var spits = new List<AttackData>();
-        var wind = new exSpriteAnimClip[4];
+        var bites = new List<AttackData>();
+        var spitClips = new exSpriteAnimClip[4];
         string[] suffixes = { "", "1", "2", "3" };
         // One bite effect and one spit effect per stance. With i from 0 to 3, the bite offset x runs
         // 14, 15.3, 16.6, 17.9, the spit offset x runs 12, 13.3, 14.6, 15.9, and rangeOuter runs 27 to
@@ -235,18 +235,18 @@ public static class ZhekraPack
         {
             int bite = Kit.AddEffect(p, ZhekraFx.GrubBite, attach: true, destroyOnAnimEnd: true, offsetX: 14f + 1.3f * i, offsetY: 4);
             int spit = Kit.AddEffect(p, ZhekraFx.AcidSpit, attach: false, destroyOnAnimEnd: false, offsetX: 12f + 1.3f * i, offsetY: 6);
-            spits.Add(Kit.Attack(melee, Kit.Melee(sh, "Bite" + suffixes[i], "ModZhkGrubBite" + suffixes[i], voice, 2, bite, 70).Build(),
+            bites.Add(Kit.Attack(melee, Kit.Melee(sh, "Bite" + suffixes[i], "ModZhkGrubBite" + suffixes[i], voice, 2, bite, 70).Build(),
                 cooldown: 1.3f, rangeInner: 12, rangeOuter: 27f + i));
-            wind[i] = Kit.Shot(sh, "Spit" + suffixes[i], "ModZhkGrubSpit" + suffixes[i], release: 3, voice, stagger: 0, spit).Build();
+            spitClips[i] = Kit.Shot(sh, "Spit" + suffixes[i], "ModZhkGrubSpit" + suffixes[i], release: 3, voice, stagger: 0, spit).Build();
         }
         atts.Clear();
         // All four bite stances become attacks. The spit clips do not become attacks; they go to
-        // wind.
-        atts.AddRange(spits);
+        // spitClips.
+        atts.AddRange(bites);
 
-        // The special starts as the stance-0 spit. The full wind array is handed to
+        // The special starts as the stance-0 spit. The full spitClips array is handed to
         // GrubGorge.Spits below.
-        Kit.SetSpecial(p, Kit.Attack(burst, wind[0], cooldown: 0f, rangeInner: 30, rangeOuter: 90, rangeRetreat: 20), charge: 5.5f);
+        Kit.SetSpecial(p, Kit.Attack(burst, spitClips[0], cooldown: 0f, rangeInner: 30, rangeOuter: 90, rangeRetreat: 20), charge: 5.5f);
         // Every kit calls Kit.Order only after both the attack list and the special are final.
         Kit.Order(p);
 
@@ -256,7 +256,7 @@ public static class ZhekraPack
         // run. The arrays are indexed by the same four suffixes as the bite attacks.
         GrubGorge.Idles = Stances(sh, "Idle", "ModZhkGrub", suffixes);
         GrubGorge.Runs = Stances(sh, "Run", "ModZhkGrub", suffixes);
-        GrubGorge.Spits = wind;
+        GrubGorge.Spits = spitClips;
     }
 
     /// <summary>Zhekra Drone, a starter: a ranged sting, and a diving strike as its special; the last-sting
