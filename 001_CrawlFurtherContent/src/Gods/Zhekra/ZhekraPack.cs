@@ -1012,24 +1012,24 @@ public static class ZhekraPack
         var burst = Kit.Special(p);
         var voice = Kit.Voice(p);
         int mark = Mark(p);
-        int beam = Kit.AddEffect(p, ZhekraFx.Pinch, attach: true, destroyOnAnimEnd: true, offsetX: 30, offsetY: 6);
+        int pinch = Kit.AddEffect(p, ZhekraFx.Pinch, attach: true, destroyOnAnimEnd: true, offsetX: 30, offsetY: 6);
         int stagButt = Kit.AddEffect(p, ZhekraFx.StagButt, attach: true, destroyOnAnimEnd: true, offsetX: 12, offsetY: 6);
 
-        // The variable near holds the pinch, chosen at 24 to 34, and far holds the butt, chosen at
-        // 0 to 18. The pinch passes 0 where the butt passes 30.
-        var near = Kit.Melee(sh, "Pinch", "ModZhkStagPinch", voice, 2, beam, 0).Build();
-        var far = Kit.Melee(sh, "Butt", "ModZhkStagButt", voice, 2, stagButt, 30).Build();
+        // The pinch is chosen at 24 to 34 and the butt at 0 to 18. The pinch passes 0 where the
+        // butt passes 30.
+        var pinchClip = Kit.Melee(sh, "Pinch", "ModZhkStagPinch", voice, 2, pinch, 0).Build();
+        var buttClip = Kit.Melee(sh, "Butt", "ModZhkStagButt", voice, 2, stagButt, 30).Build();
         // ModZhkUproot and the sound fire on frame 2.
-        var down = new ClipBuilder(sh, "Uproot", "ModZhkStagUproot").Once()
+        var uproot = new ClipBuilder(sh, "Uproot", "ModZhkStagUproot").Once()
             .EvF(0, "AnimInputMultiplyFreeFace", 0f, 0f).Ev(1, "AnimInputMultiplyStop").Ev(1, "AnimInputOff")
             .Ev(2, "ModZhkUproot").EvO(2, "AnimSound", voice)
             .Ev(-1, "AnimRun").Build();
 
         atts.Clear();
-        atts.Add(Kit.Attack(melee, near, cooldown: 1.5f, rangeInner: 24, rangeOuter: 34));
-        atts.Add(Kit.Attack(melee, far, cooldown: 1.3f, rangeInner: 0, rangeOuter: 18));
+        atts.Add(Kit.Attack(melee, pinchClip, cooldown: 1.5f, rangeInner: 24, rangeOuter: 34));
+        atts.Add(Kit.Attack(melee, buttClip, cooldown: 1.3f, rangeInner: 0, rangeOuter: 18));
 
-        Kit.SetSpecial(p, Kit.Attack(burst, down, cooldown: 0f, rangeInner: 20, rangeOuter: 38, rangeRetreat: 0), charge: 7f);
+        Kit.SetSpecial(p, Kit.Attack(burst, uproot, cooldown: 0f, rangeInner: 20, rangeOuter: 38, rangeRetreat: 0), charge: 7f);
         Kit.Order(p);
 
         Strike.Feet(p, mark, 6f);
