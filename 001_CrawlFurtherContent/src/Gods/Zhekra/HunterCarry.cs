@@ -76,7 +76,7 @@ namespace CrawlFurther.Content.Gods.Zhekra
 
         /// <summary>Where to carry the knight: the living kin with the most others crowded
         /// around, ties going to the closest. Null when none is there.</summary>
-        private Vector2? Biggest(Vector2 hp)
+        private Vector2? Biggest(Vector2 heroPos)
         {
             List<ZhkBrain> kin = Registered<ZhkBrain>.Snapshot();
             ZhkBrain best = null;
@@ -99,7 +99,7 @@ namespace CrawlFurther.Content.Gods.Zhekra
                         pack++;
                     }
                 }
-                float d = (b.Pos - hp).sqrMagnitude;
+                float d = (b.Pos - heroPos).sqrMagnitude;
                 if (pack > bestPack || (pack == bestPack && d < bestDist))
                 {
                     best = b;

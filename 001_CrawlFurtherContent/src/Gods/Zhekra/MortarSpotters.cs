@@ -50,9 +50,9 @@ namespace CrawlFurther.Content.Gods.Zhekra
         private void Spot()
         {
             m_spot.Clear();
-            Vector2 hp = HeroPos;
-            List<ZhkBrain> near = Kin(hp, SpotRadius);
-            near.Sort((a, b) => (a.Pos - hp).sqrMagnitude.CompareTo((b.Pos - hp).sqrMagnitude));
+            Vector2 heroPos = HeroPos;
+            List<ZhkBrain> near = Kin(heroPos, SpotRadius);
+            near.Sort((a, b) => (a.Pos - heroPos).sqrMagnitude.CompareTo((b.Pos - heroPos).sqrMagnitude));
             for (int i = 0; i < near.Count && m_spot.Count < 2; i++)
             {
                 m_spot.Add(near[i]);
@@ -67,14 +67,14 @@ namespace CrawlFurther.Content.Gods.Zhekra
             {
                 return;
             }
-            Vector2 hp = hero.transform.position;
-            if ((hp - Me).sqrMagnitude > Range * Range)
+            Vector2 heroPos = hero.transform.position;
+            if ((heroPos - Me).sqrMagnitude > Range * Range)
             {
                 return;
             }
             if (i == 0)
             {
-                FxFactory.SpawnOwned(ZhekraFx.GlueShell, hp, Own);
+                FxFactory.SpawnOwned(ZhekraFx.GlueShell, heroPos, Own);
                 return;
             }
             Spot();

@@ -66,9 +66,9 @@ namespace CrawlFurther.Content.Gods.Zhekra
             {
                 return;
             }
-            Vector2 hp = HeroPos;
-            Vector2 to = (hp - Me).sqrMagnitude <= HurlRange * HurlRange
-                ? hp
+            Vector2 heroPos = HeroPos;
+            Vector2 to = (heroPos - Me).sqrMagnitude <= HurlRange * HurlRange
+                ? heroPos
                 : Me + Face * 60f;
             FxFactory.SpawnOwned(ZhekraFx.HurlLand, ModUtil.SafePoint(Me, to, 6f), Own);
         }
