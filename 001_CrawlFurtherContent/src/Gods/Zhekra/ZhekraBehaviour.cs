@@ -120,7 +120,7 @@ namespace CrawlFurther.Content.Gods.Zhekra
             foreach (var r in Registered<ZhkBrain>.Snapshot())
             {
                 if (r == null || r.gameObject == gameObject || !r.Alive) continue;
-                if (((Vector2)r.Pos - at).sqrMagnitude <= radius * radius)
+                if ((r.Pos - at).sqrMagnitude <= radius * radius)
                     list.Add(r);
             }
             return list;
