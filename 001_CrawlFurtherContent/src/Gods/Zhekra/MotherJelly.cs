@@ -95,8 +95,7 @@ namespace CrawlFurther.Content.Gods.Zhekra
                 if (beads <= 0f && ZhekraFx.JellyBead != null)
                 {
                     beads = 0.07f;
-                    float lanes = (t * 3f) % 1f;
-                    SystemPool.Spawn(ZhekraFx.JellyBead, (Vector3)Vector2.Lerp(Mouth, larva.Pos + new Vector2(0f, 3f), lanes));
+                    SystemPool.Spawn(ZhekraFx.JellyBead, (Vector3)Vector2.Lerp(Mouth, larva.Pos + new Vector2(0f, 3f), (t * 3f) % 1f));
                 }
                 yield return null;
             }
