@@ -325,10 +325,10 @@ namespace CrawlFurther.Content.Gods.Vhorrul
 
         static void WicklingKit(Player p, SpriteSheet sh)
         {
-            // shot is the monster's live attack list. Element 0 is read before shot.Clear(), so it
-            // survives as the base for every new Kit.Attack. An empty list would throw here.
-            var shot = Kit.Attacks(p);
-            var attack = shot[0];
+            // attacks is the monster's live attack list. Element 0 is read before attacks.Clear(),
+            // so it survives as the base for every new Kit.Attack. An empty list would throw here.
+            var attacks = Kit.Attacks(p);
+            var attack = attacks[0];
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
             var bite = Kit.Effects(p)[0];
@@ -366,16 +366,16 @@ namespace CrawlFurther.Content.Gods.Vhorrul
 
             // The list now holds one attack: the bite clip built from the saved base attack. The
             // dash becomes the special with a 5.5 cooldown.
-            shot.Clear();
-            shot.Add(Kit.Attack(attack, bite1, 1.2f, 14f, 30f, -1f));
+            attacks.Clear();
+            attacks.Add(Kit.Attack(attack, bite1, 1.2f, 14f, 30f, -1f));
             Kit.SetSpecial(p, Kit.Attack(special, bite2, 0f, 25f, 66f), 5.5f);
             Strike.Feet(p, mark, 6f);
         }
 
         static void GrubKit(Player p, SpriteSheet sh)
         {
-            var shot = Kit.Attacks(p);
-            var attack = shot[0];
+            var attacks = Kit.Attacks(p);
+            var attack = attacks[0];
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
@@ -410,16 +410,16 @@ namespace CrawlFurther.Content.Gods.Vhorrul
                 .Durations(0.05f, 0.05f, 0.06f, 0.08f, 0.1f, 0.1f)
                 .EvF(0, "AnimShadowAlpha", 1f).Ev(0, "AnimCollideOn").Build();
 
-            shot.Clear();
-            shot.Add(Kit.Attack(attack, clip, 1.3f, 45f, 80f, -1f, true));
+            attacks.Clear();
+            attacks.Add(Kit.Attack(attack, clip, 1.3f, 45f, 80f, -1f, true));
             Kit.SetSpecial(p, Kit.Attack(special, glide, 0f, 0f, 110f), 4.5f);
             Strike.Feet(p, mark, 6f);
         }
 
         static void AshMothKit(Player p, SpriteSheet sh)
         {
-            var shot = Kit.Attacks(p);
-            var attack = shot[0];
+            var attacks = Kit.Attacks(p);
+            var attack = attacks[0];
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
@@ -446,10 +446,10 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             MothDrawn.IdleGlow = new ClipBuilder(sh, "IdleGlow", "ModAshMothIdleGlow").Loop().Build();
             MothDrawn.RunGlow = new ClipBuilder(sh, "RunGlow", "ModAshMothRunGlow").Loop().Build();
 
-            shot.Clear();
+            attacks.Clear();
             // Two attack entries with identical numbers. One fires ash and the other fires embers.
-            shot.Add(Kit.Attack(attack, puff(ash, "ModAshMothPuff"), 1.4f, 26f, 44f, 18f));
-            shot.Add(Kit.Attack(attack, puff(ember, "ModAshMothEmberPuff"), 1.4f, 26f, 44f, 18f));
+            attacks.Add(Kit.Attack(attack, puff(ash, "ModAshMothPuff"), 1.4f, 26f, 44f, 18f));
+            attacks.Add(Kit.Attack(attack, puff(ember, "ModAshMothEmberPuff"), 1.4f, 26f, 44f, 18f));
             Kit.SetSpecial(p, Kit.Attack(special, dive1, 0f, 15f, 46f), 5f);
             Kit.Order(p);
             Strike.Feet(p, mark, 8f);
@@ -457,8 +457,8 @@ namespace CrawlFurther.Content.Gods.Vhorrul
 
         static void WaxenKnightKit(Player p, SpriteSheet sh)
         {
-            var shot = Kit.Attacks(p);
-            var attack = shot[0];
+            var attacks = Kit.Attacks(p);
+            var attack = attacks[0];
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
@@ -485,11 +485,11 @@ namespace CrawlFurther.Content.Gods.Vhorrul
                 .Ev(0, "AnimInputOff").Ev(0, "AnimMoveStop").Ev(1, "AnimStartInvincibility")
                 .Ev(4, "AnimStopInvincibility").Ev(4, "VhKnightRing").EvO(4, "AnimSound", voice).Ev(-1, "AnimRun").Build();
 
-            shot.Clear();
-            shot.Add(Kit.Attack(attack, clip, 0.3f, 12f, 26f, -1f));
-            shot.Add(Kit.Attack(attack, combo2, 0.3f, 12f, 26f, -1f));
+            attacks.Clear();
+            attacks.Add(Kit.Attack(attack, clip, 0.3f, 12f, 26f, -1f));
+            attacks.Add(Kit.Attack(attack, combo2, 0.3f, 12f, 26f, -1f));
             // The third entry's first number, 1.5, is five times the 0.3 of the first two.
-            shot.Add(Kit.Attack(attack, combo3, 1.5f, 12f, 28f, -1f));
+            attacks.Add(Kit.Attack(attack, combo3, 1.5f, 12f, 28f, -1f));
             Kit.SetSpecial(p, Kit.Attack(special, seal, 0f, 0f, 30f), 6f);
             Kit.Order(p, Attacks.eAttackOrderType.Rear, 0.5f);
             Strike.Feet(p, mark, 9f);
@@ -497,8 +497,8 @@ namespace CrawlFurther.Content.Gods.Vhorrul
 
         static void ChandlerKit(Player p, SpriteSheet sh)
         {
-            var shot = Kit.Attacks(p);
-            var attack = shot[0];
+            var attacks = Kit.Attacks(p);
+            var attack = attacks[0];
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
@@ -532,10 +532,10 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             // AnimRun is added only after the loop, so it follows every line event.
             line.Ev(-1, "AnimRun");
 
-            shot.Clear();
-            shot.Add(Kit.Attack(attack, clip, 0.4f, 40f, 66f, 32f));
-            shot.Add(Kit.Attack(attack, syringe, 0.4f, 40f, 66f, 32f));
-            shot.Add(Kit.Attack(attack, fan, 1.9f, 35f, 66f, 30f));
+            attacks.Clear();
+            attacks.Add(Kit.Attack(attack, clip, 0.4f, 40f, 66f, 32f));
+            attacks.Add(Kit.Attack(attack, syringe, 0.4f, 40f, 66f, 32f));
+            attacks.Add(Kit.Attack(attack, fan, 1.9f, 35f, 66f, 30f));
             Kit.SetSpecial(p, Kit.Attack(special, line.Build(), 0f, 25f, 66f), 6f);
             Kit.Order(p, Attacks.eAttackOrderType.Rear, 0.6f);
             // Evaluates to 10.1.
@@ -544,8 +544,8 @@ namespace CrawlFurther.Content.Gods.Vhorrul
 
         static void WickwormKit(Player p, SpriteSheet sh)
         {
-            var shot = Kit.Attacks(p);
-            var attack = shot[0];
+            var attacks = Kit.Attacks(p);
+            var attack = attacks[0];
             // Falls back to the base attack when the prefab has no special. Kits with this
             // fallback turn their special on with EnableSpecial instead of SetSpecial.
             var special = Kit.Special(p) ?? attack;
@@ -570,10 +570,10 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             WaxSwimmer.SwimIdle = new ClipBuilder(sh, "Swim", "ModVhWormSwim").Loop().Build();
             WaxSwimmer.SwimRun = new ClipBuilder(sh, "SwimRun", "ModVhWormSwimRun").Loop().Build();
 
-            shot.Clear();
-            shot.Add(Kit.Attack(attack, clip, 0.35f, 10f, 30f));
-            shot.Add(Kit.Attack(attack, bite2, 0.35f, 10f, 32f));
-            shot.Add(Kit.Attack(attack, strikeC, 1.6f, 10f, 52f));
+            attacks.Clear();
+            attacks.Add(Kit.Attack(attack, clip, 0.35f, 10f, 30f));
+            attacks.Add(Kit.Attack(attack, bite2, 0.35f, 10f, 32f));
+            attacks.Add(Kit.Attack(attack, strikeC, 1.6f, 10f, 52f));
             Kit.EnableSpecial(p, Kit.Attack(special, roadClip, 0f, 20f, 140f), 6f);
             Kit.Order(p, Attacks.eAttackOrderType.Rear, 0.55f);
             Strike.Feet(p, mark, 6f);
@@ -581,8 +581,8 @@ namespace CrawlFurther.Content.Gods.Vhorrul
 
         static void SowKit(Player p, SpriteSheet sh)
         {
-            var shot = Kit.Attacks(p);
-            var attack = shot[0];
+            var attacks = Kit.Attacks(p);
+            var attack = attacks[0];
             var special = Kit.Special(p) ?? attack;
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
@@ -618,10 +618,10 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             SowGreased.IdleCoat = new ClipBuilder(sh, "IdleCoat", "ModVhSowIdleCoat").Loop().Build();
             SowGreased.RunCoat = new ClipBuilder(sh, "RunCoat", "ModVhSowRunCoat").Loop().Build();
 
-            shot.Clear();
-            shot.Add(Kit.Attack(attack, spray, 0.45f, 30f, 72f, 26f));
-            shot.Add(Kit.Attack(attack, spray2, 0.45f, 30f, 72f, 26f));
-            shot.Add(Kit.Attack(attack, gush, 2f, 25f, 66f, 26f));
+            attacks.Clear();
+            attacks.Add(Kit.Attack(attack, spray, 0.45f, 30f, 72f, 26f));
+            attacks.Add(Kit.Attack(attack, spray2, 0.45f, 30f, 72f, 26f));
+            attacks.Add(Kit.Attack(attack, gush, 2f, 25f, 66f, 26f));
             // This special call carries a fifth number, 20, like the other special calls that have
             // one.
             Kit.EnableSpecial(p, Kit.Attack(special, greased.Build(), 0f, 25f, 120f, 20f), 6.5f);
@@ -631,8 +631,8 @@ namespace CrawlFurther.Content.Gods.Vhorrul
 
         static void MatronKit(Player p, SpriteSheet sh)
         {
-            var shot = Kit.Attacks(p);
-            var attack = shot[0];
+            var attacks = Kit.Attacks(p);
+            var attack = attacks[0];
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
@@ -654,8 +654,8 @@ namespace CrawlFurther.Content.Gods.Vhorrul
                 lamp.Ev(3, "AnimAttack", embers[i], i * 0.06f);
             lamp.EvO(3, "AnimSound", voice).Ev(-1, "AnimRun");
 
-            shot.Clear();
-            shot.Add(Kit.Attack(attack, clip, 1.1f, 14f, 30f));
+            attacks.Clear();
+            attacks.Add(Kit.Attack(attack, clip, 1.1f, 14f, 30f));
             Kit.SetSpecial(p, Kit.Attack(special, lamp.Build(), 0f, 30f, 110f, 25f), 6.5f);
             Kit.Order(p);
             Strike.Feet(p, mark, 13f);
@@ -663,8 +663,8 @@ namespace CrawlFurther.Content.Gods.Vhorrul
 
         static void CandelabraKit(Player p, SpriteSheet sh)
         {
-            var shot = Kit.Attacks(p);
-            var attack = shot[0];
+            var attacks = Kit.Attacks(p);
+            var attack = attacks[0];
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
@@ -690,10 +690,10 @@ namespace CrawlFurther.Content.Gods.Vhorrul
                 vigil.Ev(cd - 1, "VhFaceHero").Ev(cd, "AnimAttack", fanMid);
             vigil.Ev(-1, "AnimRun");
 
-            shot.Clear();
-            shot.Add(Kit.Attack(attack, clip, 0.5f, 45f, 105f, 38f));
-            shot.Add(Kit.Attack(attack, fanScratch, 0.5f, 45f, 105f, 38f));
-            shot.Add(Kit.Attack(attack, proc, 2.2f, 45f, 110f, 38f));
+            attacks.Clear();
+            attacks.Add(Kit.Attack(attack, clip, 0.5f, 45f, 105f, 38f));
+            attacks.Add(Kit.Attack(attack, fanScratch, 0.5f, 45f, 105f, 38f));
+            attacks.Add(Kit.Attack(attack, proc, 2.2f, 45f, 110f, 38f));
             Kit.SetSpecial(p, Kit.Attack(special, vigil.Build(), 0f, 30f, 120f, 30f), 6.5f);
             Kit.Order(p, Attacks.eAttackOrderType.Rear, 0.6f);
             Strike.Feet(p, mark, 15f);
@@ -701,8 +701,8 @@ namespace CrawlFurther.Content.Gods.Vhorrul
 
         static void ColossusKit(Player p, SpriteSheet sh)
         {
-            var shot = Kit.Attacks(p);
-            var attack = shot[0];
+            var attacks = Kit.Attacks(p);
+            var attack = attacks[0];
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
@@ -749,10 +749,10 @@ namespace CrawlFurther.Content.Gods.Vhorrul
                 .EvF(0, "AnimInputMultiplyFreeFace", 0f).Ev(0, "VhToppleShadow").EvO(0, "AnimSound", voice)
                 .Ev(3, "AnimInputMultiplyStop").Ev(3, "AnimInputOff").Ev(5, "VhToppleLand").Ev(-1, "AnimRun").Build();
 
-            shot.Clear();
-            shot.Add(Kit.Attack(attack, fists, 0.4f, 14f, 32f, -1f));
-            shot.Add(Kit.Attack(attack, fists2, 0.4f, 14f, 34f, -1f));
-            shot.Add(Kit.Attack(attack, fists3, 1.6f, 14f, 42f, -1f));
+            attacks.Clear();
+            attacks.Add(Kit.Attack(attack, fists, 0.4f, 14f, 32f, -1f));
+            attacks.Add(Kit.Attack(attack, fists2, 0.4f, 14f, 34f, -1f));
+            attacks.Add(Kit.Attack(attack, fists3, 1.6f, 14f, 42f, -1f));
             Kit.SetSpecial(p, Kit.Attack(special, topple2, 0f, 12f, 34f), 7f);
             Kit.Order(p, Attacks.eAttackOrderType.Rear, 0.6f);
             Strike.Feet(p, mark, 11f);
@@ -760,8 +760,8 @@ namespace CrawlFurther.Content.Gods.Vhorrul
 
         static void PyreWardenKit(Player p, SpriteSheet sh)
         {
-            var shot = Kit.Attacks(p);
-            var attack = shot[0];
+            var attacks = Kit.Attacks(p);
+            var attack = attacks[0];
             var special = Kit.Special(p) ?? attack;
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
@@ -791,10 +791,10 @@ namespace CrawlFurther.Content.Gods.Vhorrul
                 .Ev(0, "AnimInputOff").Ev(0, "AnimMoveStop").Ev(4, "VhStoke")
                 .EvO(4, "AnimSound", voice).Ev(-1, "AnimRun").Build();
 
-            shot.Clear();
-            shot.Add(Kit.Attack(attack, clip, 0.45f, 10f, 34f));
-            shot.Add(Kit.Attack(attack, fast, 0.45f, 10f, 36f));
-            shot.Add(Kit.Attack(attack, heavy, 2.1f, 10f, 70f));
+            attacks.Clear();
+            attacks.Add(Kit.Attack(attack, clip, 0.45f, 10f, 34f));
+            attacks.Add(Kit.Attack(attack, fast, 0.45f, 10f, 36f));
+            attacks.Add(Kit.Attack(attack, heavy, 2.1f, 10f, 70f));
             Kit.EnableSpecial(p, Kit.Attack(special, stoke, 0f, 0f, 80f), 7f);
             Kit.Order(p, Attacks.eAttackOrderType.Rear, 0.6f);
             Strike.Feet(p, mark, 17.6f);
@@ -802,8 +802,8 @@ namespace CrawlFurther.Content.Gods.Vhorrul
 
         static void RendererKit(Player p, SpriteSheet sh)
         {
-            var shot = Kit.Attacks(p);
-            var attack = shot[0];
+            var attacks = Kit.Attacks(p);
+            var attack = attacks[0];
             var special = Kit.Special(p) ?? attack;
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
@@ -830,10 +830,10 @@ namespace CrawlFurther.Content.Gods.Vhorrul
                 .Ev(12, "AnimMoveStop").Ev(12, "VhRideEnd")
                 .Ev(14, "AnimAttack", rider).Ev(-1, "AnimRun").Build();
 
-            shot.Clear();
-            shot.Add(Kit.Attack(attack, ladle, 0.45f, 14f, 36f));
-            shot.Add(Kit.Attack(attack, ladle2, 0.45f, 14f, 38f));
-            shot.Add(Kit.Attack(attack, ladle3, 1.9f, 14f, 44f));
+            attacks.Clear();
+            attacks.Add(Kit.Attack(attack, ladle, 0.45f, 14f, 36f));
+            attacks.Add(Kit.Attack(attack, ladle2, 0.45f, 14f, 38f));
+            attacks.Add(Kit.Attack(attack, ladle3, 1.9f, 14f, 44f));
             Kit.EnableSpecial(p, Kit.Attack(special, boil, 0f, 20f, 80f), 7f);
             Kit.Order(p, Attacks.eAttackOrderType.Rear, 0.6f);
             Strike.Feet(p, mark, 14.5f);
@@ -841,8 +841,8 @@ namespace CrawlFurther.Content.Gods.Vhorrul
 
         static void WickHagKit(Player p, SpriteSheet sh)
         {
-            var shot = Kit.Attacks(p);
-            var attack = shot[0];
+            var attacks = Kit.Attacks(p);
+            var attack = attacks[0];
             var special = Kit.Special(p) ?? attack;
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
@@ -862,10 +862,10 @@ namespace CrawlFurther.Content.Gods.Vhorrul
                 .Ev(0, "AnimInputOff").Ev(0, "AnimMoveStop").Ev(4, "VhPoppet")
                 .EvO(4, "AnimSound", voice).Ev(-1, "AnimRun").Build();
 
-            shot.Clear();
-            shot.Add(Kit.Attack(attack, clip, 0.4f, 40f, 100f, 30f));
-            shot.Add(Kit.Attack(attack, hex2, 0.4f, 40f, 100f, 30f));
-            shot.Add(Kit.Attack(attack, grand, 1.8f, 40f, 95f, 30f));
+            attacks.Clear();
+            attacks.Add(Kit.Attack(attack, clip, 0.4f, 40f, 100f, 30f));
+            attacks.Add(Kit.Attack(attack, hex2, 0.4f, 40f, 100f, 30f));
+            attacks.Add(Kit.Attack(attack, grand, 1.8f, 40f, 95f, 30f));
             Kit.EnableSpecial(p, Kit.Attack(special, poppet, 0f, 30f, 120f, 25f), 7f);
             Kit.Order(p, Attacks.eAttackOrderType.Rear, 0.6f);
             Strike.Feet(p, mark, 11.6f);
@@ -873,8 +873,8 @@ namespace CrawlFurther.Content.Gods.Vhorrul
 
         static void CandleWyrmKit(Player p, SpriteSheet sh)
         {
-            var shot = Kit.Attacks(p);
-            var attack = shot[0];
+            var attacks = Kit.Attacks(p);
+            var attack = attacks[0];
             var special = Kit.Special(p) ?? attack;
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
@@ -904,10 +904,10 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             WyrmCoil.WyrmSwim = new ClipBuilder(sh, "Swim", "ModVhWyrmSwim").Loop().Build();
             WyrmCoil.WyrmSwimRun = new ClipBuilder(sh, "SwimRun", "ModVhWyrmSwimRun").Loop().Build();
 
-            shot.Clear();
-            shot.Add(Kit.Attack(attack, clip, 0.4f, 16f, 36f));
-            shot.Add(Kit.Attack(attack, strike2, 0.4f, 16f, 38f));
-            shot.Add(Kit.Attack(attack, strike3, 1.7f, 16f, 54f));
+            attacks.Clear();
+            attacks.Add(Kit.Attack(attack, clip, 0.4f, 16f, 36f));
+            attacks.Add(Kit.Attack(attack, strike2, 0.4f, 16f, 38f));
+            attacks.Add(Kit.Attack(attack, strike3, 1.7f, 16f, 54f));
             Kit.EnableSpecial(p, Kit.Attack(special, coil, 0f, 10f, 70f), 7f);
             Kit.Order(p, Attacks.eAttackOrderType.Rear, 0.6f);
             Strike.Feet(p, mark, 11.4f);
@@ -915,8 +915,8 @@ namespace CrawlFurther.Content.Gods.Vhorrul
 
         static void FuseScorpionKit(Player p, SpriteSheet sh)
         {
-            var shot = Kit.Attacks(p);
-            var attack = shot[0];
+            var attacks = Kit.Attacks(p);
+            var attack = attacks[0];
             var special = Kit.Special(p) ?? attack;
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
@@ -935,10 +935,10 @@ namespace CrawlFurther.Content.Gods.Vhorrul
                 .EvF(0, "AnimInputMultiplyFreeFace", 0f).Ev(2, "AnimInputMultiplyStop").Ev(2, "AnimInputOff")
                 .Ev(3, "VhLightFuse").EvO(3, "AnimSound", voice).Ev(-1, "AnimRun").Build();
 
-            shot.Clear();
-            shot.Add(Kit.Attack(attack, clip, 0.35f, 12f, 32f));
-            shot.Add(Kit.Attack(attack, snap2, 0.35f, 12f, 34f));
-            shot.Add(Kit.Attack(attack, snap3, 1.5f, 12f, 50f));
+            attacks.Clear();
+            attacks.Add(Kit.Attack(attack, clip, 0.35f, 12f, 32f));
+            attacks.Add(Kit.Attack(attack, snap2, 0.35f, 12f, 34f));
+            attacks.Add(Kit.Attack(attack, snap3, 1.5f, 12f, 50f));
             Kit.EnableSpecial(p, Kit.Attack(special, cast, 0f, 30f, 110f, 20f), 7f);
             Kit.Order(p, Attacks.eAttackOrderType.Rear, 0.55f);
             Strike.Feet(p, mark, 8.1f);
@@ -946,8 +946,8 @@ namespace CrawlFurther.Content.Gods.Vhorrul
 
         static void BroodMotherKit(Player p, SpriteSheet sh)
         {
-            var shot = Kit.Attacks(p);
-            var attack = shot[0];
+            var attacks = Kit.Attacks(p);
+            var attack = attacks[0];
             var special = Kit.Special(p) ?? attack;
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
@@ -974,10 +974,10 @@ namespace CrawlFurther.Content.Gods.Vhorrul
                 spit.Ev(4, "AnimAttack", coats[i], i * 0.08f);
             spit.EvO(4, "AnimSound", voice).Ev(-1, "AnimRun");
 
-            shot.Clear();
-            shot.Add(Kit.Attack(attack, slam1, 0.4f, 12f, 32f));
-            shot.Add(Kit.Attack(attack, slam2, 0.4f, 12f, 34f));
-            shot.Add(Kit.Attack(attack, spill, 1.9f, 12f, 46f));
+            attacks.Clear();
+            attacks.Add(Kit.Attack(attack, slam1, 0.4f, 12f, 32f));
+            attacks.Add(Kit.Attack(attack, slam2, 0.4f, 12f, 34f));
+            attacks.Add(Kit.Attack(attack, spill, 1.9f, 12f, 46f));
             Kit.EnableSpecial(p, Kit.Attack(special, spit.Build(), 0f, 20f, 130f, 25f), 7f);
             Kit.Order(p, Attacks.eAttackOrderType.Rear, 0.6f);
             Strike.Feet(p, mark, 8f);
@@ -985,8 +985,8 @@ namespace CrawlFurther.Content.Gods.Vhorrul
 
         static void PyreTickKit(Player p, SpriteSheet sh)
         {
-            var shot = Kit.Attacks(p);
-            var attack = shot[0];
+            var attacks = Kit.Attacks(p);
+            var attack = attacks[0];
             var special = Kit.Special(p) ?? attack;
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
@@ -1006,10 +1006,10 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             // The special fires all five drops at frame 4 with the 0.03 value.
             var eggs = Kit.Shot(sh, "Spray", "ModVhTickSpray", 4, voice, 0.03f, burst.ToArray()).Build();
 
-            shot.Clear();
-            shot.Add(Kit.Attack(attack, clip, 0.35f, 12f, 30f));
-            shot.Add(Kit.Attack(attack, bite2, 0.35f, 12f, 32f));
-            shot.Add(Kit.Attack(attack, strike, 1.6f, 12f, 40f));
+            attacks.Clear();
+            attacks.Add(Kit.Attack(attack, clip, 0.35f, 12f, 30f));
+            attacks.Add(Kit.Attack(attack, bite2, 0.35f, 12f, 32f));
+            attacks.Add(Kit.Attack(attack, strike, 1.6f, 12f, 40f));
             Kit.EnableSpecial(p, Kit.Attack(special, eggs, 0f, 15f, 60f), 7f);
             Kit.Order(p, Attacks.eAttackOrderType.Rear, 0.55f);
             Strike.Feet(p, mark, 11.2f);
@@ -1017,8 +1017,8 @@ namespace CrawlFurther.Content.Gods.Vhorrul
 
         static void SeraphKit(Player p, SpriteSheet sh)
         {
-            var shot = Kit.Attacks(p);
-            var attack = shot[0];
+            var attacks = Kit.Attacks(p);
+            var attack = attacks[0];
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
@@ -1039,10 +1039,10 @@ namespace CrawlFurther.Content.Gods.Vhorrul
                 .Ev(0, "AnimInputOff").Ev(0, "AnimMoveStop").Ev(2, "VhSmother").EvO(2, "AnimSound", voice)
                 .Ev(-1, "AnimRun").Build();
 
-            shot.Clear();
-            shot.Add(Kit.Attack(attack, clip, 0.4f, 18f, 42f));
-            shot.Add(Kit.Attack(attack, stoke, 0.4f, 18f, 44f));
-            shot.Add(Kit.Attack(attack, charge, 1.8f, 18f, 64f));
+            attacks.Clear();
+            attacks.Add(Kit.Attack(attack, clip, 0.4f, 18f, 42f));
+            attacks.Add(Kit.Attack(attack, stoke, 0.4f, 18f, 44f));
+            attacks.Add(Kit.Attack(attack, charge, 1.8f, 18f, 64f));
             Kit.SetSpecial(p, Kit.Attack(special, smother, 0f, 0f, 70f), 7f);
             Kit.Order(p, Attacks.eAttackOrderType.Rear, 0.6f);
             Strike.Feet(p, mark, 16.7f);
@@ -1050,8 +1050,8 @@ namespace CrawlFurther.Content.Gods.Vhorrul
 
         static void WraithKit(Player p, SpriteSheet sh)
         {
-            var shot = Kit.Attacks(p);
-            var attack = shot[0];
+            var attacks = Kit.Attacks(p);
+            var attack = attacks[0];
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
@@ -1073,10 +1073,10 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             WraithLantern.IdleFull = new ClipBuilder(sh, "IdleFull", "ModWraithIdleFull").Loop().Build();
             WraithLantern.RunFull = new ClipBuilder(sh, "RunFull", "ModWraithRunFull").Loop().Build();
 
-            shot.Clear();
-            shot.Add(Kit.Attack(attack, clip, 0.45f, 45f, 82f, 38f));
-            shot.Add(Kit.Attack(attack, swing2, 0.45f, 45f, 82f, 38f));
-            shot.Add(Kit.Attack(attack, swing3, 2.1f, 40f, 82f, 38f));
+            attacks.Clear();
+            attacks.Add(Kit.Attack(attack, clip, 0.45f, 45f, 82f, 38f));
+            attacks.Add(Kit.Attack(attack, swing2, 0.45f, 45f, 82f, 38f));
+            attacks.Add(Kit.Attack(attack, swing3, 2.1f, 40f, 82f, 38f));
             Kit.SetSpecial(p, Kit.Attack(special, take, 0f, 10f, 46f), 6.5f);
             Kit.Order(p, Attacks.eAttackOrderType.Rear, 0.6f);
             Strike.Feet(p, mark, 23.2f);
@@ -1084,8 +1084,8 @@ namespace CrawlFurther.Content.Gods.Vhorrul
 
         static void ChandelierKit(Player p, SpriteSheet sh)
         {
-            var shot = Kit.Attacks(p);
-            var attack = shot[0];
+            var attacks = Kit.Attacks(p);
+            var attack = attacks[0];
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
@@ -1117,9 +1117,9 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             ChandelierHang.IdleHigh = new ClipBuilder(sh, "IdleHigh", "ModChandelierIdleHigh").Loop().Build();
             ChandelierHang.RunHigh = new ClipBuilder(sh, "RunHigh", "ModChandelierRunHigh").Loop().Build();
 
-            shot.Clear();
+            attacks.Clear();
             // The monster has a single attack, the flare.
-            shot.Add(Kit.Attack(attack, flare.Build(), 1.6f, 0f, 20f));
+            attacks.Add(Kit.Attack(attack, flare.Build(), 1.6f, 0f, 20f));
             Kit.SetSpecial(p, Kit.Attack(special, drip, 0f, 18f, 38f), 7.5f);
             Kit.Order(p);
             Strike.Feet(p, mark, 14f);
@@ -1127,8 +1127,8 @@ namespace CrawlFurther.Content.Gods.Vhorrul
 
         static void ReliquaryKit(Player p, SpriteSheet sh)
         {
-            var shot = Kit.Attacks(p);
-            var attack = shot[0];
+            var attacks = Kit.Attacks(p);
+            var attack = attacks[0];
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
@@ -1151,9 +1151,9 @@ namespace CrawlFurther.Content.Gods.Vhorrul
                 .Ev(0, "AnimInputOff").Ev(0, "AnimMoveStop").Ev(3, "VhAnoint")
                 .EvO(3, "AnimSound", voice).Ev(-1, "AnimRun").Build();
 
-            shot.Clear();
-            shot.Add(Kit.Attack(attack, clip, 1.5f, 40f, 100f, 32f));
-            shot.Add(Kit.Attack(attack, clip2, 1.5f, 40f, 100f, 32f));
+            attacks.Clear();
+            attacks.Add(Kit.Attack(attack, clip, 1.5f, 40f, 100f, 32f));
+            attacks.Add(Kit.Attack(attack, clip2, 1.5f, 40f, 100f, 32f));
             Kit.SetSpecial(p, Kit.Attack(special, anoint, 0f, 0f, 140f, 30f), 7f);
             Kit.Order(p);
             Strike.Feet(p, mark, 17.9f);
