@@ -517,7 +517,7 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             int side = Kit.AddEffect(p, VhorrulFx.MoltenGlob, offsetX: 15.7f, offsetY: 1.1f, angle: -20f);
             int side2 = Kit.AddEffect(p, VhorrulFx.MoltenGlob, offsetX: 15.7f, offsetY: 1.1f, angle: 20f);
             // The second toss reuses glob with no voice, at 1.15 speed.
-            var syringe = Kit.Shot(sh, "Toss", "ModChandlerToss2", 3, null, 0f, glob).Speed(1.15f).Build();
+            var toss2 = Kit.Shot(sh, "Toss", "ModChandlerToss2", 3, null, 0f, glob).Speed(1.15f).Build();
             // Spawns side, glob and side2 in that order with the 0.05 value, at 0.85 speed.
             var fan = Kit.Shot(sh, "Toss", "ModChandlerSpill", 3, voice, 0.05f, side, glob, side2).Speed(0.85f).Build();
             // Left unbuilt so the loop below can add one attack event per line. Build is called
@@ -534,7 +534,7 @@ namespace CrawlFurther.Content.Gods.Vhorrul
 
             attacks.Clear();
             attacks.Add(Kit.Attack(attack, clip, 0.4f, 40f, 66f, 32f));
-            attacks.Add(Kit.Attack(attack, syringe, 0.4f, 40f, 66f, 32f));
+            attacks.Add(Kit.Attack(attack, toss2, 0.4f, 40f, 66f, 32f));
             attacks.Add(Kit.Attack(attack, fan, 1.9f, 35f, 66f, 30f));
             Kit.SetSpecial(p, Kit.Attack(special, line.Build(), 0f, 25f, 66f), 6f);
             Kit.Order(p, Attacks.eAttackOrderType.Rear, 0.6f);
@@ -678,7 +678,7 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             int fanMid = Kit.AddEffect(p, VhorrulFx.CandelabraFlame, false, false, 7f, 17f, -5f, 5f);
 
             var clip = Kit.Shot(sh, "Fan", "ModCandelabraFan", 3, voice, 0f, fan.ToArray()).Build();
-            var fanScratch = Kit.Shot(sh, "Fan", "ModCandelabraFan2", 3, null, 0f, fan.ToArray()).Speed(1.15f).Build();
+            var fan2 = Kit.Shot(sh, "Fan", "ModCandelabraFan2", 3, null, 0f, fan.ToArray()).Speed(1.15f).Build();
             // Fires the same fanMid slot five times with the 0.08 value, at 0.85 speed.
             var proc = Kit.Shot(sh, "Fan", "ModCandelabraProcession", 3, voice, 0.08f, fanMid, fanMid, fanMid, fanMid, fanMid).Speed(0.85f).Build();
             // VhLightWax receives 40 at frame 1, together with the voice.
@@ -692,7 +692,7 @@ namespace CrawlFurther.Content.Gods.Vhorrul
 
             attacks.Clear();
             attacks.Add(Kit.Attack(attack, clip, 0.5f, 45f, 105f, 38f));
-            attacks.Add(Kit.Attack(attack, fanScratch, 0.5f, 45f, 105f, 38f));
+            attacks.Add(Kit.Attack(attack, fan2, 0.5f, 45f, 105f, 38f));
             attacks.Add(Kit.Attack(attack, proc, 2.2f, 45f, 110f, 38f));
             Kit.SetSpecial(p, Kit.Attack(special, vigil.Build(), 0f, 30f, 120f, 30f), 6.5f);
             Kit.Order(p, Attacks.eAttackOrderType.Rear, 0.6f);
@@ -953,11 +953,11 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             int mark = Strike.Mark(p);
             int slam = Kit.AddEffect(p, VhorrulFx.MotherSlam, true, destroyOnAnimEnd: true, offsetX: 16f, offsetY: 4f);
             int spread = Kit.AddEffect(p, VhorrulFx.WaxPuddle, offsetX: 18f, offsetY: 0.01f);
-            var coats = new List<int>();
+            var grubs = new List<int>();
             // Three Grubling slots at (14, 8), (-14, 8) and (0.01, -14), spawned SelfOriented
             // rather than at a forward offset.
             foreach (var o in new[] { new Vector2(14f, 8f), new Vector2(-14f, 8f), new Vector2(0.01f, -14f) })
-                coats.Add(Kit.AddEffect(p, VhorrulFx.Grubling, offsetX: o.x, offsetY: o.y,
+                grubs.Add(Kit.AddEffect(p, VhorrulFx.Grubling, offsetX: o.x, offsetY: o.y,
                     spawnPoint: DamageEffectData.eSpawnPoint.SelfOriented));
 
             // Every slam variant also spawns the spread puddle at frame 3.
@@ -970,8 +970,8 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             var spit = new ClipBuilder(sh, "Spit", "ModVhBroodSpit").Once()
                 .Ev(0, "AnimInputOff").Ev(0, "AnimMoveStop");
             // The three grublings fire at frame 4, staggered 0, 0.08 and 0.16.
-            for (int i = 0; i < coats.Count; i++)
-                spit.Ev(4, "AnimAttack", coats[i], i * 0.08f);
+            for (int i = 0; i < grubs.Count; i++)
+                spit.Ev(4, "AnimAttack", grubs[i], i * 0.08f);
             spit.EvO(4, "AnimSound", voice).Ev(-1, "AnimRun");
 
             attacks.Clear();
@@ -1004,13 +1004,13 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             var strike = Kit.Melee(sh, "Bite", "ModVhTickBurst", voice, 3f, bite, 90f).Speed(0.9f)
                 .Ev(4, "AnimAttack", burst[1]).Ev(4, "AnimAttack", burst[2]).Ev(4, "AnimAttack", burst[3]).Build();
             // The special fires all five drops at frame 4 with the 0.03 value.
-            var eggs = Kit.Shot(sh, "Spray", "ModVhTickSpray", 4, voice, 0.03f, burst.ToArray()).Build();
+            var spray = Kit.Shot(sh, "Spray", "ModVhTickSpray", 4, voice, 0.03f, burst.ToArray()).Build();
 
             attacks.Clear();
             attacks.Add(Kit.Attack(attack, clip, 0.35f, 12f, 30f));
             attacks.Add(Kit.Attack(attack, bite2, 0.35f, 12f, 32f));
             attacks.Add(Kit.Attack(attack, strike, 1.6f, 12f, 40f));
-            Kit.EnableSpecial(p, Kit.Attack(special, eggs, 0f, 15f, 60f), 7f);
+            Kit.EnableSpecial(p, Kit.Attack(special, spray, 0f, 15f, 60f), 7f);
             Kit.Order(p, Attacks.eAttackOrderType.Rear, 0.55f);
             Strike.Feet(p, mark, 11.2f);
         }
@@ -1025,7 +1025,7 @@ namespace CrawlFurther.Content.Gods.Vhorrul
 
             int lance = Kit.AddEffect(p, VhorrulFx.SeraphLance, true, destroyOnAnimEnd: true, offsetX: 20.2f, offsetY: 16.7f);
             var clip = Kit.Melee(sh, "Lance", "ModSeraphLance", voice, 3f, lance, 120f).Build();
-            var stoke = Kit.Melee(sh, "Lance", "ModSeraphLance2", null, 3f, lance, 130f).Speed(1.1f).Build();
+            var lance2 = Kit.Melee(sh, "Lance", "ModSeraphLance2", null, 3f, lance, 130f).Speed(1.1f).Build();
             // A finisher copy of SeraphLance carrying the StatusOnFire status.
             int wick = Kit.AddEffect(p, FxKit.Finisher(VhorrulFx.SeraphLance, "ModSeraphLancePyre",
                 1f, 1.1f, FxFactory.GetStatus("StatusOnFire"), 1f, null), true, destroyOnAnimEnd: true, offsetX: 20.2f, offsetY: 16.7f);
@@ -1041,7 +1041,7 @@ namespace CrawlFurther.Content.Gods.Vhorrul
 
             attacks.Clear();
             attacks.Add(Kit.Attack(attack, clip, 0.4f, 18f, 42f));
-            attacks.Add(Kit.Attack(attack, stoke, 0.4f, 18f, 44f));
+            attacks.Add(Kit.Attack(attack, lance2, 0.4f, 18f, 44f));
             attacks.Add(Kit.Attack(attack, charge, 1.8f, 18f, 64f));
             Kit.SetSpecial(p, Kit.Attack(special, smother, 0f, 0f, 70f), 7f);
             Kit.Order(p, Attacks.eAttackOrderType.Rear, 0.6f);
