@@ -25,8 +25,8 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             if (!m_init)
             {
                 m_init = true;
-                var lm = GetComponent<ParticleMotion>();    // we steer; it must not move it as well
-                if (lm != null) lm.enabled = false;
+                var motion = GetComponent<ParticleMotion>();    // we steer; it must not move it as well
+                if (motion != null) motion.enabled = false;
                 float a = transform.eulerAngles.z * Mathf.Deg2Rad;
                 m_dir = new Vector2(Mathf.Cos(a), Mathf.Sin(a));
                 transform.rotation = Quaternion.identity;
@@ -266,8 +266,8 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             if (!m_init)
             {
                 m_init = true;
-                var lm = GetComponent<ParticleMotion>();    // we steer; it must not move it as well
-                if (lm != null) lm.enabled = false;
+                var motion = GetComponent<ParticleMotion>();    // we steer; it must not move it as well
+                if (motion != null) motion.enabled = false;
                 transform.rotation = Quaternion.identity;
             }
             m_t += Time.deltaTime;
@@ -485,8 +485,8 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             m_next = m_trail.Begin();                       // from the latest point of his trail
             m_src = FxFactory.SourceOf(gameObject);
             var pm = hero.GetComponent<PlayerMovement>();
-            float hp = pm != null ? R.Get<float>(pm, "m_speedMax") : 80f;  // his top speed
-            m_speed = SpeedOfHero * Mathf.Clamp(hp, 50f, 140f);
+            float topSpeed = pm != null ? R.Get<float>(pm, "m_speedMax") : 80f;  // his top speed
+            m_speed = SpeedOfHero * Mathf.Clamp(topSpeed, 50f, 140f);
             m_t = 0f;
             m_smoke = 0f;
             m_running = true;
