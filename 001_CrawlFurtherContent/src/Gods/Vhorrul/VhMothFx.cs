@@ -122,8 +122,7 @@ namespace CrawlFurther.Content.Gods.Vhorrul
             if (hero == null) return;
 
             // The thread to the hero, drawn each frame to a point just above his feet.
-            var back = (Vector2)hero.transform.position + new Vector2(0f, 8f);
-            DrawThread(back);
+            DrawThread((Vector2)hero.transform.position + new Vector2(0f, 8f));
 
             var d2 = (Vector2)hero.transform.position - Pos;
             if (d2.sqrMagnitude < StepOn * StepOn) { Break(); return; }
