@@ -77,7 +77,7 @@ namespace CrawlFurther.Content.Gods.Vhorrul
         public void VhLightWax(float radius)
         {
             foreach (WaxPuddleFx w in Registered<WaxPuddleFx>.Snapshot())
-                if (w != null && w.isActiveAndEnabled && ((Vector2)w.Pos - Me).sqrMagnitude <= radius * radius)
+                if (w != null && w.isActiveAndEnabled && (w.Pos - Me).sqrMagnitude <= radius * radius)
                     w.Ignite(Own);
         }
         public void VhNewLine() => WaxPuddleFx.NewLine(gameObject); // restart the wax trail
