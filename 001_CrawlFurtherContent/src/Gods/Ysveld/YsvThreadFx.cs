@@ -6,8 +6,8 @@ using UnityEngine;
 namespace CrawlFurther.Content.Gods.Ysveld
 {
     /// <summary>
-    ///  A line between slave and hero. Straying past the leash reels the hero back
-    ///  toward the slave; straying too far snaps it.
+    ///  A line between owner and hero. Straying past the leash reels the hero back
+    ///  toward the owner; straying too far snaps it.
     /// </summary>
     public class YsvTether : MonoBehaviour
     {
@@ -51,8 +51,8 @@ namespace CrawlFurther.Content.Gods.Ysveld
             var ownHealth = m_owner.GetComponent<Health>();
             var heroHealth = GetComponent<Health>();
             var hero = (Vector2)transform.position;
-            var slave = (Vector2)m_owner.transform.position;
-            float gap = (hero - slave).magnitude;
+            var owner = (Vector2)m_owner.transform.position;
+            float gap = (hero - owner).magnitude;
 
             m_left -= Time.deltaTime;
             if (m_left <= 0 || !m_owner.activeInHierarchy
@@ -65,7 +65,7 @@ namespace CrawlFurther.Content.Gods.Ysveld
             if (gap > Leash && m_tick <= 0f)
             {
                 m_tick = 0.1f;
-                ModUtil.Pull(gameObject, slave, Mathf.Min(140f, (gap - Leash) * 10f));
+                ModUtil.Pull(gameObject, owner, Mathf.Min(140f, (gap - Leash) * 10f));
             }
 
             m_strum -= Time.deltaTime;
@@ -132,7 +132,7 @@ namespace CrawlFurther.Content.Gods.Ysveld
     }
 
     /// <summary>
-    ///  On the slave's hit: striking the hero opens the tether.
+    ///  On the owner's hit: striking the hero opens the tether.
     /// </summary>
     public class YsvThreadFx : MonoBehaviour
     {
