@@ -56,9 +56,9 @@ namespace CrawlFurther.Content.Gods.Ysveld
             Vector2 v = m_motion.GetVelocity();
             if (hero == null || v.sqrMagnitude < 1f) return;
             Vector2 toward = (Vector2)hero.transform.position + new Vector2(0f, 8f) - p;
-            float toDeg = Mathf.Atan2(v.y, v.x) * Mathf.Rad2Deg;
+            float haveDeg = Mathf.Atan2(v.y, v.x) * Mathf.Rad2Deg;
             float wantDeg = Mathf.Atan2(toward.y, toward.x) * Mathf.Rad2Deg;
-            float bend = Mathf.MoveTowardsAngle(toDeg, wantDeg, Turn * Time.deltaTime);
+            float bend = Mathf.MoveTowardsAngle(haveDeg, wantDeg, Turn * Time.deltaTime);
             m_motion.SetDirection(new Vector2(Mathf.Cos(bend * Mathf.Deg2Rad), Mathf.Sin(bend * Mathf.Deg2Rad)));
         }
     }

@@ -23,8 +23,8 @@ namespace CrawlFurther.Content.Gods.Ysveld
                 return;
             }
             GameObject from = d.m_source != null ? d.m_source.m_sourceOwner : null;
-            YsveldBehaviour pv = from != null ? from.GetComponent<YsveldBehaviour>() : null;
-            int pips = pv != null ? pv.PipsPerHit : 1;
+            YsveldBehaviour behaviour = from != null ? from.GetComponent<YsveldBehaviour>() : null;
+            int pips = behaviour != null ? behaviour.PipsPerHit : 1;
             rime.Add(d.m_source, pips, pips > 1);
         }
     }

@@ -390,9 +390,9 @@ namespace CrawlFurther.Content.Gods.Ysveld
                 int steps = Mathf.Max(1, Mathf.FloorToInt((e[1] - e[0]).magnitude / LinkGap));
                 for (int i = 1; i < steps; i++)
                 {
-                    GameObject self = YsvUtil.Floor(YsveldFx.TriangleLink,
+                    GameObject mark = YsvUtil.Floor(YsveldFx.TriangleLink,
                         Vector2.Lerp(e[0], e[1], (float)i / steps) + new Vector2(0f, 1f));
-                    if (self != null) m_links.Add(self);
+                    if (mark != null) m_links.Add(mark);
                 }
             }
 
@@ -403,8 +403,8 @@ namespace CrawlFurther.Content.Gods.Ysveld
                 {
                     Vector2 p = new Vector2(x + ((int)((y - low) / 7f) % 2) * FrostGap * 0.5f, y);
                     if (!Inside(p, a, b, c) || m_frost.Count > 40) continue;
-                    GameObject self = YsvUtil.Floor(YsveldFx.TriangleFrost, p);
-                    if (self != null) m_frost.Add(self);
+                    GameObject mark = YsvUtil.Floor(YsveldFx.TriangleFrost, p);
+                    if (mark != null) m_frost.Add(mark);
                 }
             foreach (Crystal cr in m_crystals) Show(YsveldFx.HermitCrystalFlash, cr.at);
         }
