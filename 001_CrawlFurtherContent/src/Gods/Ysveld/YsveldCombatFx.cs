@@ -154,7 +154,7 @@ namespace CrawlFurther.Content.Gods.Ysveld
         {
             if (!m_shield || !IsShot(d)) return false;
             GameObject src = d.m_source.m_source;
-            if (src == null || Vector2.Dot((Vector2)src.transform.position - (Vector2)Me, Face) <= 0f)
+            if (src == null || Vector2.Dot((Vector2)src.transform.position - Me, Face) <= 0f)
                 return false;
             Show(YsveldFx.ShieldBlock, Me + Face * 12f + new Vector2(0f, 12f));
             return true;
@@ -195,7 +195,7 @@ namespace CrawlFurther.Content.Gods.Ysveld
 
             if (Time.time < m_next) return;
             GameObject h2 = YsvUtil.LiveHero();
-            if (h2 == null || ((Vector2)h2.transform.position - (Vector2)Me).sqrMagnitude > Reach * Reach) return;
+            if (h2 == null || ((Vector2)h2.transform.position - Me).sqrMagnitude > Reach * Reach) return;
 
             if (!Flourish(ChallengeClip)) return;
             m_next = Time.time + Every;
@@ -244,7 +244,7 @@ namespace CrawlFurther.Content.Gods.Ysveld
 
             GameObject hero = YsvUtil.LiveHero();
             if (hero == null) return;
-            Vector2 gap = (Vector2)hero.transform.position - (Vector2)Me;        // an ellipse half as
+            Vector2 gap = (Vector2)hero.transform.position - Me;                 // an ellipse half as
             if (gap.x * gap.x + gap.y * gap.y / (0.5f * 0.5f) > Reach * Reach) return;  // tall as wide
             m_tick = Every;
             YsvUtil.Rime(hero, Own, 1, ignoreGap: true);
