@@ -14,7 +14,7 @@ namespace CrawlFurther.Content.Gods.Ysveld
     [HarmonyPatch(typeof(global::Health), "Damage", typeof(global::DamageInfo), typeof(bool))]
     internal static class Patch_YsvHeroHits
     {
-        [HarmonyPriority(600)]
+        [HarmonyPriority(Priority.High)]
         private static bool Prefix(global::Health __instance, global::DamageInfo damage, bool hitFriendly, ref bool __result, bool __runOriginal)
         {
             if (!__runOriginal) return false;
