@@ -441,13 +441,13 @@ namespace CrawlFurther.Content.Gods.Ysveld
                 hero.AddComponent<YsvSlide>();      // cheap; only acts while the floor is under him
 
             // the caps: past them the oldest slabs of that set melt
-            int warm = 0, pinned = 0;
-            foreach (var s in s_slabs) { if (s.expire < 0f) warm++; else pinned++; }
-            for (int i = 0; i < s_slabs.Count && (warm > MaxBlizzardSlabs || pinned > MaxOtherSlabs); i++)
+            int blizzardSlabs = 0, otherSlabs = 0;
+            foreach (var s in s_slabs) { if (s.expire < 0f) blizzardSlabs++; else otherSlabs++; }
+            for (int i = 0; i < s_slabs.Count && (blizzardSlabs > MaxBlizzardSlabs || otherSlabs > MaxOtherSlabs); i++)
             {
                 var old = s_slabs[i];
-                if (old.expire < 0f && warm > MaxBlizzardSlabs) { warm--; Thaw(i--, true); }
-                else if (old.expire >= 0f && pinned > MaxOtherSlabs) { pinned--; Thaw(i--, true); }
+                if (old.expire < 0f && blizzardSlabs > MaxBlizzardSlabs) { blizzardSlabs--; Thaw(i--, true); }
+                else if (old.expire >= 0f && otherSlabs > MaxOtherSlabs) { otherSlabs--; Thaw(i--, true); }
             }
         }
 
@@ -568,14 +568,14 @@ namespace CrawlFurther.Content.Gods.Ysveld
             int wave = m_blizzards++;
             int paths = wave == 0 ? 3 : 2;
             float wind = UnityEngine.Random.value < 0.5f ? -1f : 1f;
-            Vector2 hp = hero.transform.position;
+            Vector2 heroPos = hero.transform.position;
 
             // The wall of wind, in from the upwind side.
             if (YsveldFx.Gale != null)
                 for (int w = 0; w < 3; w++)
                 {
-                    Vector2 p = new Vector2(hp.x - wind * (150f + w * 30f),
-                                            hp.y - 55f + w * 52f + UnityEngine.Random.Range(-8f, 8f));
+                    Vector2 p = new Vector2(heroPos.x - wind * (150f + w * 30f),
+                                            heroPos.y - 55f + w * 52f + UnityEngine.Random.Range(-8f, 8f));
                     GameObject g = SystemPool.Spawn(YsveldFx.Gale, new Vector3(p.x, p.y, -15f));
                     if (g == null) continue;
                     g.transform.position = new Vector3(p.x, p.y, -15f);
