@@ -67,8 +67,8 @@ namespace CrawlFurther.Content.Gods.Ysveld
             // Read before list.Clear below, because this base entry is the template argument of
             // every Kit.Attack in the kit. The base prefab must have at least one attack, or this
             // index throws before anything has been changed.
-            var left = list[0];
-            var warn = Kit.Special(p);
+            var attack = list[0];
+            var special = Kit.Special(p);
             var voice = Kit.Voice(p);
             // The index from Strike.Mark goes to Strike.Feet only after the AddEffect calls, here
             // with 5. Every kit in this class keeps this Mark, AddEffect, Feet order.
@@ -82,13 +82,13 @@ namespace CrawlFurther.Content.Gods.Ysveld
             var shot = Kit.Shot(sh, "Spit", "ModYsvRimelingSpit", 3, voice,
                 0f, glob).Build();
             // From here the list holds only the attacks this kit adds. The base prefab's own
-            // attacks are dropped, and the entry kept in left is the only one of them still used.
+            // attacks are dropped, and the entry kept in attack is the only one of them still used.
             list.Clear();
-            list.Add(Kit.Attack(left, melee, 1.3f, 10f, 24f, -1f));
+            list.Add(Kit.Attack(attack, melee, 1.3f, 10f, 24f, -1f));
             // The special is built on the value Kit.Special returned. The 5.5 passed alongside it
             // is the same for all three first-tier kits, while the later tiers pass values from 6
             // to 7.5.
-            Kit.SetSpecial(p, Kit.Attack(warn, shot, 0f, 30f, 90f, 0f), 5.5f);
+            Kit.SetSpecial(p, Kit.Attack(special, shot, 0f, 30f, 90f, 0f), 5.5f);
             Kit.Order(p, InOrder, -1f);
 
             // Static, so this clip is shared by every Rimeling and is overwritten each time this
@@ -101,7 +101,7 @@ namespace CrawlFurther.Content.Gods.Ysveld
         private static void HoarmothKit(Player p, SpriteSheet sh)
         {
             var list = Kit.Attacks(p);
-            var left = list[0];
+            var attack = list[0];
             var voice = Kit.Voice(p);
             int puff = Strike.Mark(p);
             // One Mote effect per array value, all alike except for the last argument: -16, 0.01
@@ -117,18 +117,18 @@ namespace CrawlFurther.Content.Gods.Ysveld
             var waft = Kit.Shot(sh, "Gust", "ModYsvHoarmothGust", 3, voice,
                 0f, gust).Build();
             list.Clear();
-            list.Add(Kit.Attack(left, dustBurst, 1.5f, 30f, 80f, 25f));
-            // Hoarmoth makes no Kit.Special call, so the base entry left is also the template for
+            list.Add(Kit.Attack(attack, dustBurst, 1.5f, 30f, 80f, 25f));
+            // Hoarmoth makes no Kit.Special call, so the base entry attack is also the template for
             // its special.
-            Kit.EnableSpecial(p, Kit.Attack(left, waft, 0f, 0f, 50f, 0f), 5.5f);
+            Kit.EnableSpecial(p, Kit.Attack(attack, waft, 0f, 0f, 50f, 0f), 5.5f);
             Kit.Order(p, InOrder, -1f);
         }
 
         private static void ShardlingKit(Player p, SpriteSheet sh)
         {
             var list = Kit.Attacks(p);
-            var left = list[0];
-            var warn = Kit.Special(p);
+            var attack = list[0];
+            var special = Kit.Special(p);
             var voice = Kit.Voice(p);
             int ram = Strike.Mark(p);
             int ramHit = Kit.AddEffect(p, YsveldFx.Ram, true, true, 8f, 5f);
@@ -146,16 +146,16 @@ namespace CrawlFurther.Content.Gods.Ysveld
                 .Ev(4, "AnimAttack", spawn, 0f)
                 .EvO(4, "AnimSound", voice, 0f).Ev(-1, "AnimRun").Build();
             list.Clear();
-            list.Add(Kit.Attack(left, melee, 1.4f, 12f, 27f, -1f));
-            Kit.SetSpecial(p, Kit.Attack(warn, shot, 0f, 20f, 120f, 0f), 5.5f);
+            list.Add(Kit.Attack(attack, melee, 1.4f, 12f, 27f, -1f));
+            Kit.SetSpecial(p, Kit.Attack(special, shot, 0f, 20f, 120f, 0f), 5.5f);
             Kit.Order(p, InOrder, -1f);
         }
 
         private static void WeaverKit(Player p, SpriteSheet sh)
         {
             var list = Kit.Attacks(p);
-            var left = list[0];
-            var warn = Kit.Special(p);
+            var attack = list[0];
+            var special = Kit.Special(p);
             var voice = Kit.Voice(p);
             int fangs = Strike.Mark(p);
             int bite = Kit.AddEffect(p, YsveldFx.Fangs, true, true, 11f, 4f);
@@ -176,10 +176,10 @@ namespace CrawlFurther.Content.Gods.Ysveld
             // Three entries share one template. Their first numbers are 0.4, 0.4 and 1.9, with the
             // largest on the slower bind, and Kit.Order selects Random with 0.6.
             list.Clear();
-            list.Add(Kit.Attack(left, melee, 0.4f, 14f, 32f, -1f));
-            list.Add(Kit.Attack(left, combo, 0.4f, 14f, 34f, -1f));
-            list.Add(Kit.Attack(left, bind, 1.9f, 14f, 46f, -1f));
-            Kit.SetSpecial(p, Kit.Attack(warn, tether, 0f, 40f, 110f, 0f), 6.5f);
+            list.Add(Kit.Attack(attack, melee, 0.4f, 14f, 32f, -1f));
+            list.Add(Kit.Attack(attack, combo, 0.4f, 14f, 34f, -1f));
+            list.Add(Kit.Attack(attack, bind, 1.9f, 14f, 46f, -1f));
+            Kit.SetSpecial(p, Kit.Attack(special, tether, 0f, 40f, 110f, 0f), 6.5f);
             Kit.Order(p, Attacks.eAttackOrderType.Random, 0.6f);
         }
 
@@ -188,10 +188,10 @@ namespace CrawlFurther.Content.Gods.Ysveld
         private static void LurkerKit(Player p, SpriteSheet sh)
         {
             var list = Kit.Attacks(p);
-            var left = list[0];
+            var attack = list[0];
             // Falls back to the base entry when Kit.Special returns null, so EnableSpecial below
             // always receives a template.
-            var warn = Kit.Special(p) ?? left;
+            var special = Kit.Special(p) ?? attack;
             var voice = Kit.Voice(p);
             int look = Strike.Mark(p);
             int bite = Kit.AddEffect(p, YsveldFx.LurkBite, true, true, 11f, 4f);
@@ -218,17 +218,17 @@ namespace CrawlFurther.Content.Gods.Ysveld
                 .Ev(4, "AnimAttack", ringFx, 0f)
                 .EvO(4, "AnimSound", voice, 0f).Ev(-1, "AnimRun").Build();
             list.Clear();
-            list.Add(Kit.Attack(left, melee, 0.4f, 14f, 32f, -1f));
-            list.Add(Kit.Attack(left, combo, 0.4f, 14f, 34f, -1f));
-            list.Add(Kit.Attack(left, hold, 1.8f, 14f, 52f, -1f));
-            Kit.EnableSpecial(p, Kit.Attack(warn, ring, 0f, 30f, 110f, 0f), 6f);
+            list.Add(Kit.Attack(attack, melee, 0.4f, 14f, 32f, -1f));
+            list.Add(Kit.Attack(attack, combo, 0.4f, 14f, 34f, -1f));
+            list.Add(Kit.Attack(attack, hold, 1.8f, 14f, 52f, -1f));
+            Kit.EnableSpecial(p, Kit.Attack(special, ring, 0f, 30f, 110f, 0f), 6f);
             Kit.Order(p, Attacks.eAttackOrderType.Random, 0.6f);
         }
 
         private static void SilkmothKit(Player p, SpriteSheet sh)
         {
             var list = Kit.Attacks(p);
-            var left = list[0];
+            var attack = list[0];
             var voice = Kit.Voice(p);
             int at = Strike.Mark(p);
             var needles = new List<int>();
@@ -262,21 +262,21 @@ namespace CrawlFurther.Content.Gods.Ysveld
                 .EvO(3, "AnimSound", voice, 0f)
                 .Ev(6, "AnimMoveStop").Ev(-1, "AnimRun").Build();
             list.Clear();
-            list.Add(Kit.Attack(left, volley, 0.45f, 35f, 95f, 30f));
-            list.Add(Kit.Attack(left, volley2, 0.45f, 35f, 95f, 30f));
-            list.Add(Kit.Attack(left, flurry, 2f, 30f, 90f, 30f));
+            list.Add(Kit.Attack(attack, volley, 0.45f, 35f, 95f, 30f));
+            list.Add(Kit.Attack(attack, volley2, 0.45f, 35f, 95f, 30f));
+            list.Add(Kit.Attack(attack, flurry, 2f, 30f, 90f, 30f));
 
             // Silkmoth makes no Kit.Special call either, so its dive special uses the base entry
             // as its template.
-            Kit.EnableSpecial(p, Kit.Attack(left, dip, 0f, 25f, 80f, 0f), 6f);
+            Kit.EnableSpecial(p, Kit.Attack(attack, dip, 0f, 25f, 80f, 0f), 6f);
             Kit.Order(p, Attacks.eAttackOrderType.Random, 0.6f);
         }
 
         private static void WitchKit(Player p, SpriteSheet sh)
         {
             var list = Kit.Attacks(p);
-            var left = list[0];
-            var warn = Kit.Special(p);
+            var attack = list[0];
+            var special = Kit.Special(p);
             var voice = Kit.Voice(p);
             int at = Strike.Mark(p);
             int shard = Kit.AddEffect(p, YsveldFx.Shard, false, false, 13f, 12f);
@@ -302,18 +302,18 @@ namespace CrawlFurther.Content.Gods.Ysveld
             list.Clear();
             // Ranged kits such as this one pass a positive last number to Kit.Attack, 40 here. The
             // melee kits pass -1 in that place.
-            list.Add(Kit.Attack(left, bolt, 0.4f, 50f, 120f, 40f));
-            list.Add(Kit.Attack(left, spread, 0.4f, 50f, 120f, 40f));
-            list.Add(Kit.Attack(left, slow, 1.9f, 45f, 115f, 40f));
-            Kit.SetSpecial(p, Kit.Attack(warn, ring, 0f, 40f, 140f, 30f), 6.5f);
+            list.Add(Kit.Attack(attack, bolt, 0.4f, 50f, 120f, 40f));
+            list.Add(Kit.Attack(attack, spread, 0.4f, 50f, 120f, 40f));
+            list.Add(Kit.Attack(attack, slow, 1.9f, 45f, 115f, 40f));
+            Kit.SetSpecial(p, Kit.Attack(special, ring, 0f, 40f, 140f, 30f), 6.5f);
             Kit.Order(p, Attacks.eAttackOrderType.Random, 0.6f);
         }
 
         private static void KnightKit(Player p, SpriteSheet sh)
         {
             var list = Kit.Attacks(p);
-            var left = list[0];
-            var warn = Kit.Special(p);
+            var attack = list[0];
+            var special = Kit.Special(p);
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
             int cut = Kit.AddEffect(p, YsveldFx.Cleave, true, true, 3f, 8f);
@@ -341,18 +341,18 @@ namespace CrawlFurther.Content.Gods.Ysveld
                 .Ev(4, "AnimAttack", radial, 0f)
                 .EvO(4, "AnimSound", voice, 0f).Ev(-1, "AnimRun").Build();
             list.Clear();
-            list.Add(Kit.Attack(left, side, 0.4f, 14f, 30f, -1f));
-            list.Add(Kit.Attack(left, backhand, 0.4f, 14f, 32f, -1f));
-            list.Add(Kit.Attack(left, sweep, 1.9f, 14f, 44f, -1f));
-            Kit.SetSpecial(p, Kit.Attack(warn, guard, 0f, 0f, 60f, 0f), 6.5f);
+            list.Add(Kit.Attack(attack, side, 0.4f, 14f, 30f, -1f));
+            list.Add(Kit.Attack(attack, backhand, 0.4f, 14f, 32f, -1f));
+            list.Add(Kit.Attack(attack, sweep, 1.9f, 14f, 44f, -1f));
+            Kit.SetSpecial(p, Kit.Attack(special, guard, 0f, 0f, 60f, 0f), 6.5f);
             Kit.Order(p, Attacks.eAttackOrderType.Random, 0.6f);
         }
 
         private static void HermitKit(Player p, SpriteSheet sh)
         {
             var list = Kit.Attacks(p);
-            var left = list[0];
-            var warn = Kit.Special(p) ?? left;
+            var attack = list[0];
+            var special = Kit.Special(p) ?? attack;
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
             int frost = Kit.AddEffect(p, YsveldFx.Jab, true, true, 16f, 10f);
@@ -378,10 +378,10 @@ namespace CrawlFurther.Content.Gods.Ysveld
                 .Ev(4, "YsvPlantCrystal")
                 .EvO(4, "AnimSound", voice, 0f).Ev(-1, "AnimRun").Build();
             list.Clear();
-            list.Add(Kit.Attack(left, hook, 0.35f, 12f, 30f, -1f));
-            list.Add(Kit.Attack(left, cross, 0.35f, 12f, 32f, -1f));
-            list.Add(Kit.Attack(left, flurry, 1.7f, 12f, 42f, -1f));
-            Kit.EnableSpecial(p, Kit.Attack(warn, spike, 0f, 20f, 130f, 20f), 6.5f);
+            list.Add(Kit.Attack(attack, hook, 0.35f, 12f, 30f, -1f));
+            list.Add(Kit.Attack(attack, cross, 0.35f, 12f, 32f, -1f));
+            list.Add(Kit.Attack(attack, flurry, 1.7f, 12f, 42f, -1f));
+            Kit.EnableSpecial(p, Kit.Attack(special, spike, 0f, 20f, 130f, 20f), 6.5f);
             Kit.Order(p, Attacks.eAttackOrderType.Random, 0.55f);
         }
 
@@ -390,8 +390,8 @@ namespace CrawlFurther.Content.Gods.Ysveld
         private static void MatronKit(Player p, SpriteSheet sh)
         {
             var list = Kit.Attacks(p);
-            var left = list[0];
-            var warn = Kit.Special(p);
+            var attack = list[0];
+            var special = Kit.Special(p);
             var voice = Kit.Voice(p);
             int pin = Strike.Mark(p);
             int impale = Kit.AddEffect(p, YsveldFx.Impale, true, true, 22f, 4f);
@@ -415,9 +415,9 @@ namespace CrawlFurther.Content.Gods.Ysveld
                 .Ev(5, "AnimAttack", left2, 0f).Ev(5, "AnimAttack", right, 0.12f)
                 .EvO(5, "AnimSound", voice, 0f).Ev(-1, "AnimRun").Build();
             list.Clear();
-            list.Add(Kit.Attack(left, lunge, 1.6f, 16f, 34f, -1f));
-            list.Add(Kit.Attack(left, heavy, 1.6f, 16f, 34f, -1f));
-            Kit.SetSpecial(p, Kit.Attack(warn, store, 0f, 20f, 120f, 0f), 7f);
+            list.Add(Kit.Attack(attack, lunge, 1.6f, 16f, 34f, -1f));
+            list.Add(Kit.Attack(attack, heavy, 1.6f, 16f, 34f, -1f));
+            Kit.SetSpecial(p, Kit.Attack(special, store, 0f, 20f, 120f, 0f), 7f);
             Kit.Order(p, InOrder, -1f);
 
             // Shared statics for MatronWrap. DoubleImpale receives the same ImpaleDouble effect
@@ -430,8 +430,8 @@ namespace CrawlFurther.Content.Gods.Ysveld
         private static void LoomKit(Player p, SpriteSheet sh)
         {
             var list = Kit.Attacks(p);
-            var left = list[0];
-            var warn = Kit.Special(p) ?? left;
+            var attack = list[0];
+            var special = Kit.Special(p) ?? attack;
             var voice = Kit.Voice(p);
             int lash = Strike.Mark(p);
             int thrust = Kit.AddEffect(p, YsveldFx.Lash, true, true, 20f, 6f);
@@ -446,9 +446,9 @@ namespace CrawlFurther.Content.Gods.Ysveld
             var spun = Kit.Shot(sh, "Spool", "ModYsvLoomSpool", 3, voice, 0f,
                 spinFx).Build();
             list.Clear();
-            list.Add(Kit.Attack(left, sweep, 1.6f, 16f, 40f, -1f));
-            list.Add(Kit.Attack(left, snag, 1.6f, 16f, 40f, -1f));
-            Kit.EnableSpecial(p, Kit.Attack(warn, spun, 0f, 40f, 120f, 0f), 7f);
+            list.Add(Kit.Attack(attack, sweep, 1.6f, 16f, 40f, -1f));
+            list.Add(Kit.Attack(attack, snag, 1.6f, 16f, 40f, -1f));
+            Kit.EnableSpecial(p, Kit.Attack(special, spun, 0f, 40f, 120f, 0f), 7f);
             Kit.Order(p, InOrder, -1f);
             // LoomSpool receives the same LashPin effect that the snag attack was registered from.
             LoomSpool.PinLash = YsveldFx.LashPin;
@@ -457,8 +457,8 @@ namespace CrawlFurther.Content.Gods.Ysveld
         private static void TarantulaKit(Player p, SpriteSheet sh)
         {
             var list = Kit.Attacks(p);
-            var left = list[0];
-            var warn = Kit.Special(p) ?? left;
+            var attack = list[0];
+            var special = Kit.Special(p) ?? attack;
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
             int bite = Kit.AddEffect(p, YsveldFx.TarBite, true, true, 14f, 5f);
@@ -482,10 +482,10 @@ namespace CrawlFurther.Content.Gods.Ysveld
             var brood = Kit.Shot(sh, "Flick", "ModYsvTarantulaFlick", 4, voice,
                 0.02f, hairs.ToArray()).Build();
             list.Clear();
-            list.Add(Kit.Attack(left, melee, 0.45f, 16f, 34f, -1f));
-            list.Add(Kit.Attack(left, combo, 0.45f, 16f, 36f, -1f));
-            list.Add(Kit.Attack(left, flurry, 2f, 16f, 50f, -1f));
-            Kit.EnableSpecial(p, Kit.Attack(warn, brood, 0f, 10f, 46f, 0f), 6.5f);
+            list.Add(Kit.Attack(attack, melee, 0.45f, 16f, 34f, -1f));
+            list.Add(Kit.Attack(attack, combo, 0.45f, 16f, 36f, -1f));
+            list.Add(Kit.Attack(attack, flurry, 2f, 16f, 50f, -1f));
+            Kit.EnableSpecial(p, Kit.Attack(special, brood, 0f, 10f, 46f, 0f), 6.5f);
             Kit.Order(p, Attacks.eAttackOrderType.Random, 0.6f);
 
             // Three idle and three run variants are stored by index, and each animation missing
@@ -507,8 +507,8 @@ namespace CrawlFurther.Content.Gods.Ysveld
         private static void HoarclawKit(Player p, SpriteSheet sh)
         {
             var list = Kit.Attacks(p);
-            var left = list[0];
-            var warn = Kit.Special(p) ?? left;
+            var attack = list[0];
+            var special = Kit.Special(p) ?? attack;
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
             int snap = Kit.AddEffect(p, YsveldFx.ClawSnap, true, true, 20f, 8f);
@@ -536,17 +536,17 @@ namespace CrawlFurther.Content.Gods.Ysveld
                 .Ev(2, "AnimAttack", grab, 0f).EvO(2, "AnimSound", voice, 0f)
                 .Ev(3, "AnimMoveStop").Ev(-1, "AnimRun").Build();
             list.Clear();
-            list.Add(Kit.Attack(left, stab, 0.4f, 14f, 36f, -1f));
-            list.Add(Kit.Attack(left, combo, 0.4f, 14f, 38f, -1f));
-            list.Add(Kit.Attack(left, crush, 1.9f, 14f, 50f, -1f));
-            Kit.EnableSpecial(p, Kit.Attack(warn, seize, 0f, 10f, 46f, 0f), 7f);
+            list.Add(Kit.Attack(attack, stab, 0.4f, 14f, 36f, -1f));
+            list.Add(Kit.Attack(attack, combo, 0.4f, 14f, 38f, -1f));
+            list.Add(Kit.Attack(attack, crush, 1.9f, 14f, 50f, -1f));
+            Kit.EnableSpecial(p, Kit.Attack(special, seize, 0f, 10f, 46f, 0f), 7f);
             Kit.Order(p, Attacks.eAttackOrderType.Random, 0.6f);
         }
 
         private static void EmpressKit(Player p, SpriteSheet sh)
         {
             var list = Kit.Attacks(p);
-            var left = list[0];
+            var attack = list[0];
             var voice = Kit.Voice(p);
             int at = Strike.Mark(p);
             var aura = new List<int>();
@@ -572,20 +572,20 @@ namespace CrawlFurther.Content.Gods.Ysveld
                 .Ev(4, "AnimAttack", storm, 0f)
                 .EvO(4, "AnimSound", voice, 0f).Ev(-1, "AnimRun").Build();
             list.Clear();
-            list.Add(Kit.Attack(left, flower, 0.45f, 40f, 110f, 35f));
-            list.Add(Kit.Attack(left, flower2, 0.45f, 40f, 110f, 35f));
-            list.Add(Kit.Attack(left, corona, 2.2f, 0f, 80f, 20f));
+            list.Add(Kit.Attack(attack, flower, 0.45f, 40f, 110f, 35f));
+            list.Add(Kit.Attack(attack, flower2, 0.45f, 40f, 110f, 35f));
+            list.Add(Kit.Attack(attack, corona, 2.2f, 0f, 80f, 20f));
 
             // The Empress makes no Kit.Special call, so the blizzard special uses the base entry
             // as its template.
-            Kit.EnableSpecial(p, Kit.Attack(left, blizzard, 0f, 20f, 150f, 0f), 7f);
+            Kit.EnableSpecial(p, Kit.Attack(attack, blizzard, 0f, 20f, 150f, 0f), 7f);
             Kit.Order(p, Attacks.eAttackOrderType.Random, 0.6f);
         }
 
         private static void GlasswingKit(Player p, SpriteSheet sh)
         {
             var list = Kit.Attacks(p);
-            var left = list[0];
+            var attack = list[0];
             var voice = Kit.Voice(p);
             int cut = Strike.Mark(p);
             int slash = Kit.AddEffect(p, YsveldFx.GlassSlash, true, true, 16f, 9f);
@@ -603,9 +603,9 @@ namespace CrawlFurther.Content.Gods.Ysveld
                 .Ev(4, "YsvCocoon")
                 .Ev(-1, "AnimRun").Build();
             list.Clear();
-            list.Add(Kit.Attack(left, swipe, 1.4f, 14f, 34f, -1f));
-            list.Add(Kit.Attack(left, rush, 1.4f, 14f, 34f, -1f));
-            Kit.EnableSpecial(p, Kit.Attack(left, cocoon, 0f, 0f, 50f, 0f), 7f);
+            list.Add(Kit.Attack(attack, swipe, 1.4f, 14f, 34f, -1f));
+            list.Add(Kit.Attack(attack, rush, 1.4f, 14f, 34f, -1f));
+            Kit.EnableSpecial(p, Kit.Attack(attack, cocoon, 0f, 0f, 50f, 0f), 7f);
             Kit.Order(p, InOrder, -1f);
 
             // All four poses are shared statics and stay null when the sheet lacks them.
@@ -621,8 +621,8 @@ namespace CrawlFurther.Content.Gods.Ysveld
         private static void BrideKit(Player p, SpriteSheet sh)
         {
             var list = Kit.Attacks(p);
-            var left = list[0];
-            var warn = Kit.Special(p);
+            var attack = list[0];
+            var special = Kit.Special(p);
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
             var breath = new List<int>();
@@ -650,15 +650,15 @@ namespace CrawlFurther.Content.Gods.Ysveld
             var whole = gust(new ClipBuilder(sh, "Breath", "ModYsvBrideBreath"), breath);
             var veiled = gust(new ClipBuilder(sh, "BreathWidow", "ModYsvBrideBreathWidow"), mourn);
             list.Clear();
-            list.Add(Kit.Attack(left, whole, 1.8f, 14f, 50f, -1f));
-            list.Add(Kit.Attack(left, veiled, 1.8f, 14f, 90f, -1f));
+            list.Add(Kit.Attack(attack, whole, 1.8f, 14f, 50f, -1f));
+            list.Add(Kit.Attack(attack, veiled, 1.8f, 14f, 90f, -1f));
             // Sweep timing that is used twice: for the normal special and for
             // BrideWidowed.WidowSweep. Both clips fire the same sweep effect and the voice at 3.
             Func<ClipBuilder, exSpriteAnimClip> pass = (c) => c.Once()
                 .Ev(0, "AnimInputOff").Ev(0, "AnimMoveStop")
                 .Ev(3, "AnimAttack", sweep, 0f).EvO(3, "AnimSound", voice, 0f)
                 .Ev(-1, "AnimRun").Build();
-            Kit.SetSpecial(p, Kit.Attack(warn, pass(
+            Kit.SetSpecial(p, Kit.Attack(special, pass(
                 new ClipBuilder(sh, "Sweep", "ModYsvBrideSweep")), 0f, 0f, 40f, 0f), 7f);
             Kit.Order(p, InOrder, -1f);
 
@@ -672,8 +672,8 @@ namespace CrawlFurther.Content.Gods.Ysveld
         private static void WraithKit(Player p, SpriteSheet sh)
         {
             var list = Kit.Attacks(p);
-            var left = list[0];
-            var warn = Kit.Special(p) ?? left;
+            var attack = list[0];
+            var special = Kit.Special(p) ?? attack;
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
             int slash = Kit.AddEffect(p, YsveldFx.WraithClaw, true, true, 13f, 12f);
@@ -695,18 +695,18 @@ namespace CrawlFurther.Content.Gods.Ysveld
                 .Ev(4, "AnimAttack", vortex, 0f)
                 .EvO(4, "AnimSound", voice, 0f).Ev(-1, "AnimRun").Build();
             list.Clear();
-            list.Add(Kit.Attack(left, raven, 0.4f, 14f, 34f, -1f));
-            list.Add(Kit.Attack(left, wake, 0.4f, 14f, 36f, -1f));
-            list.Add(Kit.Attack(left, wheel, 1.9f, 14f, 54f, -1f));
-            Kit.EnableSpecial(p, Kit.Attack(warn, stir, 0f, 20f, 130f, 0f), 7f);
+            list.Add(Kit.Attack(attack, raven, 0.4f, 14f, 34f, -1f));
+            list.Add(Kit.Attack(attack, wake, 0.4f, 14f, 36f, -1f));
+            list.Add(Kit.Attack(attack, wheel, 1.9f, 14f, 54f, -1f));
+            Kit.EnableSpecial(p, Kit.Attack(special, stir, 0f, 20f, 130f, 0f), 7f);
             Kit.Order(p, Attacks.eAttackOrderType.Random, 0.6f);
         }
 
         private static void ColossusKit(Player p, SpriteSheet sh)
         {
             var list = Kit.Attacks(p);
-            var left = list[0];
-            var warn = Kit.Special(p);
+            var attack = list[0];
+            var special = Kit.Special(p);
             var voice = Kit.Voice(p);
             int pound = Strike.Mark(p);
             int slam = Kit.AddEffect(p, YsveldFx.Slam, true, true, 18f, 6f);
@@ -737,9 +737,9 @@ namespace CrawlFurther.Content.Gods.Ysveld
                 .EvO(5, "AnimSound", voice, 0f)
                 .Ev(9, "AnimMoveStop").Ev(-1, "AnimRun").Build();
             list.Clear();
-            list.Add(Kit.Attack(left, mashed, 1.8f, 18f, 40f, -1f));
-            list.Add(Kit.Attack(left, chilled, 1.8f, 18f, 40f, -1f));
-            Kit.SetSpecial(p, Kit.Attack(warn, downhill, 0f, 40f, 130f, 0f), 7.5f);
+            list.Add(Kit.Attack(attack, mashed, 1.8f, 18f, 40f, -1f));
+            list.Add(Kit.Attack(attack, chilled, 1.8f, 18f, 40f, -1f));
+            Kit.SetSpecial(p, Kit.Attack(special, downhill, 0f, 40f, 130f, 0f), 7.5f);
             Kit.Order(p, InOrder, -1f);
 
             ColossusDownhill.IceIdle = Looped(sh, "IdleIce", "ModYsvColossusIdleIce");
@@ -749,8 +749,8 @@ namespace CrawlFurther.Content.Gods.Ysveld
         private static void WardenKit(Player p, SpriteSheet sh)
         {
             var list = Kit.Attacks(p);
-            var left = list[0];
-            var warn = Kit.Special(p) ?? left;
+            var attack = list[0];
+            var special = Kit.Special(p) ?? attack;
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
             int smash = Kit.AddEffect(p, YsveldFx.Smash, true, true, 18f, 6f);
@@ -773,10 +773,10 @@ namespace CrawlFurther.Content.Gods.Ysveld
                 .Ev(6, "AnimMoveStop").Ev(7, "YsvShieldDown")
                 .Ev(-1, "AnimRun").Build();
             list.Clear();
-            list.Add(Kit.Attack(left, heavy, 0.45f, 16f, 36f, -1f));
-            list.Add(Kit.Attack(left, combo, 0.45f, 16f, 38f, -1f));
-            list.Add(Kit.Attack(left, slam, 2.1f, 16f, 52f, -1f));
-            Kit.EnableSpecial(p, Kit.Attack(warn, rush, 0f, 30f, 70f, 0f), 7f);
+            list.Add(Kit.Attack(attack, heavy, 0.45f, 16f, 36f, -1f));
+            list.Add(Kit.Attack(attack, combo, 0.45f, 16f, 38f, -1f));
+            list.Add(Kit.Attack(attack, slam, 2.1f, 16f, 52f, -1f));
+            Kit.EnableSpecial(p, Kit.Attack(special, rush, 0f, 30f, 70f, 0f), 7f);
             Kit.Order(p, Attacks.eAttackOrderType.Random, 0.6f);
 
             // Built only if the sheet has a Challenge animation; otherwise the field is left null,
@@ -788,8 +788,8 @@ namespace CrawlFurther.Content.Gods.Ysveld
         private static void GeodeKit(Player p, SpriteSheet sh)
         {
             var list = Kit.Attacks(p);
-            var left = list[0];
-            var warn = Kit.Special(p) ?? left;
+            var attack = list[0];
+            var special = Kit.Special(p) ?? attack;
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
             int whole = Kit.AddEffect(p, YsveldFx.GeodeSlam, true, true, 15f, 5f);
@@ -816,9 +816,9 @@ namespace CrawlFurther.Content.Gods.Ysveld
                 return cb.EvO(3, "AnimSound", voice, 0f).Ev(-1, "AnimRun").Build();
             };
             list.Clear();
-            list.Add(Kit.Attack(left, pound, 1.8f, 16f, 34f, -1f));
-            list.Add(Kit.Attack(left, chip, 1.5f, 12f, 26f, -1f));
-            Kit.EnableSpecial(p, Kit.Attack(warn, burst("Burst", "ModYsvGeodeBurst"), 0f,
+            list.Add(Kit.Attack(attack, pound, 1.8f, 16f, 34f, -1f));
+            list.Add(Kit.Attack(attack, chip, 1.5f, 12f, 26f, -1f));
+            Kit.EnableSpecial(p, Kit.Attack(special, burst("Burst", "ModYsvGeodeBurst"), 0f,
                 20f, 90f, 0f), 7f);
             Kit.Order(p, InOrder, -1f);
 
@@ -839,8 +839,8 @@ namespace CrawlFurther.Content.Gods.Ysveld
         private static void OracleKit(Player p, SpriteSheet sh)
         {
             var list = Kit.Attacks(p);
-            var left = list[0];
-            var warn = Kit.Special(p) ?? left;
+            var attack = list[0];
+            var special = Kit.Special(p) ?? attack;
             var voice = Kit.Voice(p);
             int mark = Strike.Mark(p);
             int bolt = Kit.AddEffect(p, YsveldFx.PrismBolt, false, false, 9f, 14f);
@@ -864,10 +864,10 @@ namespace CrawlFurther.Content.Gods.Ysveld
             var sun = Special(sh, "Sunburst", "ModYsvOracleSunburst")
                 .Ev(3, "YsvSunburst").EvO(3, "AnimSound", voice, 0f).Ev(-1, "AnimRun").Build();
             list.Clear();
-            list.Add(Kit.Attack(left, lance, 0.45f, 40f, 110f, 35f));
-            list.Add(Kit.Attack(left, shiver, 0.45f, 40f, 110f, 35f));
-            list.Add(Kit.Attack(left, bloom, 2f, 40f, 105f, 35f));
-            Kit.EnableSpecial(p, Kit.Attack(warn, sun, 0f, 0f, 80f, 0f), 7f);
+            list.Add(Kit.Attack(attack, lance, 0.45f, 40f, 110f, 35f));
+            list.Add(Kit.Attack(attack, shiver, 0.45f, 40f, 110f, 35f));
+            list.Add(Kit.Attack(attack, bloom, 2f, 40f, 105f, 35f));
+            Kit.EnableSpecial(p, Kit.Attack(special, sun, 0f, 0f, 80f, 0f), 7f);
             Kit.Order(p, Attacks.eAttackOrderType.Random, 0.6f);
         }
 
@@ -878,7 +878,7 @@ namespace CrawlFurther.Content.Gods.Ysveld
             // The minion kit sets a single bite and no special. MinionAI.Tune receives the
             // Broodling's own numbers, and GeodeHalfKit passes a different set.
             var list = Kit.Attacks(p);
-            var left = list[0];
+            var attack = list[0];
             var voice = Kit.Voice(p);
             int snap = Strike.Mark(p);
             int bite = Kit.AddEffect(p, YsveldFx.BroodBite, true, true, 6f, 2f);
@@ -887,14 +887,14 @@ namespace CrawlFurther.Content.Gods.Ysveld
             var melee = Kit.Melee(sh, "Bite", "ModYsvBroodlingBite", voice,
                 3f, bite, 60f).Build();
             list.Clear();
-            list.Add(Kit.Attack(left, melee, 1.4f, 8f, 18f, -1f));
+            list.Add(Kit.Attack(attack, melee, 1.4f, 8f, 18f, -1f));
             MinionAI.Tune(p, 120f, 8f, 12f, 1.2f, 1.8f, 1.5f);
         }
 
         private static void GeodeHalfKit(Player p, SpriteSheet sh)
         {
             var list = Kit.Attacks(p);
-            var left = list[0];
+            var attack = list[0];
             var voice = Kit.Voice(p);
             int strike = Strike.Mark(p);
             // Registers HalfSlam with the same 10 and 4 as the Geode's chip attack, so the
@@ -905,7 +905,7 @@ namespace CrawlFurther.Content.Gods.Ysveld
             var smash = Kit.Melee(sh, "Slam", "ModYsvGeodeHalfMinionSlam", voice,
                 3f, frost, 40f).Build();
             list.Clear();
-            list.Add(Kit.Attack(left, smash, 1.6f, 10f, 22f, -1f));
+            list.Add(Kit.Attack(attack, smash, 1.6f, 10f, 22f, -1f));
             R.Set(p, "m_hasSpecialAttack", false);
             MinionAI.Tune(p, 160f, 12f, 18f, 1.4f, 2f, 1.2f);
         }
