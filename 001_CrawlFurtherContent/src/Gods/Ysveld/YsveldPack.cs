@@ -72,10 +72,10 @@ namespace CrawlFurther.Content.Gods.Ysveld
             var voice = Kit.Voice(p);
             // The index from Strike.Mark goes to Strike.Feet only after the AddEffect calls, here
             // with 5. Every kit in this class keeps this Mark, AddEffect, Feet order.
-            int snap = Strike.Mark(p);
+            int mark = Strike.Mark(p);
             int bite = Kit.AddEffect(p, YsveldFx.Bite, true, true, 9f, 3f);
             int glob = Kit.AddEffect(p, YsveldFx.Glob, false, false, 9f, 5f);
-            Strike.Feet(p, snap, 5f);
+            Strike.Feet(p, mark, 5f);
 
             var melee = Kit.Melee(sh, "Bite", "ModYsvRimelingBite", voice,
                 3f, bite, 70f).Build();
@@ -103,14 +103,14 @@ namespace CrawlFurther.Content.Gods.Ysveld
             var list = Kit.Attacks(p);
             var attack = list[0];
             var voice = Kit.Voice(p);
-            int puff = Strike.Mark(p);
+            int mark = Strike.Mark(p);
             // One Mote effect per array value, all alike except for the last argument: -16, 0.01
             // and 16. The Dust shot below receives all three indices at once.
             var dust = new List<int>();
             foreach (float y in new float[] { -16f, 0.01f, 16f })
                 dust.Add(Kit.AddEffect(p, YsveldFx.Mote, false, false, 6f, 8f, y));
             int gust = Kit.AddEffect(p, YsveldFx.Gust, false, false, 8f, 7f);
-            Strike.Feet(p, puff, 8f);
+            Strike.Feet(p, mark, 8f);
 
             var dustBurst = Kit.Shot(sh, "Dust", "ModYsvHoarmothDust", 3, voice,
                 0.03f, dust.ToArray()).Build();
@@ -130,13 +130,13 @@ namespace CrawlFurther.Content.Gods.Ysveld
             var attack = list[0];
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
-            int ram = Strike.Mark(p);
+            int mark = Strike.Mark(p);
             int ramHit = Kit.AddEffect(p, YsveldFx.Ram, true, true, 8f, 5f);
             // Registered with the AtTargetPosition spawn point, zero values and NaN. The Icicle
             // special below is the only clip that fires this index.
             int spawn = Kit.AddEffect(p, YsveldFx.IcicleMark, false, false, 0f, 0f, 0f,
                 float.NaN, DamageEffectData.eSpawnPoint.AtTargetPosition);
-            Strike.Feet(p, ram, 6f);
+            Strike.Feet(p, mark, 6f);
 
             var melee = Kit.Melee(sh, "Ram", "ModYsvShardlingRam", voice,
                 3f, ramHit, 90f).Build();
@@ -157,10 +157,10 @@ namespace CrawlFurther.Content.Gods.Ysveld
             var attack = list[0];
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
-            int fangs = Strike.Mark(p);
+            int mark = Strike.Mark(p);
             int bite = Kit.AddEffect(p, YsveldFx.Fangs, true, true, 11f, 4f);
             int thread = Kit.AddEffect(p, YsveldFx.Thread, false, false, 6f, 12f);
-            Strike.Feet(p, fangs, 12f);
+            Strike.Feet(p, mark, 12f);
 
             var melee = Kit.Melee(sh, "Fangs", "ModYsvWeaverFangs", voice,
                 3f, bite, 60f).Build();
@@ -193,11 +193,11 @@ namespace CrawlFurther.Content.Gods.Ysveld
             // always receives a template.
             var special = Kit.Special(p) ?? attack;
             var voice = Kit.Voice(p);
-            int look = Strike.Mark(p);
+            int mark = Strike.Mark(p);
             int bite = Kit.AddEffect(p, YsveldFx.LurkBite, true, true, 11f, 4f);
             int ringFx = Kit.AddEffect(p, YsveldFx.SnareRing, false, false, 0f, 0f, 0f,
                 float.NaN, DamageEffectData.eSpawnPoint.AtTargetPosition);
-            Strike.Feet(p, look, 5f);
+            Strike.Feet(p, mark, 5f);
 
             var melee = Kit.Melee(sh, "Bite", "ModYsvLurkerBite", voice,
                 3f, bite, 70f).Build();
@@ -230,14 +230,14 @@ namespace CrawlFurther.Content.Gods.Ysveld
             var list = Kit.Attacks(p);
             var attack = list[0];
             var voice = Kit.Voice(p);
-            int at = Strike.Mark(p);
+            int mark = Strike.Mark(p);
             var needles = new List<int>();
             foreach (float y in new float[] { -14f, 0.01f, 14f })
                 needles.Add(Kit.AddEffect(p, YsveldFx.Needle, false, false, 8f, 10f, y));
             int dive = Kit.AddEffect(p, YsveldFx.Dive, true, true, 4f, 8f);
             int webWake = Kit.AddEffect(p, YsveldFx.Wake, true, false, 0f, 0f, 0f, float.NaN,
                 DamageEffectData.eSpawnPoint.AtTarget);
-            Strike.Feet(p, at, 10f);
+            Strike.Feet(p, mark, 10f);
 
             var volley = Kit.Shot(sh, "Volley", "ModYsvSilkmothVolley", 3, voice,
                 0.03f, needles.ToArray()).Build();
@@ -278,11 +278,11 @@ namespace CrawlFurther.Content.Gods.Ysveld
             var attack = list[0];
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
-            int at = Strike.Mark(p);
+            int mark = Strike.Mark(p);
             int shard = Kit.AddEffect(p, YsveldFx.Shard, false, false, 13f, 12f);
             int ringFx = Kit.AddEffect(p, YsveldFx.CrystalRing, false, false, 0f, 0f, 0f,
                 float.NaN, DamageEffectData.eSpawnPoint.AtTargetPosition);
-            Strike.Feet(p, at, 12f);
+            Strike.Feet(p, mark, 12f);
 
             var bolt = Kit.Shot(sh, "Shard", "ModYsvWitchShard", 3, voice, 0f,
                 shard).Build();
@@ -393,7 +393,7 @@ namespace CrawlFurther.Content.Gods.Ysveld
             var attack = list[0];
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
-            int pin = Strike.Mark(p);
+            int mark = Strike.Mark(p);
             int impale = Kit.AddEffect(p, YsveldFx.Impale, true, true, 22f, 4f);
             int wrap = Kit.AddEffect(p, YsveldFx.ImpaleDouble, true, true, 22f, 4f);
             // Two EggSac effects set at -14 and 14, with 0 and 6 as the following value, both
@@ -403,7 +403,7 @@ namespace CrawlFurther.Content.Gods.Ysveld
                 float.NaN, DamageEffectData.eSpawnPoint.AtTargetPosition);
             int right = Kit.AddEffect(p, YsveldFx.EggSac, false, false, 14f, 6f, 0f,
                 float.NaN, DamageEffectData.eSpawnPoint.AtTargetPosition);
-            Strike.Feet(p, pin, 8f);
+            Strike.Feet(p, mark, 8f);
 
             var lunge = Kit.Melee(sh, "Impale", "ModYsvMatronImpale", voice,
                 4f, impale, 50f).Build();
@@ -433,11 +433,11 @@ namespace CrawlFurther.Content.Gods.Ysveld
             var attack = list[0];
             var special = Kit.Special(p) ?? attack;
             var voice = Kit.Voice(p);
-            int lash = Strike.Mark(p);
+            int mark = Strike.Mark(p);
             int thrust = Kit.AddEffect(p, YsveldFx.Lash, true, true, 20f, 6f);
             int pin = Kit.AddEffect(p, YsveldFx.LashPin, true, true, 20f, 6f);
             int spinFx = Kit.AddEffect(p, YsveldFx.Spool, false, false, 14f, 14f);
-            Strike.Feet(p, lash, 14f);
+            Strike.Feet(p, mark, 14f);
 
             var sweep = Kit.Melee(sh, "Lash", "ModYsvLoomLash", voice,
                 3f, thrust, 30f).Build();
@@ -548,12 +548,12 @@ namespace CrawlFurther.Content.Gods.Ysveld
             var list = Kit.Attacks(p);
             var attack = list[0];
             var voice = Kit.Voice(p);
-            int at = Strike.Mark(p);
+            int mark = Strike.Mark(p);
             var aura = new List<int>();
             foreach (float y in new float[] { -28f, -14f, 0.01f, 14f, 28f })
                 aura.Add(Kit.AddEffect(p, YsveldFx.AuroraMote, false, false, 10f, 16f, y));
             int storm = Kit.AddEffect(p, YsveldFx.Storm, false, false, 14f, 14f);
-            Strike.Feet(p, at, 16f);
+            Strike.Feet(p, mark, 16f);
 
             var flower = Kit.Shot(sh, "Aurora", "ModYsvEmpressAurora", 3, voice,
                 0.02f, aura.ToArray()).Build();
@@ -587,10 +587,10 @@ namespace CrawlFurther.Content.Gods.Ysveld
             var list = Kit.Attacks(p);
             var attack = list[0];
             var voice = Kit.Voice(p);
-            int cut = Strike.Mark(p);
+            int mark = Strike.Mark(p);
             int slash = Kit.AddEffect(p, YsveldFx.GlassSlash, true, true, 16f, 9f);
             int twice = Kit.AddEffect(p, YsveldFx.GlassDouble, true, true, 16f, 9f);
-            Strike.Feet(p, cut, 10f);
+            Strike.Feet(p, mark, 10f);
 
             var swipe = Kit.Melee(sh, "Slash", "ModYsvGlasswingSlash", voice,
                 3f, slash, 80f).Build();
@@ -708,7 +708,7 @@ namespace CrawlFurther.Content.Gods.Ysveld
             var attack = list[0];
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
-            int pound = Strike.Mark(p);
+            int mark = Strike.Mark(p);
             int slam = Kit.AddEffect(p, YsveldFx.Slam, true, true, 18f, 6f);
             int slamIce = Kit.AddEffect(p, YsveldFx.SlamIce, true, true, 18f, 6f);
             int quake = Kit.AddEffect(p, YsveldFx.Quake, false, false, 18f);
@@ -716,7 +716,7 @@ namespace CrawlFurther.Content.Gods.Ysveld
             int bruise = Kit.AddEffect(p, YsveldFx.BellyHit, true, true, 14f, 8f);
             int splash = Kit.AddEffect(p, YsveldFx.BellySpray, true, true, 0f, 0f, 0f,
                 float.NaN, DamageEffectData.eSpawnPoint.AtTarget);
-            Strike.Feet(p, pound, 12f);
+            Strike.Feet(p, mark, 12f);
 
             // Both slams fire the same Quake effect at 3 on top of their hit. They differ only in
             // the hit effect and in the clip name.
@@ -880,9 +880,9 @@ namespace CrawlFurther.Content.Gods.Ysveld
             var list = Kit.Attacks(p);
             var attack = list[0];
             var voice = Kit.Voice(p);
-            int snap = Strike.Mark(p);
+            int mark = Strike.Mark(p);
             int bite = Kit.AddEffect(p, YsveldFx.BroodBite, true, true, 6f, 2f);
-            Strike.Feet(p, snap, 3f);
+            Strike.Feet(p, mark, 3f);
 
             var melee = Kit.Melee(sh, "Bite", "ModYsvBroodlingBite", voice,
                 3f, bite, 60f).Build();
@@ -896,11 +896,11 @@ namespace CrawlFurther.Content.Gods.Ysveld
             var list = Kit.Attacks(p);
             var attack = list[0];
             var voice = Kit.Voice(p);
-            int strike = Strike.Mark(p);
+            int mark = Strike.Mark(p);
             // Registers HalfSlam with the same 10 and 4 as the Geode's chip attack, so the
             // split-off half hits with the same effect.
             int frost = Kit.AddEffect(p, YsveldFx.HalfSlam, true, true, 10f, 4f);
-            Strike.Feet(p, strike, 6f);
+            Strike.Feet(p, mark, 6f);
 
             var smash = Kit.Melee(sh, "Slam", "ModYsvGeodeHalfMinionSlam", voice,
                 3f, frost, 40f).Build();
