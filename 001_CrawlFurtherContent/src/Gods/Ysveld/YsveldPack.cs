@@ -399,7 +399,7 @@ namespace CrawlFurther.Content.Gods.Ysveld
             // Two EggSac effects set at -14 and 14, with 0 and 6 as the following value, both
             // using the target-position spawn point. Register assigns YsveldFx.EggSac from the
             // built Broodling before it builds this roster, so this reads the assigned spawner.
-            int left2 = Kit.AddEffect(p, YsveldFx.EggSac, false, false, -14f, 0f, 0f,
+            int left = Kit.AddEffect(p, YsveldFx.EggSac, false, false, -14f, 0f, 0f,
                 float.NaN, DamageEffectData.eSpawnPoint.AtTargetPosition);
             int right = Kit.AddEffect(p, YsveldFx.EggSac, false, false, 14f, 6f, 0f,
                 float.NaN, DamageEffectData.eSpawnPoint.AtTargetPosition);
@@ -412,7 +412,7 @@ namespace CrawlFurther.Content.Gods.Ysveld
             // Both sacs fire at 5, the second one with 0.12 as its last argument. The voice plays
             // alongside the first.
             var store = Special(sh, "Brood", "ModYsvMatronBrood")
-                .Ev(5, "AnimAttack", left2, 0f).Ev(5, "AnimAttack", right, 0.12f)
+                .Ev(5, "AnimAttack", left, 0f).Ev(5, "AnimAttack", right, 0.12f)
                 .EvO(5, "AnimSound", voice, 0f).Ev(-1, "AnimRun").Build();
             list.Clear();
             list.Add(Kit.Attack(attack, lunge, 1.6f, 16f, 34f, -1f));
@@ -560,14 +560,14 @@ namespace CrawlFurther.Content.Gods.Ysveld
             // Ten AuroraMote effects whose last value steps by 36, from 0.01 through 36.01 to
             // 324.01; ten steps of 36 add up to 360. Only the corona attack fires them, while the
             // two flower shots use the five-entry aura list.
-            var at12 = new List<int>();
+            var ring = new List<int>();
             for (int i = 0; i < 10; i++)
-                at12.Add(Kit.AddEffect(p, YsveldFx.AuroraMote, false, false, 0f, 16f,
+                ring.Add(Kit.AddEffect(p, YsveldFx.AuroraMote, false, false, 0f, 16f,
                     i * 36f + 0.01f));
             var flower2 = Kit.Shot(sh, "Aurora", "ModYsvEmpressAurora2", 3, null,
                 0.02f, aura.ToArray()).Speed(1.15f).Build();
             var corona = Kit.Shot(sh, "Aurora", "ModYsvEmpressCorona", 3, voice,
-                0.015f, at12.ToArray()).Speed(0.85f).Build();
+                0.015f, ring.ToArray()).Speed(0.85f).Build();
             var blizzard = Special(sh, "Blizzard", "ModYsvEmpressBlizzard")
                 .Ev(4, "AnimAttack", storm, 0f)
                 .EvO(4, "AnimSound", voice, 0f).Ev(-1, "AnimRun").Build();
