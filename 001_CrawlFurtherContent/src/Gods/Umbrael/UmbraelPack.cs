@@ -216,7 +216,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             var voice = Kit.Voice(p);
             // Strike.Mark is taken before any effect is registered, and the value goes to
             // Strike.Feet as the kit's last step.
-            var bonus = Strike.Mark(p);
+            var mark = Strike.Mark(p);
 
             // The returned int is the effect's index, which later clip events and Kit.Melee use to
             // refer to it. claw2 differs from claw only in its seventh argument (14f against 0).
@@ -250,7 +250,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             // Kits that end with a single attack, or with two like KingKit and WyrmKit, use Random
             // order. The three-attack kits use Cycle with an extra value.
             Kit.Order(p, global::Attacks.eAttackOrderType.Random);
-            Strike.Feet(p, bonus, 7);
+            Strike.Feet(p, mark, 7);
         }
 
         /// <summary>
@@ -263,7 +263,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             var melee = attacks[0];
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
-            var bonus = Strike.Mark(p);
+            var mark = Strike.Mark(p);
 
             // Shot effects pass false for both flags, while the melee effects above pass true for
             // the first one.
@@ -282,7 +282,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             attacks.Add(Kit.Attack(melee, shot, 1.3f, 45, 100f, 40));
             Kit.SetSpecial(p, Kit.Attack(special, split, 0, 30, 160f, 30), 5);
             Kit.Order(p, global::Attacks.eAttackOrderType.Random);
-            Strike.Feet(p, bonus, 9);
+            Strike.Feet(p, mark, 9);
         }
 
         /// <summary>
@@ -293,7 +293,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
         {
             var attacks = Kit.Attacks(p);
             var melee = attacks[0];
-            var bonus = Strike.Mark(p);
+            var mark = Strike.Mark(p);
 
             // Uses RingShard rather than the Glimmer's MirrorShard, so the two shots can be
             // changed on their own.
@@ -305,7 +305,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             // DecoyBurst is also the expiry effect set on this minion's traits in Register, so the
             // same effect plays when the decoy dies and when it expires.
             Kit.AddDeathSpawn(p, UmbraelFx.DecoyBurst);
-            Strike.Feet(p, bonus, 9);
+            Strike.Feet(p, mark, 9);
             // Runs after Strike.Feet, and only this kit calls it.
             Strike.DeathAtFeet(p);
         }
@@ -323,7 +323,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             // Indexes the player's current effects before any AddEffect call in this kit, so it
             // refers to the base prefab's effect and not one added here.
             var state = Kit.Effects(p)[0];
-            var bonus = Strike.Mark(p);
+            var mark = Strike.Mark(p);
 
             int bite = Kit.AddEffect(p, UmbraelFx.LurkerBite, true, true, 12f, 5f, 0, float.NaN,
                 global::DamageEffectData.eSpawnPoint.None, state);
@@ -348,7 +348,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             attacks.Add(Kit.Attack(melee, ambush, 1.2f, 12, 30));
             Kit.SetSpecial(p, Kit.Attack(special, gloom, 0, 0, 80), 5.5f);
             Kit.Order(p, global::Attacks.eAttackOrderType.Random);
-            Strike.Feet(p, bonus, 5);
+            Strike.Feet(p, mark, 5);
         }
 
         /// <summary>
@@ -364,7 +364,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             // As in LurkerKit, the base prefab's first effect is passed as state to all three cut
             // effects.
             var state = Kit.Effects(p)[0];
-            var bonus = Strike.Mark(p);
+            var mark = Strike.Mark(p);
 
             int hit = Kit.AddEffect(p, UmbraelFx.TwinCut, true, false, 8, 12, 0, float.NaN,
                 global::DamageEffectData.eSpawnPoint.None, state);
@@ -400,7 +400,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             // Cycle with .55f. The same value appears in the other melee-cycle kits (Gloamcoil,
             // Widow, Undertow, Swarm), while the ranged ones use .6f.
             Kit.Order(p, global::Attacks.eAttackOrderType.Cycle, .55f);
-            Strike.Feet(p, bonus, 12);
+            Strike.Feet(p, mark, 12);
         }
 
         /// <summary>
@@ -413,7 +413,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             var melee = attacks[0];
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
-            var bonus = Strike.Mark(p);
+            var mark = Strike.Mark(p);
 
             // tags and cones are read by the same index: i=0 gives clip ModNailshadeFling with
             // ±15, i=1 ModNailshadeFlingMid with ±10, i=2 ModNailshadeFlingTight with ±5.
@@ -456,7 +456,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             }
             Kit.SetSpecial(p, Kit.Attack(special, pinC, 0, 30, 130), 6);
             Kit.Order(p, global::Attacks.eAttackOrderType.Random);
-            Strike.Feet(p, bonus, 13);
+            Strike.Feet(p, mark, 13);
 
             // Slot 0 is left null, and slots 1 and 2 line up with the Mid and Tight tags. Either
             // slot may also be null if the sheet lacks that animation, because Looped returns null
@@ -477,7 +477,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             var melee = attacks[0];
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
-            var bonus = Strike.Mark(p);
+            var mark = Strike.Mark(p);
 
             // The side bolts differ from the centre only in their seventh argument, -18f and 18f.
             int bolt = Kit.AddEffect(p, UmbraelFx.ReflectBolt, false, false, 11, 16);
@@ -499,7 +499,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             attacks.Add(Kit.Attack(melee, hall, 1.9f, 40, 110f, 40));
             Kit.SetSpecial(p, Kit.Attack(special, mirror, 0, 30, 120, 20), 6.5f);
             Kit.Order(p, global::Attacks.eAttackOrderType.Cycle, .6f);
-            Strike.Feet(p, bonus, 16);
+            Strike.Feet(p, mark, 16);
         }
 
         /// <summary>
@@ -512,7 +512,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             var melee = attacks[0];
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
-            var bonus = Strike.Mark(p);
+            var mark = Strike.Mark(p);
 
             int hit = Kit.AddEffect(p, UmbraelFx.CoilBite, true, true, 14f, 10f);
             int slither = Kit.AddEffect(p, UmbraelFx.CoilSlither, true, true, 4f, 4f);
@@ -542,7 +542,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             attacks.Add(Kit.Attack(melee, strike3, 1.7f, 14, 46));
             Kit.SetSpecial(p, Kit.Attack(special, slide, 0, 25, 85), 6);
             Kit.Order(p, global::Attacks.eAttackOrderType.Cycle, .55f);
-            Strike.Feet(p, bonus, 9);
+            Strike.Feet(p, mark, 9);
         }
 
         /// <summary>
@@ -554,7 +554,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             var melee = attacks[0];
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
-            var bonus = Strike.Mark(p);
+            var mark = Strike.Mark(p);
 
             // The pair sits at +9 and -9, so both scales fly off-centre with no middle shot.
             int scaleL = Kit.AddEffect(p, UmbraelFx.MothScale, false, false, 8, 12, 9f);
@@ -584,7 +584,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             attacks.Add(Kit.Attack(melee, shower2, 1.8f, 35, 90f, 35));
             Kit.SetSpecial(p, Kit.Attack(special, dust, 0, 20, 90, 20), 6f);
             Kit.Order(p, global::Attacks.eAttackOrderType.Cycle, .6f);
-            Strike.Feet(p, bonus, 12);
+            Strike.Feet(p, mark, 12);
         }
 
         /// <summary>
@@ -597,7 +597,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             var melee = attacks[0];
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
-            var bonus = Strike.Mark(p);
+            var mark = Strike.Mark(p);
 
             int grain = Kit.AddEffect(p, UmbraelFx.SandShard, false, false, 5f, 16);
             var shot = Kit.Shot(sh, "Shard", "ModHourglassShard", 2, voice, 0, grain).Build();
@@ -623,7 +623,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             attacks.Add(Kit.Attack(melee, sharp, 1.8f, 45, 100f, 35));
             Kit.SetSpecial(p, Kit.Attack(special, rewind, 0, 0, 140), 6);
             Kit.Order(p, global::Attacks.eAttackOrderType.Cycle, .6f);
-            Strike.Feet(p, bonus, 16);
+            Strike.Feet(p, mark, 16);
 
             // Once returns null when the sheet has no Snap animation, so HourglassRewind.SnapClip
             // can be null.
@@ -640,7 +640,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             var melee = attacks[0];
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
-            var bonus = Strike.Mark(p);
+            var mark = Strike.Mark(p);
 
             int cleave = Kit.AddEffect(p, UmbraelFx.KingCleave, true, false, 10, 16);
             var hit = Kit.Melee(sh, "Cleave", "ModKingCleave", voice, 4, cleave, 70).Build();
@@ -657,7 +657,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             attacks.Add(Kit.Attack(melee, hit2, 1.5f, 16, 38));
             Kit.SetSpecial(p, Kit.Attack(special, throwC, 0, 30, 110), 7);
             Kit.Order(p, global::Attacks.eAttackOrderType.Random);
-            Strike.Feet(p, bonus, 16);
+            Strike.Feet(p, mark, 16);
 
             // Either slot is null when the sheet lacks the animation.
             KingCrown.BareIdle = Looped(sh, "IdleBare", "ModKingIdleBare");
@@ -674,7 +674,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             var melee = attacks[0];
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
-            var bonus = Strike.Mark(p);
+            var mark = Strike.Mark(p);
 
             int scissor = Kit.AddEffect(p, UmbraelFx.Scissor, true, false, 8, 14);
             // ModUmbPaleCut fires on frame 2, one frame before the scissor hit on frame 3.
@@ -691,7 +691,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             // This Kit.Attack takes an extra trailing 0 compared with the other melee specials.
             Kit.SetSpecial(p, Kit.Attack(special, rejoin, 0, 0, 45, 0), 7);
             Kit.Order(p, global::Attacks.eAttackOrderType.Random);
-            Strike.Feet(p, bonus, 14);
+            Strike.Feet(p, mark, 14);
 
             // The same clips are stored on SunderedTorn and written to the player below, so both
             // refer to the same objects.
@@ -720,7 +720,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             var melee = attacks[0];
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
-            var bonus = Strike.Mark(p);
+            var mark = Strike.Mark(p);
 
             var cones = new List<int>();
             // Three values at -14, .01 and 14, with 12 as the first number. The ring below uses 0
@@ -762,7 +762,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             attacks.Add(Kit.Attack(melee, ring, 2f, 0, 70, 20));
             Kit.SetSpecial(p, Kit.Attack(special, prismC, 0, 30, 130, 20), 7);
             Kit.Order(p, global::Attacks.eAttackOrderType.Cycle, .6f);
-            Strike.Feet(p, bonus, 20);
+            Strike.Feet(p, mark, 20);
         }
 
         /// <summary>
@@ -775,7 +775,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             var melee = attacks[0];
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
-            var bonus = Strike.Mark(p);
+            var mark = Strike.Mark(p);
 
             var fan = new List<int>();
             foreach (var cone in new[] { -22f, .01f, 22f })
@@ -819,7 +819,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             // leave the later events out of the clip.
             Kit.SetSpecial(p, Kit.Attack(special, shakeC.Build(), 0, 0, 45), 7);
             Kit.Order(p, global::Attacks.eAttackOrderType.Cycle, .6f);
-            Strike.Feet(p, bonus, 10);
+            Strike.Feet(p, mark, 10);
         }
 
         /// <summary>
@@ -832,7 +832,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             var melee = attacks[0];
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
-            var bonus = Strike.Mark(p);
+            var mark = Strike.Mark(p);
 
             int beam = Kit.AddEffect(p, UmbraelFx.GazeBeam, true, false, 9, 18);
             int beamL = Kit.AddEffect(p, UmbraelFx.GazeBeam, true, false, 9, 18, -26f);
@@ -853,7 +853,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             attacks.Add(Kit.Attack(melee, sweep, 2f, 15, 55f, 15));
             Kit.SetSpecial(p, Kit.Attack(special, blackout, 0, 0, 80), 7.5f);
             Kit.Order(p, global::Attacks.eAttackOrderType.Cycle, .6f);
-            Strike.Feet(p, bonus, 18);
+            Strike.Feet(p, mark, 18);
 
             // ShutClip loops and CrackClip plays once, and either is null if the sheet lacks the
             // animation.
@@ -871,7 +871,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             var melee = attacks[0];
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
-            var bonus = Strike.Mark(p);
+            var mark = Strike.Mark(p);
 
             int bite = Kit.AddEffect(p, UmbraelFx.WidowFang, true, false, 12, 7);
             var hit = Kit.Melee(sh, "Fang", "ModWidowFang", voice, 3, bite, 50f).Build();
@@ -895,7 +895,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             attacks.Add(Kit.Attack(melee, frenzy, 1.7f, 14, 44));
             Kit.SetSpecial(p, Kit.Attack(special, web, 0, 20, 120), 7f);
             Kit.Order(p, global::Attacks.eAttackOrderType.Cycle, .55f);
-            Strike.Feet(p, bonus, 8);
+            Strike.Feet(p, mark, 8);
         }
 
         /// <summary>
@@ -908,7 +908,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             var melee = attacks[0];
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
-            var bonus = Strike.Mark(p);
+            var mark = Strike.Mark(p);
 
             int bite = Kit.AddEffect(p, UmbraelFx.WyrmBite, true, true, 18f, 16f);
             int glass = Kit.AddEffect(p, UmbraelFx.WyrmGlassBite, true, true, 18f, 20f);
@@ -926,7 +926,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             attacks.Add(Kit.Attack(melee, roll, .6f, 0, 20));
             Kit.SetSpecial(p, Kit.Attack(special, swallow, 0, 0, 60), 7f);
             Kit.Order(p, global::Attacks.eAttackOrderType.Random);
-            Strike.Feet(p, bonus, 18);
+            Strike.Feet(p, mark, 18);
 
             // The same Disc animation also becomes a looped clip for WyrmEclipse, apart from the
             // melee clip above.
@@ -944,7 +944,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             var melee = attacks[0];
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
-            var bonus = Strike.Mark(p);
+            var mark = Strike.Mark(p);
 
             int venom = Kit.AddEffect(p, UmbraelFx.VenomBite, true, false, 13, 13);
             // Applied to the venom index after it is registered, so every clip that uses venom
@@ -968,7 +968,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             attacks.Add(Kit.Attack(melee, swell, 1.8f, 14, 60));
             Kit.SetSpecial(p, Kit.Attack(special, dive, 0, 0, 120), 7f);
             Kit.Order(p, global::Attacks.eAttackOrderType.Cycle, .55f);
-            Strike.Feet(p, bonus, 13);
+            Strike.Feet(p, mark, 13);
 
             // Any of the three slots can be null when its animation is missing from the sheet.
             UndertowLurk.LurkClip = Looped(sh, "Lurk", "ModUndertowLurk");
@@ -986,7 +986,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             var melee = attacks[0];
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
-            var bonus = Strike.Mark(p);
+            var mark = Strike.Mark(p);
 
             var volley = new List<int>();
             foreach (var cone in new[] { -14f, .01f, 14f })
@@ -1041,7 +1041,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             attacks.Add(Kit.Attack(melee, wheel, 2f, 0, 70, 20));
             Kit.SetSpecial(p, Kit.Attack(special, barrage.Build(), 0, 30, 120, 20), 7f);
             Kit.Order(p, global::Attacks.eAttackOrderType.Cycle, .6f);
-            Strike.Feet(p, bonus, 18);
+            Strike.Feet(p, mark, 18);
 
             ArgusEyes.CatchClip = Once(sh, "Catch", "ModArgusCatch");
         }
@@ -1056,7 +1056,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             var melee = attacks[0];
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
-            var bonus = Strike.Mark(p);
+            var mark = Strike.Mark(p);
 
             int bite = Kit.AddEffect(p, UmbraelFx.SwarmBite, true, false, 6, 16);
             // draw is fired from two clips, frames 3 to 5 of the engulf and frames 2 to 4 of the
@@ -1084,7 +1084,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             attacks.Add(Kit.Attack(melee, hounded, 1.9f, 14, 50));
             Kit.SetSpecial(p, Kit.Attack(special, surgeC, 0, 10, 50), 7f);
             Kit.Order(p, global::Attacks.eAttackOrderType.Cycle, .55f);
-            Strike.Feet(p, bonus, 18);
+            Strike.Feet(p, mark, 18);
         }
 
         /// <summary>
@@ -1097,7 +1097,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             var melee = attacks[0];
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
-            var bonus = Strike.Mark(p);
+            var mark = Strike.Mark(p);
 
             int swing = Kit.AddEffect(p, UmbraelFx.PendulumSpin, false, false, 0, 11);
             // Scaled after registration, so all three swing clips use the 1.3 scale.
@@ -1125,7 +1125,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             attacks.Add(Kit.Attack(melee, farSwing, 2f, 0, 30));
             Kit.SetSpecial(p, Kit.Attack(special, stopC, 0, 0, 36), 7f);
             Kit.Order(p, global::Attacks.eAttackOrderType.Cycle, .6f);
-            Strike.Feet(p, bonus, 14);
+            Strike.Feet(p, mark, 14);
         }
 
         /// <summary>
@@ -1138,7 +1138,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             var melee = attacks[0];
             var special = Kit.Special(p);
             var voice = Kit.Voice(p);
-            var bonus = Strike.Mark(p);
+            var mark = Strike.Mark(p);
 
             int ball = Kit.AddEffect(p, UmbraelFx.SandBall, false, false, 13, 18);
             var fist = Kit.Shot(sh, "Fist", "ModWraithFist", 2, voice, 0, ball).Build();
@@ -1158,7 +1158,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             attacks.Add(Kit.Attack(melee, burial, 2f, 35, 110f, 30));
             Kit.SetSpecial(p, Kit.Attack(special, timeOut, 0, 20, 120), 7f);
             Kit.Order(p, global::Attacks.eAttackOrderType.Cycle, .6f);
-            Strike.Feet(p, bonus, 18);
+            Strike.Feet(p, mark, 18);
         }
 
         /// <summary>
