@@ -28,7 +28,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             }
 
             UmbraelBehaviour target = __instance.GetComponent<UmbraelBehaviour>();
-            if (target == null || !target.Alive || (Object)damage.m_source.m_sourceOwnerPlayer != hero) return true;
+            if (target == null || !target.Alive || damage.m_source.m_sourceOwnerPlayer != hero) return true;
             if (target.BlockHeroHit(damage)) { __result = false; return false; }
             damage.m_amount *= target.HeroHitScale(damage);
             target.OnHeroHit(damage);

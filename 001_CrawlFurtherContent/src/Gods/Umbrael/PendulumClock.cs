@@ -60,7 +60,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             }
             else if (UmbraelFx.Tick != null)
             {
-                float side = ((int)(now / 2)) % 2 == 0 ? 1f : -1f;
+                float side = (now / 2) % 2 == 0 ? 1f : -1f;
                 SystemPool.Spawn(UmbraelFx.Tick, Me + new Vector2(14f * side, 9f));
             }
         }
