@@ -12,7 +12,7 @@ public class GlitterFx : Registered<GlitterFx>
     public static bool Covers(Vector2 p)
     {
         for (int i = 0; i < All.Count; i++)
-            if (All[i] != null && (All[i].Pos + new Vector2(0, 6) - p).sqrMagnitude < 14f * 14f)
+            if (All[i] != null && (All[i].Pos + new Vector2(0, 6) - p).sqrMagnitude < Radius * Radius)
                 return true;
         return false;
     }

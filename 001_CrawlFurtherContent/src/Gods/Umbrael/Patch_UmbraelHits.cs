@@ -8,7 +8,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
     [HarmonyPatch(typeof(Health), "Damage", new System.Type[] { typeof(DamageInfo), typeof(bool) })]
     internal static class Patch_UmbraelHits
     {
-        [HarmonyPriority(600)]
+        [HarmonyPriority(Priority.High)]
         private static bool Prefix(Health __instance, DamageInfo damage, bool hitFriendly, ref bool __result, bool __runOriginal)
         {
             if (!__runOriginal) return false;

@@ -404,7 +404,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
         protected static float AngleTo(Vector2 from, Vector2 to)
         {
             Vector2 d = to - from;
-            return d.sqrMagnitude < 0.01f ? 0f : Mathf.Atan2(d.y, d.x) * 57.29578f;
+            return d.sqrMagnitude < 0.01f ? 0f : Mathf.Atan2(d.y, d.x) * Mathf.Rad2Deg;
         }
 
         // Clips are added to the animation component before they are played.
