@@ -129,9 +129,9 @@ namespace CrawlFurther.Content.Bosses
             SetEffect(trapB, 4, BelMoraFx.Hook, false);
 
             // its small projectiles (the shared ones it spawns): vanilla charge, our detonation
-            var bigRed = Shared<GameObject>(map, "DFX_hydra_smallProjectile");
-            var bigGreen = Shared<GameObject>(map, "DFX_hydra_smallProjectileBehind");
-            foreach (var sp in new[] { bigRed, bigGreen })
+            var smallShot = Shared<GameObject>(map, "DFX_hydra_smallProjectile");
+            var smallShotBehind = Shared<GameObject>(map, "DFX_hydra_smallProjectileBehind");
+            foreach (var sp in new[] { smallShot, smallShotBehind })
                 if (sp != null && BelMoraFx.Brine != null) R.Set(sp.GetComponent<Effect>(), "m_spawnOnDestroy", BelMoraFx.Brine);
 
             if (art != null)
@@ -165,13 +165,13 @@ namespace CrawlFurther.Content.Bosses
             SetEffect(left, 0, JinxFx.JuggleBall);
 
             // thrown die: bursts into confetti
-            var knives = FxKit.Projectile("ModBossDie", "webBall", "FxDie", "Fly",
+            var die = FxKit.Projectile("ModBossDie", "webBall", "FxDie", "Fly",
                 230f, 0.9f, 0.5f, 0.8f, null, 1f, 25f, 12f, false, true);
-            if (knives != null)
+            if (die != null)
             {
-                Strike.Collider(knives, 13f, 12f, 0f, 0f);
-                FxFactory.SetEffect(knives, false, 0.9f, 0f, 0f, JinxFx.ConfettiPop, null, null, null, false);
-                FxFactory.OnSpawn[knives] = i =>
+                Strike.Collider(die, 13f, 12f, 0f, 0f);
+                FxFactory.SetEffect(die, false, 0.9f, 0f, 0f, JinxFx.ConfettiPop, null, null, null, false);
+                FxFactory.OnSpawn[die] = i =>
                 {
                     // a fresh chance roll for every die
                     var c = i.GetComponent<ChanceFx>() ?? i.AddComponent<ChanceFx>();
@@ -185,7 +185,7 @@ namespace CrawlFurther.Content.Bosses
                 };
             }
             var right = Part(go, "TentacleR");       // right tentacle throws the die from two slots
-            SetEffect(right, 0, knives); SetEffect(right, 2, knives);
+            SetEffect(right, 0, die); SetEffect(right, 2, die);
 
             // spotlight: the beam and its end get the carnival effect art
             var spots = BossFactory.LoadArt("BossPandemoniumFx", BossFactory.VanillaAtlas("AtlasEffectsShared"));
