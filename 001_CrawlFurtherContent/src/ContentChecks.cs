@@ -244,9 +244,9 @@ namespace CrawlFurther.Content
             Player[] blobs = { Content.Ghosts.GhostPack.Mote, Content.Ghosts.GhostPack.Spitter, Content.Ghosts.GhostPack.Gel,
                                Content.Ghosts.GhostPack.Brute, Content.Ghosts.GhostPack.Titan, Content.Ghosts.GhostPack.King };
             foreach (var b in blobs) if (b == null) Bad("a ghost-form blob monster failed to build");
-            GameObject[] kef = { Content.Ghosts.GhostPack.KingSlam, Content.Ghosts.GhostPack.KingQuake,
+            GameObject[] kingFx = { Content.Ghosts.GhostPack.KingSlam, Content.Ghosts.GhostPack.KingQuake,
                                  Content.Ghosts.GhostPack.KingDrop, Content.Ghosts.GhostPack.KingDropPool };
-            foreach (var e in kef) if (e == null) Bad("a King Blob effect failed to build");
+            foreach (var e in kingFx) if (e == null) Bad("a King Blob effect failed to build");
             GhostBlobs.SelfCheck(Bad);
             Content.Ghosts.BlobChallenges.SelfCheck(Bad);
             Note("bosses built: " + BossFactory.Built.Count + (Content.Bosses.BossPack.Enabled ? "" : " (switched off: Bosses.Enabled = false)"));
