@@ -112,11 +112,10 @@ namespace CrawlFurther.Content.Ghosts
             // until the timer passes 10.
             if (m_t <= 10f && (hero == null || m_state != 1
                     || ((Vector2)hero.transform.position - m_pos).magnitude >= 52f)) return;
-            Player op2 = op;
             // A missing owner body or a failed spawn refunds the cost. Either way the grave sinks
             // next, so each grave raises or refunds only once.
-            if (op2 == null
-                || GhostFodder.SpawnOwnFodder(op2, m_pos,
+            if (op == null
+                || GhostFodder.SpawnOwnFodder(op, m_pos,
                         GhostFodder.Revenant != null ? GhostFodder.Revenant.gameObject : null) == null)
                 GhostFodder.Refund(m_owner, SystemBalance.EctoplasmFodderCost);
             Sink();
