@@ -236,7 +236,7 @@ internal static class Patch_GleanerValue
         {
             var form = GhostPack.FormOf(SystemPlayers.GetPlayer(R.Get<int>(__instance, "m_ownerPlayerId")));
             if (form == GhostForm.Gleaner) amount = amount * 0.6f;
-            else if (form == GhostForm.Hexer) amount = amount * 0.85f;
+            else if (form == GhostForm.Hexer) amount = amount * GhostFodder.HexerEctoplasm;
         }
         catch { }
     }

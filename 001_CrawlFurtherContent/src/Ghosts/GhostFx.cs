@@ -123,7 +123,7 @@ namespace CrawlFurther.Content.Ghosts
             if (pd == null) return;
             // The check on Ectoplasm comes before the spend, so a ghost with less than 3 does not
             // attempt to spend and sees the fizzle effect instead.
-            if (pd.Ectoplasm < 3f || !pd.SpendEctoplasm(3f))
+            if (pd.Ectoplasm < GhostFodder.WailCost || !pd.SpendEctoplasm(GhostFodder.WailCost))
             {
                 if (GhostFodder.WailFizzle != null)
                     SystemPool.Spawn(GhostFodder.WailFizzle, Pos + new Vector2(8f, 14f));
@@ -133,7 +133,7 @@ namespace CrawlFurther.Content.Ghosts
             GameObject hero = ModUtil.Hero();
             // The range is measured from a point 6 above the ghost. For example, a ghost at (0,0)
             // and a hero at (30,30) are 38.4 apart, which is under 40, so the hero is slowed.
-            if (hero == null || ((Vector2)hero.transform.position - (Pos + new Vector2(0f, 6f))).magnitude > 40f) return;
+            if (hero == null || ((Vector2)hero.transform.position - (Pos + new Vector2(0f, 6f))).magnitude > GhostFodder.WailRange) return;
             Player p = hero.GetComponent<Player>();
             PlayerStatusManager sm = p != null ? p.GetStatusManager() : null;
             if (sm != null && ModStatus.Slow != null)
@@ -144,7 +144,7 @@ namespace CrawlFurther.Content.Ghosts
         private void Ignite()
         {
             PlayerData pd = Pd;
-            KindlerFuse fuse = KindlerFuse.Nearest(pd, Pos, 140f);
+            KindlerFuse fuse = KindlerFuse.Nearest(pd, Pos, GhostFodder.IgniteRange);
             if (fuse == null)
             {
                 if (GhostFodder.IgniteFizzle != null)
@@ -160,7 +160,7 @@ namespace CrawlFurther.Content.Ghosts
             // Only a ghost that is not standing over a fodder body gets a spark. In every other
             // case best is null, and any spark that is lit gets cleared.
             KindlerFuse best = ghost && !OverBody()
-                ? KindlerFuse.Nearest(Pd, Pos, 140f) : null;
+                ? KindlerFuse.Nearest(Pd, Pos, GhostFodder.IgniteRange) : null;
             // Changes the indicator only when the nearest fuse changes. This clears the old fuse's
             // spark before marking the new one, so at most one fuse is lit.
             if (best == m_lit) return;

@@ -110,8 +110,8 @@ namespace CrawlFurther.Content.Ghosts
             // Before 10 seconds, the grave waits unless it is open and the hero is closer than 52.
             // After 10 seconds it raises regardless. For example, with the hero 60 away it waits
             // until the timer passes 10.
-            if (m_t <= 10f && (hero == null || m_state != 1
-                    || ((Vector2)hero.transform.position - m_pos).magnitude >= 52f)) return;
+            if (m_t <= GhostFodder.GraveTimeout && (hero == null || m_state != 1
+                    || ((Vector2)hero.transform.position - m_pos).magnitude >= GhostFodder.GraveTrigger)) return;
             // A missing owner body or a failed spawn refunds the cost. Either way the grave sinks
             // next, so each grave raises or refunds only once.
             if (op == null
