@@ -710,7 +710,7 @@ namespace CrawlFurther.Content.Ghosts
             Kit.Effects(p).Clear();
             int e = Kit.AddEffect(p, HexBolt, false, false, 12f, -1f);
             exSpriteAnimClip c = Retarget(new ClipBuilder(fsh, "Throw", pre + "Throw").Once()
-                .Ev(3, "AnimAttack", e, 0f).Ev(-1, "AnimRun").Build(), atlas);
+                .Ev(ThrowRelease, "AnimAttack", e, 0f).Ev(-1, "AnimRun").Build(), atlas);
             AttackData az = Kit.Attack(Kit.Attacks(MonsterFactory.FindVanilla("EnemySkeletonMage"))[0], c,
                 cooldown: 1.8f, rangeInner: 40f, rangeOuter: FuseRange);
             az.m_sound = null;
@@ -766,7 +766,7 @@ namespace CrawlFurther.Content.Ghosts
             };
             if (King != null) GhostBlobs.Register(new GhostBlobDef { id = "King", name = "King Blob",
                 summary = "Ghost button rains globs. Costs more", prefab = pd => King.gameObject,
-                art = "BlobKing", bodies = 3, fits = f => f != null && f.tier != SlotTier.Regular });
+                art = "BlobKing", bodies = KingBodies, fits = f => f != null && f.tier != SlotTier.Regular });
         }
 
         /// <summary>One blob body, its picture the blob of its own id.</summary>
@@ -815,7 +815,7 @@ namespace CrawlFurther.Content.Ghosts
                 return ((Vector2)(a.transform.position - (Vector3)at)).sqrMagnitude
                     .CompareTo(((Vector2)(b.transform.position - (Vector3)at)).sqrMagnitude);
             });
-            if (parents.Count > 3) parents.RemoveRange(3, parents.Count - 3);
+            if (parents.Count > MaxGels) parents.RemoveRange(MaxGels, parents.Count - MaxGels);
             Player result;
             if (parents.Count < 2 || !s_byGels.TryGetValue(parents.Count, out result)) return false;
 
