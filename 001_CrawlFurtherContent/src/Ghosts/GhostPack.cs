@@ -380,36 +380,36 @@ namespace CrawlFurther.Content.Ghosts
         {
             List<AttackData> l = Kit.Attacks(p);
             AttackData orig = l[0];
-            int voice = Strike.Mark(p);
+            int mark = Strike.Mark(p);
             int e = Kit.AddEffect(p, MoteBite, true, true, 6f, 6f);
             l.Clear();
             l.Add(Kit.Attack(orig, Kit.Melee(sh, "Bite", "ModMoteBite", Kit.Voice(p), 3f, e, 70).Build(),
                 cooldown: 0.9f, rangeInner: 8f, rangeOuter: 18f));
-            Strike.Feet(p, voice, nodeY: 5f);
+            Strike.Feet(p, mark, nodeY: 5f);
         }
 
         private static void SpitterKit(Player p, SpriteSheet sh)
         {
             List<AttackData> l = Kit.Attacks(p);
             AttackData orig = l[0];
-            int voice = Strike.Mark(p);
+            int mark = Strike.Mark(p);
             int e = Kit.AddEffect(p, GooGlob, false, false, 10f, 1f);
             l.Clear();
             l.Add(Kit.Attack(orig, Kit.Shot(sh, "Spit", "ModSpitterSpit", 3, Kit.Voice(p), 0f, e).Build(),
                 cooldown: 1.6f, rangeInner: 32f, rangeOuter: 60f, rangeRetreat: 25f));
-            Strike.Feet(p, voice, nodeY: 9f);
+            Strike.Feet(p, mark, nodeY: 9f);
         }
 
         private static void GelKit(Player p, SpriteSheet sh)
         {
             List<AttackData> l = Kit.Attacks(p);
             AttackData orig = l[0];
-            int voice = Strike.Mark(p);
+            int mark = Strike.Mark(p);
             int e = Kit.AddEffect(p, GelSlam, true, true, 9f, 6f);
             l.Clear();
             l.Add(Kit.Attack(orig, Kit.Melee(sh, "Slam", "ModGelSlam", Kit.Voice(p), 3f, e, 60).Build(),
                 cooldown: 1.4f, rangeInner: 8f, rangeOuter: 22f));
-            Strike.Feet(p, voice, nodeY: 6f);
+            Strike.Feet(p, mark, nodeY: 6f);
         }
 
         /// <summary>The Brute: a slam, and as its special a bounce that lands a quake
@@ -419,7 +419,7 @@ namespace CrawlFurther.Content.Ghosts
             List<AttackData> l = Kit.Attacks(p);
             AttackData orig = l[0];
             UnityEngine.Object voice = Kit.Voice(p);
-            int voice7 = Strike.Mark(p);
+            int mark = Strike.Mark(p);
             int e = Kit.AddEffect(p, BruteSlam, true, true, 16.9f, 10.4f);
             int q = Kit.AddEffect(p, BruteQuake, false, false, 0f, 0f, 0f, float.NaN,
                 DamageEffectData.eSpawnPoint.Target);
@@ -434,7 +434,7 @@ namespace CrawlFurther.Content.Ghosts
                 .Ev(5, "AnimMoveStop").Ev(5, "AnimCollideOn").Ev(5, "AnimAttack", q, 0f)
                 .EvO(5, "AnimSound", voice, 0f).Ev(-1, "AnimRun").Build();
             Kit.EnableSpecial(p, Kit.Attack(orig, slam, cooldown: 0f, rangeInner: 25f, rangeOuter: 58f), charge: 5f);
-            Strike.Feet(p, voice7, nodeY: 11.7f);
+            Strike.Feet(p, mark, nodeY: 11.7f);
         }
 
         /// <summary>The Titan: a slam, and as its special a lunge that engulfs the
@@ -444,7 +444,7 @@ namespace CrawlFurther.Content.Ghosts
             List<AttackData> l = Kit.Attacks(p);
             AttackData orig = l[0];
             UnityEngine.Object voice = Kit.Voice(p);
-            int voice10 = Strike.Mark(p);
+            int mark = Strike.Mark(p);
             int e = Kit.AddEffect(p, TitanSlam, true, true, 21.6f, 12f);
             int q = Kit.AddEffect(p, TitanEngulf, true, true, 21.6f, 13.200001f);
             l.Clear();
@@ -457,7 +457,7 @@ namespace CrawlFurther.Content.Ghosts
                 .EvF(2, "AnimMove", 160f, 0f).Ev(2, "AnimAttack", q, 0f).EvO(2, "AnimSound", voice, 0f)
                 .Ev(5, "AnimMoveStop").Ev(-1, "AnimRun").Build();
             Kit.EnableSpecial(p, Kit.Attack(orig, engulf, cooldown: 0f, rangeInner: 25f, rangeOuter: 72.200005f), charge: 6f);
-            Strike.Feet(p, voice10, nodeY: 12f);
+            Strike.Feet(p, mark, nodeY: 12f);
         }
 
         /// <summary>The King: a slam that also lands a quake, and as its special the
@@ -467,7 +467,7 @@ namespace CrawlFurther.Content.Ghosts
             List<AttackData> l = Kit.Attacks(p);
             AttackData orig = l[0];
             UnityEngine.Object voice = Kit.Voice(p);
-            int voice156 = Strike.Mark(p);
+            int mark = Strike.Mark(p);
             int e = Kit.AddEffect(p, KingSlam, true, true, 27.3f, 11.7f);
             int rainHit = Kit.AddEffect(p, KingQuake, false, false, 44.199997f, 0f);
             l.Clear();
@@ -482,7 +482,7 @@ namespace CrawlFurther.Content.Ghosts
                 .EvO(4, "AnimSound", voice, 0f)
                 .Ev(-1, "AnimRun").Build();
             Kit.EnableSpecial(p, Kit.Attack(orig, spec, cooldown: 0f, rangeInner: 20f, rangeOuter: 100f), charge: 7f);
-            Strike.Feet(p, voice156, nodeY: 15.599999f);
+            Strike.Feet(p, mark, nodeY: 15.599999f);
         }
 
         /// <summary>Marks a fused blob body.</summary>
@@ -610,13 +610,13 @@ namespace CrawlFurther.Content.Ghosts
             {
                 exAtlas atlas = custom != null ? custom.atlas : PlayerAtlas(fsh,
                     ren != null ? ren.sharedMaterial : null, ghost.name);
-                string sofs = "ModGhost" + form + "_" + ghost.name + "_" + (lookKey != null ? s_formPrefabs.Count + "_" : "");
+                string prefix = "ModGhost" + form + "_" + ghost.name + "_" + (lookKey != null ? s_formPrefabs.Count + "_" : "");
                 exSpriteAnimClip clip = Retarget(SpriteSheets.MakeClip(fsh, "Spawn",
-                    R.Get<exSpriteAnimClip>(p, "m_animationSpawn"), sofs + "Spawn"), atlas);
+                    R.Get<exSpriteAnimClip>(p, "m_animationSpawn"), prefix + "Spawn"), atlas);
                 exSpriteAnimClip idle = Retarget(SpriteSheets.MakeClip(fsh, "Idle",
-                    R.Get<exSpriteAnimClip>(p, "m_animationIdle"), sofs + "Idle"), atlas);
+                    R.Get<exSpriteAnimClip>(p, "m_animationIdle"), prefix + "Idle"), atlas);
                 exSpriteAnimClip run = Retarget(SpriteSheets.MakeClip(fsh, "Run",
-                    R.Get<exSpriteAnimClip>(p, "m_animationRun"), sofs + "Run"), atlas);
+                    R.Get<exSpriteAnimClip>(p, "m_animationRun"), prefix + "Run"), atlas);
                 if (clip != null)
                 {
                     clip.wrapMode = WrapMode.Once;
@@ -647,11 +647,11 @@ namespace CrawlFurther.Content.Ghosts
                 }
                 switch (form)
                 {
-                    case GhostForm.Poltergeist: ArmPoltergeist(p, fsh, atlas, sofs); break;
-                    case GhostForm.Banshee: GhostFodder.ArmAbility(p, fsh, atlas, sofs, "Wail", 3, 5f); break;
-                    case GhostForm.Kindler: GhostFodder.ArmAbility(p, fsh, atlas, sofs, "Ignite", 3, 1.5f); break;
-                    case GhostForm.Mason: GhostFodder.ArmAbility(p, fsh, atlas, sofs, "Rouse", 3, 4f); break;
-                    case GhostForm.Hexer: GhostFodder.ArmHexer(p, fsh, atlas, sofs); break;
+                    case GhostForm.Poltergeist: ArmPoltergeist(p, fsh, atlas, prefix); break;
+                    case GhostForm.Banshee: GhostFodder.ArmAbility(p, fsh, atlas, prefix, "Wail", 3, 5f); break;
+                    case GhostForm.Kindler: GhostFodder.ArmAbility(p, fsh, atlas, prefix, "Ignite", 3, 1.5f); break;
+                    case GhostForm.Mason: GhostFodder.ArmAbility(p, fsh, atlas, prefix, "Rouse", 3, 4f); break;
+                    case GhostForm.Hexer: GhostFodder.ArmHexer(p, fsh, atlas, prefix); break;
                 }
             }
             catch (Exception e)
@@ -711,12 +711,12 @@ namespace CrawlFurther.Content.Ghosts
             int e = Kit.AddEffect(p, HexBolt, false, false, 12f, -1f);
             exSpriteAnimClip c = Retarget(new ClipBuilder(fsh, "Throw", pre + "Throw").Once()
                 .Ev(ThrowRelease, "AnimAttack", e, 0f).Ev(-1, "AnimRun").Build(), atlas);
-            AttackData az = Kit.Attack(Kit.Attacks(MonsterFactory.FindVanilla("EnemySkeletonMage"))[0], c,
+            AttackData attack = Kit.Attack(Kit.Attacks(MonsterFactory.FindVanilla("EnemySkeletonMage"))[0], c,
                 cooldown: 1.8f, rangeInner: 40f, rangeOuter: FuseRange);
-            az.m_sound = null;
+            attack.m_sound = null;
             List<AttackData> l = Kit.Attacks(p);
             l.Clear();
-            l.Add(az);
+            l.Add(attack);
         }
 
         #endregion
