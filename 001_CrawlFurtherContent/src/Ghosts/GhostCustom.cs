@@ -396,18 +396,18 @@ namespace CrawlFurther.Content.Ghosts
             var tpx = Pixels(trails);
             var fpx = Pixels(frames);
             SheetAnim fa = frames.Anim(tier == SlotTier.Gold ? "Gold" : "Silver");
-            SheetAnim boy = body.Anim(ShapeTable[l[Shape], 0] + "Idle");
+            SheetAnim bodyAnim = body.Anim(ShapeTable[l[Shape], 0] + "Idle");
             SheetAnim eye = eyes.Anim(EyesTable[l[Eyes], 0]);
             SheetAnim tra = trails.Anim(TrailTable[l[Trail], 0]);
-            if (bpx == null || epx == null || tpx == null || fpx == null || fa == null || boy == null) return null;
+            if (bpx == null || epx == null || tpx == null || fpx == null || fa == null || bodyAnim == null) return null;
 
             int ox = WinX[l[Shape]], oy = WinY[l[Shape]];
             var all = new List<Color32[]>();
             for (int k = 0; k < 4; k++)
             {
                 // Four of the Idle frames
-                int srcFrame = Mathf.Min(boy.frames.Length - 1, k * 3 / 2);
-                Color32[] over = ComposeFrame(body, bpx, boy.frames[srcFrame], eyes, epx, eye,
+                int srcFrame = Mathf.Min(bodyAnim.frames.Length - 1, k * 3 / 2);
+                Color32[] over = ComposeFrame(body, bpx, bodyAnim.frames[srcFrame], eyes, epx, eye,
                                               trails, tpx, tra, srcFrame, l[Colour]);
                 var o = new Color32[29 * 24];
                 for (int y = 0; y < 24; y++)
@@ -534,9 +534,9 @@ namespace CrawlFurther.Content.Ghosts
 
         public static exSpriteAnimClip PreviewClip(int playerId)
         {
-            int boy; SlotTier tier = SlotTier.Silver;
-            if (GhostPack.Chosen.TryGetValue(playerId, out boy) && boy >= 0 && boy < GhostPack.Forms.Count
-                && GhostPack.Forms[boy].tier == SlotTier.Gold) tier = SlotTier.Gold;
+            int form; SlotTier tier = SlotTier.Silver;
+            if (GhostPack.Chosen.TryGetValue(playerId, out form) && form >= 0 && form < GhostPack.Forms.Count
+                && GhostPack.Forms[form].tier == SlotTier.Gold) tier = SlotTier.Gold;
             return PortraitClip(playerId, tier);
         }
 
@@ -601,7 +601,7 @@ namespace CrawlFurther.Content.Ghosts
             // Pruning keeps every equipped look (2 tiers x 4 players) and releases
             // a composed look that nothing references
             Prune();
-            var boysKept = new List<SpriteSheet>();
+            var bodiesKept = new List<SpriteSheet>();
             var portsKept = new List<SpriteSheet>();
             var clipsKept = new List<exSpriteAnimClip>();
             {
@@ -612,13 +612,13 @@ namespace CrawlFurther.Content.Ghosts
                         var pc = PortraitClip(p, (SlotTier)t);
                         if (pc != null) clipsKept.Add(pc);
                         if (pc == null || sh == null) { bad("custom ghost P" + (p + 1) + " " + (SlotTier)t + " look failed to compose"); continue; }
-                        boysKept.Add(sh);
+                        bodiesKept.Add(sh);
                         SpriteSheet psh;
                         if (s_portraits.TryGetValue(((SlotTier)t) + "_" + Key(Look(p, (SlotTier)t)), out psh)) portsKept.Add(psh);
                     }
                 ComposePortrait(SlotTier.Silver, new[] { 5, 2, 4, 2 });   // a look nothing wears
                 Prune();
-                foreach (var sh in boysKept)
+                foreach (var sh in bodiesKept)
                     if (!s_bodies.ContainsValue(sh) || sh.atlas == null || sh.atlas.texture == null) bad("prune dropped a stored ghost body " + sh.id);
                 foreach (var sh in portsKept)
                     if (!s_portraits.ContainsValue(sh) || sh.atlas == null || sh.atlas.texture == null) bad("prune dropped a stored ghost portrait " + sh.id);
