@@ -365,7 +365,7 @@ namespace CrawlFurther.Content.Ghosts
                 }
                 segs.Add(new SheetAnim { name = anim, frames = idx, durations = src.durations });
             }
-            done = Pack("GhostLook_" + key, all, 54, 50, 8, segs.ToArray());
+            done = Pack("GhostLook_" + key, all, CW, CH, 8, segs.ToArray());
             s_bodies[key] = done;
             Plugin.Log.LogInfo("Ghost look composed: " + Summary(l));
             return done;
@@ -605,7 +605,7 @@ namespace CrawlFurther.Content.Ghosts
             var portsKept = new List<SpriteSheet>();
             var clipsKept = new List<exSpriteAnimClip>();
             {
-                for (int p = 0; p < 4; p++)
+                for (int p = 0; p < Players; p++)
                     for (int t = 1; t <= 2; t++)
                     {
                         var sh = BodySheet(p, (SlotTier)t);
