@@ -327,9 +327,9 @@ namespace CrawlFurther.Content.Ghosts
         private static void Prefix(DamageInfo damage)
         {
             if (damage == null || damage.m_source == null || damage.m_amount <= 0f) return;
-            GameObject victim = damage.m_source.m_sourceOwner;
-            if (victim == null) return;
-            ThrallMark tm = victim.GetComponent<ThrallMark>();
+            GameObject dealer = damage.m_source.m_sourceOwner;
+            if (dealer == null) return;
+            ThrallMark tm = dealer.GetComponent<ThrallMark>();
             if (tm != null && tm.Live) damage.m_amount *= 0.6f;
         }
 
