@@ -72,7 +72,7 @@ namespace CrawlFurther.Content.Ghosts
             float s = Mathf.Clamp01((m_t - m_delay) / 0.35f);
             Vector2 p = Vector2.Lerp(m_from, m_to, s) + new Vector2(0f, Mathf.Sin(s * Mathf.PI) * 10f);
             transform.position = new Vector3(p.x, p.y, transform.position.z);
-            if (m_t > 20f || !SystemLevel.GetInCurrentRoom(m_to) || m_owner == null || !m_owner.IsActive)
+            if (m_t > GhostSlots.OrbLife || !SystemLevel.GetInCurrentRoom(m_to) || m_owner == null || !m_owner.IsActive)
             {
                 End();
                 return;
@@ -87,7 +87,7 @@ namespace CrawlFurther.Content.Ghosts
             Player pl = go != null ? go.GetComponent<Player>() : null;
             if (pl == null || !ModUtil.IsGhost(pl)) return; // only the owner's ghost can pick it up
             Vector2 d = (Vector2)go.transform.position - m_to;
-            if (Mathf.Abs(d.x) < 9f && d.y > -9f && d.y < 17f)
+            if (Mathf.Abs(d.x) < GhostSlots.OrbReach && d.y > -GhostSlots.OrbReach && d.y < 17f)
             {
                 GhostSlots.Collect(m_owner, m_to);
                 End();
@@ -124,8 +124,8 @@ namespace CrawlFurther.Content.Ghosts
                 m_origMax = R.Get<float>(h, "m_healthMaxFinal");
                 if (m_origMax > 0f)
                 {
-                    R.Set(h, "m_healthMaxFinal", m_origMax * 1.3f);
-                    R.Set(h, "m_healthCurrent", m_origMax * 1.3f);
+                    R.Set(h, "m_healthMaxFinal", m_origMax * GhostSlots.AscendHealth);
+                    R.Set(h, "m_healthCurrent", m_origMax * GhostSlots.AscendHealth);
                 }
             }
             m_spr = GetComponent<exSprite>();
@@ -280,7 +280,7 @@ namespace CrawlFurther.Content.Ghosts
                     go.SendMessage("MsgCollectEctoplasm", new MsgParams { m_float = 1f },
                         SendMessageOptions.DontRequireReceiver);
             }
-            else p.OnEctoplasmCollected(2f);
+            else p.OnEctoplasmCollected(GhostSlots.ThrallBurstEcto);
         }
 
         private void OnDisable()
@@ -330,7 +330,7 @@ namespace CrawlFurther.Content.Ghosts
             GameObject dealer = damage.m_source.m_sourceOwner;
             if (dealer == null) return;
             ThrallMark tm = dealer.GetComponent<ThrallMark>();
-            if (tm != null && tm.Live) damage.m_amount *= 0.6f;
+            if (tm != null && tm.Live) damage.m_amount *= GhostSlots.ThrallDamage;
         }
 
         // A hit landed by an ascended silver ghost throws a spark.
@@ -370,8 +370,8 @@ namespace CrawlFurther.Content.Ghosts
             if (s_queued(__instance) == null) return; // only when a max-health change is about to be resolved
             SilverAscended asc = __instance.GetComponent<SilverAscended>();
             ThrallMark tm = __instance.GetComponent<ThrallMark>();
-            if (asc != null && asc.On) { __state.mult = 1.3f; __state.asc = asc; }
-            else if (tm != null && tm.Halved) { __state.mult = 0.5f; __state.tm = tm; }
+            if (asc != null && asc.On) { __state.mult = GhostSlots.AscendHealth; __state.asc = asc; }
+            else if (tm != null && tm.Halved) { __state.mult = GhostSlots.ThrallMaxHealth; __state.tm = tm; }
             else return;
             __state.max = s_max(__instance);
             __state.cur = s_cur(__instance);
