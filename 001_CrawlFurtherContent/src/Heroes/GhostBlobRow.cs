@@ -209,14 +209,14 @@ namespace CrawlFurther.Content.Heroes
         private void Lay()
         {
             exSprite[] plates = R.Get<exSprite[]>(m_panel, "m_monsters");
-            GameObject parent = ((exSpriteBase)plates[0]).transform.parent.gameObject;
+            GameObject parent = plates[0].transform.parent.gameObject;
             while (m_boxes.Count < m_entries.Count)
             {
                 // New boxes are built from the first plate's parent and start at the origin; their
                 // positions are set in the loop below.
                 BoxView b = BoxView.Create(parent, m_root.transform, "Blob" + m_boxes.Count, Vector3.zero, Scale);
                 m_boxes.Add(b);
-                m_baseScale.Add(b.img != null ? ((exSpriteBase)b.img).scale : Vector2.one);
+                m_baseScale.Add(b.img != null ? b.img.scale : Vector2.one);
             }
             for (int i = 0; i < m_boxes.Count; i++)
             {
@@ -268,14 +268,14 @@ namespace CrawlFurther.Content.Heroes
         {
             exSprite img = m_boxes[i].img;
             if (img == null) return false;
-            Vector2 was = ((exSpriteBase)img).scale;
+            Vector2 was = img.scale;
             // Keeps the sign of the current scale so that mirrored images stay mirrored, and
             // applies k to the magnitude of the base scale.
             Vector2 lift = new Vector2(Mathf.Sign(was.x) * Mathf.Abs(m_baseScale[i].x) * k,
                                        Mathf.Sign(was.y) * Mathf.Abs(m_baseScale[i].y) * k);
             // Returns false when the change is negligible, so callers know nothing changed.
             if ((lift - was).sqrMagnitude < 1e-6f) return false;
-            ((exSpriteBase)img).scale = lift;
+            img.scale = lift;
             return true;
         }
         private static float Fit(params exSpriteAnimClip[] clips)
