@@ -299,12 +299,12 @@ namespace CrawlFurther.Content.Heroes
         {
             if (atlas == null || atlas.elements == null || index < 0 || index >= atlas.elements.Length) return Vector2.zero;
             exAtlas.Element e = atlas.elements[index];
-            Vector2[] hit;
+            Vector2[] cache;
             // One cache slot per atlas element; a slot of zero means not yet measured, so an
             // element that really measures zero is measured again on every call.
-            if (!s_artSize.TryGetValue(atlas, out hit)) s_artSize[atlas] = hit = new Vector2[atlas.elements.Length];
-            if (hit[index] != Vector2.zero) return hit[index];
-            Vector2 px = new Vector2(e.trimRect.width, e.trimRect.height);
+            if (!s_artSize.TryGetValue(atlas, out cache)) s_artSize[atlas] = cache = new Vector2[atlas.elements.Length];
+            if (cache[index] != Vector2.zero) return cache[index];
+            Vector2 size = new Vector2(e.trimRect.width, e.trimRect.height);
             Texture2D tex = atlas.texture;
             // Only untrimmed, unrotated elements are scanned for visible pixels; all others use
             // the size of their trim rectangle.
@@ -316,19 +316,19 @@ namespace CrawlFurther.Content.Heroes
                 {
                     int x = Mathf.RoundToInt(e.coords.x * tex.width), y = Mathf.RoundToInt(e.coords.y * tex.height);
                     int w = Mathf.RoundToInt(e.coords.width * tex.width), h = Mathf.RoundToInt(e.coords.height * tex.height);
-                    Color[] px2 = tex.GetPixels(x, y, w, h);
-                    int l = w, r = h, lo = -1, hi = -1;
-                    // Finds the bounds of pixels with alpha above zero: l and lo are the lowest
-                    // and highest columns, r and hi the lowest and highest rows. Columns 3 to 10
+                    Color[] pixels = tex.GetPixels(x, y, w, h);
+                    int minX = w, minY = h, maxX = -1, maxY = -1;
+                    // Finds the bounds of pixels with alpha above zero: minX and maxX are the lowest
+                    // and highest columns, minY and maxY the lowest and highest rows. Columns 3 to 10
                     // and rows 2 to 5 give a size of 8x4.
-                    for (int j = 0; j < h; j++) for (int k = 0; k < w; k++) if (px2[j * w + k].a > 0f)
-                    { l = Mathf.Min(l, k); lo = Mathf.Max(lo, k); r = Mathf.Min(r, j); hi = Mathf.Max(hi, j); }
-                    if (lo >= 0) px = new Vector2(lo - l + 1, hi - r + 1);
+                    for (int j = 0; j < h; j++) for (int k = 0; k < w; k++) if (pixels[j * w + k].a > 0f)
+                    { minX = Mathf.Min(minX, k); maxX = Mathf.Max(maxX, k); minY = Mathf.Min(minY, j); maxY = Mathf.Max(maxY, j); }
+                    if (maxX >= 0) size = new Vector2(maxX - minX + 1, maxY - minY + 1);
                 }
                 catch { }
             }
-            hit[index] = px;
-            return px;
+            cache[index] = size;
+            return size;
         }
         /// <summary>
         /// A choice that is null or not in the list gives an index of -1, which is raised to 0, so
