@@ -628,8 +628,7 @@ namespace CrawlFurther.Content.Heroes
 
         static Color32 Recolour(Color32 p, Color32[][] pal)
         {
-            byte r = p.r;
-            if (r != 254 || p.g < 1 || p.g > 7) return p;
+            if (p.r != 254 || p.g < 1 || p.g > 7) return p;
             var blk = pal[p.g];
             if (blk == null || p.b < 1 || p.b > blk.Length) return p;   // unknown marker kind: keep
             var c = blk[p.b - 1];
