@@ -1065,18 +1065,18 @@ namespace CrawlFurther.Content.Heroes
             foreach (var id in new[] { "HeroCustomSilver", "HeroCustomGold" })
                 if (SpriteSheets.Get(id) == null || !SpriteSheets.Get(id).Has("Idle"))
                     bad("custom hero: slot portrait " + id + " missing");
-            int bad2 = 0;
+            int unloaded = 0;
             foreach (var items in new[] { Weapons, Spells })
                 foreach (var p in items)
                 {
-                    if (!p.Available) { bad2++; Plugin.Log.LogWarning("HeroCustom: pick not loaded: " + p.id); }
+                    if (!p.Available) { unloaded++; Plugin.Log.LogWarning("HeroCustom: pick not loaded: " + p.id); }
                     if (p.debuff.vit > 0 || p.debuff.str > 0 || p.debuff.dex > 0) bad("custom hero: " + p.id + " has a positive debuff");
                     if (p.id != "" && p.debuff.IsEmpty) bad("custom hero: " + p.id + " costs nothing");
                     foreach (var tx in new[] { p.name, p.text, p.DebuffText })
                         if (tx != null && tx.IndexOfAny(new[] { '%', '{', '}', '|', '~', '[' }) >= 0)
                             bad("custom hero: text of " + p.id + " has a special character: " + tx);
                 }
-            if (bad2 > 0) bad("custom hero: " + bad2 + " weapon/spell pick(s) not loaded (see log)");
+            if (unloaded > 0) bad("custom hero: " + unloaded + " weapon/spell pick(s) not loaded (see log)");
             foreach (var def in WeaponPack.Defs)
                 if (!s_modWeapons.ContainsKey(def.id)) bad("custom hero: mod weapon " + def.id + " has no debuff entry (uses the cost rule)");
             foreach (var key in ItemPack.Built.Keys)
