@@ -185,10 +185,10 @@ namespace CrawlFurther.Content.Items
             {
                 if (R.Get<bool>(__instance, "m_ignited")) return false;
                 R.Set(__instance, "m_ignited", true);
-                DamageSource ds = FxFactory.SourceOf(((Component)__instance).gameObject) ?? by;
+                DamageSource ds = FxFactory.SourceOf(__instance.gameObject) ?? by;
                 FxFactory.SpawnOwned(ItemPack2.HeroWaxFire, __instance.Pos, ds, 0f);
                 Registered<WaxPuddleFx>.All.Remove(__instance);
-                SystemPool.Despawn(((Component)__instance).gameObject);
+                SystemPool.Despawn(__instance.gameObject);
                 return false;
             }
             catch (Exception e) { Plugin.Log.LogWarning("Hero wax ignite: " + e.Message); return true; }
