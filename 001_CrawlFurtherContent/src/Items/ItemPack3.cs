@@ -176,10 +176,10 @@ namespace CrawlFurther.Content.Items {
                 customize = Passive(pu => WantedPoster = pu) },
             new ItemDef { id = "ArtifactIronBoots", cloneFrom = "ArtifactThornOfWrath", cost = 30f, group = Artifacts, name = "Iron Boots",
                 description = "No more knockback, but you move slower", bubbleArt = "IconIronBootsBubble", hudArt = "IconIronBootsHud",
-                customize = Passive(pu => IronBoots = pu, Mul((PlayerModifier.eType)2, 0.92f)) },
+                customize = Passive(pu => IronBoots = pu, Mul(PlayerModifier.eType.MoveSpeed, 0.92f)) },
             new ItemDef { id = "ArtifactSkeletonKey", cloneFrom = "ArtifactThornOfWrath", cost = 0f, group = "", name = "Skeleton Key",
                 description = "A key that fits no door you have seen. Deal more damage", bubbleArt = "IconSkeletonKeyBubble", hudArt = "IconSkeletonKeyHud",
-                customize = Passive(pu => SkeletonKey = pu, Mul((PlayerModifier.eType)8, 1.1f), Mul((PlayerModifier.eType)19, 1.1f)) },
+                customize = Passive(pu => SkeletonKey = pu, Mul(PlayerModifier.eType.Damage, 1.1f), Mul(PlayerModifier.eType.AttackSpeed, 1.1f)) },
             new ItemDef { id = "ArtifactGildedHeart", cloneFrom = "ArtifactThornOfWrath", cost = 0f, group = "", name = "Gilded Heart",
                 description = "Raises every stat and heals you as each fight starts", bubbleArt = "IconGildedHeartBubble", hudArt = "IconGildedHeartHud",
                 customize = (go, pu) => {
