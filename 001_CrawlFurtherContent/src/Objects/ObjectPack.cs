@@ -52,8 +52,8 @@ namespace CrawlFurther.Content.Objects
 
         internal const string WardSource = "modobjward";
 
-        private const PlayerModifier.eType ModDamage = (PlayerModifier.eType)8;
-        private const PlayerModifier.eType ModResist = (PlayerModifier.eType)24;
+        private const PlayerModifier.eType ModDamage = PlayerModifier.eType.Damage;
+        private const PlayerModifier.eType ModResist = PlayerModifier.eType.DamageResistance;
 
         public static void Register()
         {
