@@ -75,7 +75,7 @@ namespace CrawlFurther.Content.Objects
             Status goo = FxFactory.GetStatus("StatusLavaSteveGoo");
             Status dazed = FxFactory.GetStatus("StatusDizzy");
             Hook = FxKit.Projectile("ModObjHook", "DFXTrapProjectile1", "FxObjHook", "Fly",
-                210f, 208f / 546f, 0.4f, 0.05f, null, 1f, 0f, 0f, true, true);
+                210f, 208f / 546f, HookDamage, 0.05f, null, 1f, 0f, 0f, true, true);
             if (Hook != null)
             {
                 FxFactory.StripChildren(Hook);
@@ -94,7 +94,7 @@ namespace CrawlFurther.Content.Objects
                 }
             }
             Steam = FxKit.TimedHit("ModObjSteam", "TrollGroundPoundBigShockwave",
-                "FxObjSteam", "Blast", 1, 5, 0.6f, 1.8f);
+                "FxObjSteam", "Blast", 1, 5, SteamDamage, SteamKnock);
             if (Steam != null)
             {
                 Strike.Ground(Steam, "FxObjSteam", 4, 15, 36f, 10f);
@@ -123,7 +123,7 @@ namespace CrawlFurther.Content.Objects
                 FxFactory.Reskin(TarGlob, glob, tar);
                 FxFactory.SetEffect(TarGlob, true, 0f, 0f, 0f, TarPool, null, null, null, false);
                 FxFactory.SetMotion(TarGlob, 180f, 20f, 8f, null, 50f, 0f, true, 0.2f, true, -1f);
-                FxFactory.SetDamage(TarGlob, 0.4f, -1f, 0.2f, null, -1f, -1f, true, null, true);
+                FxFactory.SetDamage(TarGlob, TarDamage, -1f, 0.2f, null, -1f, -1f, true, null, true);
                 FxFactory.SetContacts(TarGlob, true, TarPool, false);
                 Strike.ArtAt(TarGlob, "FxObjTar", 16, 13);
                 FxKit.NoTint(TarGlob);
@@ -133,23 +133,23 @@ namespace CrawlFurther.Content.Objects
             if (PendHit != null)
             {
                 FxFactory.SetEffect(PendHit, false, 0.22f, 0f, 0f, null, null, false, null, false);
-                FxFactory.SetDamage(PendHit, 1f, 0f, 0.9f, null, -1f, -1f, true, true, true);
+                FxFactory.SetDamage(PendHit, PendDamage, 0f, 0.9f, null, -1f, -1f, true, true, true);
                 Strike.HitBox(PendHit, 24f, 8f, 0f, 0f);   // the swing reach
             }
             // a rune plate: the charge plays first, then a ring of fire
             // bursts out and hurts what is close
             RuneBurst = FxKit.TimedHit("ModObjRuneBurst", "TrollGroundPoundBigShockwave",
-                "FxObjRune", "Burst", 1, 4, 1.2f, 0.8f);
+                "FxObjRune", "Burst", 1, 4, RuneDamage, 0.8f);
             if (RuneBurst != null) Strike.Ground(RuneBurst, "FxObjRune", 22, 14, 36f, 16f);
             RuneCharge = FxKit.Inert("ModObjRuneCharge", "FxObjRune", "Charge", true,
                 0f, RuneBurst, null);
             if (RuneCharge != null) Strike.ArtAt(RuneCharge, "FxObjRune", 22, 14);
             // the toll bell's wave
             TollWave = FxKit.TimedHit("ModObjTollWave", "TrollGroundPoundBigShockwave",
-                "FxObjToll", "Wave", 1, 5, 0.3f, 0.4f, dazed);
+                "FxObjToll", "Wave", 1, 5, TollDamage, 0.4f, dazed);
             if (TollWave != null) Strike.Ground(TollWave, "FxObjToll", 36, 18, 60f, 28f);
             Dart = FxKit.Projectile("ModObjDart", "DFXTrapProjectile1", "FxObjDart", "Fly",
-                190f, 0.9f, 0.6f, 0.2f, null, 1f, 0f, 0f, true, true);
+                190f, 0.9f, DartDamage, 0.2f, null, 1f, 0f, 0f, true, true);
             if (Dart != null)
             {
                 FxFactory.StripChildren(Dart);
@@ -305,11 +305,11 @@ namespace CrawlFurther.Content.Objects
                 {
                     u.obj.Play("Snap");
                     u.obj.Spent();
-                    u.Hurt(0.5f, false);
+                    u.Hurt(SnareDamage, false);
                     u.Status(ModStatus.Root ?? FxFactory.GetStatus("StatusStuckToFloor"), "modobjsnare");
                     // after the catch: 6s sprung, then it resets
                     ModObject snare = u.obj;
-                    snare.After(6f, () => snare.Rearm("Reset"));
+                    snare.After(SnareRearm, () => snare.Rearm("Reset"));
                 },
             };
             snareDef.once.Add("Snap");
@@ -345,7 +345,7 @@ namespace CrawlFurther.Content.Objects
                 bodySize = new Vector2(14f, 5f),
                 spawn = new ObjSpawn { weight = 9f, minFloor = 2,
                     rooms = ObjRoom.Chapel, place = ObjPlace.Open },
-                onUse = u => ObjectKit.Run(HealOverTime(u.Body, 3f, 6f)),
+                onUse = u => ObjectKit.Run(HealOverTime(u.Body, SpringHeal, SpringTime)),
             };
             yield return new ObjectDef
             {
@@ -383,7 +383,7 @@ namespace CrawlFurther.Content.Objects
                 vault = "A wayside shrine. One coin, one blessing",
                 tip1 = "Pay gold to take less damage",
                 tip2 = "Lasts into your next fight",
-                users = ObjUser.Hero, actionText = "PRAY", uses = 1, costGold = 30,
+                users = ObjUser.Hero, actionText = "PRAY", uses = 1, costGold = WardCost,
                 useSound = "SoundPropActivate", useBox = new Vector2(30f, 22f),
                 bodySize = new Vector2(12f, 4f),
                 spawn = new ObjSpawn { weight = 6f, minFloor = 2,
