@@ -1962,7 +1962,7 @@ namespace CrawlFurther.Content.Objects
                 tip1 = "Toss in gold. Now and then a wish comes true",
                 tip2 = "A wish heals you, or pays gold if unhurt",
                 kind = ObjKind.ActionProp, users = ObjUser.Hero, actionText = "TOSS COIN",
-                uses = 10, cooldown = DiscoBeat, costGold = 1, bounce = false,
+                uses = WellTosses, cooldown = DiscoBeat, costGold = 1, bounce = false,
                 useSound = "SoundStoreTeleportUpFlipCoin",
                 once = new HashSet<string> { "Wish" },
                 then = new Dictionary<string, string> { { "Wish", "Idle" } },
