@@ -70,7 +70,7 @@ namespace CrawlFurther.Content.Secrets
             ChainLink = FxKit.Visual("ModGoldChainLink", "FxGiltChain", "Link", true);
             if (ChainLink != null)
             {
-                FxFactory.SetEffect(ChainLink, false, 0f, 0f, 0f, null, null, false, (float?)null, true);
+                FxFactory.SetEffect(ChainLink, false, 0f, 0f, 0f, null, null, false, null, true);
                 Strike.ArtAt(ChainLink, "FxGiltChain", 4, 3);
             }
             Clank = FxKit.Visual("ModGoldClank", "FxGiltClank", "Play", false, 0f);
@@ -98,7 +98,7 @@ namespace CrawlFurther.Content.Secrets
             if (MoltenGlob != null)
             {
                 Strike.ArtAt(MoltenGlob, "FxGiltMolten", 7, 16);
-                FxFactory.SetEffect(MoltenGlob, false, 0.7f, 0f, 0f, MoltenPool, null, (bool?)null, (float?)null, false);
+                FxFactory.SetEffect(MoltenGlob, false, 0.7f, 0f, 0f, MoltenPool, null, null, null, false);
                 FxFactory.SetContacts(MoltenGlob, true, MoltenPool, false);
             }
 
@@ -123,7 +123,7 @@ namespace CrawlFurther.Content.Secrets
             Strike.Ground(Kneel, "FxGiltKneel", 24, 12, 30f, 13f);
 
             Jewel = FxKit.Visual("ModGoldJewel", "FxGiltJewel", "Orbit", true, 0f);
-            if (Jewel != null) { FxFactory.SetEffect(Jewel, false, 0f, 0f, 0f, null, null, false, (float?)null, false); Strike.ArtAt(Jewel, "FxGiltJewel", 12, 9); }
+            if (Jewel != null) { FxFactory.SetEffect(Jewel, false, 0f, 0f, 0f, null, null, false, null, false); Strike.ArtAt(Jewel, "FxGiltJewel", 12, 9); }
             JewelBreak = FxKit.Visual("ModGoldJewelBreak", "FxGiltJewel", "Break", false, 0f);
             Strike.ArtAt(JewelBreak, "FxGiltJewel", 12, 9); // the same frame as the orbit, so the break starts where it ended
             Shard = FxKit.Projectile("ModGoldShard", "DFX_skelMageNewProjectile", "FxGiltShard", "Fly", 210f, 0.7f, 0.5f, 0.3f, null, 1f, 0f, 0f, true, true);
