@@ -216,11 +216,11 @@ namespace CrawlFurther.Content.Secrets {
       Object voice = Kit.Voice(p);
       int feet = Strike.Mark(p);
       int bite = Kit.AddEffect(p, GoldFx.WyrmMaul, true, true, 24f, 7f, 0f);
-      List<int> fruit = new List<int>();
-      // Three globs are aimed at -18, 0.01 and 18. fruit[1], the middle one, is also the glob that
+      List<int> globs = new List<int>();
+      // Three globs are aimed at -18, 0.01 and 18. globs[1], the middle one, is also the glob that
       // the third maul spits.
       foreach (float dir in new[] { -18f, 0.01f, 18f })
-        fruit.Add(Kit.AddEffect(p, GoldFx.MoltenGlob, false, false, 25f, 1f, dir));
+        globs.Add(Kit.AddEffect(p, GoldFx.MoltenGlob, false, false, 25f, 1f, dir));
       AttackData a1 = Kit.Attack(strike,
         Kit.Melee(sh, "Maul", "ModGoldWyrmMaul", voice, 3, bite, 50f).Build(),
         0.45f, 14f, 38f);
@@ -228,12 +228,12 @@ namespace CrawlFurther.Content.Secrets {
         Kit.Melee(sh, "Maul", "ModGoldWyrmMaul2", null, 3, bite, 60f).Speed(1.1f).Build(),
         0.45f, 14f, 40f);
       AttackData a3 = Kit.Attack(strike,
-        Kit.Melee(sh, "Maul", "ModGoldWyrmSpit", voice, 3, bite, 90f).Speed(0.9f).Ev(4, "AnimAttack", fruit[1], 0f).Build(),
+        Kit.Melee(sh, "Maul", "ModGoldWyrmSpit", voice, 3, bite, 90f).Speed(0.9f).Ev(4, "AnimAttack", globs[1], 0f).Build(),
         2.1f, 14f, 54f);
       ClipBuilder sp = Cast(sh, "Breath", "ModGoldWyrmBreath", 4);
       // The breath fires all three globs on the release frame, offset by i times 0.05, so 0, 0.05
       // and 0.1.
-      for (int i = 0; i < fruit.Count; i++) sp.Ev(4, "AnimAttack", fruit[i], i * 0.05f);
+      for (int i = 0; i < globs.Count; i++) sp.Ev(4, "AnimAttack", globs[i], i * 0.05f);
       sp.EvO(4, "AnimSound", voice, 0f).Ev(-1, "AnimRun");
       kit.Clear();
       kit.Add(a1);
@@ -258,15 +258,15 @@ namespace CrawlFurther.Content.Secrets {
       s1.Ev(4, "AnimAttack", quake, 0f);
       AttackData a1 = Kit.Attack(slam, s1.Build(), 0.5f, 14f, 36f);
       // the rumble adds a second, wider quake
-      int q45 = Kit.AddEffect(p, GoldFx.Quake, false, false, 44f, 0.01f, 0f);
+      int wideQuake = Kit.AddEffect(p, GoldFx.Quake, false, false, 44f, 0.01f, 0f);
       AttackData a2 = Kit.Attack(slam,
         Kit.Melee(sh, "Slam", "ModGoldVaultSlam2", null, 4, hit, 25f).Speed(1.1f)
           .Ev(4, "AnimAttack", quake, 0f).Build(),
         0.5f, 14f, 38f);
-      // The rumble fires quake on frame 4, then the wider q45 on frame 5 with a 0.1 offset.
+      // The rumble fires quake on frame 4, then wideQuake on frame 5 with a 0.1 offset.
       AttackData a3 = Kit.Attack(slam,
         Kit.Melee(sh, "Slam", "ModGoldVaultRumble", voice, 4, hit, 30f).Speed(0.85f)
-          .Ev(4, "AnimAttack", quake, 0f).Ev(5, "AnimAttack", q45, 0.1f).Build(),
+          .Ev(4, "AnimAttack", quake, 0f).Ev(5, "AnimAttack", wideQuake, 0.1f).Build(),
         2.4f, 14f, 60f);
       // This clip sends a GoldPayout event instead of AnimAttack, so it uses no effect index.
       AttackData jackpot = Kit.Attack(payout,
@@ -297,7 +297,7 @@ namespace CrawlFurther.Content.Secrets {
       // dwell follows each smite one frame after the hit frame.
       int dwell = Kit.AddEffect(p, GoldFx.SmiteFx, false, false, 23f, 0.01f, 0f);
       // Kneel spawns at the monster's position and is fired only by the special.
-      int smite3 = Kit.AddEffect(p, GoldFx.Kneel, false, false, 0f, 0f, 0f, float.NaN, DamageEffectData.eSpawnPoint.MonsterPosition);
+      int kneelHit = Kit.AddEffect(p, GoldFx.Kneel, false, false, 0f, 0f, 0f, float.NaN, DamageEffectData.eSpawnPoint.MonsterPosition);
       ClipBuilder h1 = Kit.Melee(sh, "Smite", "ModGoldSovereignSmite", voice, 3, bolt, 40f);
       h1.Ev(3, "AnimAttack", dwell, 0f);
       AttackData a1 = Kit.Attack(smite, h1.Build(), 0.45f, 14f, 36f);
@@ -314,7 +314,7 @@ namespace CrawlFurther.Content.Secrets {
       AttackData kn = Kit.Attack(kneel,
         new ClipBuilder(sh, "Kneel", "ModGoldSovereignKneel").Once()
           .Ev(0, "AnimInputOff").Ev(0, "AnimMoveStop")
-          .Ev(4, "AnimAttack", smite3, 0f).EvO(4, "AnimSound", voice, 0f)
+          .Ev(4, "AnimAttack", kneelHit, 0f).EvO(4, "AnimSound", voice, 0f)
           .Ev(-1, "AnimRun")
           .Build(),
         0f, 20f, 130f, 0f);
