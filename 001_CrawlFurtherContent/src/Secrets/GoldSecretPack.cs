@@ -387,7 +387,7 @@ namespace CrawlFurther.Content.Secrets {
       Gild(go, p);
       // The cap is written by field name, and only when the object has a Health component.
       Health h = go.GetComponent<Health>();
-      if (h != null) R.Set(h, "m_maxDamagePerHit", 1.2f);
+      if (h != null) R.Set(h, "m_maxDamagePerHit", TreasurerBooks.Cap);
     }
 
     public static void Register() {
