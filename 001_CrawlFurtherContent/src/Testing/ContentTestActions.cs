@@ -59,10 +59,10 @@ namespace CrawlFurther.Content.Testing
                 if(player.IsBot) throw new TestModeException("Bots always spawn their form's default blob: pick a human player");
                 var blob = item.Value as GhostBlobDef;
                 var form = GhostPack.DefOf(player);
-                if(blob != null && !GhostBlobs.Fits(blob, (GhostFormDef)form)) throw new TestModeException("The "
+                if(blob != null && !GhostBlobs.Fits(blob, form)) throw new TestModeException("The "
                     + form.name + " ghost cannot pick " + item.Label + ": the Gleaner, Poltergeist and Binder pick their own, silver and gold pick any");
                 if(blob != null && !GhostBlobs.IsOpen(blob)) throw new TestModeException(item.Label + " is still locked: switch on Open everything on the Progress page");
-                GhostBlobs.SetPick(player.Id, (GhostFormDef)form, blob);
+                GhostBlobs.SetPick(player.Id, form, blob);
                 TestGame.BecomeGhost(player);
                 TestMode.Say("P" + (player.Id + 1) + "'s ghost spawns the " + GhostBlobs.ChoiceOf(player).name);
             });
@@ -114,7 +114,7 @@ namespace CrawlFurther.Content.Testing
                 var room = SystemLevel.GetCurrentRoom();
                 if(!TestGame.InLevel || room == null) throw new TestModeException("Start a run first");
                 if(StatuePlacement.Spawn(TestGame.BesideHero(), room.transform, (string)item.Value) == null) throw new TestModeException("The secret statues are not built");
-                TestMode.Say((string)item.Label + " statue placed beside the hero");
+                TestMode.Say(item.Label + " statue placed beside the hero");
             });
         }
 
