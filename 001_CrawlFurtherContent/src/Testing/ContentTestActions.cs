@@ -134,7 +134,7 @@ namespace CrawlFurther.Content.Testing
             for(var i = 0; i < GhostPack.Forms.Count; i++)
             {
                 var entry = GhostPack.Forms[i];
-                yield return new TestItem(entry.name, i, entry.tier == 0 ? null : "Custom slots");
+                yield return new TestItem(entry.name, i, entry.tier == CrawlFurther.Gods.SlotTier.Regular ? null : "Custom slots");
             }
         }
 
