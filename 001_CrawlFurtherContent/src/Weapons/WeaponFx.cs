@@ -330,7 +330,7 @@ namespace CrawlFurther.Content.Weapons
             SpriteSheet frost = SpriteSheets.Get("FxWpnFrostbrand");
             FrostShatter = Zone("ModWpnFrostShatter",
                 new ClipBuilder(frost, "Shatter", "ModWpnFrostShatterClip").Once(),
-                frost, .85f, 0f, .8f, 0, 2);
+                frost, WpnChill.ShatterDamage, 0f, .8f, 0, 2);
             Box(FrostShatter, 48f, 30f);
 
             MercySlash = Swipe("ModWpnMercySlash", "1HandedSwordSwipe2", "FxWpnMercyblade", "Slash",
@@ -356,12 +356,12 @@ namespace CrawlFurther.Content.Weapons
             Anchor(StarSlam, exPlane.Anchor.MiddleCenter, new Vector2(13f, 0f));
             StarWell = Zone("ModWpnStarWell",
                 new ClipBuilder(star, "Well", "ModWpnStarWellClip").Once(),
-                star, .45f, 0f, 1.2f, 6, -1, null, 0f, false);
+                star, WpnGravityFx.Implode, 0f, 1.2f, 6, -1, null, 0f, false);
             Box(StarWell, 40f, 26f);
             OnSpawn<WpnGravityFx>(StarWell, g => g.Reset());
 
             HydraShard = Shot("ModWpnHydraShard", "DFX_HeroArrow", "FxWpnHydraBow", "Shard",
-                380f, .35f, .55f, .3f, true);
+                380f, .35f, WpnSplitFx.ShardDamage, .3f, true);
             HydraArrow = Shot("ModWpnHydraArrow", "DFX_HeroArrow", "FxWpnHydraBow", "Arrow",
                 380f, .6f, 1.1f, .5f, true);
             OnSpawn<WpnSplitFx>(HydraArrow, a => a.Reset());
@@ -374,7 +374,7 @@ namespace CrawlFurther.Content.Weapons
             GuardBlock = Vis("ModWpnGuardBlock", "FxWpnBulwark", "Block");
 
             HeartBolt = Shot("ModWpnHeartBolt", "DFX_HeroArrowCrossbow", "FxWpnHeartseeker", "Bolt",
-                500f, .6f, 1.8f, .8f, true);
+                500f, .6f, WpnPierceFx.BaseDamage, .8f, true);
             // the bolt pierces the bodies it hits; walls still end its flight
             Pierce(HeartBolt);
             OnSpawn<WpnPierceFx>(HeartBolt, p => p.Reset());
@@ -401,13 +401,13 @@ namespace CrawlFurther.Content.Weapons
                 260f, .6f, .45f, .3f, true);
             OrreryStar = Zone("ModWpnOrreryStar",
                 new ClipBuilder(orr, "Star", "ModWpnOrreryStarClip").Once().Repeat(16),
-                orr, .2f, .5f, .4f, 0, -1);
+                orr, WpnOrbitFx.Damage, WpnOrbitFx.Rate, .4f, 0, -1);
             Box(OrreryStar, 9f, 9f);
             OnSpawn<WpnOrbitFx>(OrreryStar, o => o.Reset());
 
             // the thrown stone is a clone of the vanilla sling token
             GrudgeStone = FxKit.Projectile("ModWpnGrudgeStone", "SlingProjectile", "FxWpnGrudgestone",
-                "Stone", 0f, .75f, .95f, .5f, null, 1f, 0f, 0f, false, false);
+                "Stone", 0f, .75f, WpnGrudgeFx.BaseDamage, .5f, null, 1f, 0f, 0f, false, false);
             if (GrudgeStone != null)
                 FxFactory.SetMotion(GrudgeStone, 0f, 0f, 0f, null, 50f);
             OnSpawn<WpnGrudgeFx>(GrudgeStone, g => g.Reset());
@@ -415,7 +415,7 @@ namespace CrawlFurther.Content.Weapons
 
             // midas: the coin is thrown from the vanilla sling token
             MidasCoin = FxKit.Projectile("ModWpnMidasCoin", "SlingProjectile", "FxWpnMidas",
-                "Coin", 210f, .9f, .55f, .5f, null, 1f, 0.28f, 0.1f, false, false);
+                "Coin", 210f, .9f, WpnMidasFx.Base, .5f, null, 1f, 0.28f, 0.1f, false, false);
             OnSpawn<WpnMidasFx>(MidasCoin, m => m.Reset());
             MidasGold = Vis("ModWpnMidasGold", "FxWpnMidas", "Gold");
 
@@ -425,13 +425,13 @@ namespace CrawlFurther.Content.Weapons
             LanceCharge = VisRot("ModWpnLanceCharge", "FxWpnLance", "Charge");
 
             LashBody = Swipe("ModWpnLashBody", "SpearSwipe", "FxWpnLash", "Lash",
-                .45f, .3f, new Vector2(19f, 0f));
-            Box(LashBody, 26f, 8f, 19f);
+                WpnLashFx.BodyDamage, .3f, new Vector2(WpnLashFx.BodyX, 0f));
+            Box(LashBody, 26f, 8f, WpnLashFx.BodyX);
             OnSpawn<WpnLashFx>(LashBody, l => l.Reset());
             SpriteSheet lash = SpriteSheets.Get("FxWpnLash");
             LashTip = Zone("ModWpnLashTip",
                 new ClipBuilder(lash, "Crack", "ModWpnLashTipClip").Once(),
-                lash, 1.2f, 0f, 1.1f, 0, 2, dizzy, 0.25f);
+                lash, WpnLashFx.TipDamage, 0f, 1.1f, 0, 2, dizzy, 0.25f);
             Box(LashTip, 14f, 12f);
 
             Kunai = Shot("ModWpnKunai", "KnivesProjectile", "FxWpnKunai", "Kunai", 320f, .4f, .8f, .3f, true);
