@@ -31,7 +31,7 @@ public class WeaponRuntime : MonoBehaviour
     static void BuildInd()
     {
         if (s_reapInd != null) return;
-        s_reapInd = new StatusOverlayDef[5];
+        s_reapInd = new StatusOverlayDef[WpnReapFx.MaxStacks];
         for (int i = 0; i < s_reapInd.Length; i++) s_reapInd[i] = ModStatus.Indicator(
             "ModIndWpnReap" + (i + 1), "FxWpnReaperStacks", "Stacks" + (i + 1), 0f, OverlayAt.Above, false);
         s_grudgeInd = ModStatus.Indicator(
@@ -77,11 +77,11 @@ public class WeaponRuntime : MonoBehaviour
         string wpn = HeldId();
 
         // Reaper's leash readout. 0 = drawn for no other weapon.
-        int rs = wpn == "Reaper" ? Mathf.Clamp(reapStacks, 0, 5) : 0;
+        int rs = wpn == "Reaper" ? Mathf.Clamp(reapStacks, 0, WpnReapFx.MaxStacks) : 0;
         if (rs != m_reapShown || rs > 0) { BuildInd(); ModInd.Count(gameObject, s_reapInd, rs); m_reapShown = rs; }
 
         // Lance bloom: attached while a charge is banked, let go once it is spent.
-        bool charged = wpn == "Lance" && runTime >= 0.5f;
+        bool charged = wpn == "Lance" && runTime >= WpnChargeFx.RunNeeded;
         if (charged && WeaponFx.LanceReady != null && !WpnFollowFx.Follows(m_readyFx, gameObject))
             m_readyFx = WpnFollowFx.Attach(WeaponFx.LanceReady, gameObject, new Vector2(0f, 1f));
         else if (!charged && m_readyFx != null) { WpnFollowFx.Drop(m_readyFx, gameObject); m_readyFx = null; }
@@ -100,7 +100,7 @@ public class WeaponRuntime : MonoBehaviour
         {
             // A run is held motion: at least 60% of top speed.
             if (m_move.GetVelocity().magnitude >= m_move.GetSpeedMax() * 0.6f) { runTime += Time.deltaTime; idleTime = 0f; }
-            else if ((idleTime += Time.deltaTime) > 0.3f) runTime = 0f;   // hold through a hop or a skid
+            else if ((idleTime += Time.deltaTime) > WpnChargeFx.Grace) runTime = 0f;   // hold through a hop or a skid
         }
 
         if (guardFx != null && (Time.time > guardUntil || !guardFx.activeInHierarchy))
@@ -108,7 +108,7 @@ public class WeaponRuntime : MonoBehaviour
             if (guardFx.activeInHierarchy) SystemPool.Despawn(guardFx);
             guardFx = null;
         }
-        if (grudge != null && ((Time.time - grudgeTime > 8f) || !WpnUtil.Alive(grudge))) ClearGrudge();
+        if (grudge != null && ((Time.time - grudgeTime > WpnGrudgeFx.Window) || !WpnUtil.Alive(grudge))) ClearGrudge();
 
         UpdateIndicators();
     }
@@ -120,7 +120,7 @@ public class WeaponRuntime : MonoBehaviour
     /// Raises the guard for five seconds and shows its ring.
     public void RaiseGuard(ValueModifierStack mod)
     {
-        guardUntil = Time.time + 5f;
+        guardUntil = Time.time + WpnGuardFx.Duration;
         guardMod = mod;
         guardFx = WpnFollowFx.Refresh(guardFx, WeaponFx.GuardRing, gameObject, new Vector2(0f, 8f));
     }
@@ -135,7 +135,7 @@ public class WeaponRuntime : MonoBehaviour
         WpnUtil.Spawn(WeaponFx.GuardBlock, (Vector2)transform.position + new Vector2(0f, 8f), null, 0f);
         if (attacker == null) return;
         Vector2 back = ((Vector2)attacker.transform.position - (Vector2)transform.position).normalized;
-        WpnUtil.Hit(attacker, WpnUtil.Scaled(guardMod, 0.4f), back, 1.6f, null);
+        WpnUtil.Hit(attacker, WpnUtil.Scaled(guardMod, WpnGuardFx.Bash), back, 1.6f, null);
     }
 
     /// Taking a hit clears the reaper stacks and makes the attacker the grudge target.
@@ -157,7 +157,7 @@ public class WeaponRuntime : MonoBehaviour
     /// True when the lance's charge is banked; the charge is spent either way.
     public bool ConsumeCharge()
     {
-        bool charged = runTime >= 0.5f;
+        bool charged = runTime >= WpnChargeFx.RunNeeded;
         runTime = 0f;
         return charged;
     }
@@ -167,7 +167,7 @@ public class WeaponRuntime : MonoBehaviour
     public int AddStar(GameObject star)
     {
         stars.RemoveAll(x => x == null || !x.activeInHierarchy);
-        while (stars.Count >= 3)
+        while (stars.Count >= WpnOrbitFx.Max)
         {
             GameObject old = stars[0];
             stars.RemoveAt(0);
