@@ -45,7 +45,7 @@ namespace CrawlFurther.Content.Weapons
         {
             Health h = hero != null ? hero.GetComponent<Health>() : null;
             if (h == null || !h.IsAlive()) return;
-            h.Heal(0.25f);
+            h.Heal(WpnLeechFx.Heal);
             WpnUtil.Spawn(WeaponFx.LeechHeal, (Vector2)hero.transform.position + new Vector2(0f, 8f), null, 0f);
         }
     }
