@@ -226,9 +226,9 @@ namespace CrawlFurther.Content.Weapons
             GameObject spark = WpnUtil.Spawn(tmpl, (Vector2)to.transform.position + offset, null, 0f);
             if (spark == null) return null;
             // A pooled spark may already carry the component.
-            WpnFollowFx old = spark.GetComponent<WpnFollowFx>() ?? spark.AddComponent<WpnFollowFx>();
-            old.target = to.transform;
-            old.offset = offset;
+            WpnFollowFx follow = spark.GetComponent<WpnFollowFx>() ?? spark.AddComponent<WpnFollowFx>();
+            follow.target = to.transform;
+            follow.offset = offset;
             ModAttach.Front(spark, to, 0.03f);
             return spark;
         }
