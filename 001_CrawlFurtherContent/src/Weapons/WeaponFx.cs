@@ -530,17 +530,17 @@ namespace CrawlFurther.Content.Weapons
 
         // ---- the impact pass, the wall puffs and the stack markers ----
         static void BuildImpacts() {
-            foreach (string id in ImpactIds) { string nmI = "FxWpn" + id + "Impact";
-                SpriteSheet sh = SpriteSheets.Get(nmI);
-                if (sh == null) { Plugin.Log.LogWarning("Weapon impact: missing sheet " + nmI); continue; }
-                GameObject hit = VisRot("ModWpn" + id + "Hit", nmI, "Hit");
+            foreach (string id in ImpactIds) { string sheetName = "FxWpn" + id + "Impact";
+                SpriteSheet sh = SpriteSheets.Get(sheetName);
+                if (sh == null) { Plugin.Log.LogWarning("Weapon impact: missing sheet " + sheetName); continue; }
+                GameObject hit = VisRot("ModWpn" + id + "Hit", sheetName, "Hit");
                 // the hit puff is drawn above the floor art
                 DepthHandler dh = hit != null ? hit.GetComponent<DepthHandler>() : null;
                 if (dh != null) dh.m_heightOffset = -22f;
                 ImpactHit[id] = hit;
-                string hitv = (id == "Kunai" || id == "Moonglaive" || id == "Grudgestone")
+                string vanilla = (id == "Kunai" || id == "Moonglaive" || id == "Grudgestone")
                     ? "ContactGenericWall" : "ContactGenericSmall";
-                if (sh.Has("Wall")) ImpactWall[id] = WallPuff("ModWpn" + id + "Wall", sh, hitv);
+                if (sh.Has("Wall")) ImpactWall[id] = WallPuff("ModWpn" + id + "Wall", sh, vanilla);
             }
             Impacts(Hook, "Gravehook");
             Impacts(Glaive, "Moonglaive", false);  // no wall puff
