@@ -91,7 +91,7 @@ namespace CrawlFurther.Content.Weapons
                 attacks = { new WeaponAttack(0, 0.6f, 1f, "a1",0), new WeaponAttack(1, 0.6f, 1f, "a1",0) },
             },
         };
-        // Batch 2
+        // The second set of weapons
         public static readonly List<WeaponDef> Defs2 = new List<WeaponDef>
         {
             new WeaponDef {
