@@ -254,9 +254,9 @@ namespace CrawlFurther.Content.Ghosts
             GameObject fx = full ? TallyFull : Tally;
             while (st.tally.Count < want && fx != null)
             {
-                GameObject auFx = SystemPool.Spawn(fx, go.transform.position);
-                if (auFx == null) break;
-                st.tally.Add(auFx);
+                GameObject tallyOrb = SystemPool.Spawn(fx, go.transform.position);
+                if (tallyOrb == null) break;
+                st.tally.Add(tallyOrb);
             }
             if (want == 0) return;
 
