@@ -28,7 +28,7 @@ namespace CrawlFurther.Content
             });
             Diagnostics.SelfTest.AddSection(900, "custom heroes", delegate { Heroes.HeroCustom.SelfCheck(Bad); });
             Diagnostics.SelfTest.AddSection(1000, "custom ghosts", delegate { Ghosts.GhostCustom.SelfCheck(Bad); });
-            Diagnostics.SelfTest.AddSection(1100, "ghost forms", delegate { Ghosts.GhostV11.SelfCheck(Bad); });
+            Diagnostics.SelfTest.AddSection(1100, "ghost forms", delegate { Ghosts.GhostFodder.SelfCheck(Bad); });
             Diagnostics.SelfTest.AddSection(1500, "silver uniques", delegate {
                 Content.Secrets.SilverPack.SelfCheck(Bad);
                 Content.Secrets.MonsterSecrets.SelfCheck(Bad);
@@ -244,9 +244,9 @@ namespace CrawlFurther.Content
             Player[] blobs = { Content.Ghosts.GhostPack.Mote, Content.Ghosts.GhostPack.Spitter, Content.Ghosts.GhostPack.Gel,
                                Content.Ghosts.GhostPack.Brute, Content.Ghosts.GhostPack.Titan, Content.Ghosts.GhostPack.King };
             foreach (var b in blobs) if (b == null) Bad("a ghost-form blob monster failed to build");
-            GameObject[] kef = { Content.Ghosts.GhostPack.KingSlam, Content.Ghosts.GhostPack.KingQuake,
+            GameObject[] kingFx = { Content.Ghosts.GhostPack.KingSlam, Content.Ghosts.GhostPack.KingQuake,
                                  Content.Ghosts.GhostPack.KingDrop, Content.Ghosts.GhostPack.KingDropPool };
-            foreach (var e in kef) if (e == null) Bad("a King Blob effect failed to build");
+            foreach (var e in kingFx) if (e == null) Bad("a King Blob effect failed to build");
             GhostBlobs.SelfCheck(Bad);
             Content.Ghosts.BlobChallenges.SelfCheck(Bad);
             Note("bosses built: " + BossFactory.Built.Count + (Content.Bosses.BossPack.Enabled ? "" : " (switched off: Bosses.Enabled = false)"));

@@ -61,7 +61,7 @@ namespace CrawlFurther.Content
             Monsters.MonsterEvents.AttackSpawned += Items.HeroItemHooks.EffectSpawned;
             Gods.ImpactThemes.Register();
 
-            Unlocks.EctoRefunding = () => Ghosts.GhostV11.Refunding;
+            Unlocks.EctoRefunding = () => Ghosts.GhostFodder.Refunding;
             CrawlFurther.Heroes.HeroClasses.CustomHeroes = new Heroes.CustomHeroSlots();
             CrawlFurther.Gods.SlotGods.AddEntries = Content.Gods.GodSlots.AddItems;
             CrawlFurther.Gods.SlotGods.HideExtras = Content.Gods.GodSlots.HideExtras;
@@ -244,7 +244,7 @@ namespace CrawlFurther.Content
             }
             if (noteOn)
             {
-                s_noteTime -= Time.unscaledDeltaTime;
+                if (Event.current.type == EventType.Repaint) s_noteTime -= Time.unscaledDeltaTime;
                 GUI.color = new Color(0.8f, 0.9f, 1f, Mathf.Clamp01(s_noteTime));
                 y = Line("(Crawl: Further) " + s_note, y, width);
             }

@@ -94,7 +94,7 @@ namespace CrawlFurther.Content.Ghosts
             // is paid back.
             if (!SystemLevel.GetInCurrentRoom(m_pos))
             {
-                GhostV11.Refund(m_owner, SystemBalance.EctoplasmFodderCost);
+                GhostFodder.Refund(m_owner, SystemBalance.EctoplasmFodderCost);
                 Sink();
                 return;
             }
@@ -110,15 +110,14 @@ namespace CrawlFurther.Content.Ghosts
             // Before 10 seconds, the grave waits unless it is open and the hero is closer than 52.
             // After 10 seconds it raises regardless. For example, with the hero 60 away it waits
             // until the timer passes 10.
-            if (m_t <= 10f && (hero == null || m_state != 1
-                    || ((Vector2)hero.transform.position - m_pos).magnitude >= 52f)) return;
-            Player op2 = op;
+            if (m_t <= GhostFodder.GraveTimeout && (hero == null || m_state != 1
+                    || ((Vector2)hero.transform.position - m_pos).magnitude >= GhostFodder.GraveTrigger)) return;
             // A missing owner body or a failed spawn refunds the cost. Either way the grave sinks
             // next, so each grave raises or refunds only once.
-            if (op2 == null
-                || GhostV11.SpawnOwnFodder(op2, m_pos,
-                        GhostV11.Revenant != null ? GhostV11.Revenant.gameObject : null) == null)
-                GhostV11.Refund(m_owner, SystemBalance.EctoplasmFodderCost);
+            if (op == null
+                || GhostFodder.SpawnOwnFodder(op, m_pos,
+                        GhostFodder.Revenant != null ? GhostFodder.Revenant.gameObject : null) == null)
+                GhostFodder.Refund(m_owner, SystemBalance.EctoplasmFodderCost);
             Sink();
         }
 

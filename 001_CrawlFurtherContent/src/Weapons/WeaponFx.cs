@@ -278,8 +278,8 @@ namespace CrawlFurther.Content.Weapons
             Arc = Vis("ModWpnArc", "FxWpnArcbolt", "Arc", false, 0f, exPlane.Anchor.MiddleLeft);
             Spark = Vis("ModWpnSpark", "FxWpnArcbolt", "Spark");
 
-            Build2();
-            BuildV08();
+            BuildSecondSet();
+            BuildImpacts();
             Plugin.Log.LogInfo("Weapon FX templates built");
         }
 
@@ -288,8 +288,26 @@ namespace CrawlFurther.Content.Weapons
         static void Pierce(GameObject go) {
             DamageEffect de = go != null ? go.GetComponent<DamageEffect>() : null;
             if (de == null || de.m_contactData == null) return;
-            foreach (ContactData cd in de.m_contactData)
-                if (cd != null) cd.m_destroyOnHit = (cd.m_layerMask.value & (1 << LayerWall)) != 0;
+            List<ContactData> walls = new List<ContactData>();
+            foreach (ContactData cd in de.m_contactData) {
+                if (cd == null) continue;
+                int m = cd.m_layerMask.value;
+                bool wall = (m & (1 << LayerWall)) != 0;
+                if (wall && (m & (1 << LayerMonster)) != 0) {
+                    // a contact on both layers is split: walls move to a contact of their own
+                    cd.m_layerMask = (LayerMask)(m & ~(1 << LayerWall));
+                    walls.Add(new ContactData {
+                        m_layerMask = (LayerMask)(1 << LayerWall),
+                        m_destroyOnHit = true, m_spawnOnHit = cd.m_spawnOnHit,
+                        m_spawnDirection = cd.m_spawnDirection,
+                        m_knockbackDirection = cd.m_knockbackDirection,
+                        m_spawnAtMiddle = cd.m_spawnAtMiddle, m_hitCorpses = cd.m_hitCorpses,
+                        m_hitFriendly = cd.m_hitFriendly });
+                    wall = false;
+                }
+                cd.m_destroyOnHit = wall;
+            }
+            de.m_contactData.AddRange(walls);
         }
 
         // a visual with both optional effect flags switched on
@@ -300,7 +318,7 @@ namespace CrawlFurther.Content.Weapons
         }
 
         // ---- the second set of weapons ----
-        static void Build2() {
+        static void BuildSecondSet() {
             Status chill = FxFactory.GetStatus("StatusLavaSteveGoo");
             Status dizzy = FxFactory.GetStatus("StatusDizzy");
 
@@ -312,7 +330,7 @@ namespace CrawlFurther.Content.Weapons
             SpriteSheet frost = SpriteSheets.Get("FxWpnFrostbrand");
             FrostShatter = Zone("ModWpnFrostShatter",
                 new ClipBuilder(frost, "Shatter", "ModWpnFrostShatterClip").Once(),
-                frost, .85f, 0f, .8f, 0, 2);
+                frost, WpnChill.ShatterDamage, 0f, .8f, 0, 2);
             Box(FrostShatter, 48f, 30f);
 
             MercySlash = Swipe("ModWpnMercySlash", "1HandedSwordSwipe2", "FxWpnMercyblade", "Slash",
@@ -338,12 +356,12 @@ namespace CrawlFurther.Content.Weapons
             Anchor(StarSlam, exPlane.Anchor.MiddleCenter, new Vector2(13f, 0f));
             StarWell = Zone("ModWpnStarWell",
                 new ClipBuilder(star, "Well", "ModWpnStarWellClip").Once(),
-                star, .45f, 0f, 1.2f, 6, -1, null, 0f, false);
+                star, WpnGravityFx.Implode, 0f, 1.2f, 6, -1, null, 0f, false);
             Box(StarWell, 40f, 26f);
             OnSpawn<WpnGravityFx>(StarWell, g => g.Reset());
 
             HydraShard = Shot("ModWpnHydraShard", "DFX_HeroArrow", "FxWpnHydraBow", "Shard",
-                380f, .35f, .55f, .3f, true);
+                380f, .35f, WpnSplitFx.ShardDamage, .3f, true);
             HydraArrow = Shot("ModWpnHydraArrow", "DFX_HeroArrow", "FxWpnHydraBow", "Arrow",
                 380f, .6f, 1.1f, .5f, true);
             OnSpawn<WpnSplitFx>(HydraArrow, a => a.Reset());
@@ -356,7 +374,7 @@ namespace CrawlFurther.Content.Weapons
             GuardBlock = Vis("ModWpnGuardBlock", "FxWpnBulwark", "Block");
 
             HeartBolt = Shot("ModWpnHeartBolt", "DFX_HeroArrowCrossbow", "FxWpnHeartseeker", "Bolt",
-                500f, .6f, 1.8f, .8f, true);
+                500f, .6f, WpnPierceFx.BaseDamage, .8f, true);
             // the bolt pierces the bodies it hits; walls still end its flight
             Pierce(HeartBolt);
             OnSpawn<WpnPierceFx>(HeartBolt, p => p.Reset());
@@ -383,13 +401,13 @@ namespace CrawlFurther.Content.Weapons
                 260f, .6f, .45f, .3f, true);
             OrreryStar = Zone("ModWpnOrreryStar",
                 new ClipBuilder(orr, "Star", "ModWpnOrreryStarClip").Once().Repeat(16),
-                orr, .2f, .5f, .4f, 0, -1);
+                orr, WpnOrbitFx.Damage, WpnOrbitFx.Rate, .4f, 0, -1);
             Box(OrreryStar, 9f, 9f);
             OnSpawn<WpnOrbitFx>(OrreryStar, o => o.Reset());
 
             // the thrown stone is a clone of the vanilla sling token
             GrudgeStone = FxKit.Projectile("ModWpnGrudgeStone", "SlingProjectile", "FxWpnGrudgestone",
-                "Stone", 0f, .75f, .95f, .5f, null, 1f, 0f, 0f, false, false);
+                "Stone", 0f, .75f, WpnGrudgeFx.BaseDamage, .5f, null, 1f, 0f, 0f, false, false);
             if (GrudgeStone != null)
                 FxFactory.SetMotion(GrudgeStone, 0f, 0f, 0f, null, 50f);
             OnSpawn<WpnGrudgeFx>(GrudgeStone, g => g.Reset());
@@ -397,7 +415,7 @@ namespace CrawlFurther.Content.Weapons
 
             // midas: the coin is thrown from the vanilla sling token
             MidasCoin = FxKit.Projectile("ModWpnMidasCoin", "SlingProjectile", "FxWpnMidas",
-                "Coin", 210f, .9f, .55f, .5f, null, 1f, 0.28f, 0.1f, false, false);
+                "Coin", 210f, .9f, WpnMidasFx.Base, .5f, null, 1f, 0.28f, 0.1f, false, false);
             OnSpawn<WpnMidasFx>(MidasCoin, m => m.Reset());
             MidasGold = Vis("ModWpnMidasGold", "FxWpnMidas", "Gold");
 
@@ -407,13 +425,13 @@ namespace CrawlFurther.Content.Weapons
             LanceCharge = VisRot("ModWpnLanceCharge", "FxWpnLance", "Charge");
 
             LashBody = Swipe("ModWpnLashBody", "SpearSwipe", "FxWpnLash", "Lash",
-                .45f, .3f, new Vector2(19f, 0f));
-            Box(LashBody, 26f, 8f, 19f);
+                WpnLashFx.BodyDamage, .3f, new Vector2(WpnLashFx.BodyX, 0f));
+            Box(LashBody, 26f, 8f, WpnLashFx.BodyX);
             OnSpawn<WpnLashFx>(LashBody, l => l.Reset());
             SpriteSheet lash = SpriteSheets.Get("FxWpnLash");
             LashTip = Zone("ModWpnLashTip",
                 new ClipBuilder(lash, "Crack", "ModWpnLashTipClip").Once(),
-                lash, 1.2f, 0f, 1.1f, 0, 2, dizzy, 0.25f);
+                lash, WpnLashFx.TipDamage, 0f, 1.1f, 0, 2, dizzy, 0.25f);
             Box(LashTip, 14f, 12f);
 
             Kunai = Shot("ModWpnKunai", "KnivesProjectile", "FxWpnKunai", "Kunai", 320f, .4f, .8f, .3f, true);
@@ -425,7 +443,7 @@ namespace CrawlFurther.Content.Weapons
             KunaiPop = Vis("ModWpnKunaiPop", "FxWpnKunai", "Pop");
         }
 
-        // the hit puff for a weapon (registered by weapon id in BuildV08)
+        // the hit puff for a weapon (registered by weapon id in BuildImpacts)
         public static GameObject ImpHit(string id)
         { GameObject g; return ImpactHit.TryGetValue(id, out g) ? g : null; }
         public static GameObject ImpWall(string id)
@@ -511,18 +529,18 @@ namespace CrawlFurther.Content.Weapons
         }
 
         // ---- the impact pass, the wall puffs and the stack markers ----
-        static void BuildV08() {
-            foreach (string id in ImpactIds) { string nmI = "FxWpn" + id + "Impact";
-                SpriteSheet sh = SpriteSheets.Get(nmI);
-                if (sh == null) { Plugin.Log.LogWarning("Weapon impact: missing sheet " + nmI); continue; }
-                GameObject hit = VisRot("ModWpn" + id + "Hit", nmI, "Hit");
+        static void BuildImpacts() {
+            foreach (string id in ImpactIds) { string sheetName = "FxWpn" + id + "Impact";
+                SpriteSheet sh = SpriteSheets.Get(sheetName);
+                if (sh == null) { Plugin.Log.LogWarning("Weapon impact: missing sheet " + sheetName); continue; }
+                GameObject hit = VisRot("ModWpn" + id + "Hit", sheetName, "Hit");
                 // the hit puff is drawn above the floor art
                 DepthHandler dh = hit != null ? hit.GetComponent<DepthHandler>() : null;
                 if (dh != null) dh.m_heightOffset = -22f;
                 ImpactHit[id] = hit;
-                string hitv = (id == "Kunai" || id == "Moonglaive" || id == "Grudgestone")
+                string vanilla = (id == "Kunai" || id == "Moonglaive" || id == "Grudgestone")
                     ? "ContactGenericWall" : "ContactGenericSmall";
-                if (sh.Has("Wall")) ImpactWall[id] = WallPuff("ModWpn" + id + "Wall", sh, hitv);
+                if (sh.Has("Wall")) ImpactWall[id] = WallPuff("ModWpn" + id + "Wall", sh, vanilla);
             }
             Impacts(Hook, "Gravehook");
             Impacts(Glaive, "Moonglaive", false);  // no wall puff

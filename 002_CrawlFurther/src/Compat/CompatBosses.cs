@@ -6,7 +6,7 @@ using BepInEx;
 using BepInEx.Bootstrap;
 using HarmonyLib;
 using UnityEngine;
-using BC = BepInEx.Configuration;
+using BepInEx.Configuration;
 using CrawlFurther.Monsters;
 
 namespace CrawlFurther.Compat
@@ -175,8 +175,8 @@ namespace CrawlFurther.Compat
                 foreach (object pb in bosses)
                 {
                     ++n;
-                    object info2 = Prop(pb, "Info");
-                    string tmpl = info2 != null ? Field(info2, "TemplateName") as string : null;
+                    object bossInfo = Prop(pb, "Info");
+                    string tmpl = bossInfo != null ? Field(bossInfo, "TemplateName") as string : null;
                     object ready = Prop(pb, "Ready");
                     object failure = Prop(pb, "Failure");
                     note("  kit boss " + (tmpl ?? "?") + ": " + (Equals(ready, true) ? "built" : "not built" + (failure != null ? " (" + failure + ")" : ""))
@@ -289,7 +289,7 @@ namespace CrawlFurther.Compat
         }
         private static string Entry(object entry)
         {
-            BC.ConfigEntryBase conf = entry as BC.ConfigEntryBase;
+            ConfigEntryBase conf = entry as ConfigEntryBase;
             return conf != null && conf.BoxedValue != null ? conf.BoxedValue.ToString() : "-";
         }
     }

@@ -229,7 +229,7 @@ namespace CrawlFurther.Diagnostics
                     {
                         // Keyed by texture, first frame and field rather than by clip name.
                         var tag = clip.frameInfos.Count == 0
-                            ? "empty" : atlasTex.GetInstanceID() + ":" + clip.frameInfos[0].index + ":" + f;
+                            ? "empty:" + pic + ":" + f : atlasTex.GetInstanceID() + ":" + clip.frameInfos[0].index + ":" + f;
                         if (frameOwner.TryGetValue(tag, out other) && other != pic)
                             Bad(pic + ": " + f + " first frame is the same picture as " + other + "'s");
                         else frameOwner[tag] = pic;
@@ -306,23 +306,23 @@ namespace CrawlFurther.Diagnostics
                     for (int i = 0; i < list.Count && i < 64; i++)
                     {
                         var from = list[i];
-                        var links_ = from.GetEvolveTo() ?? new Player[0];
-                        for (int s = 0; s < links_.Length; s++)
+                        var evolveTo = from.GetEvolveTo() ?? new Player[0];
+                        for (int s = 0; s < evolveTo.Length; s++)
                         {
-                            var to = links_[s];
+                            var to = evolveTo[s];
                             if (to == null) continue;
 
                             // The evolution target must fit the menu's hand for its side, at the
                             // height of the monster it evolves from.
-                            var toSpr_ = to.GetComponent<exSprite>();
-                            var toSh_  = toSpr_ != null ? SpriteSheets.ByAtlas(toSpr_.atlas) : null;
+                            var toSpr = to.GetComponent<exSprite>();
+                            var toSh  = toSpr != null ? SpriteSheets.ByAtlas(toSpr.atlas) : null;
                             float handH = EvolveHands.ArtHeight(from.GetComponent<exSprite>());
                             int hx, hy, hw, hh;
-                            if (toSh_ != null && MonsterFactory.Bounds(toSh_, toSpr_.index, out hx, out hy, out hw, out hh))
+                            if (toSh != null && MonsterFactory.Bounds(toSh, toSpr.index, out hx, out hy, out hw, out hh))
                             {
                                 float hs, hhi;
                                 Vector2 hlo;
-                                if (!EvolveHands.Fit(toSh_.manifest.cellW, hx, hy, hw, hh,
+                                if (!EvolveHands.Fit(toSh.manifest.cellW, hx, hy, hw, hh,
                                          s == 0 ? -16f : 16.9f, handH, out hs, out hlo, out hhi))
                                     Bad(god + ": " + Name(to) + " does not fit the evolve menu's " +
                                         (s == 0 ? "left" : "right") + " hand");
@@ -357,9 +357,9 @@ namespace CrawlFurther.Diagnostics
 
                             // The evolution target must be drawn from its own sheet and must not
                             // show the same picture as the monster it evolves from.
-                            var resSpr  = ((Component)to).GetComponent<exSprite>();
-                            var resMr   = ((Component)to).GetComponent<Renderer>();
-                            var fromSpr = ((Component)from).GetComponent<exSprite>();
+                            var resSpr  = to.GetComponent<exSprite>();
+                            var resMr   = to.GetComponent<Renderer>();
+                            var fromSpr = from.GetComponent<exSprite>();
                             if (resSpr == null || resMr == null || resMr.sharedMaterial == null ||
                                 resMr.sharedMaterial.mainTexture != resSpr.atlas.texture)
                                 Bad(god + ": the evolve hand for " + Name(to) +
@@ -398,7 +398,7 @@ namespace CrawlFurther.Diagnostics
         static void Expect(string god, Player from, Player to, string when,
                            exSprite spr, exClipping clip, Renderer mr)
         {
-            var toSpr = ((Component)to).GetComponent<exSprite>();
+            var toSpr = to.GetComponent<exSprite>();
             var mat = mr.sharedMaterial;
 
             if (toSpr == null || spr.atlas != toSpr.atlas)
@@ -416,8 +416,7 @@ namespace CrawlFurther.Diagnostics
             }
 
             // The button material must be one the clip made, or it gets no clip rect.
-            bool found = clip.clipMaterialList.Contains(mat);
-            if (!found)
+            if (!clip.clipMaterialList.Contains(mat))
                 Bad(god + ": " + Name(from) + " -> " + Name(to) + " " + when + ": button material gets no clip rect (blank picture)");
         }
     }

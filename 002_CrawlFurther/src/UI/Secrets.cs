@@ -61,15 +61,15 @@ namespace CrawlFurther.UI
         private static void Load()
         {
             if (s_loaded) return;
-            s_loaded = true;
             try
             {
-                if (!System.IO.File.Exists(PathOf)) return;
+                if (!System.IO.File.Exists(PathOf)) { s_loaded = true; return; }
                 foreach (string line in System.IO.File.ReadAllLines(PathOf))
                 {
                     string t = line.Trim();
                     if (t.Length > 0 && !t.StartsWith("#")) s_found.Add(t);
                 }
+                s_loaded = true;
             }
             catch (Exception e) { FurtherCore.Log.LogWarning("Secrets: could not read " + FILE + ": " + e.Message); }
         }
@@ -92,7 +92,7 @@ namespace CrawlFurther.UI
             if (string.IsNullOrEmpty(id) || TestMode.Active) return;
             Load();
             if (!s_found.Add(id)) return;
-            Save();
+            if (s_loaded) Save();
             SecretDef e = Find(id);
             FurtherCore.Log.LogInfo("Secret found: " + id + (e != null ? " (" + e.name + ")" : " (not registered)"));
             try
@@ -233,11 +233,10 @@ namespace CrawlFurther.UI
                     if (y < minY) minY = y; if (y > maxY) maxY = y;
                 }
                 if (maxX < 0) return null;
-                Texture2D t = new Texture2D(W, H, TextureFormat.RGBA32, false);
-                t.filterMode = FilterMode.Point;
-                t.wrapMode = TextureWrapMode.Clamp;
-                t.name = OnlineNames.ComposedTexture(sh.id, frame.ToString(), "silhouette");
-                Texture2D image = t;
+                Texture2D image = new Texture2D(W, H, TextureFormat.RGBA32, false);
+                image.filterMode = FilterMode.Point;
+                image.wrapMode = TextureWrapMode.Clamp;
+                image.name = OnlineNames.ComposedTexture(sh.id, frame.ToString(), "silhouette");
                 image.SetPixels32(dst);
                 image.Apply(false);
                 SpriteSheets.Keep(image);
@@ -255,9 +254,8 @@ namespace CrawlFurther.UI
                 Material mat = new Material(SpriteSheets.TemplateMaterial);
                 mat.name = OnlineNames.Material(name);
                 mat.mainTexture = image;
-                Material material = mat;
-                a.material = material;
-                SpriteSheets.Keep(a); SpriteSheets.Keep(material);
+                a.material = mat;
+                SpriteSheets.Keep(a); SpriteSheets.Keep(mat);
                 exSpriteAnimClip clip = ScriptableObject.CreateInstance<exSpriteAnimClip>();
                 clip.name = name; clip.wrapMode = WrapMode.Loop;
                 clip.frameInfos = new List<exSpriteAnimClip.FrameInfo> {

@@ -165,7 +165,7 @@ namespace CrawlFurther.UI
             s.lines = p.lines;
             s.compact = p.compact;
             s.room = p.room;
-            s.show = p.compact ? CompactShowTime : 7f + 1f * Mathf.Max(0, s.lines - 2);
+            s.show = p.compact ? CompactShowTime : MonsterTips.ShowTime + MonsterTips.ShowPerLine * Mathf.Max(0, s.lines - 2);
             s.colour = p.colour;
             s.t = 0f;
             s.active = true;
@@ -565,9 +565,9 @@ namespace CrawlFurther.UI
 
         private static float AlphaAt(float t, float show)
         {
-            if (t < 0.15f) return t / 0.15f;
+            if (t < MonsterTips.FadeInTime) return t / MonsterTips.FadeInTime;
             if (t < show) return 1f;
-            return Mathf.Clamp01(1f - (t - show) / 1f);
+            return Mathf.Clamp01(1f - (t - show) / MonsterTips.FadeTime);
         }
 
         private static bool Paused()
@@ -595,7 +595,7 @@ namespace CrawlFurther.UI
                     if (s.wait > 3f) { Next(s); continue; }
                 }
                 else if (!paused) s.t += dt;
-                if (s.t >= s.show + 1f) { Next(s); if (!s.active) continue; }
+                if (s.t >= s.show + MonsterTips.FadeTime) { Next(s); if (!s.active) continue; }
                 any = true;
                 kick |= s.dirty;
             }
@@ -679,17 +679,17 @@ namespace CrawlFurther.UI
                 s.root.transform.localScale = new Vector3(m_scale.x * fit, m_scale.y * fit, 1f);
             }
 
-            float halfH = s.w0 * fit / view.x;
+            float panelW = s.w0 * fit / view.x;
             float panelH = s.h0 * fit / view.y;
-            cx = Mathf.Clamp(cx, lo + halfH * 0.5f, hi - halfH * 0.5f);
-            if (hi - lo < halfH) cx = (lo + hi) * 0.5f;
+            cx = Mathf.Clamp(cx, lo + panelW * 0.5f, hi - panelW * 0.5f);
+            if (hi - lo < panelW) cx = (lo + hi) * 0.5f;
 
             float edge = m_hudBottom
                 ? m_hudEdge + Margin + panelH
                 : m_hudEdge - Margin;
             s.root.transform.position = new Vector3(origin.x + cx * view.x, origin.y + edge * view.y, z);
 
-            float over = heroVp.x > cx - halfH * 0.5f - 0.01f && heroVp.x < cx + halfH * 0.5f + 0.01f &&
+            float over = heroVp.x > cx - panelW * 0.5f - 0.01f && heroVp.x < cx + panelW * 0.5f + 0.01f &&
                          heroVp.y > edge - panelH - CompactLineHeight && heroVp.y < edge + 0.04f
                 ? 0.30f
                 : 1f;
@@ -924,7 +924,7 @@ namespace CrawlFurther.UI
             public string drawnBody;
             public float recheckAt;
             public float alpha = -1f;
-            public float show = 7f;
+            public float show = MonsterTips.ShowTime;
             public float fit = -1f;
             public float dim = 1f;
             public int lines = 2;

@@ -266,10 +266,10 @@ namespace CrawlFurther.UI
 
             MenuTextMenu picker = R.Get<MenuTextMenu>(lib, "m_menuItems");
             MenuTextMenu grid = R.Get<MenuTextMenu>(lib, "m_menuItemsMonster");
-            MenuTextMenu crawl = R.Get<MenuTextMenu>(lib, "m_menuItemsAchievements");
+            MenuTextMenu achievements = R.Get<MenuTextMenu>(lib, "m_menuItemsAchievements");
             picker.Clear();
             grid.Clear();
-            crawl.Clear();
+            achievements.Clear();
             Cells.Clear();
 
             if (drv != null) drv.GridMode = true;
@@ -591,7 +591,7 @@ namespace CrawlFurther.UI
                 text = R.Get<string>(desc, "m_originalText") ?? string.Empty;
             }
 
-            if (text.Length == 0) return;
+            if (text.Length == 0) { desc.gameObject.SetActive(false); return; }
             desc.gameObject.SetActive(true);
 
             float lineH = TextFit.LineHeight(desc.GetComponent<TextMesh>());

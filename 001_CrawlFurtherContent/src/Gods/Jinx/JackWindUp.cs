@@ -5,7 +5,7 @@ using UnityEngine;
 namespace CrawlFurther.Content.Gods.Jinx
 {
     /// <summary>
-    /// A blow that has not moved (v2.3.a #3): still for a beat, Jack wears two sand-ring
+    /// A blow that has not moved: still for a beat, Jack wears two sand-ring
     /// indicators (up to three); his next punch is stronger for each ring, and swings.
     /// Movement quenches them. The windup is legible before it lands.
     /// </summary>
@@ -32,6 +32,7 @@ namespace CrawlFurther.Content.Gods.Jinx
             if (!Alive) return;
             bool still = Body.GetState() == global::Player.ePlayerState.Idle;
             m_still = still ? m_still + Time.deltaTime : 0f;
+            if (Body.GetState() == global::Player.ePlayerState.Running && m_winds > 0) SetWinds(0);
             if (m_winds < MaxWinds && m_still >= WindTime)
             {
                 m_still = 0f;

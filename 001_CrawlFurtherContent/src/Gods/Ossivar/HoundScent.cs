@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace CrawlFurther.Content.Gods.Ossivar
 {
-    // L4. Over Hound: while the hero is bleeding it runs faster and
+    // Over Hound: while the hero is bleeding it runs faster and
     // drops scent between him and itself.
     public class HoundScent : OssBehaviour
     {
@@ -34,12 +34,12 @@ namespace CrawlFurther.Content.Gods.Ossivar
             m_trail -= Time.deltaTime;
             if (m_trail > 0f || OssivarFx.Scent == null) return;
             m_trail = TrailEvery;
-            Vector2 hp = HeroPos;
-            Vector2 gap = Me - hp;
+            Vector2 heroPos = HeroPos;
+            Vector2 gap = Me - heroPos;
             if (gap.sqrMagnitude > TrailRange * TrailRange) return;
             for (int i = 0; i < 2; i++)
-                SystemPool.Spawn(OssivarFx.Scent, hp + gap * Random.Range(0.15f, 0.9f)
-                        + (Vector2)Random.insideUnitCircle * 2f);
+                SystemPool.Spawn(OssivarFx.Scent, heroPos + gap * Random.Range(0.15f, 0.9f)
+                        + Random.insideUnitCircle * 2f);
         }
     }
 }

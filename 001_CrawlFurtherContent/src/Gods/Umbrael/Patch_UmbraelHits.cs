@@ -8,7 +8,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
     [HarmonyPatch(typeof(Health), "Damage", new System.Type[] { typeof(DamageInfo), typeof(bool) })]
     internal static class Patch_UmbraelHits
     {
-        [HarmonyPriority(600)]
+        [HarmonyPriority(Priority.High)]
         private static bool Prefix(Health __instance, DamageInfo damage, bool hitFriendly, ref bool __result, bool __runOriginal)
         {
             if (!__runOriginal) return false;
@@ -28,7 +28,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             }
 
             UmbraelBehaviour target = __instance.GetComponent<UmbraelBehaviour>();
-            if (target == null || !target.Alive || (Object)damage.m_source.m_sourceOwnerPlayer != hero) return true;
+            if (target == null || !target.Alive || damage.m_source.m_sourceOwnerPlayer != hero) return true;
             if (target.BlockHeroHit(damage)) { __result = false; return false; }
             damage.m_amount *= target.HeroHitScale(damage);
             target.OnHeroHit(damage);

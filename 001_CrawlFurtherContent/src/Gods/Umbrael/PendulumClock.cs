@@ -60,7 +60,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
             }
             else if (UmbraelFx.Tick != null)
             {
-                float side = ((int)(now / 2)) % 2 == 0 ? 1f : -1f;
+                float side = (now / 2) % 2 == 0 ? 1f : -1f;
                 SystemPool.Spawn(UmbraelFx.Tick, Me + new Vector2(14f * side, 9f));
             }
         }
@@ -109,7 +109,7 @@ namespace CrawlFurther.Content.Gods.Umbrael
                 m_slowing = false;
             }
             foreach (ParticleMotion pm in m_held)
-                if (pm != null && pm.gameObject.activeInHierarchy) pm.enabled = true;
+                if (pm != null) pm.enabled = true;
             m_held.Clear();
         }
     }

@@ -225,8 +225,8 @@ public static class ZhekraPack
         var voice = Kit.Voice(p);
         int mark = Mark(p);
 
-        var spits = new List<AttackData>();
-        var wind = new exSpriteAnimClip[4];
+        var bites = new List<AttackData>();
+        var spitClips = new exSpriteAnimClip[4];
         string[] suffixes = { "", "1", "2", "3" };
         // One bite effect and one spit effect per stance. With i from 0 to 3, the bite offset x runs
         // 14, 15.3, 16.6, 17.9, the spit offset x runs 12, 13.3, 14.6, 15.9, and rangeOuter runs 27 to
@@ -235,18 +235,18 @@ public static class ZhekraPack
         {
             int bite = Kit.AddEffect(p, ZhekraFx.GrubBite, attach: true, destroyOnAnimEnd: true, offsetX: 14f + 1.3f * i, offsetY: 4);
             int spit = Kit.AddEffect(p, ZhekraFx.AcidSpit, attach: false, destroyOnAnimEnd: false, offsetX: 12f + 1.3f * i, offsetY: 6);
-            spits.Add(Kit.Attack(melee, Kit.Melee(sh, "Bite" + suffixes[i], "ModZhkGrubBite" + suffixes[i], voice, 2, bite, 70).Build(),
+            bites.Add(Kit.Attack(melee, Kit.Melee(sh, "Bite" + suffixes[i], "ModZhkGrubBite" + suffixes[i], voice, 2, bite, 70).Build(),
                 cooldown: 1.3f, rangeInner: 12, rangeOuter: 27f + i));
-            wind[i] = Kit.Shot(sh, "Spit" + suffixes[i], "ModZhkGrubSpit" + suffixes[i], release: 3, voice, stagger: 0, spit).Build();
+            spitClips[i] = Kit.Shot(sh, "Spit" + suffixes[i], "ModZhkGrubSpit" + suffixes[i], release: 3, voice, stagger: 0, spit).Build();
         }
         atts.Clear();
         // All four bite stances become attacks. The spit clips do not become attacks; they go to
-        // wind.
-        atts.AddRange(spits);
+        // spitClips.
+        atts.AddRange(bites);
 
-        // The special starts as the stance-0 spit. The full wind array is handed to
+        // The special starts as the stance-0 spit. The full spitClips array is handed to
         // GrubGorge.Spits below.
-        Kit.SetSpecial(p, Kit.Attack(burst, wind[0], cooldown: 0f, rangeInner: 30, rangeOuter: 90, rangeRetreat: 20), charge: 5.5f);
+        Kit.SetSpecial(p, Kit.Attack(burst, spitClips[0], cooldown: 0f, rangeInner: 30, rangeOuter: 90, rangeRetreat: 20), charge: 5.5f);
         // Every kit calls Kit.Order only after both the attack list and the special are final.
         Kit.Order(p);
 
@@ -256,7 +256,7 @@ public static class ZhekraPack
         // run. The arrays are indexed by the same four suffixes as the bite attacks.
         GrubGorge.Idles = Stances(sh, "Idle", "ModZhkGrub", suffixes);
         GrubGorge.Runs = Stances(sh, "Run", "ModZhkGrub", suffixes);
-        GrubGorge.Spits = wind;
+        GrubGorge.Spits = spitClips;
     }
 
     /// <summary>Zhekra Drone, a starter: a ranged sting, and a diving strike as its special; the last-sting
@@ -515,8 +515,8 @@ public static class ZhekraPack
         foreach (float angle in new[] { -30f, -15f, 0.01f, 15f, 30f })
             fan.Add(Kit.AddEffect(p, ZhekraFx.GlueSpeck, attach: false, destroyOnAnimEnd: false, offsetX: 16, offsetY: 13, angle: angle));
         // Each volley fires the single speck effect three times, with a stagger of 0.06.
-        var glury = Kit.Shot(sh, "Specks", "ModZhkNasuteSpecks", release: 2, voice, stagger: 0.06f, speck, speck, speck).Build();
-        var glury2 = Kit.Shot(sh, "Specks", "ModZhkNasuteSpecks2", release: 2, null, stagger: 0.06f, speck, speck, speck).Speed(1.15f).Build();
+        var specks = Kit.Shot(sh, "Specks", "ModZhkNasuteSpecks", release: 2, voice, stagger: 0.06f, speck, speck, speck).Build();
+        var specks2 = Kit.Shot(sh, "Specks", "ModZhkNasuteSpecks2", release: 2, null, stagger: 0.06f, speck, speck, speck).Speed(1.15f).Build();
         // The bomb is built by FxKit.Finisher from GlueSpeck under its own name, and passes
         // ZhekraFx.GlueField with 0.6 among its arguments. It is then registered like the plain
         // speck, at offset (16, 13).
@@ -528,8 +528,8 @@ public static class ZhekraPack
             .Ev(4, "ModZhkShoreUp").EvO(4, "AnimSound", voice).Ev(-1, "AnimRun").Build();
 
         atts.Clear();
-        atts.Add(Kit.Attack(melee, glury, cooldown: 0.4f, rangeInner: 20, rangeOuter: 65, rangeRetreat: 15));
-        atts.Add(Kit.Attack(melee, glury2, cooldown: 0.4f, rangeInner: 20, rangeOuter: 65, rangeRetreat: 15));
+        atts.Add(Kit.Attack(melee, specks, cooldown: 0.4f, rangeInner: 20, rangeOuter: 65, rangeRetreat: 15));
+        atts.Add(Kit.Attack(melee, specks2, cooldown: 0.4f, rangeInner: 20, rangeOuter: 65, rangeRetreat: 15));
         atts.Add(Kit.Attack(melee, bombard, cooldown: 1.8f, rangeInner: 20, rangeOuter: 60, rangeRetreat: 15));
         Kit.SetSpecial(p, Kit.Attack(burst, shore, cooldown: 0f, rangeInner: 0, rangeOuter: 120, rangeRetreat: 20), charge: 6.5f);
         Kit.Order(p, Attacks.eAttackOrderType.BeingDmgAnotherBeingOneEnemyOnly, comboReset: 0.6f);
@@ -1012,24 +1012,24 @@ public static class ZhekraPack
         var burst = Kit.Special(p);
         var voice = Kit.Voice(p);
         int mark = Mark(p);
-        int beam = Kit.AddEffect(p, ZhekraFx.Pinch, attach: true, destroyOnAnimEnd: true, offsetX: 30, offsetY: 6);
+        int pinch = Kit.AddEffect(p, ZhekraFx.Pinch, attach: true, destroyOnAnimEnd: true, offsetX: 30, offsetY: 6);
         int stagButt = Kit.AddEffect(p, ZhekraFx.StagButt, attach: true, destroyOnAnimEnd: true, offsetX: 12, offsetY: 6);
 
-        // The variable near holds the pinch, chosen at 24 to 34, and far holds the butt, chosen at
-        // 0 to 18. The pinch passes 0 where the butt passes 30.
-        var near = Kit.Melee(sh, "Pinch", "ModZhkStagPinch", voice, 2, beam, 0).Build();
-        var far = Kit.Melee(sh, "Butt", "ModZhkStagButt", voice, 2, stagButt, 30).Build();
+        // The pinch is chosen at 24 to 34 and the butt at 0 to 18. The pinch passes 0 where the
+        // butt passes 30.
+        var pinchClip = Kit.Melee(sh, "Pinch", "ModZhkStagPinch", voice, 2, pinch, 0).Build();
+        var buttClip = Kit.Melee(sh, "Butt", "ModZhkStagButt", voice, 2, stagButt, 30).Build();
         // ModZhkUproot and the sound fire on frame 2.
-        var down = new ClipBuilder(sh, "Uproot", "ModZhkStagUproot").Once()
+        var uproot = new ClipBuilder(sh, "Uproot", "ModZhkStagUproot").Once()
             .EvF(0, "AnimInputMultiplyFreeFace", 0f, 0f).Ev(1, "AnimInputMultiplyStop").Ev(1, "AnimInputOff")
             .Ev(2, "ModZhkUproot").EvO(2, "AnimSound", voice)
             .Ev(-1, "AnimRun").Build();
 
         atts.Clear();
-        atts.Add(Kit.Attack(melee, near, cooldown: 1.5f, rangeInner: 24, rangeOuter: 34));
-        atts.Add(Kit.Attack(melee, far, cooldown: 1.3f, rangeInner: 0, rangeOuter: 18));
+        atts.Add(Kit.Attack(melee, pinchClip, cooldown: 1.5f, rangeInner: 24, rangeOuter: 34));
+        atts.Add(Kit.Attack(melee, buttClip, cooldown: 1.3f, rangeInner: 0, rangeOuter: 18));
 
-        Kit.SetSpecial(p, Kit.Attack(burst, down, cooldown: 0f, rangeInner: 20, rangeOuter: 38, rangeRetreat: 0), charge: 7f);
+        Kit.SetSpecial(p, Kit.Attack(burst, uproot, cooldown: 0f, rangeInner: 20, rangeOuter: 38, rangeRetreat: 0), charge: 7f);
         Kit.Order(p);
 
         Strike.Feet(p, mark, 6f);

@@ -29,7 +29,7 @@ namespace CrawlFurther.UI
             if (cat != null)
                 { __result = LibraryEntries.EntriesOf(cat); return false; }
             // the achievements category is emptied when it is not to be shown
-            if (digit == 4 && !VaultGrid.ShowAchievements())
+            if (digit == VaultGrid.Achievements && !VaultGrid.ShowAchievements())
                 { __result = new List<SystemLibrary.LibraryEntry>(); return false; }
             return true;
         }
@@ -158,7 +158,7 @@ namespace CrawlFurther.UI
                 exSprite gem = ___m_portrait.GetComponent<exSprite>();
                 if (gem != null)
                     ModMark.Follow(gem, GemCorner.Art, () => s_show);
-                if (VaultGrid.CellsMark(cat) || cat == 4) return; // the rows mark themselves: cells and achievements
+                if (VaultGrid.CellsMark(cat) || cat == VaultGrid.Achievements) return; // the rows mark themselves: cells and achievements
                 List<SystemLibrary.LibraryEntry> list = VaultGrid.Entries(__instance, cat);
                 if (___m_selectedItem >= 0 && list != null && ___m_selectedItem < list.Count)
                 {
@@ -196,7 +196,7 @@ namespace CrawlFurther.UI
         {
             exSpriteAnimation proto = Util.R.Get<exSpriteAnimation>(m_lib, "m_spriteStamp");
             if (proto == null) return;
-            for (int digit = 5; VaultGrid.CategoryOf(digit) != null; digit++)
+            for (int digit = VaultGrid.FirstMod; VaultGrid.CategoryOf(digit) != null; digit++)
             {
                 VaultCategory cat = VaultGrid.CategoryOf(digit);
                 if (m_stamps.ContainsKey(cat) || string.IsNullOrEmpty(cat.stamp)) continue;
@@ -277,7 +277,7 @@ namespace CrawlFurther.UI
                 int offset = Util.R.Get<int>(menu, "m_scrollOffset");
                 int scroll = Mathf.Clamp(offset + rows, 0, Mathf.Max(0, rowsTotal - max));
                 int selId = Mathf.Max(0, menu.GetSelectedId());
-                int _col = selId % cols;
+                int col = selId % cols;
                 int band = scroll + (perPage > 2 ? 1 : 0);
                 int curRow = Mathf.Clamp(selId / cols + (scroll - offset), band, scroll + perPage - (perPage > 2 ? 2 : 1));
                 if (scroll == offset && selId / cols == curRow) return;
@@ -285,7 +285,7 @@ namespace CrawlFurther.UI
                 if (s_updatePositions == null)
                     s_updatePositions = AccessTools.Method(typeof(MenuTextMenu), "UpdateItemPositions");
                 s_updatePositions.Invoke(menu, null);
-                int target = Mathf.Min(items.Count - 1, curRow * cols + _col);
+                int target = Mathf.Min(items.Count - 1, curRow * cols + col);
                 menu.SetSelectedItem(target);
             }
             catch (Exception e) { FurtherCore.Log.LogWarning("Vault scroll: " + e.Message); }
