@@ -191,9 +191,9 @@ public class Player : MonoBehaviour, IAttacksOwner
             ePlayerState want = moving ? ePlayerState.Run : ePlayerState.Idle;
             if (want != m_state) SetState(want);
         }
-        // A player's body takes its input (a human's or a bot's) while it lives. A ghost, once it may act, takes
-        // over the body it floats over with Attack, else attacks with its own body; its Ghost reads its Special.
-        if (m_playerData == null || (m_health != null && m_health.IsDead()) || (m_isGhost && !GetComponent<Ghost>().GetCanAct())) return;
+        // A player's body takes its input (a human's or a bot's) while it lives and is not stunned. A ghost, once it
+        // may act, takes over the body it floats over with Attack, else attacks with its own body; its Ghost reads its Special.
+        if (m_playerData == null || m_state == ePlayerState.Stunned || (m_health != null && m_health.IsDead()) || (m_isGhost && !GetComponent<Ghost>().GetCanAct())) return;
         Prop body = m_isGhost && m_playerData.GetInputDownAttack() ? m_props.Find(p => p is PropFodder && p.OnPlayerCanAction(m_playerData, false)) : null;
         if (body != null) body.OnAction(this, false);
         else if (!GetInAttackState() && m_playerData.GetInputDownAttack()

@@ -33,7 +33,7 @@ public class PlayerAI : MonoBehaviour
         Player me = GetComponent<Player>();
         GameObject hero = SystemLevel.GetHeroObject();
         Health health = GetComponent<Health>();
-        if (me == null || hero == null || me.GetInAttackState() || (health != null && health.IsDead()))
+        if (me == null || hero == null || me.GetInAttackState() || me.GetState() == Player.ePlayerState.Stunned || (health != null && health.IsDead()))
         {
             m_moveRatio = 0f;
             return;
