@@ -125,6 +125,36 @@ namespace CrawlFurther.Tests
             finally { Invulnerable(m_host); }
         }
 
+        // The tips' "a dart whose second bite bleeds" and "a lunge that lands latches on": the dart's first bite shares
+        // the lunge's hit, yet only the lunge latches, so a dart that lands goes on to its bleeding bite.
+        [Fact]
+        public void BelMoraLampreyLatchesOnlyFromItsLungeSoALandedDartBitesTwice()
+        {
+            GameObject lamprey = Become(m_host, "Bel'Mora", "Brine Lamprey");
+            exSpriteAnimation anim = lamprey.GetComponent<exSpriteAnimation>();
+            Health hero = m_hero.GetComponent<Health>();
+            string last = null;
+            float before = 0f;
+            bool bitTwice = false, latchedFromDart = false;
+            Action<Player, GameObject, GameObject> spawned = (p, fx, template) =>
+                bitTwice |= p.gameObject == lamprey && template.name == "ModLampreyBiteDrain" && hero.GetHealthCurrent() < before;
+            MonsterEvents.AttackSpawned += spawned;
+            try
+            {
+                Assert.True(Until(m_host, () =>
+                {
+                    string now = anim.GetCurrentAnimation()?.name;
+                    if (now != "ModLampreyDart") hero.Heal(hero.GetHealthMax()); // the rasps would fell her first
+                    else if (last != now) before = hero.GetHealthCurrent();
+                    latchedFromDart |= now == "ModLampreyLatched" && last == "ModLampreyDart";
+                    last = now;
+                    return bitTwice || latchedFromDart;
+                }, 3000));
+                Assert.False(latchedFromDart);
+            }
+            finally { MonsterEvents.AttackSpawned -= spawned; }
+        }
+
         [Fact]
         public void SylveneSeedRipensAndBurstsBesideTheHero()
         {

@@ -40,12 +40,12 @@ public class LampreyLatch : BelBehaviour
 
     public override float HitOnHeroScale(DamageInfo d)
     {
-        return HitFrom(d, BelMoraFx.LampreyLunge) && m_wet ? WetHit : 1f;
+        return HitFrom(d, BelMoraFx.LampreyLunge) && m_lunging && m_wet ? WetHit : 1f;
     }
 
     public override void OnHitHero(DamageInfo d)
     {
-        if (!HitFrom(d, BelMoraFx.LampreyLunge) || m_latched > 0) return;
+        if (!HitFrom(d, BelMoraFx.LampreyLunge) || !m_lunging || m_latched > 0) return;
         m_hero = ModUtil.Hero();
         if (m_hero == null) return;
         m_heroLast = m_hero.transform.position;
@@ -62,6 +62,8 @@ public class LampreyLatch : BelBehaviour
     void Update()
     {
         if (!Alive) return;
+        // A lunge cut short (by its own latch, or a stun) never sends BelLungeOff.
+        if (m_lunging && !InAttack) m_lunging = false;
         // A lunge that runs into brine on the way still counts as wet.
         if (m_lunging && !m_wet && BelWater.InBrine(Feet)) m_wet = true;
         if (m_latched <= 0) return;

@@ -46,13 +46,14 @@ namespace CrawlFurther.Content.Gods.BelMora
     public void BelLungeOff() => m_lunging = false;
 
     public override float HitOnHeroScale(DamageInfo d) =>
-      HitFrom(d, BelMoraFx.LampreyLunge) && m_wet ? WetHit : 1f;
+      HitFrom(d, BelMoraFx.LampreyLunge) && m_lunging && m_wet ? WetHit : 1f;
 
-    // A landed lunge latches on, unless it already is.
+    // A landed lunge latches on, unless it already is. The dart's first bite shares the lunge's hit
+    // but comes outside the lunge's on/off signals, so it does not latch.
     public override void OnHitHero(DamageInfo d)
     {
       // A latch already running is not restarted by another bite.
-      if(!HitFrom(d, BelMoraFx.LampreyLunge) || m_latched > 0f) return;
+      if(!HitFrom(d, BelMoraFx.LampreyLunge) || !m_lunging || m_latched > 0f) return;
       m_hero = Util.ModUtil.Hero();
       if(m_hero == null) return;
       // Seeds the last position so the first frame's speed is measured from the bite.
@@ -70,6 +71,8 @@ namespace CrawlFurther.Content.Gods.BelMora
     void Update()
     {
       if(!Alive) return;
+      // A lunge cut short (by its own latch, or a stun) never sends BelLungeOff.
+      if(m_lunging && !InAttack) m_lunging = false;
       // While lunging, any frame in brine marks the lunge wet.
       if(m_lunging && !m_wet && BelWater.InBrine(Feet)) m_wet = true;   // in before it lands: as it lunges
       if(m_latched <= 0f) return;
